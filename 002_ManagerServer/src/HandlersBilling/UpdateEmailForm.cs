@@ -1,0 +1,122 @@
+using System;
+using Manager.Model;
+using Manager.Globalization;
+using MyManager;
+using HttpFramework;
+using ManagerServer.Extensions;
+
+namespace ManagerServer.HttpHandlers.Billing
+{
+	sealed class UpdateEmailForm : HtmlResource
+	{
+		public sealed class FormData
+		{
+            public string Email;
+		}
+
+		public override void Get()
+		{
+			using (new Template(this, "Contact Email"))
+			{
+				var user = this.GetCurrentUser();
+                if (user != null && user.Type == UserType.User)
+				{
+					using (Div(style: "text-align: center; padding: 50px 0px; font-size: 18px; font-weight: bold; color: #ccc; text-shadow: 1px 1px 0px #fff")) {
+						Write("This section is available to administrators only."); 
+					}
+					return;
+				}
+				using (Div(style: "padding: 50px; margin-left: auto; margin-right: auto; width: 600px; background-color: #fff; box-shadow: 0 1px 4px rgba(0, 0, 0, 0.067); border: 1px solid #ccc"))
+				{
+					using (Div(id: "form"))
+					{
+						using (Div(cssClass: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;")) {
+							using (H3(style: "margin: 0px")) {
+								Write("Contact Email");
+							}
+						}
+
+                        using (Div(cssClass: "form-group")) {
+                            using (Label(forId: "Email")) {
+                                Write("Contact Email");
+                            }
+                            InputText(name: "Email", cssClass: "form-control");
+                        }
+						// submit button
+						using (Div(cssClass: "form-group", style: "margin-top: 40px; text-align: center")) {
+							Img("resources/ajax-loader.gif", style: "margin-right: 20px; display: none", id: "ajaxIndicator");
+							InputSubmit(id: "btnSubmit", cssClass: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
+						}
+					}
+				}
+
+				Script("resources/jquery/jquery-1-8-2-min.js?v=" + typeof(Template).Assembly.GetName().Version.ToString());
+				using (Script()) {
+					Write(@"
+$(function()
+{
+    function ajaxSubmit(data)
+	{
+		$.ajax({
+			url: '" + ToUrl().Replace("'", "\\'") + @"',
+			type: 'POST',
+			data: data,
+	        // callback handler that will be called on success
+			success: function(response, textStatus, jqXHR){
+                window.location = '" + new Billing().ToUrl() + @"';
+			},
+			// callback handler that will be called on error
+			error: function(jqXHR, textStatus, errorThrown){
+				$('#ajaxIndicator').hide();
+		        $('#btnSubmit').removeAttr('disabled');
+                $('#errorRow').show();
+                $('#errorMessage').html(jqXHR.responseText);
+			}
+		});
+	};
+
+	$('#btnSubmit').click(function(){
+		$form = $('#form');
+		$inputs = $form.find('input, select');
+		$('#ajaxIndicator').show();
+		$('#btnSubmit').attr('disabled', 'disabled');
+        $('#errorRow').hide();
+		ajaxSubmit($inputs.serialize());
+	});
+});
+");
+				}
+			}
+		}
+
+		public override void Post()
+		{
+		var data = Serialization.Parse<FormData>(Request.Form);
+
+		MyManager.Client client = new MyManager.Client();
+
+			string token = Objects.CustomerToken;
+
+		string error = null;
+
+            UpdateSubscriberEmailResponse response = client.UpdateSubscriberEmail(new UpdateSubscriberEmailRequest()
+			{
+                Email = data.Email,
+				CustomerToken = token,
+			}
+		);
+
+		if (response.OK)
+			return;
+
+		error = response.Error;
+		if (String.IsNullOrWhiteSpace(error))
+		    error = "Email address could not be updated.";
+
+        error += "<br><br>Please contact <u>billing@vendor.example</u> if you require assistance.";
+
+		Response.Write(error);
+		Response.StatusCode = 400;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices;
+
+namespace ManagerServer.HttpHandlers.Businesses.Business.DebitNotes
+{
+    class DebitNotesAmountsTaxInclusiveDefaultForm : PurchaseInvoiceAmountsTaxInclusiveDefaultForm
+    {
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using Manager.Model;
+using ManagerServer.Extensions;
+using HttpFramework;
+
+namespace ManagerServer.HttpHandlers.Special
+{
+    /// <summary>
+    /// Autocomplete handler for expense claim payers.
+    /// </summary>
+    internal sealed class ExpenseClaimPayerAutocomplete : HtmlResource
+    {
+        public string Term;
+        public int Page;
+
+        public override void Get()
+        {
+            this.Response.ContentType = "text/json";
+
+            IEnumerable<ExpenseClaimsPayer> query = from x in this.Objects.Get(this.FileID.Value).OfType<ExpenseClaimsPayer>() orderby x.Name select x;
+
+            if (!string.IsNullOrWhiteSpace(this.Term))
+                query = query.Where(x => x.Name.Contains(this.Term, StringComparison.CurrentCultureIgnoreCase));
+
+            var queryArray = query.ToArray();
+            queryArray = queryArray.Skip((this.Page - 1) * 10).ToArray();
+
+            this.WriteJson(new
+            {
+                more = queryArray.Length >= 10,
+
+                records = queryArray.Take(10)
+                    .Select(x => new
+                    {
+                        id = x.Key.ToString(),
+                        text = x.Name
+                    }).ToArray(),
+            });
+        }
+    }
+}

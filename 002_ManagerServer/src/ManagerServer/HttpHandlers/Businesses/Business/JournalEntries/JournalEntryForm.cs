@@ -1,0 +1,104 @@
+using HttpFramework;
+using HttpFramework.Html;
+using System;
+using System.Linq;
+using Manager;
+using Server = ManagerServer.Managers;
+using ManagerServer.Extensions;
+using ManagerServer.Helpers.Forms;
+using Manager.Model;
+using Dates = Manager.Model.Dates;
+using Manager.Globalization;
+
+namespace ManagerServer.HttpHandlers.Businesses.Business.JournalEntries
+{
+    sealed class JournalEntryForm : Form<JournalEntry>
+    {
+        public Guid? Source;
+        protected override string Text { get { return Strings.Journal_entry; } }
+
+        protected override void PreGet(JournalEntry o)
+        {
+            if (!Key.HasValue)
+            {
+                o.Date = Manager.DateTimeWithTimeZone.Today;
+                o.Lines = new TransactionLine[2];
+            }
+            else if (o.Lines == null || o.Lines.Length == 0)
+                o.Lines = new TransactionLine[2];
+            if (Source.HasValue)
+            {
+                Manager.Model.Object source = Objects.Get(FileID.Value).SingleOrDefault(x => x.Key == Source.Value);
+                if (source != null && source is JournalEntry)
+                {
+                    JournalEntry journalEntry = (JournalEntry)source;
+                    o.Narration = journalEntry.Narration;
+                    o.Notes = journalEntry.Notes;
+                    o.Lines = journalEntry.Lines;
+                }
+            }
+        }
+
+        protected override DateTime? GetTransactionDate(JournalEntry o)
+        {
+            return o.Date;
+        }
+
+        protected override void InnerGet()
+        {
+            using (this.Div(style: "float: right"))
+            {
+                using (this.Div("form-group"))
+                {
+                    using (this.Label())
+                        Write(Strings.Reference);
+                    using (var c2 = this.Div("input-group", style: "margin-bottom: 0px"))
+                    {
+                        using (this.Span("input-group-addon"))
+                            Write("#");
+                        InputText(null, "form-control input-sm", style: "width: 80px; text-align: center", data: "value: Reference");
+                    }
+                }
+                var baseCurrency = this.GetBaseCurrency();
+                if (baseCurrency != null)
+                    using (Div("form-group"))
+                    {
+                        using (Label())
+                            Write(Strings.Currency);
+                        using (var c2 = Div("controls"))
+                            InputHidden(null, null, null, null, "select2data: Currency", null, new[] { new Tuple<string, string>("placeholder", baseCurrency.Code + " - " + baseCurrency.Name), new Tuple<string, string>("width", "300px"), new Tuple<string, string>("autocomplete", new CurrencyAutocomplete { FileID = FileID }.ToUrl()) });
+                    }
+            }
+            using (this.Div("form-group"))
+            {
+                using (this.Label())
+                    Write(Strings.Date);
+                using (this.Div("controls"))
+                    this.InputDate("Date");
+            }
+            using (this.Div("form-group"))
+            {
+                using (this.Label())
+                    Write(Strings.Narration);
+                InputText(null, "form-control input-sm", style: "width: 400px", data: "value: Narration, valueUpdate:'afterkeydown'");
+            }
+            this.DisplayLines("Lines", FileID, true, true, false, false, true, false, false, true, true, true, false, false, false, false, true, true, true, false, true, true, false, true, false, "Narration", false, true, true, true, true, false, "Currency().currency", true, true);
+            using (this.Div("form-group"))
+            {
+                using (this.Label())
+                    Write(Strings.Notes);
+                Textarea(null, "form-control input-sm", style: "width: 400px; height: 100px", data: "value: Notes", spellcheck: true);
+            }
+        }
+
+        protected override void BeforeCreateOrUpdate(JournalEntry o)
+        {
+            if (o.Lines != null)
+                foreach (var line in o.Lines)
+                {
+                    if (line.Account == Manager.Model.ChartOfAccounts.BillableExpensesAssetAccount && line.Customer.HasValue && !line.Disbursement.HasValue)
+                        line.Disbursement = Guid.NewGuid();
+                }
+        }
+    }
+}

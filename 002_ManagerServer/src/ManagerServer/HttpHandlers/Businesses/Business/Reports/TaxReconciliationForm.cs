@@ -1,0 +1,90 @@
+using System.Linq;
+using HttpFramework.Html;
+using HttpFramework.Validation;
+using Manager;
+using Manager.Globalization;
+using Manager.Model;
+using Manager.Model.Enums;
+
+namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TaxReconciliation
+{
+    internal sealed class TaxReconciliationForm : Form<Manager.Model.TaxReconciliation>
+    {
+        protected override string Text { get { return Strings.TaxReconciliation; } }
+
+        protected override void PreGet(Manager.Model.TaxReconciliation o)
+        {
+            if (!Key.HasValue && !Key.HasValue)
+            {
+                o.Periods = new[] {
+                    new Manager.Model.TaxReconciliation.Period
+                    {
+                        From = DateTimeWithTimeZone.Today,
+                        To = DateTimeWithTimeZone.Today
+                    }
+                };
+            }
+        }
+
+        protected override void InnerGet()
+        {
+            if (Objects.Get(FileID.Value).OfType<SalesInvoice>().Any() || Objects.Get(FileID.Value).OfType<PurchaseInvoice>().Any())
+            {
+                using (Div(@class: "form-group pull-right"))
+                {
+                    using (Label())
+                        Write(Strings.Accounting_Method);
+                    using (Div(@class: "controls"))
+                    using (var select = Select(data_bind: "select2value: AccountingBasis"))
+                    {
+                        Option(value: AccountingBasis.AccrualBasis.ToString(), content: Strings.Accrual_basis);
+                        Option(value: AccountingBasis.CashBasis.ToString(), content: Strings.Cash_basis);
+                    }
+                }
+            }
+            using (Div(@class: "form-group"))
+            {
+                using (Label())
+                    Write(Strings.Description);
+                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, data_bind: "value: Description");
+            }
+            using (Div(@class: "form-group"))
+            {
+                using (var table = Table(style: "margin-left: -20px"))
+                {
+                    using (THead())
+                    using (var tr = Tr())
+                    {
+                        using (Th())
+                        {
+                        }
+                        using (Th())
+                        using (Label())
+                            Write(Strings.From);
+                        using (Th())
+                        using (Label())
+                            Write(Strings.To);
+                        using (Th())
+                        {
+                        }
+                    }
+                    using (TBody("sortable: { data: Periods, options: { handle: '.sortableHandle', cursor: 'move' } }"))
+                    using (var tr = Tr())
+                    {
+                        using (Td(@class: "sortableHandle", style: "cursor: move"))
+                            Img("resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", data_bind: "style: { opacity: ($root.Periods().length > 1) ? '0.25' : '0' }");
+                        using (Td())
+                            InputDate("From");
+                        using (Td())
+                            InputDate("To");
+                        using (Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px"))
+                        using (A("#", @class: "close", style: "font-size: 24px; float: none", data_bind: "click: $root.RemovePeriods, visible: $root.Periods().length > 1"))
+                            Write("&times;");
+                    }
+                }
+                using (Button(@class: "btn btn-default btn-sm", style: "margin-top: 10px", data_bind: "click: AddPeriods"))
+                    Write(Strings.AddComparativeColumn);
+            }
+        }
+    }
+}

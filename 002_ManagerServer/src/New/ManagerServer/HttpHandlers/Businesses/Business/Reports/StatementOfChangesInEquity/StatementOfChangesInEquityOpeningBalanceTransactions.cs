@@ -1,0 +1,34 @@
+using ManagerServer.Extensions;
+using System.Linq;
+
+namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.StatementOfChangesInEquity
+{
+    internal sealed class StatementOfChangesInEquityOpeningBalanceTransactions : TransactionViewer
+    {
+        public System.DateTime Date;
+        public System.Guid Account;
+
+        protected override Manager.Query.Transaction[] GetTransactions()
+        {
+            var accounts = ManagerServer.Extensions.Accounts.GetAccountsWithTransactions(this, Manager.Model.Enums.AccountingBasis.Accrual);
+
+            var account = accounts.SingleOrDefault(x => x.Key == this.Account);
+
+            var transactions = new Manager.Query.Transaction[] { };
+
+            if (account != null)
+            {
+                transactions = account.Transactions.Where(x => x.Date < this.Date).ToArray();
+
+                foreach (var transaction in transactions)
+                {
+                    transaction.BaseAmount = transaction.BaseAmount * -1;
+                    transaction.TransactionAmount = transaction.TransactionAmount * -1;
+                    transaction.AccountAmount = transaction.AccountAmount * -1;
+                }
+            }
+
+            return transactions.OrderByDescending(x => x.Date).ToArray();
+        }
+    }
+}

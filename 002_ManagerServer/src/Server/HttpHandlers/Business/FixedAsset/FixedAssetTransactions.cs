@@ -1,0 +1,19 @@
+using System;
+using System.Linq;
+using Manager.Globalization;
+using Manager.Model;
+using Manager.Model.Enums;
+using Manager.Query;
+
+namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
+{
+    sealed class FixedAssetTransactions : TransactionViewer
+    {
+        public Guid FixedAsset;
+
+        protected override Transaction[] GetTransactions()
+        {
+            return GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value).Where(x => x.Account == ChartOfAccounts.FixedAssets && x.FixedAsset == FixedAsset && x.Type != TransactionType.FixedAssetDepreciation).ToArray();
+        }
+    }
+}

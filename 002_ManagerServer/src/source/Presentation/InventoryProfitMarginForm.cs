@@ -1,0 +1,43 @@
+using HttpFramework;
+using ManagerServer.Extensions;
+using Manager;
+using Manager.Globalization;
+using Manager.Model;
+using Manager.Query;
+
+namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.InventoryProfitMargin
+{
+	[DynamicResource]
+	sealed class InventoryProfitMarginForm : Form<Manager.Model.InventoryProfitMargin>
+	{
+		protected override string Text { get { return Strings.InventoryProfitMargin; } }
+
+		protected override void PreGet(Manager.Model.InventoryProfitMargin o)
+		{
+			if (!Key.HasValue)
+			{
+				o.From = DateTimeWithTimeZone.Today;
+				o.To = DateTimeWithTimeZone.Today;
+			}
+		}
+
+		protected override void InnerGet()
+		{
+			using (Div(className: "form-group"))
+			{
+				using (Label()) Write(Strings.From);
+				using (Div(className: "controls")) { InputDate("From"); }
+			}
+			using (Div(className: "form-group"))
+			{
+				using (Label()) Write(Strings.To);
+				using (Div(className: "controls")) { InputDate("To"); }
+			}
+			using (Div(className: "form-group"))
+			{
+				using (Label()) Write(Strings.Description);
+				InputText("Description", className: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, data: "value: Description");
+			}
+		}
+	}
+}
