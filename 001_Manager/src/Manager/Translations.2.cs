@@ -1,6 +1,6 @@
 namespace Manager.Globalization
 {
-	public static class Translations
+	public static partial class Translations
 	{
 		public static System.Tuple<string, string>[] pl
 		{

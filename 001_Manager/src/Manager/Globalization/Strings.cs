@@ -732,5 +732,9 @@ namespace Manager.Globalization
 		public static string NewEmployee = "New Employee";
 		public static string NewPayslip = "New Payslip";
 		public static string NewIntangibleAsset = "New Intangible Asset";
+		public static string UsageData = "Usage data";
+		public static string SharedToHelpImproveManager = "Anonymously shared to help improve Manager";
+		public static string NotShared = "Not shared";
+		public static string Timezone = "Time zone";
 	}
 }

@@ -2,7 +2,7 @@ using System;
 
 namespace Manager.Globalization
 {
-	public static class Translations
+	public static partial class Translations
 	{
         public static Tuple<string, string>[] en_US
         {

@@ -1,7 +1,7 @@
 using System;
 namespace Manager.Globalization
 {
-    public static class Translations
+    public static partial class Translations
     {
         public static Tuple<string, string>[] uk
         {
