@@ -32,7 +32,7 @@ namespace Manager.Model
             foreach (var a in context.GeneralLedgerAccounts.Values.Where(x => x.HasStartingBalance))
             {
                 if (a.Category == ChartOfAccountsCategory.Assets
-                    || a.Category == ChartOfAccountsCategory.Liabilities
+                    || a.Category == ChartOfAccountsCategory.Liability
                     || a.Category == ChartOfAccountsCategory.Equity)
                 {
                     decimal startingBalance = a.StartingBalance;
@@ -55,7 +55,7 @@ namespace Manager.Model
                 ret.Add(new Transaction { Account = ChartOfAccounts.StartingBalanceEquity, Description = a.Name, BankAccount = a.Key, Date = (DateTime)this.Date, Key = a.Key, Type = TransactionType.BankAccountOpeningBalance, TransactionAmount = startingBalance * decimal.MinusOne, TransactionCurrency = a.Currency, IsOpeningBalance = true });
             }
 
-            foreach (Receipt r in context.Receipts.Values.Where(x => x.Date < this.Date && x.DebitAccount.HasValue && context.BankAccounts.ContainsKey(x.DebitAccount.Value) && (x.BankClearStatus == BankStatus.NotCleared || (x.BankClearDate != null && x.BankClearDate >= this.Date))))
+            foreach (Receipt r in context.Receipts.Values.Where(x => x.Date < this.Date && x.DebitAccount.HasValue && context.BankAccounts.ContainsKey(x.DebitAccount.Value) && (x.BankClearStatus == Enums.BankClearStatus.Uncleared || (x.BankClearDate != null && x.BankClearDate >= this.Date))))
             {
                 Guid? currency = context.BankAccounts[(Guid)r.DebitAccount].Currency;
                 var amount = r.Lines.Sum(x => x.Amount);
@@ -63,7 +63,7 @@ namespace Manager.Model
                 ret.Add(new Transaction { Account = ChartOfAccounts.StartingBalanceEquity, Description = r.Description, Date = (DateTime)this.Date, Key = r.Key, Type = TransactionType.Receipt, TransactionAmount = amount * decimal.MinusOne, TransactionCurrency = currency, IsOpeningBalance = true });
             }
 
-            foreach (Payment r in context.Payments.Values.Where(x => x.Date < this.Date && x.CreditAccount.HasValue && context.BankAccounts.ContainsKey(x.CreditAccount.Value) && (x.BankClearStatus == BankStatus.NotCleared || (x.BankClearDate != null && x.BankClearDate >= this.Date))))
+            foreach (Payment r in context.Payments.Values.Where(x => x.Date < this.Date && x.CreditAccount.HasValue && context.BankAccounts.ContainsKey(x.CreditAccount.Value) && (x.BankClearStatus == Enums.BankClearStatus.Uncleared || (x.BankClearDate != null && x.BankClearDate >= this.Date))))
             {
                 Guid? currency = context.BankAccounts[(Guid)r.CreditAccount].Currency;
                 var amount = r.Lines.Sum(x => x.Amount) * decimal.MinusOne;

@@ -1,0 +1,4 @@
+namespace Manager.Model
+{
+    public enum ChartOfAccountsCategory { Undefined, Assets, Liability, Equity, Revenue, Expense }
+}

@@ -1,0 +1,14 @@
+namespace Manager.Model
+{
+    using ProtoBuf;
+
+    [ProtoContract]
+    public sealed class ClassifiedBalanceSheetLiabilityGroup : Object
+    {
+        [ProtoMember(1)]
+        public string Name;
+
+        [ProtoMember(2)]
+        public int? Position;
+    }
+}

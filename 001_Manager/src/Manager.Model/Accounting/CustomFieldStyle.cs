@@ -1,0 +1,4 @@
+namespace Manager.Model
+{
+    public enum CustomFieldStyle { SingleText, MultiText, DropdownList }
+}

@@ -1,0 +1,84 @@
+namespace Manager.Model
+{
+    using System;
+    using ProtoBuf;
+
+    [ProtoContract]
+    public sealed class TransactionLine
+    {
+        [ProtoMember(1)]
+        public Guid? Account;
+
+        [ProtoMember(2)]
+        public string Description;
+
+        [ProtoMember(3)]
+        public decimal Amount;
+
+        [ProtoMember(4)]
+        public decimal? Qty;
+
+        [ProtoMember(5)]
+        public decimal? Discount;
+
+        [ProtoMember(6)]
+        public Guid? TaxCode;
+
+        [ProtoMember(7)]
+        public Guid? Item;
+
+        [ProtoMember(8)]
+        public Guid? InventoryItem;
+
+        [ProtoMember(9)]
+        public Guid? TrackingCode;
+
+        [ProtoMember(10)]
+        public decimal? Debit;
+
+        [ProtoMember(11)]
+        public decimal? Credit;
+
+        [ProtoMember(12)]
+        public Guid? BankAccount;
+
+        [ProtoMember(13)]
+        public Guid? CashAccount;
+
+        [ProtoMember(14)]
+        public Guid? Customer;
+
+        [ProtoMember(15)]
+        public Guid? Supplier;
+
+        [ProtoMember(16)]
+        public Guid? Employee;
+
+        [ProtoMember(17)]
+        public Guid? SalesInvoice;
+
+        [ProtoMember(18)]
+        public Guid? PurchaseInvoice;
+
+        [ProtoMember(19)]
+        public Guid? Disbursement;
+
+        [ProtoMember(20)]
+        public Guid? FixedAsset;
+
+        [ProtoMember(21)]
+        public Guid? IntangibleAsset;
+
+        [ProtoMember(22)]
+        public Guid? Member;
+
+        [ProtoMember(23)]
+        public Guid? MemberAccount;
+
+        [ProtoMember(24)]
+        public Guid? ExpenseClaimPayer;
+
+        [ProtoMember(25)]
+        public decimal? ProposedAccountAmount;
+    }
+}

@@ -1,0 +1,46 @@
+namespace Manager.Model
+{
+    using System;
+    using Manager.Model.Enums;
+    using ProtoBuf;
+
+    [ProtoContract]
+    public sealed class Transfer : Object
+    {
+        [ProtoMember(1)]
+        public DateTime Date;
+
+        [ProtoMember(2)]
+        public string Reference;
+
+        [ProtoMember(3)]
+        public string Description;
+
+        [ProtoMember(4)]
+        public Guid? CreditAccount;
+
+        [ProtoMember(5)]
+        public decimal CreditAmount;
+
+        [ProtoMember(6)]
+        public BankClearStatus CreditClearStatus;
+
+        [ProtoMember(7)]
+        public DateTime? CreditClearDate;
+
+        [ProtoMember(8)]
+        public Guid? DebitAccount;
+
+        [ProtoMember(9)]
+        public decimal DebitAmount;
+
+        [ProtoMember(10)]
+        public BankClearStatus DebitClearStatus;
+
+        [ProtoMember(11)]
+        public DateTime? DebitClearDate;
+
+        [ProtoMember(12)]
+        public JournalEntry Obsolete_JournalEntry;
+    }
+}

@@ -1,0 +1,4 @@
+namespace Manager.Model.Enums
+{
+    public enum EnabledDisabled { Enabled, Disabled }
+}

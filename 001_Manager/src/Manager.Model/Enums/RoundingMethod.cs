@@ -1,0 +1,4 @@
+namespace Manager.Model.Enums
+{
+    public enum RoundingMethod { None, Nearest, RoundDown }
+}

@@ -1,0 +1,9 @@
+namespace Manager.Model
+{
+    using ProtoBuf;
+
+    [ProtoContract]
+    public sealed class InventoryValueMovement : Object
+    {
+    }
+}

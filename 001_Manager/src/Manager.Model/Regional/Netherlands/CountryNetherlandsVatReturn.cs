@@ -1,0 +1,22 @@
+namespace Manager.Model.Regional.Netherlands
+{
+    using System;
+    using Manager.Model.Enums;
+    using ProtoBuf;
+
+    [ProtoContract]
+    public sealed class CountryNetherlandsVatReturn : Manager.Model.Object
+    {
+        [ProtoMember(1)]
+        public DateTime From;
+
+        [ProtoMember(2)]
+        public DateTime? To;
+
+        [ProtoMember(3)]
+        public AccountingBasis AccountingBasis;
+
+        [ProtoMember(4)]
+        public string Description;
+    }
+}

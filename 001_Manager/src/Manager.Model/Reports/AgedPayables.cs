@@ -1,0 +1,10 @@
+namespace Manager.Model
+{
+    using System;
+    using ProtoBuf;
+
+    [ProtoContract]
+    public sealed class AgedPayables : Object
+    {
+    }
+}

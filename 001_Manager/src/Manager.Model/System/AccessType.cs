@@ -1,0 +1,4 @@
+namespace Manager.Model
+{
+    public enum AccessType { None, FullAccess, CustomAccess }
+}

@@ -1,0 +1,4 @@
+namespace Manager.Model
+{
+    public enum PermittedActions { All, ViewCreateUpdate, ViewCreate, View }
+}

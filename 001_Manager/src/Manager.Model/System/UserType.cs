@@ -1,0 +1,4 @@
+namespace Manager.Model
+{
+    public enum UserType { Restricted, Administrator }
+}

@@ -1,0 +1,7 @@
+namespace Manager.Query
+{
+    public interface ITransaction
+    {
+        Transaction[] GetTransactions(GeneralLedgerContext.Context context);
+    }
+}
