@@ -3,6 +3,7 @@ namespace Manager.Tests
     using Manager.Globalization;
     using Xunit;
 
+    [Collection("Strings")]
     public class GlobalizationTests
     {
         [Fact]

@@ -9,7 +9,7 @@ namespace ManagerServer.Extensions
 	{
 		internal static bool IsAdministrator(this HttpHandler httpHandler)
 		{
-			if (httpHandler.Application.Edition == Manager.Model.SoftwareEdition.Demo)
+			if (httpHandler.Application.Edition == Edition.Demo)
 				return true;
 
 			return httpHandler.GetCurrentUser().Type == UserType.Administrator;
@@ -19,8 +19,8 @@ namespace ManagerServer.Extensions
 		{
 			var application = httpHandler.Application;
 
-			if (application.Edition == SoftwareEdition.Demo)
-				return new UserPermissions() { AccessType = AccessType.Full };
+			if (application.Edition == Edition.Demo)
+				return new UserPermissions() { AccessType = AccessType.FullAccess };
 
 			var user = httpHandler.GetCurrentUser();
 
@@ -28,17 +28,17 @@ namespace ManagerServer.Extensions
 				return new UserPermissions() { AccessType = AccessType.None };
 
 			if (user.Type == UserType.Administrator)
-				return new UserPermissions() { AccessType = AccessType.Full };
+				return new UserPermissions() { AccessType = AccessType.FullAccess };
 
 			if (user.Businesses != null && user.Businesses.Contains(httpHandler.FileID.Value))
-				return application.Objects.Get(Guid.Empty).OfType<UserPermissions>().SingleOrDefault(x => x.User == user.Key && x.Business == httpHandler.FileID.Value) ?? new UserPermissions() { AccessType = AccessType.Full };
+				return application.Objects.Get(Guid.Empty).OfType<UserPermissions>().SingleOrDefault(x => x.User == user.Key && x.Business == httpHandler.FileID.Value) ?? new UserPermissions() { AccessType = AccessType.FullAccess };
 
 			return new UserPermissions() { AccessType = AccessType.None };
 		}
 
 		internal static User GetCurrentUser(this HttpHandler httpHandler)
 		{
-			if (httpHandler.Application.Edition == SoftwareEdition.Demo)
+			if (httpHandler.Application.Edition == Edition.Demo)
 				return null;
 
 			var cookie = httpHandler.Request.Cookies["session"];

@@ -29,14 +29,14 @@ namespace ManagerServer.HttpHandlers.Billing
 			}
 
 			using (new Template(this, "Reactivation")) {
-                using (Div(cssClass: "thumbnail", style: "border-radius: 10px; width: 600px; margin: 0 auto; padding: 20px 40px"))
+                using (Div(@class: "thumbnail", style: "border-radius: 10px; width: 600px; margin: 0 auto; padding: 20px 40px"))
                 {
                     using (Div("form", "form-horizontal", "padding-top: 20px")) {
                         using (Table(style: "border-spacing: 10px; border-collapse: separate; width: 100%"))
                         {
                             using (Tr())
                             {
-                                using (Td(colSpan: 2)) {
+                                using (Td(colspan: 2)) {
                                     using (Div(style: "font-size: 125%; text-align: center; padding-bottom: 10px; font-weight: bold; color: #999")) {
                                         Write(Request.Url.Host);
                                     }
@@ -79,22 +79,22 @@ namespace ManagerServer.HttpHandlers.Billing
                             }
                             using (Tr()) {
                                 using (Td()) {
-                                    using (Label(cssClass: "control-label")) {
+                                    using (Label(@class: "control-label")) {
                                         Write("Card Number");
                                     }
                                 }
                                 using (Td()) {
-                                    InputText(cssClass: "form-control", style: "width: 300px", name: "CardNumber");
+                                    InputText(@class: "form-control", style: "width: 300px", name: "CardNumber");
                                 }
                             }
                             using (Tr()) {
                                 using (Td()) {
-                                    using (Label(cssClass: "control-label")) {
+                                    using (Label(@class: "control-label")) {
                                         Write("Expiration Date");
                                     }
                                 }
                                 using (Td()) {
-                                    using (Select(cssClass: "form-control", style: "width: 80px; display: inline", name: "CardExpiryMonth")) {
+                                    using (Select(@class: "form-control", style: "width: 80px; display: inline", name: "CardExpiryMonth")) {
                                         Option();
                                         Option(value: "01");
                                         Option(value: "02");
@@ -110,7 +110,7 @@ namespace ManagerServer.HttpHandlers.Billing
                                         Option(value: "12");
                                     }
                                     Write("&nbsp;/&nbsp;");
-                                    using (Select(cssClass: "form-control", style: "width: 80px; display: inline", name: "CardExpiryYear")) {
+                                    using (Select(@class: "form-control", style: "width: 80px; display: inline", name: "CardExpiryYear")) {
                                         Option();
                                         for (int i = DateTime.UtcNow.Year; i < DateTime.UtcNow.Year + 10; i++)
                                         {
@@ -121,29 +121,29 @@ namespace ManagerServer.HttpHandlers.Billing
                             }
                             using (Tr()) {
                                 using (Td()) {
-                                    using (Label(cssClass: "control-label", style: "text-align: left")) {
+                                    using (Label(@class: "control-label", style: "text-align: left")) {
                                         Write("Card Security Code (CVC)");
                                     }
                                 }
                                 using (Td()) {
-                                    InputText(cssClass: "form-control", style: "width: 100px; display: inline", name: "CardCVC");
+                                    InputText(@class: "form-control", style: "width: 100px; display: inline", name: "CardCVC");
                                     Write("&nbsp;");
                                     Img("/resources/creditcards/cvc.gif");
                                 }
                             }
                             using (Tr()) {
-                                using (Td(colSpan: 2)) {
+                                using (Td(colspan: 2)) {
                                     Hr();
                                 }
                             }
                             using (Tr()) {
-                                using (Td(colSpan: 2, style: "text-align: center")) {
+                                using (Td(colspan: 2, style: "text-align: center")) {
                                     Img("/resources/ajax-loader.gif", style: "margin-right: 20px; display: none", id: "ajaxIndicator");
-                                    InputButton(id: "btnSubmit", cssClass: "btn btn-primary btn-lg", style: "font-weight: bold", value: "Reactivate Subscription");
+                                    InputButton(id: "btnSubmit", @class: "btn btn-primary btn-lg", style: "font-weight: bold", value: "Reactivate Subscription");
                                 }
                             }
                             using (Tr(id: "errorRow", style: "display: none")) {
-                                using (Td(colSpan: 2, style: "text-align: center; color: red; font-weight: bold")) {
+                                using (Td(colspan: 2, style: "text-align: center; color: red; font-weight: bold")) {
                                     using (Span(id: "errorMessage")) {
                                         Write("Error");
                                     }

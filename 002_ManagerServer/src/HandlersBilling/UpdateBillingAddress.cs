@@ -19,7 +19,7 @@ namespace ManagerServer.HttpHandlers.Billing
 			using (new Template(this, "Billing Address"))
 			{
 				var user = this.GetCurrentUser();
-                if (user != null && user.Type == UserType.User)
+                if (user != null && user.Type == UserType.Restricted)
 				{
 					using (Div(style: "text-align: center; padding: 50px 0px; font-size: 18px; font-weight: bold; color: #ccc; text-shadow: 1px 1px 0px #fff")) {
 						Write("This section is available to administrators only."); 
@@ -30,26 +30,26 @@ namespace ManagerServer.HttpHandlers.Billing
 				{
 					using (Div(id: "form"))
 					{
-						using (Div(cssClass: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;")) {
+						using (Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;")) {
 							using (H3(style: "margin: 0px")) {
 								Write("Billing Address");
 							}
 						}
 
-						using (Div(cssClass: "form-group")) {
+						using (Div(@class: "form-group")) {
 							using (Label(forId: "BillingAddress")) {
 								Write("Billing Address");
 							}
-							Textarea(cssClass: "form-control", style: "width: 100%; height: 100px", name: "BillingAddress");
-							using (Div(cssClass: "help-block")) {
+							Textarea(@class: "form-control", style: "width: 100%; height: 100px", name: "BillingAddress");
+							using (Div(@class: "help-block")) {
 								Write("Add specific contact or tax info to your invoices, like your full business name, tax identification number or address of record here. We'll make sure it shows up on every invoice.");
 							}
 
 						}
 						// submit button
-						using (Div(cssClass: "form-group", style: "margin-top: 40px; text-align: center")) {
+						using (Div(@class: "form-group", style: "margin-top: 40px; text-align: center")) {
 							Img("resources/ajax-loader.gif", style: "margin-right: 20px; display: none", id: "ajaxIndicator");
-							InputSubmit(id: "btnSubmit", cssClass: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
+							InputSubmit(id: "btnSubmit", @class: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
 						}
 					}
 				}

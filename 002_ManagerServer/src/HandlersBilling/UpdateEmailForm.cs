@@ -19,7 +19,7 @@ namespace ManagerServer.HttpHandlers.Billing
 			using (new Template(this, "Contact Email"))
 			{
 				var user = this.GetCurrentUser();
-                if (user != null && user.Type == UserType.User)
+                if (user != null && user.Type == UserType.Restricted)
 				{
 					using (Div(style: "text-align: center; padding: 50px 0px; font-size: 18px; font-weight: bold; color: #ccc; text-shadow: 1px 1px 0px #fff")) {
 						Write("This section is available to administrators only."); 
@@ -30,22 +30,22 @@ namespace ManagerServer.HttpHandlers.Billing
 				{
 					using (Div(id: "form"))
 					{
-						using (Div(cssClass: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;")) {
+						using (Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;")) {
 							using (H3(style: "margin: 0px")) {
 								Write("Contact Email");
 							}
 						}
 
-                        using (Div(cssClass: "form-group")) {
+                        using (Div(@class: "form-group")) {
                             using (Label(forId: "Email")) {
                                 Write("Contact Email");
                             }
-                            InputText(name: "Email", cssClass: "form-control");
+                            InputText(name: "Email", @class: "form-control");
                         }
 						// submit button
-						using (Div(cssClass: "form-group", style: "margin-top: 40px; text-align: center")) {
+						using (Div(@class: "form-group", style: "margin-top: 40px; text-align: center")) {
 							Img("resources/ajax-loader.gif", style: "margin-right: 20px; display: none", id: "ajaxIndicator");
-							InputSubmit(id: "btnSubmit", cssClass: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
+							InputSubmit(id: "btnSubmit", @class: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
 						}
 					}
 				}

@@ -21,26 +21,26 @@ namespace ManagerServer.HttpHandlers
 		void Get(string email, bool error)
 		{
 			using (new Template(this, "Reset Password"))
-			using (Div(innerStyle: "margin-top: 50px; padding: 50px; margin-left: auto; margin-right: auto; width: 500px; background-color: #fff; box-shadow: 0 1px 4px rgba(0, 0, 0, 0.067); border: 1px solid #ccc"))
+			using (Div(style: "margin-top: 50px; padding: 50px; margin-left: auto; margin-right: auto; width: 500px; background-color: #fff; box-shadow: 0 1px 4px rgba(0, 0, 0, 0.067); border: 1px solid #ccc"))
 			{
 				var httpApplication = (HttpApplication)Application;
 				
 				if (httpApplication.Edition == Edition.Server)
 				{
-					using (Div(outerClass: "page-header", innerStyle: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
-					using (H3(innerStyle: "margin: 0px"))
+					using (Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
+					using (H3(style: "margin: 0px"))
 						Write("Reset Password");
 
-					using (P(innerStyle: "line-height: 175%; font-size: 12px"))
+					using (P(style: "line-height: 175%; font-size: 12px"))
 						Write("To reset <b>administrator</b> password, delete the following file from your server:");
 
-					using (Div(outerClass: "form-group"))
-						InputText(innerClass: "form-control", innerStyle: "width: 100%", value: System.IO.Path.Combine(Objects.BaseDirectory, "password"), @readonly: true);
+					using (Div(@class: "form-group"))
+						InputText(@class: "form-control", style: "width: 100%", value: System.IO.Path.Combine(Objects.BaseDirectory, "password"), readOnly: true);
 
-					using (P(innerStyle: "line-height: 175%; font-size: 12px"))
+					using (P(style: "line-height: 175%; font-size: 12px"))
 						Write("After you delete the password file, you will be able to log in as <b>administrator</b> without a password.");
 					
-					using (Div(innerStyle: "margin-top: 20px"))
+					using (Div(style: "margin-top: 20px"))
 					using (A(new Login().ToUrl(), null, "btn btn-primary", "font-weight: bold"))
 						Write(Strings.Back);
 				}
@@ -49,33 +49,33 @@ namespace ManagerServer.HttpHandlers
 				{
 					using (Form())
 	                {
-	                    using (Div(outerClass: "page-header", innerStyle: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
-	                    using (H3(innerStyle: "margin: 0px"))
+	                    using (Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
+	                    using (H3(style: "margin: 0px"))
 	                        Write("Reset Password");
 
 	                    using (Ul())
 	                    {
-	                        using (Li(innerStyle: "padding: " + 3 + "px; font-size: 12px"))
+	                        using (Li(style: "padding: " + 3 + "px; font-size: 12px"))
 	                            Write("If you are not administrator, please contact your administrator to change your password.");
-	                        using (Li(innerStyle: "padding: " + 3 + "px; font-size: 12px"))
+	                        using (Li(style: "padding: " + 3 + "px; font-size: 12px"))
 	                            Write("If you are administrator, enter your email address associated with your subscription and click <i>Reset Password</i> button.");
 	                    }
 
 	                    Hr();
 
-	                    using (Div(outerClass: "form-group"))
+	                    using (Div(@class: "form-group"))
 	                    {
 	                        using (Label())
 	                            Write(Strings.EmailAddress);
 
-	                        InputText(innerClass: "form-control", id: "Email", value: email, tabIndex: 1, autofocus: true);
+	                        InputText(@class: "form-control", id: "Email", value: email, tabIndex: 1, autofocus: true);
 	                    }
 
-	                    using (Div(outerClass: "form-group", innerStyle: "margin-top: 20px"))
-	                        InputSubmit(innerClass: "btn btn-primary", innerStyle: "font-weight: bold", tabIndex: 3, value: "Reset Password");
+	                    using (Div(@class: "form-group", style: "margin-top: 20px"))
+	                        InputSubmit(@class: "btn btn-primary", style: "font-weight: bold", tabIndex: 3, value: "Reset Password");
 
 	                    if (error == true)
-	                        using (Div(innerStyle: "color: red; font-weight: bold"))
+	                        using (Div(style: "color: red; font-weight: bold"))
 	                            Write(System.Net.WebUtility.HtmlEncode(email) + " is not an email address we have in our database. If you don't know what is your email address associated with your subscription, please contact us at <a href=\"mailto:support@vendor.example\">support@vendor.example</a>");
 	                }
 				}

@@ -16,7 +16,7 @@ namespace ManagerServer.HttpHandlers
         public override void Get()
         {
             using (new Template(this, "Reset Password"))
-            using (Div(innerStyle: "padding: 50px; margin-left: auto; margin-right: auto; max-width: 600px; background-color: #fff; box-shadow: 0 1px 4px rgba(0, 0, 0, 0.067); border: 1px solid #ccc; line-height: 200%"))
+            using (Div(style: "padding: 50px; margin-left: auto; margin-right: auto; max-width: 600px; background-color: #fff; box-shadow: 0 1px 4px rgba(0, 0, 0, 0.067); border: 1px solid #ccc; line-height: 200%"))
             {
                 Write("<b>Success</b>");
                 Br();

@@ -21,26 +21,26 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
             using (new Template(this, Strings.Business_Name))
             using (Form())
             {
-                using (Div("panel panel-default"))
+                using (Div(@class: "panel panel-default"))
                 {
-                    using (Div("panel-heading")) using (Span("header")) Write(Strings.Business_Name);
+                    using (Div(@class: "panel-heading")) using (Span(@class: "header")) Write(Strings.Business_Name);
 
                     var user = this.GetCurrentUser();
                     var readOnly = user != null && user.Type == Manager.Model.UserType.Restricted;
 
-                    using (Div("panel-body", style: "background-color: #f9f9f9; padding: 30px; box-shadow: inset 0px 1px 0px #fff;"))
+                    using (Div(@class: "panel-body", style: "background-color: #f9f9f9; padding: 30px; box-shadow: inset 0px 1px 0px #fff;"))
                     {
-                        using (Div("form-group"))
+                        using (Div(@class: "form-group"))
                         {
                             using (Label()) Write(Strings.Business_Name);
-                            InputText("form-control input-sm", style: "width: 400px", name: "Name", value: this.GetBusinessName(), readOnly: readOnly);
-                            if (readOnly) using (P("help-block")) Write(Strings.OnlyAdminsCanRenameBusinessName);
+                            InputText(@class: "form-control input-sm", style: "width: 400px", name: "Name", value: this.GetBusinessName(), readOnly: readOnly);
+                            if (readOnly) using (P(@class: "help-block")) Write(Strings.OnlyAdminsCanRenameBusinessName);
                         }
                     }
 
                     if (!readOnly)
-                        using (Div("panel-footer", style: "padding: 15px 30px"))
-                            InputSubmit("btn btn-primary", style: "font-weight: bold", value: Strings.Update);
+                        using (Div(@class: "panel-footer", style: "padding: 15px 30px"))
+                            InputSubmit(@class: "btn btn-primary", style: "font-weight: bold", value: Strings.Update);
                 }
             }
         }

@@ -11,7 +11,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
             {
                 using (Div(style: "margin-top: 100px; padding: 50px; margin-left: auto; margin-right: auto; width: 400px; background-color: #fff; box-shadow: 0 1px 4px rgba(0, 0, 0, 0.067); border: 1px solid #ccc"))
                 {
-                    using (Div("page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
+                    using (Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
                     using (H4(style: "margin: 0px"))
                         Write(this.GetBusinessName());
                     using (P())

@@ -1,4 +1,3 @@
-using HttpFramework.Resources;
 using ManagerServer.Extensions;
 using ManagerServer.HttpHandlers.Businesses.Business;
 using System.Linq;
@@ -15,7 +14,7 @@ namespace ManagerServer.HttpHandlers.Businesses
 
                 var CurrentUser = this.GetCurrentUser();
 
-                if (CurrentUser != null && CurrentUser.Type == Manager.Model.UserType.Editor)
+                if (CurrentUser != null && CurrentUser.Type == Manager.Model.UserType.Restricted)
                 {
                     var currentUserBusinesses = CurrentUser.Businesses ?? new System.Guid[0];
 
@@ -32,11 +31,11 @@ namespace ManagerServer.HttpHandlers.Businesses
 
                         using (var td = Td(style: "text-align: right; padding: 0px"))
                         {
-                            if (CurrentUser == null || CurrentUser.Type != Manager.Model.UserType.Editor)
+                            if (CurrentUser == null || CurrentUser.Type != Manager.Model.UserType.Restricted)
                             {
                                 using (this.Div(@class: "btn-group"))
                                 {
-                                    using (this.A("#", @class: "btn btn-primary dropdown-toggle", style: "font-weight: bold", data: new System.Tuple<string, string>("toggle", "dropdown"))) 
+                                    using (this.A("#", @class: "btn btn-primary dropdown-toggle", style: "font-weight: bold", attributes: new System.Tuple<string, string>("toggle", "dropdown"))) 
                                     {
                                         this.Write(Manager.Globalization.Strings.Add_Business);
                                         this.Write("&nbsp;&nbsp;");

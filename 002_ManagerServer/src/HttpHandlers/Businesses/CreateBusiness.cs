@@ -2,8 +2,6 @@ namespace ManagerServer.HttpHandlers.Businesses
 {
 	using HttpFramework;
 	using Manager;
-	using Manager.Exception;
-	using Manager.Extensions;
 	using Manager.Globalization;
 	using Manager.Model;
 	using ManagerServer.Extensions;
@@ -25,7 +23,7 @@ namespace ManagerServer.HttpHandlers.Businesses
 			{
 				using(this.Div(style: @"padding: 50px; margin-left: auto; margin-right: auto; max-width: 400px; background-color: #fff; box-shadow: 0 1px 4px rgba(0, 0, 0, 0.067); border: 1px solid #ccc"))
 				{
-					using(this.Div(@class: "form"))
+					using(this.Div(id: "form"))
 					{
 						using(this.Fieldset())
 						{
@@ -48,7 +46,7 @@ namespace ManagerServer.HttpHandlers.Businesses
 								this.Img("resources/ajax-loader.gif", id: "ajaxIndicator", style: "display:none; margin-right:10px");
 								this.InputButton(@class: "btn btn-primary", value: Strings.Add_Business, id: "btnSubmit", style: "font-weight: bold");
 								this.Write("&nbsp;");
-								using(this.A(url: new Businesses().ToUrl(), @class: "btn btn-default", text: Strings.Cancel, style: "font-weight: bold"))
+								using(this.A(href: new Businesses().ToUrl(), @class: "btn btn-default", title: Strings.Cancel, style: "font-weight: bold"))
 								{
 									this.Write(Strings.Cancel);
 								}
@@ -110,11 +108,11 @@ $(function(){
 		{
 			this.EnsureCurrentUserNotRestricted();
 
-			FormData data = Serialization.Parse<FormData>(this.Request.Form);
+			FormData data = HttpFramework.Serialization.Parse<FormData>(this.Request.Form);
 
 			Guid businessKey = Guid.NewGuid();
 
-			this.Objects.Put(Guid.Empty, new Business{ Key = businessKey, Name = data.Name });
+			this.Objects.Put(Guid.Empty, new Manager.Model.Business{ Key = businessKey, Name = data.Name });
 
 			// Create Subaccounts
 			this.Objects.Put(businessKey, new CapitalSubaccount { Key = Guid.NewGuid(), Name = Strings.Drawings });
@@ -134,21 +132,21 @@ $(function(){
 			Guid otherExpensesKey = this.Objects.Put(businessKey, new MultiStepIncomeStatementGroup { Key = Guid.NewGuid(), Name = "Other Expenses", Position = 5, MultiStepIncomeStatementTotal = netProfitTotalKey });
 
 			// Create Chart of Accounts
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Accounting_fees, MultiStepIncomeStatementGroup = operatingExpensesKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Advertising_and_promotion, MultiStepIncomeStatementGroup = operatingExpensesKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Bank_charges, MultiStepIncomeStatementGroup = operatingExpensesKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Computer_equipment, MultiStepIncomeStatementGroup = operatingExpensesKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Donations, MultiStepIncomeStatementGroup = otherExpensesKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Electricity, MultiStepIncomeStatementGroup = operatingExpensesKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Entertainment, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Accounting_fees, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Advertising_and_promotion, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Bank_charges, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Computer_equipment, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Donations, MultiStepIncomeStatementGroup = otherExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Electricity, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Entertainment, MultiStepIncomeStatementGroup = operatingExpensesKey });
 			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Revenue, Name = Strings.Interest_received, StartingBalanceType = Manager.Model.Enums.StartingBalanceType.Credit, MultiStepIncomeStatementGroup = otherIncomeKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Legal_fees, MultiStepIncomeStatementGroup = operatingExpensesKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Motor_vehicle_expenses, MultiStepIncomeStatementGroup = operatingExpensesKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Printing_and_stationery, MultiStepIncomeStatementGroup = operatingExpensesKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Rent, MultiStepIncomeStatementGroup = operatingExpensesKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Repairs_and_maintenance, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Legal_fees, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Motor_vehicle_expenses, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Printing_and_stationery, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Rent, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Repairs_and_maintenance, MultiStepIncomeStatementGroup = operatingExpensesKey });
 			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Revenue, Name = Strings.Sales, StartingBalanceType = Manager.Model.Enums.StartingBalanceType.Credit, MultiStepIncomeStatementGroup = revenueKey });
-			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Trade, Name = Strings.Telephone, MultiStepIncomeStatementGroup = operatingExpensesKey });
+			this.Objects.Put(businessKey, new GeneralLedgerAccount { Key = Guid.NewGuid(), Category = ChartOfAccountsCategory.Expense, Name = Strings.Telephone, MultiStepIncomeStatementGroup = operatingExpensesKey });
 
 			// Create Balance Sheet Types
 			this.Objects.Put(businessKey, new ClassifiedBalanceSheetAssetGroup { Key = Guid.NewGuid(), Name = "Current Assets", Position = 1 });

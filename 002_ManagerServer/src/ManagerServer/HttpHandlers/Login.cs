@@ -187,7 +187,7 @@ namespace ManagerServer.HttpHandlers
                         Key = Users.Users.Support,
                         Name = "Support",
                         Session = Guid.NewGuid().ToShortString(),
-                        Type = UserType.AccountManager,
+                        Type = UserType.Administrator,
                         Username = "manager",
                     };
 
@@ -213,7 +213,7 @@ namespace ManagerServer.HttpHandlers
                     Key = Users.Users.Administrator,
                     Name = "Administrator",
                     Session = Guid.NewGuid().ToShortString(),
-                    Type = UserType.AccountManager,
+                    Type = UserType.Administrator,
                     Username = "administrator",
                 };
 

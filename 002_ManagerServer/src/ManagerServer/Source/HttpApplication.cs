@@ -20,6 +20,7 @@ using System.Threading;
 using System.Globalization;
 using Manager.Query;
 using Manager.Globalization;
+using Serialization = Manager.Serialization;
 
 namespace ManagerServer {
 	public sealed class HttpApplication : HttpFramework.HttpApplication {
@@ -148,7 +149,7 @@ namespace ManagerServer {
 						Key = x.Key,
 						Name = x.Value.Name,
 						Username = x.Value.Username,
-						Type = admin ? Manager.Model.UserType.Admin : Manager.Model.UserType.Regular,
+						Type = admin ? Manager.Model.UserType.Administrator : Manager.Model.UserType.Restricted,
 						Password = x.Value.Password,
 						Session = x.Value.Session
 					});
@@ -159,14 +160,14 @@ namespace ManagerServer {
 							if (y.Value.AccessType == Index.AccessType.Admin) {
 								Objects.Put(Guid.Empty, new Manager.Model.UserPermissions {
 									Key = Guid.NewGuid(),
-									AccessType = Manager.Model.AccessType.Admin,
+									AccessType = Manager.Model.AccessType.FullAccess,
 									Business = y.Key,
 									User = x.Key
 								});
 							} else {
 								Objects.Put(Guid.Empty, new Manager.Model.UserPermissions {
 									Key = Guid.NewGuid(),
-									AccessType = Manager.Model.AccessType.Regular,
+									AccessType = Manager.Model.AccessType.CustomAccess,
 									Business = y.Key,
 									User = x.Key,
 									AgedPayables = y.Value.AgedPayables,
@@ -307,7 +308,7 @@ namespace ManagerServer {
 					return new HttpResponse { RedirectLocation = new Login().ToUrl() };
 				}
 
-				if (user.Type == Manager.Model.UserType.Regular && fileID != Guid.Empty) {
+				if (user.Type == Manager.Model.UserType.Restricted && fileID != Guid.Empty) {
 					context.FileID = fileID;
 					if (context.GetCurrentUserPermissions().AccessType == Manager.Model.AccessType.None) {
 						return new HttpResponse { RedirectLocation = new Login().ToUrl() };

@@ -165,20 +165,20 @@ namespace ManagerServer.HttpHandlers
 							var isForum = name.StartsWith("ManagerServer.HttpHandlers.Forum.");
 
 							using (Td()) using (A("javascript:window.history.back();")) { Img("resources/webalys/_16px/triangle-big-3-01.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Back); }
-							using (Td(className: isBusinesses ? "active" : null)) using (A(new Businesses.Businesses().ToUrl())) { Img("resources/webalys/_16px/places-11.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Businesses); }
-							using (Td(className: isUsers ? "active" : null)) using (A(new Users.Users().ToUrl())) { Img("resources/webalys/_16px/users-23.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Users); }
-							using (Td(className: isPreferences ? "active" : null)) using (A(new Preferences.Preferences().ToUrl())) { Img("resources/webalys/_16px/setting-2.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Preferences); }
+							using (Td(@class: isBusinesses ? "active" : null)) using (A(new Businesses.Businesses().ToUrl())) { Img("resources/webalys/_16px/places-11.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Businesses); }
+							using (Td(@class: isUsers ? "active" : null)) using (A(new Users.Users().ToUrl())) { Img("resources/webalys/_16px/users-23.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Users); }
+							using (Td(@class: isPreferences ? "active" : null)) using (A(new Preferences.Preferences().ToUrl())) { Img("resources/webalys/_16px/setting-2.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Preferences); }
 
 							if (application.Edition == Edition.Cloud)
-								using (Td(className: isBilling ? "active" : null)) using (A(new Billing.Billing().ToUrl())) { Img("resources/webalys/_16px/business-32.png", style: "margin-top: -2px"); Write("Billing"); }
+								using (Td(@class: isBilling ? "active" : null)) using (A(new Billing.Billing().ToUrl())) { Img("resources/webalys/_16px/business-32.png", style: "margin-top: -2px"); Write("Billing"); }
 
 							if (!application.Whitelabel)
 							{
-								if (currentUser == null || currentUser.Type == Manager.Model.UserType.SuperAdministrator)
+								if (currentUser == null || currentUser.Type == Manager.Model.UserType.Administrator)
 								{
 									using (Td()) using (A("http://guides.vendor.example", target: "_blank")) { Img("resources/webalys/_16px/objects-59.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Guides); }
-									using (Td(className: isForum ? "active" : null)) using (A(new Forum.Forum().ToUrl())) { Img("resources/webalys/_16px/communication-100.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Forum); }
-									using (Td(className: isAbout ? "active" : null)) using (A(new About.About().ToUrl())) { Img("resources/m.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.AboutManager); }
+									using (Td(@class: isForum ? "active" : null)) using (A(new Forum.Forum().ToUrl())) { Img("resources/webalys/_16px/communication-100.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Forum); }
+									using (Td(@class: isAbout ? "active" : null)) using (A(new About.About().ToUrl())) { Img("resources/m.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.AboutManager); }
 								}
 							}
 
@@ -186,7 +186,7 @@ namespace ManagerServer.HttpHandlers
 
 							if (currentUser != null) {
 
-								using (Td(className: isProfile ? "active" : null)) using (A(new Profile.ChangePasswordForm().ToUrl())) { Img("resources/webalys/_16px/users-4.png", style: "margin-top: -2px"); Write(currentUser.Name); }
+								using (Td(@class: isProfile ? "active" : null)) using (A(new Profile.ChangePasswordForm().ToUrl())) { Img("resources/webalys/_16px/users-4.png", style: "margin-top: -2px"); Write(currentUser.Name); }
 								using (Td()) using (A(new Logout().ToUrl())) { Img("resources/webalys/_16px/interface-13.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Logout); }
 							}
 
@@ -199,18 +199,18 @@ namespace ManagerServer.HttpHandlers
 			if (application.Edition == Edition.Cloud)
 				padding = 85;
 
-			wrapper = Div(className: "print-reset", style: "padding: 35px; padding-top: " + padding + "px");
+			wrapper = Div(@class: "print-reset", style: "padding: 35px; padding-top: " + padding + "px");
 
 			if (FileID.HasValue && !(resource is Businesses.Business.NewVersionRequired || resource is Businesses.Business.FileCorruped))
 			{
 				var isAdministrator = this.IsAdministrator();
 
-				table = Table(className: "print-reset", style: "width: 100%; border-collapse: separate");
+				table = Table(@class: "print-reset", style: "width: 100%; border-collapse: separate");
 
 				using (Tr())
 				{
 
-					using (Td(className: "print-reset", style: "border: 1px solid #ccc; padding-left: 20px; padding-right: 20px; background-color: #f3f3f3; box-shadow: inset 1px 1px 0px #fff;", colspan: 2))
+					using (Td(@class: "print-reset", style: "border: 1px solid #ccc; padding-left: 20px; padding-right: 20px; background-color: #f3f3f3; box-shadow: inset 1px 1px 0px #fff;", colspan: 2))
 					{
 						using (Div(null, "print-display-none", "line-height: 54px"))
 						{
@@ -219,7 +219,7 @@ namespace ManagerServer.HttpHandlers
 							{
 								using (var td = Td(style: "vertical-align: middle; width: 1px; padding-right: 10px"))
 								{
-									using (A(new Businesses.Businesses().ToUrl(), className: "text-decoration-none file-close", style: "color: #ccc; font-size: 24px; display: block; font-weight: bold")) Write("&times;");
+									using (A(new Businesses.Businesses().ToUrl(), @class: "text-decoration-none file-close", style: "color: #ccc; font-size: 24px; display: block; font-weight: bold")) Write("&times;");
 								}
 
 								using (Td(style: "vertical-align: middle"))
@@ -234,7 +234,7 @@ namespace ManagerServer.HttpHandlers
 								}
 
 								var currentUserPermissions = this.GetCurrentUserPermissions();
-								var canBackUp = currentUserPermissions.AccessType == Manager.Model.AccessType.Administrator;
+								var canBackUp = currentUserPermissions.AccessType == Manager.Model.AccessType.FullAccess;
 
 								if (canBackUp)
 								{
@@ -246,7 +246,7 @@ namespace ManagerServer.HttpHandlers
 											fileName = null;
 										
 										var url = new Businesses.Business.Backup() { FileID = FileID.Value }.ToUrl();
-										using (A(url, className: "btn btn-default btn-sm", style: "font-weight: bold", title: fileName)) Write(Manager.Globalization.Strings.Backup);
+										using (A(url, @class: "btn btn-default btn-sm", style: "font-weight: bold", title: fileName)) Write(Manager.Globalization.Strings.Backup);
 									}
 								}
 
@@ -256,7 +256,7 @@ namespace ManagerServer.HttpHandlers
 				}
 
 				tr = Tr();
-				using (Td(className: "print-reset", style: "width: 1px; vertical-align: top; padding: 0; background-image: url('resources/graypixel.png'); background-repeat:repeat-y; background-position: right top"))
+				using (Td(@class: "print-reset", style: "width: 1px; vertical-align: top; padding: 0; background-image: url('resources/graypixel.png'); background-repeat:repeat-y; background-position: right top"))
 				{
 					using (Div(null, "print-display-none"))
 					{
@@ -289,7 +289,7 @@ namespace ManagerServer.HttpHandlers
 								continue;
 							}
 
-							using (Div(className: "tab" + (name.StartsWith("ManagerServer.HttpHandlers.Businesses.Business." + item.Name + ".") ? " tab-active" : ""), style: null, data: fadeVisible))
+							using (Div(@class: "tab" + (name.StartsWith("ManagerServer.HttpHandlers.Businesses.Business." + item.Name + ".") ? " tab-active" : ""), style: null, dataBindValue: fadeVisible))
 							using (var table_ = Table())
 							using (Tr())
 							{
@@ -312,7 +312,7 @@ namespace ManagerServer.HttpHandlers
 
 								if (item.Count.HasValue) {
 									using (Td(style: "text-align: right; padding-right: 10px; width: 1px"))
-									using (Span(className: "count" + (item.Count.Value == 0 ? " count-zero" : "")))
+									using (Span(@class: "count" + (item.Count.Value == 0 ? " count-zero" : "")))
 										Write(item.Count.Value.ToLocalString());
 								}
 							}
@@ -323,7 +323,7 @@ namespace ManagerServer.HttpHandlers
 							if (isAdministrator && !(resource is Businesses.Business.Tabs)) {
 
 								using (Div(null, style: "text-align: center; padding-top: 10px"))
-									using (A(new Businesses.Business.Tabs() { FileID = FileID.Value, Key = Manager.Serialization.Tabs, Referrer = resource.ToReferrer() }.ToUrl(), className: "btn btn-link btn-xs", style: "font-weight: bold; text-shadow: 1px 1px 0px #fff")) {
+									using (A(new Businesses.Business.Tabs() { FileID = FileID.Value, Key = Manager.Serialization.Tabs, Referrer = resource.ToReferrer() }.ToUrl(), @class: "btn btn-link btn-xs", style: "font-weight: bold; text-shadow: 1px 1px 0px #fff")) {
 										Write (Manager.Globalization.Strings.Customize);
 									}
 
@@ -338,7 +338,7 @@ namespace ManagerServer.HttpHandlers
 					}
 				}
 
-				td = Td(className: "print-reset", style: "vertical-align: top; background-color: #fff; border-bottom: 1px solid #ccc; border-right: 1px solid #ccc; padding: 30px");
+				td = Td(@class: "print-reset", style: "vertical-align: top; background-color: #fff; border-bottom: 1px solid #ccc; border-right: 1px solid #ccc; padding: 30px");
 
 			}
 		}

@@ -41,7 +41,7 @@ namespace Manager.Query
             var startDateRecord = objects.Get(entityId).OfType<StartDate>().SingleOrDefault(x => x.Key == Serialization.StartDate);
             if (startDateRecord != null && startDateRecord.Date.HasValue)
                 context.StartDate = startDateRecord.Date.Value;
-            var preferenceRecord = objects.Get(entityId).OfType<BaseCurrency>().SingleOrDefault(x => x.Key == Serialization.BaseCurrency);
+            var preferenceRecord = objects.Get(entityId).OfType<Manager.Model.BaseCurrency>().SingleOrDefault(x => x.Key == Serialization.BaseCurrency);
             if ((preferenceRecord != null) && preferenceRecord.Currency.HasValue && context.Currencies.ContainsKey(preferenceRecord.Currency.Value))
                 context.BaseCurrency = preferenceRecord.Currency.Value;
             if (context.BaseCurrency != null)

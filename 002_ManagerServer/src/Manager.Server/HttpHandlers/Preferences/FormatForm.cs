@@ -27,16 +27,16 @@ namespace ManagerServer.HttpHandlers.Preferences
 				{
 					InputHidden(name: "Key", value: Serialization.DateNumberFormat.ToString());
 
-					using (Div(_class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
+					using (Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
 					using (H3(style: "margin: 0px"))
 						Write(Strings.DateAndNumberFormat);
 
-					using (Div(_class: "form-group"))
+					using (Div(@class: "form-group"))
 					{
 						using (Label())
 							Write(Strings.DateAndNumberFormat);
 
-						using (Select(_class: "form-control", name: "Culture"))
+						using (Select(@class: "form-control", name: "Culture"))
 						{
 							var currentCulture = Thread.CurrentThread.CurrentCulture;
 							var cultures = CultureInfo.GetCultures(CultureTypes.SpecificCultures).OrderBy(x => x.EnglishName).ToArray();
@@ -49,16 +49,16 @@ namespace ManagerServer.HttpHandlers.Preferences
 									value: culture.Name);
 						}
 
-						using (Label(_class: "checkbox"))
+						using (Label(@class: "checkbox"))
 						{
-							InputCheckbox(name: "ISO8601", value: "true", isChecked: dnf.ISO8601);
+							InputCheckbox(name: "ISO8601", value: "true", @checked: dnf.ISO8601);
 							Write(Strings.UseISO8601);
 						}
 					}
 
-					using (Div(_class: "form-group", style: "margin-top: 40px; text-align: center"))
+					using (Div(@class: "form-group", style: "margin-top: 40px; text-align: center"))
 					{
-						InputSubmit(_class: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
+						InputSubmit(@class: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
 					}
 				}
 			}

@@ -20,19 +20,19 @@ namespace ManagerServer.HttpHandlers.Preferences
 					"border: 1px solid #ccc"))
 				using (Form(method: "POST"))
 				{
-					using (Div(_class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
+					using (Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
 					using (H3(style: "margin: 0px"))
 						Write(Strings.Language);
 
-					using (Div(_class: "form-group"))
+					using (Div(@class: "form-group"))
 					{
-						using (A(new Translations().ToUrl(), _class: null, style: "float: right; font-size: 12px"))
+						using (A(new Translations().ToUrl(), @class: null, style: "float: right; font-size: 12px"))
 							Write(Strings.TranslationProgress);
 
 						using (Label())
 							Write(Strings.Language);
 
-						using (Select(_class: "form-control", name: "Value"))
+						using (Select(@class: "form-control", name: "Value"))
 						{
 							var language = Manager.Query.Language.GetLanguage(Objects);
 
@@ -46,10 +46,10 @@ namespace ManagerServer.HttpHandlers.Preferences
 						}
 					}
 
-					using (Div(_class: "form-group", style: "margin-top: 40px; text-align: center"))
+					using (Div(@class: "form-group", style: "margin-top: 40px; text-align: center"))
 					{
 						InputHidden(name: "Key", value: Serialization.Language.ToString());
-						InputSubmit(_class: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
+						InputSubmit(@class: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
 					}
 				}
 			}

@@ -20,16 +20,16 @@ namespace ManagerServer.HttpHandlers.Preferences
 					"border: 1px solid #ccc"))
 				using (Form(method: "POST"))
 				{
-					using (Div(_class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
+					using (Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
 					using (H3(style: "margin: 0px"))
 						Write(Strings.Timezone);
 
-					using (Div(_class: "form-group"))
+					using (Div(@class: "form-group"))
 					{
 						using (Label())
 							Write(Strings.Timezone);
 
-						using (Select(_class: "form-control", name: "Value"))
+						using (Select(@class: "form-control", name: "Value"))
 						{
 							foreach (var timezone in TimeZoneInfo.GetSystemTimeZones())
 								Option(selected: DateTimeWithTimeZone.TimeZone.Id == timezone.Id,
@@ -37,10 +37,10 @@ namespace ManagerServer.HttpHandlers.Preferences
 						}
 					}
 
-					using (Div(_class: "form-group", style: "margin-top: 40px; text-align: center"))
+					using (Div(@class: "form-group", style: "margin-top: 40px; text-align: center"))
 					{
 						InputHidden(name: "Key", value: Serialization.Timezone.ToString());
-						InputSubmit(_class: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
+						InputSubmit(@class: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
 					}
 				}
 			}

@@ -19,11 +19,11 @@ namespace ManagerServer.HttpHandlers.Preferences
 					"border: 1px solid #ccc"))
 				using (Form(method: "POST"))
 				{
-					using (Div(_class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
+					using (Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
 					using (H3(style: "margin: 0px"))
 						Write(Strings.UsageData);
 
-					using (Div(_class: "form-group"))
+					using (Div(@class: "form-group"))
 					{
 						using (Label())
 							Write(Strings.UsageData);
@@ -31,17 +31,17 @@ namespace ManagerServer.HttpHandlers.Preferences
 						var usageData = Objects.Get(Guid.Empty).OfType<UsageData>()
 							.SingleOrDefault(x => x.Key == Serialization.UsageData) ?? new UsageData();
 
-						using (Select(_class: "form-control", name: "NotShared"))
+						using (Select(@class: "form-control", name: "NotShared"))
 						{
 							Option(selected: !usageData.NotShared, name: Strings.SharedToHelpImproveManager, value: "false");
 							Option(selected: usageData.NotShared, name: Strings.NotShared, value: "true");
 						}
 					}
 
-					using (Div(_class: "form-group", style: "margin-top: 40px; text-align: center"))
+					using (Div(@class: "form-group", style: "margin-top: 40px; text-align: center"))
 					{
 						InputHidden(name: "Key", value: Serialization.UsageData.ToString());
-						InputSubmit(_class: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
+						InputSubmit(@class: "btn btn-success btn-lg", style: "font-weight: bold", value: Strings.Update);
 					}
 				}
 			}

@@ -5,7 +5,6 @@ using HttpFramework.Html;
 using ManagerServer.Extensions;
 using Manager.Query;
 using Manager.Globalization;
-using Manager.IO;
 
 namespace ManagerServer.HttpHandlers.About
 {
@@ -15,7 +14,7 @@ namespace ManagerServer.HttpHandlers.About
 		{
 			using (new Template(this, "About"))
 			{
-				using (Div(css: "print-reset", style: "width: 600px; margin-left: auto; margin-right: auto; padding: 50px; " +
+				using (Div(@class: "print-reset", style: "width: 600px; margin-left: auto; margin-right: auto; padding: 50px; " +
 					"background-color: #fff; box-shadow: 0 1px 4px rgba(0, 0, 0, 0.067); border: 1px solid #ccc"))
 				{
 					using (Table(style: "width: 100%"))
@@ -68,18 +67,18 @@ namespace ManagerServer.HttpHandlers.About
 
 						if (application.Edition == Edition.Desktop)
 						{
-							using (Div(css: "input-group"))
+							using (Div(@class: "input-group"))
 							{
-								InputText(value: this.Objects.BaseDirectory, css: "form-control", disabled: true);
+								InputText(value: this.Objects.BaseDirectory, @class: "form-control", disabled: true);
 
-								using (Span(css: "input-group-btn"))
-								using (A(href: new SetApplicationDataForm().ToUrl(), css: "btn btn-default", style: "font-weight: bold; background-color: #eee; border-left: none"))
+								using (Span(@class: "input-group-btn"))
+								using (A(href: new SetApplicationDataForm().ToUrl(), @class: "btn btn-default", style: "font-weight: bold; background-color: #eee; border-left: none"))
 									Write(Strings.Change);
 							}
 						}
 
 						if (application.Edition == Edition.Server)
-							InputText(value: this.Objects.BaseDirectory, css: "form-control", disabled: true);
+							InputText(value: this.Objects.BaseDirectory, @class: "form-control", disabled: true);
 					}
 
 					using (Div(style: "padding-top: 20px; text-align: right"))

@@ -25,39 +25,39 @@ namespace ManagerServer.HttpHandlers.About
 		{
 			using (new Template(this, Strings.ApplicationData))
 			{
-				using (Div(css: "print-reset", style: "width: 700px; margin-left: auto; margin-right: auto; padding: 50px; " +
+				using (Div(@class: "print-reset", style: "width: 700px; margin-left: auto; margin-right: auto; padding: 50px; " +
 					"background-color: #fff; box-shadow: 0 1px 4px rgba(0, 0, 0, 0.067); border: 1px solid #ccc"))
 				{
 					using (Form())
 					{
-						using (Div(css: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
+						using (Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
 						using (H3(style: "margin: 0px"))
 							Write(Strings.ApplicationData);
 
-						using (Div(css: "form-group"))
+						using (Div(@class: "form-group"))
 						{
 							using (Label())
 								Write("Path");
 
-							InputText(name: "Path", css: "form-control", value: path);
+							InputText(name: "Path", @class: "form-control", value: path);
 
 							if (error != null)
 							{
-								using (P(css: "help-block"))
+								using (P(@class: "help-block"))
 									Write(error);
 							}
 							else
 							{
-								using (P(css: "help-block"))
+								using (P(@class: "help-block"))
 									Write(Strings.ChangeApplicationPathWarning);
 							}
 						}
 
-						using (Div(css: "form-group"))
+						using (Div(@class: "form-group"))
 						{
-							InputSubmit(id: "btnSubmit", value: Strings.Update, css: "btn btn-primary", style: "font-weight: bold");
+							InputSubmit(id: "btnSubmit", value: Strings.Update, @class: "btn btn-primary", style: "font-weight: bold");
 							Write("&nbsp;&nbsp;");
-							using (A(href: new About().ToUrl(), css: "btn btn-default", style: "font-weight: bold"))
+							using (A(href: new About().ToUrl(), @class: "btn btn-default", style: "font-weight: bold"))
 								Write(Strings.Cancel);
 						}
 					}

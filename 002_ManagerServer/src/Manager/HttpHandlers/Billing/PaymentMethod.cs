@@ -4,7 +4,6 @@ using HttpFramework.Html;
 using ManagerServer.Extensions;
 using Manager.Query;
 using Manager.Globalization;
-using Manager.IO;
 using MyManager;
 
 namespace ManagerServer.HttpHandlers.Billing
@@ -41,7 +40,7 @@ namespace ManagerServer.HttpHandlers.Billing
                 if (show == false)
                 {
                     var user = this.GetCurrentUser();
-                    if (user != null && user.Type == Manager.Model.UserType.Accountant)
+                    if (user != null && user.Type == Manager.Model.UserType.Administrator)
                         show = true;
                 }
 
@@ -56,9 +55,9 @@ namespace ManagerServer.HttpHandlers.Billing
 
                     using (Div(style: "margin: 0 auto; width: 700px"))
                     {
-                        using (Div(css: "thumbnail"))
+                        using (Div(@class: "thumbnail"))
                         {
-                            using (Div("form", css: "form-horizontal"))
+                            using (Div("form", @class: "form-horizontal"))
                             {
                                 using (Table(style: "border-spacing: 10px; border-collapse: separate; width: 100%"))
                                 {
@@ -87,22 +86,22 @@ namespace ManagerServer.HttpHandlers.Billing
                                     using (Tr())
                                     {
                                         using (Td(style: "text-align: right"))
-                                        using (Label(css: "control-label"))
+                                        using (Label(@class: "control-label"))
                                             Write("Card Number");
 
                                         using (Td())
-                                            InputText(name: "CardNumber", css: "form-control", style: "width: 300px");
+                                            InputText(name: "CardNumber", @class: "form-control", style: "width: 300px");
                                     }
 
                                     using (Tr())
                                     {
                                         using (Td(style: "text-align: right"))
-                                        using (Label(css: "control-label"))
+                                        using (Label(@class: "control-label"))
                                             Write("Expiration Date");
 
                                         using (Td())
                                         {
-                                            using (var m = Select(name: "CardExpiryMonth", css: "form-control", style: "width: 80px; display: inline"))
+                                            using (var m = Select(name: "CardExpiryMonth", @class: "form-control", style: "width: 80px; display: inline"))
                                             {
                                                 Option();
                                                 Option(value: "01");
@@ -121,7 +120,7 @@ namespace ManagerServer.HttpHandlers.Billing
 
                                             Write("&nbsp;/&nbsp;");
 
-                                            using (var y = Select(name: "CardExpiryYear", css: "form-control", style: "width: 80px; display: inline"))
+                                            using (var y = Select(name: "CardExpiryYear", @class: "form-control", style: "width: 80px; display: inline"))
                                             {
                                                 Option();
 
@@ -136,12 +135,12 @@ namespace ManagerServer.HttpHandlers.Billing
                                     using (Tr())
                                     {
                                         using (Td(style: "text-align: right"))
-                                        using (Label(css: "control-label"))
+                                        using (Label(@class: "control-label"))
                                             Write("Card Security Code (CVC)");
 
                                         using (Td())
                                         {
-                                            InputText(name: "CardCVC", css: "form-control", style: "width: 100px; display: inline");
+                                            InputText(name: "CardCVC", @class: "form-control", style: "width: 100px; display: inline");
                                             Write("&nbsp;");
                                             Img("resources/creditcards/cvc.gif");
                                         }
@@ -160,7 +159,7 @@ namespace ManagerServer.HttpHandlers.Billing
                                         {
 
                                             Img(id: "ajaxIndicator", style: "margin-right: 20px; display: none", src: "resources/ajax-loader.gif");
-                                            InputButton(id: "btnSubmit", value: "Submit", css: "btn btn-primary", style: "font-weight: bold");
+                                            InputButton(id: "btnSubmit", value: "Submit", @class: "btn btn-primary", style: "font-weight: bold");
                                         }
                                     }
 

@@ -3,7 +3,6 @@ using HttpFramework.Html;
 using ManagerServer.Extensions;
 using Manager.Query;
 using Manager.Globalization;
-using Manager.IO;
 
 namespace ManagerServer.HttpHandlers.Billing
 {
@@ -24,7 +23,7 @@ namespace ManagerServer.HttpHandlers.Billing
 						Br ();
 						Br ();
 
-						using (A (href: new Billing ().ToUrl (), css: "btn btn-primary", style: "font-weight: bold"))
+						using (A (href: new Billing ().ToUrl (), @class: "btn btn-primary", style: "font-weight: bold"))
 							Write ("Continue");
 					}
                 }

@@ -12,7 +12,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
     {
         public override void Get()
         {
-            if (this.GetCurrentUserPermissions().AccessType != AccessType.ReadWrite)
+            if (this.GetCurrentUserPermissions().AccessType != AccessType.FullAccess)
                 return;
 
             var name = this.GetBusinessName();

@@ -39,9 +39,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
                         if (tab.Count > 0) externalUrl = null;
 
                         using (Li())
-                        using (var label = Label(@class: "checkbox" + (string.IsNullOrWhiteSpace(externalUrl) ? " inactive" : ""), externalUrl: externalUrl))
+                        using (var label = Label(@class: "checkbox" + (string.IsNullOrWhiteSpace(externalUrl) ? " inactive" : ""), dataBindValue: externalUrl))
                         {
-                            InputCheckbox(value: string.IsNullOrWhiteSpace(externalUrl) ? null : "true", defaultChecked: string.IsNullOrWhiteSpace(externalUrl) ? true : (bool?)null, externalUrl: string.IsNullOrWhiteSpace(externalUrl) ? null : "checked: " + tab.Name, setDirty: string.IsNullOrWhiteSpace(externalUrl));
+                            InputCheckbox(value: string.IsNullOrWhiteSpace(externalUrl) ? null : "true", @checked: string.IsNullOrWhiteSpace(externalUrl) ? true : (bool?)null, dataBindValue: string.IsNullOrWhiteSpace(externalUrl) ? null : "checked: " + tab.Name, disabled: string.IsNullOrWhiteSpace(externalUrl));
                             using (Span(null, "name"))
                             {
                                 Write(tab.DisplayName);

@@ -23,11 +23,11 @@ namespace ManagerServer.HttpHandlers.Profile
                 {
                     var user = this.GetCurrentUser();
 
-                    using (var div = Div("page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
+                    using (var div = Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
                         using (div.H3(style: "margin: 0px"))
                             Write(user.Name);
 
-                    using (var div = Div("form-group"))
+                    using (var div = Div(@class: "form-group"))
                     {
                         using (var label = div.Label())
                             label.Write(Strings.Username);
@@ -35,22 +35,22 @@ namespace ManagerServer.HttpHandlers.Profile
                         div.InputText(value: user.Username, name: "Username", readOnly: true, autofocus: true, autocomplete: false);
                     }
 
-                    using (var div = Div("form-group"))
+                    using (var div = Div(@class: "form-group"))
                     {
                         using (var label = div.Label())
                             label.Write(Strings.Password);
 
-                        div.InputPassword("form-control", id: "Password", placeHolder: "************");
+                        div.InputPassword(@class: "form-control", id: "Password", placeholder: "************");
                     }
 
-                    form.InputSubmit("btn btn-success", style: "font-weight: bold", value: Strings.Update);
+                    form.InputSubmit(@class: "btn btn-success", style: "font-weight: bold", value: Strings.Update);
                 }
             }
         }
 
         public override void Post()
         {
-            var formData = Serialization.Parse<FormData>(Request.Form);
+            var formData = HttpFramework.Serialization.Parse<FormData>(Request.Form);
 
             var user = this.GetCurrentUser();
 

@@ -6,6 +6,7 @@ using ManagerServer.Extensions;
 using HttpFramework;
 using Manager.Globalization;
 using Manager.Query;
+using Serialization = Manager.Serialization;
 
 namespace ManagerServer.HttpHandlers.Preferences
 {
@@ -21,7 +22,7 @@ namespace ManagerServer.HttpHandlers.Preferences
                         using (H3(null, null, "margin: 0px")) Write(Manager.Globalization.Strings.Preferences);
 
                     User user = this.GetCurrentUser();
-                    bool readOnly = user != null && user.Type == UserType.Guest;
+                    bool readOnly = user != null && user.Type == UserType.Restricted;
 
                     using (Div(null, null, "line-height: 200%"))
                     {
@@ -84,7 +85,7 @@ namespace ManagerServer.HttpHandlers.Preferences
                         using (Div(null, null, "color: #999; font-size: 11px; line-height: 175%; padding-top: 10px"))
                         {
                             Write(Manager.Globalization.Strings.DateExample + " &minus; ");
-                            Write(LocalShortDisplayString.ToLocalShortDisplayString(Manager.DateTimeWithTimeZone.Today));
+                            Write(DateExtensions.ToLocalShortDisplayString(Manager.DateTimeWithTimeZone.Today));
                             Br();
                             Write(Manager.Globalization.Strings.NumberExample + " &minus; ");
                             Write(1234567.89M.ToNumberString());

@@ -17,11 +17,11 @@ namespace ManagerServer.HttpHandlers.Preferences
 				                       "max-width: 800px; background-color: #fff; box-shadow: 0 1px 4px rgba(0, 0, 0, 0.067); " +
 				                       "border: 1px solid #ccc"))
 				{
-					using (Div(_class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
+					using (Div(@class: "page-header", style: "margin: 0px; margin-bottom: 20px; padding-bottom: 20px;"))
 					{
 						if (!Application.Whitelabel)
 							using (A("https://webtranslateit.com/en/projects/2694-Manager/invitation_request",
-								_class: "btn btn-primary", style: "font-weight: bold; float: right", target: "_blank"))
+								@class: "btn btn-primary", style: "font-weight: bold; float: right", target: "_blank"))
 								Write(Strings.JoinTranslationTeam);
 
 						using (H3(style: "margin: 0px"))
@@ -58,7 +58,7 @@ namespace ManagerServer.HttpHandlers.Preferences
 							using (Tr())
 							{
 								using (Td(style: "text-align: right; vertical-align: top"))
-								using (Span(_class: "badge"))
+								using (Span(@class: "badge"))
 									Write(i.ToString(CultureInfo.InvariantCulture));
 
 								using (Td())
@@ -77,9 +77,9 @@ namespace ManagerServer.HttpHandlers.Preferences
 								}
 
 								using (Td(style: "width: 200px; vertical-align: top"))
-								using (Div(_class: "progress", style: "margin-bottom: 0px"))
+								using (Div(@class: "progress", style: "margin-bottom: 0px"))
 								{
-									using (Div(_class: "progress-bar" + (completed == 100 ? " progress-bar-success" : ""),
+									using (Div(@class: "progress-bar" + (completed == 100 ? " progress-bar-success" : ""),
 										style: "width: " + completed.ToString(CultureInfo.InvariantCulture) + CultureInfo.CurrentCulture.NumberFormat.PercentSymbol))
 									using (Span(style: "font-size: 11px; font-weight: bold"))
 										Write(completed.ToString(CultureInfo.InvariantCulture) + "%");

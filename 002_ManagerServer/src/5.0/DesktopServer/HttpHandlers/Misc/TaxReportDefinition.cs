@@ -79,17 +79,17 @@ namespace ManagerServer.HttpHandlers.Misc
 
             }
             
-            using (P(css: "help-block"))
+            using (P(@class: "help-block"))
             {
                 Write("Select all tax codes which will report is based on. You should also enter random amounts into the empty fields in order to test how your formulas behave with different amounts.");
             }
 
-            using (P(css: "help-block"))
+            using (P(@class: "help-block"))
             {
                 Write("Column <code>A</code> represents total sales. Column <code>B</code> represents total purchases.");
             }
 
-            using (P(css: "help-block"))
+            using (P(@class: "help-block"))
             {
                 Write("If required tax code is not available, please email to <u>support@vendor.example</u>.");
             }
@@ -130,13 +130,13 @@ namespace ManagerServer.HttpHandlers.Misc
                     }
                 }
 
-                using (TBody(bind: "sortable: { data: TaxCodes, options: { handle: '.sortableHandle', cursor: 'move' } }"))
+                using (TBody(dataBindValue: "sortable: { data: TaxCodes, options: { handle: '.sortableHandle', cursor: 'move' } }"))
                 {
                     using (Tr())
                     {
-                        using (Td(css: "sortableHandle", style: "cursor: move"))
+                        using (Td(@class: "sortableHandle", style: "cursor: move"))
                         {
-                            Img(src: "resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", bind: "style: { opacity: ($root.Lines().length > 1) ? '0.25' : '0' }");
+                            Img(src: "resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", dataBindValue: "style: { opacity: ($root.Lines().length > 1) ? '0.25' : '0' }");
                         }
 
                         using (Td())
@@ -147,28 +147,28 @@ namespace ManagerServer.HttpHandlers.Misc
 
                                 foreach (var i in Manager.Model.TaxCodes.MasterTaxCodes.OrderBy(x => x.Country.ToDisplayName()).ThenBy(x => x.Code))
                                 {
-                                    Option(value: i.Key.ToString(), text: string.Format("{0} - {1}", i.Country.ToDisplayName(), i.Code));
+                                    Option(value: i.Key.ToString(), name: string.Format("{0} - {1}", i.Country.ToDisplayName(), i.Code));
                                 }
                             }
                         }
 
-                        using (Td(style: "font-weight: bold; padding-left: 10px; padding-right: 5px", bind: "text: ($index()+1)"))
+                        using (Td(style: "font-weight: bold; padding-left: 10px; padding-right: 5px", dataBindValue: "text: ($index()+1)"))
                         {
                         }
 
                         using (Td())
                         {
-                            InputText(css: "form-control input-sm", style: "width: 120px; text-align: right", placeholder: "0", bind: "value: Sales");
+                            InputText(@class: "form-control input-sm", style: "width: 120px; text-align: right", placeholder: "0", dataBindValue: "value: Sales");
                         }
 
                         using (Td())
                         {
-                            InputText(css: "form-control input-sm", style: "width: 120px; text-align: right", placeholder: "0", bind: "value: Purchases");
+                            InputText(@class: "form-control input-sm", style: "width: 120px; text-align: right", placeholder: "0", dataBindValue: "value: Purchases");
                         }
 
                         using (Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px"))
                         {
-                            using (A(href: "#", css: "close", style: "font-size: 24px; float: none", bind: "click: $root.RemoveTaxCodes, visible: $root.TaxCodes().length > 1"))
+                            using (A(href: "#", @class: "close", style: "font-size: 24px; float: none", dataBindValue: "click: $root.RemoveTaxCodes, visible: $root.TaxCodes().length > 1"))
                             {
                                 Write("&times;");
                             }
@@ -186,7 +186,7 @@ namespace ManagerServer.HttpHandlers.Misc
 
                         using (Td())
                         {
-                            using (Button(css: "btn btn-default btn-xs", type: "button", bind: "click: AddTaxCodes"))
+                            using (Button(@class: "btn btn-default btn-xs", type: "button", dataBindValue: "click: AddTaxCodes"))
                             {
                                 Write(Strings.AddLine);
                             }
@@ -197,7 +197,7 @@ namespace ManagerServer.HttpHandlers.Misc
 
             Hr();
 
-            using (P(css: "help-block"))
+            using (P(@class: "help-block"))
             {
                 Write("You can add up to three columns. By default, report will have single column for amounts. If you wish to show column names on report, enter name of the column otherwise leave empty.");
             }
@@ -222,23 +222,23 @@ namespace ManagerServer.HttpHandlers.Misc
                     }
                 }
 
-                using (TBody(bind: "sortable: { data: Columns, options: { handle: '.sortableHandle', cursor: 'move' } }"))
+                using (TBody(dataBindValue: "sortable: { data: Columns, options: { handle: '.sortableHandle', cursor: 'move' } }"))
                 {
                     using (Tr())
                     {
-                        using (Td(css: "sortableHandle", style: "cursor: move"))
+                        using (Td(@class: "sortableHandle", style: "cursor: move"))
                         {
-                            Img(src: "resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", bind: "style: { opacity: ($root.Lines().length > 1) ? '0.25' : '0' }");
+                            Img(src: "resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", dataBindValue: "style: { opacity: ($root.Lines().length > 1) ? '0.25' : '0' }");
                         }
 
                         using (Td())
                         {
-                            InputText(css: "form-control input-sm", style: "width: 200px; text-align: right", placeholder: Strings.Optional, bind: "value: Name");
+                            InputText(@class: "form-control input-sm", style: "width: 200px; text-align: right", placeholder: Strings.Optional, dataBindValue: "value: Name");
                         }
 
                         using (Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px"))
                         {
-                            using (A(href: "#", css: "close", style: "font-size: 24px; float: none", bind: "click: $root.RemoveColumns, visible: $root.Columns().length > 1"))
+                            using (A(href: "#", @class: "close", style: "font-size: 24px; float: none", dataBindValue: "click: $root.RemoveColumns, visible: $root.Columns().length > 1"))
                             {
                                 Write("&times;");
                             }
@@ -256,9 +256,9 @@ namespace ManagerServer.HttpHandlers.Misc
 
                         using (Td())
                         {
-                            using (Div(bind: "visible: (Columns().length < 3)"))
+                            using (Div(dataBindValue: "visible: (Columns().length < 3)"))
                             {
-                                using (Button(css: "btn btn-default btn-xs", type: "button", bind: "click: AddColumns"))
+                                using (Button(@class: "btn btn-default btn-xs", type: "button", dataBindValue: "click: AddColumns"))
                                 {
                                     Write(Strings.AddLine);
                                 }
@@ -270,12 +270,12 @@ namespace ManagerServer.HttpHandlers.Misc
 
             Hr();
 
-            using (P(css: "help-block"))
+            using (P(@class: "help-block"))
             {
                 Write("Create groups and items which will be shown on report.");
             }
 
-            using (P(css: "help-block"))
+            using (P(@class: "help-block"))
             {
                 Write("A formula is an expression which calculates the value of a cell on report. When entering formulas, use expressions such as <code>A1+B1</code> or <code>(A1/117)*17</code> etc.");
             }
@@ -286,14 +286,14 @@ namespace ManagerServer.HttpHandlers.Misc
                 {
                     using (Td(style: "vertical-align: top; padding: 0px; padding-right: 10px"))
                     {
-                        using (Div(css: "form-group"))
+                        using (Div(@class: "form-group"))
                         {
                             using (Label())
                             {
                                 Write(Strings.Title);
                             }
 
-                            InputText(css: "form-control input-sm", style: "width: 100%", bind: "value: Title");
+                            InputText(@class: "form-control input-sm", style: "width: 100%", dataBindValue: "value: Title");
                         }
 
                         using (Table(style: "margin-left: -20px"))
@@ -324,21 +324,21 @@ namespace ManagerServer.HttpHandlers.Misc
 
                                     using (Th(style: "text-align: center; width: 120px"))
                                     {
-                                        using (Label(bind: "text: Columns()[0].Name()"))
+                                        using (Label(dataBindValue: "text: Columns()[0].Name()"))
                                         {
                                         }
                                     }
 
-                                    using (Th(style: "text-align: center; width: 120px", bind: "visible: Columns().length > 1"))
+                                    using (Th(style: "text-align: center; width: 120px", dataBindValue: "visible: Columns().length > 1"))
                                     {
-                                        using (Label(bind: "text: (Columns().length > 1 ? Columns()[1].Name() : '')"))
+                                        using (Label(dataBindValue: "text: (Columns().length > 1 ? Columns()[1].Name() : '')"))
                                         {
                                         }
                                     }
 
-                                    using (Th(style: "text-align: center; width: 120px", bind: "visible: Columns().length > 2"))
+                                    using (Th(style: "text-align: center; width: 120px", dataBindValue: "visible: Columns().length > 2"))
                                     {
-                                        using (Label(bind: "text: (Columns().length > 2 ? Columns()[2].Name() : '')"))
+                                        using (Label(dataBindValue: "text: (Columns().length > 2 ? Columns()[2].Name() : '')"))
                                         {
                                         }
                                     }
@@ -349,68 +349,68 @@ namespace ManagerServer.HttpHandlers.Misc
                                 }
                             }
 
-                            using (TBody(bind: "sortable: { data: Lines, options: { handle: '.sortableHandle', cursor: 'move' } }"))
+                            using (TBody(dataBindValue: "sortable: { data: Lines, options: { handle: '.sortableHandle', cursor: 'move' } }"))
                             {
                                 using (Tr())
                                 {
-                                    using (Td(css: "sortableHandle", style: "cursor: move"))
+                                    using (Td(@class: "sortableHandle", style: "cursor: move"))
                                     {
-                                        Img(src: "resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", bind: "style: { opacity: ($root.Lines().length > 1) ? '0.25' : '0' }");
+                                        Img(src: "resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", dataBindValue: "style: { opacity: ($root.Lines().length > 1) ? '0.25' : '0' }");
                                     }
 
                                     using (Td(style: "vertical-align: top"))
                                     {
-                                        using (Select(style: "width: 100px", bind: "select2value: Type"))
+                                        using (Select(style: "width: 100px", dataBindValue: "select2value: Type"))
                                         {
-                                            Option(value: TaxReportDefinition.LineType.Item.ToString(), text: Strings.Item);
-                                            Option(value: TaxReportDefinition.LineType.Group.ToString(), text: Strings.Group);
+                                            Option(value: TaxReportDefinition.LineType.Item.ToString(), name: Strings.Item);
+                                            Option(value: TaxReportDefinition.LineType.Group.ToString(), name: Strings.Group);
                                         }
                                     }
 
                                     using (Td(style: "vertical-align: top"))
                                     {
-                                        Textarea(css: "form-control input-sm autosize", style: "width: 300px; height: 40px; resize:none", bind: "value: Label, autosize: Label");
+                                        Textarea(@class: "form-control input-sm autosize", style: "width: 300px; height: 40px; resize:none", dataBindValue: "value: Label, autosize: Label");
                                     }
 
                                     using (Td(style: "vertical-align: top"))
                                     {
-                                        using (Div(bind: "visible: (Type() != '" + TaxReportDefinition.LineType.Group + "')"))
+                                        using (Div(dataBindValue: "visible: (Type() != '" + TaxReportDefinition.LineType.Group + "')"))
                                         {
-                                            Textarea(css: "form-control input-sm autosize", style: "width: 120px; height: 40px; text-align: center; resize:none", placeholder: "Formula", bind: "value: Formula1, autosize: Formula1");
+                                            Textarea(@class: "form-control input-sm autosize", style: "width: 120px; height: 40px; text-align: center; resize:none", placeholder: "Formula", dataBindValue: "value: Formula1, autosize: Formula1");
                                         }
-                                        using (Div(bind: "visible: (Type() == '" + TaxReportDefinition.LineType.Group + "')"))
+                                        using (Div(dataBindValue: "visible: (Type() == '" + TaxReportDefinition.LineType.Group + "')"))
                                         {
-                                            Textarea(css: "form-control input-sm autosize readonly", style: "width: 120px; height: 40px; text-align: center; resize:none", @readonly: true);
-                                        }
-                                    }
-
-                                    using (Td(style: "vertical-align: top", bind: "visible: $root.Columns().length > 1"))
-                                    {
-                                        using (Div(bind: "visible: (Type() != '" + TaxReportDefinition.LineType.Group + "')"))
-                                        {
-                                            Textarea(css: "form-control input-sm autosize", style: "width: 120px; height: 40px; text-align: center; resize:none", placeholder: "Formula", bind: "value: Formula2, autosize: Formula2");
-                                        }
-                                        using (Div(bind: "visible: (Type() == '" + TaxReportDefinition.LineType.Group + "')"))
-                                        {
-                                            Textarea(css: "form-control input-sm autosize readonly", style: "width: 120px; height: 40px; text-align: center; resize:none", @readonly: true);
+                                            Textarea(@class: "form-control input-sm autosize readonly", style: "width: 120px; height: 40px; text-align: center; resize:none", readOnly: true);
                                         }
                                     }
 
-                                    using (Td(style: "vertical-align: top", bind: "visible: $root.Columns().length > 2"))
+                                    using (Td(style: "vertical-align: top", dataBindValue: "visible: $root.Columns().length > 1"))
                                     {
-                                        using (Div(bind: "visible: (Type() != '" + TaxReportDefinition.LineType.Group + "')"))
+                                        using (Div(dataBindValue: "visible: (Type() != '" + TaxReportDefinition.LineType.Group + "')"))
                                         {
-                                            Textarea(css: "form-control input-sm autosize", style: "width: 120px; height: 40px; text-align: center; resize:none", placeholder: "Formula", bind: "value: Formula3, autosize: Formula3");
+                                            Textarea(@class: "form-control input-sm autosize", style: "width: 120px; height: 40px; text-align: center; resize:none", placeholder: "Formula", dataBindValue: "value: Formula2, autosize: Formula2");
                                         }
-                                        using (Div(bind: "visible: (Type() == '" + TaxReportDefinition.LineType.Group + "')"))
+                                        using (Div(dataBindValue: "visible: (Type() == '" + TaxReportDefinition.LineType.Group + "')"))
                                         {
-                                            Textarea(css: "form-control input-sm autosize readonly", style: "width: 120px; height: 40px; text-align: center; resize:none", @readonly: true);
+                                            Textarea(@class: "form-control input-sm autosize readonly", style: "width: 120px; height: 40px; text-align: center; resize:none", readOnly: true);
+                                        }
+                                    }
+
+                                    using (Td(style: "vertical-align: top", dataBindValue: "visible: $root.Columns().length > 2"))
+                                    {
+                                        using (Div(dataBindValue: "visible: (Type() != '" + TaxReportDefinition.LineType.Group + "')"))
+                                        {
+                                            Textarea(@class: "form-control input-sm autosize", style: "width: 120px; height: 40px; text-align: center; resize:none", placeholder: "Formula", dataBindValue: "value: Formula3, autosize: Formula3");
+                                        }
+                                        using (Div(dataBindValue: "visible: (Type() == '" + TaxReportDefinition.LineType.Group + "')"))
+                                        {
+                                            Textarea(@class: "form-control input-sm autosize readonly", style: "width: 120px; height: 40px; text-align: center; resize:none", readOnly: true);
                                         }
                                     }
 
                                     using (Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px"))
                                     {
-                                        using (A(href: "#", css: "close", style: "font-size: 24px; float: none", bind: "click: $root.RemoveLines, visible: $root.Lines().length > 1"))
+                                        using (A(href: "#", @class: "close", style: "font-size: 24px; float: none", dataBindValue: "click: $root.RemoveLines, visible: $root.Lines().length > 1"))
                                         {
                                             Write("&times;");
                                         }
@@ -428,7 +428,7 @@ namespace ManagerServer.HttpHandlers.Misc
 
                                     using (Td(colspan: 2))
                                     {
-                                        using (Button(css: "btn btn-default btn-xs", type: "button", bind: "click: AddLines"))
+                                        using (Button(@class: "btn btn-default btn-xs", type: "button", dataBindValue: "click: AddLines"))
                                         {
                                             Write(Strings.AddLine);
                                         }
@@ -452,21 +452,21 @@ namespace ManagerServer.HttpHandlers.Misc
 
                     using (Td(style: "vertical-align: top; padding: 0px; padding-left: 10px"))
                     {
-                        using (Div(css: "panel panel-default", style: "min-width: 0px; width: 100%"))
+                        using (Div(@class: "panel panel-default", style: "min-width: 0px; width: 100%"))
                         {
-                            using (Div(css: "panel-heading"))
+                            using (Div(@class: "panel-heading"))
                             {
-                                using (Span(css: "header"))
+                                using (Span(@class: "header"))
                                 {
                                     Write(Strings.Preview);
                                 }
                             }
 
-                            using (Div(css: "panel-body well"))
+                            using (Div(@class: "panel-body well"))
                             {
-                                using (Div(css: "panel", style: "font-size: 12px; padding: 30px; min-width: 600px"))
+                                using (Div(@class: "panel", style: "font-size: 12px; padding: 30px; min-width: 600px"))
                                 {
-                                    using (Table(css: "report", style: "width: 100%; border-spacing: 3px; border-collapse: separate"))
+                                    using (Table(@class: "report", style: "width: 100%; border-spacing: 3px; border-collapse: separate"))
                                     {
                                         using (THead())
                                         {
@@ -474,7 +474,7 @@ namespace ManagerServer.HttpHandlers.Misc
                                             {
                                                 using (Th(colspan: 4, style: "padding: 0px"))
                                                 {
-                                                    using (H3(style: "font-weight: bold; text-align: center; padding-bottom: 20px", bind: "text: Title"))
+                                                    using (H3(style: "font-weight: bold; text-align: center; padding-bottom: 20px", dataBindValue: "text: Title"))
                                                     {
                                                     }
                                                 }
@@ -485,44 +485,44 @@ namespace ManagerServer.HttpHandlers.Misc
                                                 {
                                                 }
 
-                                                using (Th(style: "width: 100px; text-align: right", bind: "text: Columns()[0].Name()"))
+                                                using (Th(style: "width: 100px; text-align: right", dataBindValue: "text: Columns()[0].Name()"))
                                                 {
                                                 }
 
-                                                using (Th(style: "width: 100px; text-align: right", bind: "visible: Columns().length > 1, text: (Columns().length > 1 ? Columns()[1].Name() : '')"))
+                                                using (Th(style: "width: 100px; text-align: right", dataBindValue: "visible: Columns().length > 1, text: (Columns().length > 1 ? Columns()[1].Name() : '')"))
                                                 {
                                                 }
 
-                                                using (Th(style: "width: 100px; text-align: right", bind: "visible: Columns().length > 2, text: (Columns().length > 2 ? Columns()[2].Name() : '')"))
+                                                using (Th(style: "width: 100px; text-align: right", dataBindValue: "visible: Columns().length > 2, text: (Columns().length > 2 ? Columns()[2].Name() : '')"))
                                                 {
                                                 }
                                             }
                                         }
 
-                                        using (TBody(bind: "foreach: Lines"))
+                                        using (TBody(dataBindValue: "foreach: Lines"))
                                         {
-                                            using (Tr(bind: "visible: Type() != '" + TaxReportDefinition.LineType.Group + "'"))
+                                            using (Tr(dataBindValue: "visible: Type() != '" + TaxReportDefinition.LineType.Group + "'"))
                                             {
-                                                using (Td(bind: "text: Label"))
+                                                using (Td(dataBindValue: "text: Label"))
                                                 {
                                                 }
 
-                                                using (Td(style: "text-align: right; white-space: nowrap", bind: "text: ((Formula1() || '').length > 0 ? Globalize.format(Parser.evaluate(Formula1(), getVariables()),'n2') : '')"))
+                                                using (Td(style: "text-align: right; white-space: nowrap", dataBindValue: "text: ((Formula1() || '').length > 0 ? Globalize.format(Parser.evaluate(Formula1(), getVariables()),'n2') : '')"))
                                                 {
                                                 }
 
-                                                using (Td(style: "text-align: right; white-space: nowrap", bind: "visible: $root.Columns().length > 1, text: ($root.Columns().length > 1 && (Formula2() || '').length > 0 ? Globalize.format(Parser.evaluate(Formula2(), getVariables()),'n2') : '')"))
+                                                using (Td(style: "text-align: right; white-space: nowrap", dataBindValue: "visible: $root.Columns().length > 1, text: ($root.Columns().length > 1 && (Formula2() || '').length > 0 ? Globalize.format(Parser.evaluate(Formula2(), getVariables()),'n2') : '')"))
                                                 {
                                                 }
 
-                                                using (Td(style: "text-align: right; white-space: nowrap", bind: "visible: $root.Columns().length > 2, text: ($root.Columns().length > 2 && (Formula3() || '').length > 0 ? Globalize.format(Parser.evaluate(Formula3(), getVariables()),'n2') : '')"))
+                                                using (Td(style: "text-align: right; white-space: nowrap", dataBindValue: "visible: $root.Columns().length > 2, text: ($root.Columns().length > 2 && (Formula3() || '').length > 0 ? Globalize.format(Parser.evaluate(Formula3(), getVariables()),'n2') : '')"))
                                                 {
                                                 }
                                             }
 
-                                            using (Tr(bind: "visible: Type() == '" + TaxReportDefinition.LineType.Group + "'"))
+                                            using (Tr(dataBindValue: "visible: Type() == '" + TaxReportDefinition.LineType.Group + "'"))
                                             {
-                                                using (Td(style: "background-color: #000; color: #fff; font-weight: bold", bind: "text: Label", colspan: 4))
+                                                using (Td(style: "background-color: #000; color: #fff; font-weight: bold", dataBindValue: "text: Label", colspan: 4))
                                                 {
                                                 }
                                             }

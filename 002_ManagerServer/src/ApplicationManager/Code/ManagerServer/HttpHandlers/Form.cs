@@ -166,21 +166,21 @@ namespace ManagerServer.HttpHandlers
                     this.WriteKnockoutViewModelWithData(o);
                 }
 
-                using (Div(cssClass: "panel panel-default"))
+                using (Div(@class: "panel panel-default"))
                 {
-                    using (Div(cssClass: "panel-heading"))
+                    using (Div(@class: "panel-heading"))
                     {
-                        using(Span(cssClass: "header"))
+                        using(Span(@class: "header"))
                         {
                             Write(Text);
                         }
                     }
 
-                    using (Div(cssClass: "panel-body", cssStyle: "background-color: #f9f9f9; padding: 30px; box-shadow: inset 0px 1px 0px #fff;"))
+                    using (Div(@class: "panel-body", style: "background-color: #f9f9f9; padding: 30px; box-shadow: inset 0px 1px 0px #fff;"))
                     {
                         this.InnerGet();
 
-                        using (Div(cssClass: "hiddenForm"))
+                        using (Div(@class: "hiddenForm"))
                         {
                             var customFieldsAttribute = typeof(T).GetField("CustomFields");
                             if (customFieldsAttribute != null && customFieldsAttribute.FieldType == typeof(Dictionary<Guid, string>))
@@ -201,7 +201,7 @@ namespace ManagerServer.HttpHandlers
                                         value = customFields[customField.Key];
                                     }
 
-                                    using (Div(cssClass: "form-group"))
+                                    using (Div(@class: "form-group"))
                                     {
                                         using (Label())
                                         {
@@ -210,36 +210,36 @@ namespace ManagerServer.HttpHandlers
 
                                         var inputML = "CustomFields." + customField.Key;
 
-                                        if (customField.FieldType == CustomFieldStyle.Text)
+                                        if (customField.FieldType == CustomFieldStyle.SingleText)
                                         {
                                             var width = "100px";
                                             if (customField.FieldSize == CustomFieldSize.Medium) width = "300px";
                                             if (customField.FieldSize == CustomFieldSize.Large) width = "500px";
-                                            InputText(cssClass: "form-control input-sm", cssStyle: "width: " + width, inputML: inputML, value: value);
+                                            InputText(@class: "form-control input-sm", style: "width: " + width, name: inputML, value: value);
                                         }
 
-                                        if (customField.FieldType == CustomFieldStyle.Memo)
+                                        if (customField.FieldType == CustomFieldStyle.MultiText)
                                         {
                                             var width = "300px";
                                             if (customField.FieldSize == CustomFieldSize.Medium) width = "500px";
                                             if (customField.FieldSize == CustomFieldSize.Large) width = "700px";
-                                            Textarea(cssClass: "form-control input-sm", cssStyle: "width: " + width + "; height: 100px", inputML: inputML, eValue: value);
+                                            Textarea(@class: "form-control input-sm", style: "width: " + width + "; height: 100px", name: inputML, eValue: value);
                                         }
 
-                                        if(customField.FieldType == CustomFieldStyle.Dropdown)
+                                        if(customField.FieldType == CustomFieldStyle.DropdownList)
                                         {
-                                            using (Select(cssClass: "form-control input-sm", cssStyle: "width: auto", inputML: inputML))
+                                            using (Select(@class: "form-control input-sm", style: "width: auto", name: inputML))
                                             {
                                                 var selected = false;
                                                 foreach (var item in (customField.DropdownValues ?? string.Empty).Split(new char[] { '\n' }).Where(x => !string.IsNullOrWhiteSpace(x)).ToArray())
                                                 {
                                                     var s = item == value;
                                                     if (s) selected = true;
-                                                    Option(value: item, selected: s, text: item);
+                                                    Option(value: item, selected: s, name: item);
                                                 }
                                                 if (!selected && !string.IsNullOrWhiteSpace(value))
                                                 {
-                                                    Option(value: value, selected: true, text: value);
+                                                    Option(value: value, selected: true, name: value);
                                                 }
                                             }
                                         }
@@ -249,51 +249,51 @@ namespace ManagerServer.HttpHandlers
                         }
                     }
 
-                    using (Div(cssClass: "panel-footer", cssStyle: "padding: 15px 30px"))
+                    using (Div(@class: "panel-footer", style: "padding: 15px 30px"))
                     {
                         if (Key.HasValue && lockDate != null && lockDate.Date.HasValue && businessTransactionDate.HasValue && lockDate.Date.Value >= businessTransactionDate.Value)
                         {
-                            using (Span(cssStyle: "font-weight: bold; text-shadow: 1px 1px 0px #fff; color: #999; font-size: 12px"))
+                            using (Span(style: "font-weight: bold; text-shadow: 1px 1px 0px #fff; color: #999; font-size: 12px"))
                             {
                                 Write("Lock date is in place as at " + lockDate.Date.Value.ToLocalShortDisplayString() + ". You can only update or delete transactions dated after this date.");
                             }
                         }
                         else
                         {
-                            using (Div(cssClass: "hiddenForm"))
+                            using (Div(@class: "hiddenForm"))
                             {         
                                 DisplayHiddenFields(typeof(T), "");
                                 DisplayTempFieldIfApplicable();
                             }
 
-                            Img("resources/ajax-loader.gif", cssStyle: "display: none; margin-right: 10px", id: "ajaxIndicator");
+                            Img("resources/ajax-loader.gif", style: "display: none; margin-right: 10px", id: "ajaxIndicator");
 
                             var canCreateAndAdd = true;
                             var canUpdate = true;
                             var canDelete = true;
 
                             var currentUser = this.GetCurrentUser();
-                            if (currentUser != null && currentUser.Type == Manager.Model.UserType.Readonly)
+                            if (currentUser != null && currentUser.Type == Manager.Model.UserType.Restricted)
                             {
-                                var permissions = this.Objects.Get(Guid.Empty).OfType<UserPermissions>().FirstOrDefault(x => x.Business == FileID && x.User == currentUser.Key) ?? new UserPermissions { AccessType = AccessType.ReadWrite, PermittedActions = default(PermittedActions) };
+                                var permissions = this.Objects.Get(Guid.Empty).OfType<UserPermissions>().FirstOrDefault(x => x.Business == FileID && x.User == currentUser.Key) ?? new UserPermissions { AccessType = AccessType.FullAccess, PermittedActions = default(PermittedActions) };
                                 if (permissions != null)
                                 {
                                     switch (permissions.PermittedActions)
                                     {
-                                        case PermittedActions.ViewOnly: 
+                                        case PermittedActions.View: 
                                             {
                                                 canCreateAndAdd = false;
                                                 canUpdate = false;
                                                 canDelete = false;
                                                 break;
                                             }
-                                        case PermittedActions.Create: 
+                                        case PermittedActions.ViewCreate: 
                                             {
                                                 canUpdate = false;
                                                 canDelete = false;
                                                 break;
                                             }
-                                        case PermittedActions.Edit: 
+                                        case PermittedActions.ViewCreateUpdate: 
                                             {
                                                 canDelete = false;
                                                 break;
@@ -309,26 +309,26 @@ namespace ManagerServer.HttpHandlers
                                 {
                                     if (canCreateAndAdd)
                                     {
-                                        using (Div(cssClass: "btn-group"))
+                                        using (Div(@class: "btn-group"))
                                         {
-                                            InputButton(id: "btnCreate", cssClass: "btn btn-primary", cssStyle: "font-weight: bold", value: Strings.Create);
-                                            using (Button(cssClass: "btn btn-primary dropdown-toggle", toggle: "dropdown"))
+                                            InputButton(id: "btnCreate", @class: "btn btn-primary", style: "font-weight: bold", value: Strings.Create);
+                                            using (Button(@class: "btn btn-primary dropdown-toggle", toggle: "dropdown"))
                                             {
-                                                using (Span(cssClass: "caret")) { }
+                                                using (Span(@class: "caret")) { }
                                             }
-                                            using (Ul(cssClass: "dropdown-menu"))
+                                            using (Ul(@class: "dropdown-menu"))
                                             {
                                                 using (Li())
                                                 {
-                                                    InputButton(id: "btnCreateAndAddAnother", cssClass: "btn btn-link", value: Strings.CreateAndAddAnother);
+                                                    InputButton(id: "btnCreateAndAddAnother", @class: "btn btn-link", value: Strings.CreateAndAddAnother);
                                                 }
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        InputButton(cssClass: "btn btn-primary disabled", cssStyle: "font-weight: bold", value: Strings.Create);
-                                        using (Span(cssStyle: "margin-left: 20px; font-weight: bold; text-shadow: 1px 1px 0px #fff; color: #999; font-size: 12px"))
+                                        InputButton(@class: "btn btn-primary disabled", style: "font-weight: bold", value: Strings.Create);
+                                        using (Span(style: "margin-left: 20px; font-weight: bold; text-shadow: 1px 1px 0px #fff; color: #999; font-size: 12px"))
                                         {
                                             Write("Administrator has disabled \"Create\" button");
                                         }
@@ -337,27 +337,27 @@ namespace ManagerServer.HttpHandlers
                                 else
                                 {
                                     InputButton(id: "btnUpdate", 
-                                        cssClass: "btn btn-success" + (canUpdate ? "" : " disabled"), 
-                                        cssStyle: "font-weight: bold", 
+                                        @class: "btn btn-success" + (canUpdate ? "" : " disabled"), 
+                                        style: "font-weight: bold", 
                                         value: Strings.Update);
 
                                     Write("&nbsp;&nbsp;");
 
                                     InputButton(id: "btnDelete", 
-                                        cssClass: "btn btn-danger" + (canDelete ? "" : " disabled"), 
-                                        cssStyle: "font-weight: bold", 
+                                        @class: "btn btn-danger" + (canDelete ? "" : " disabled"), 
+                                        style: "font-weight: bold", 
                                         value: Strings.Delete);
 
                                     if (!canUpdate && !canDelete)
                                     {
-                                        using (Span(cssStyle: "margin-left: 20px; font-weight: bold; text-shadow: 1px 1px 0px #fff; color: #999; font-size: 12px"))
+                                        using (Span(style: "margin-left: 20px; font-weight: bold; text-shadow: 1px 1px 0px #fff; color: #999; font-size: 12px"))
                                         {
                                             Write("Administrator has disabled \"Update\" and \"Delete\" buttons");
                                         }
                                     }
                                     else if (!canDelete)
                                     {
-                                        using (Span(cssStyle: "margin-left: 20px; font-weight: bold; text-shadow: 1px 1px 0px #fff; color: #999; font-size: 12px"))
+                                        using (Span(style: "margin-left: 20px; font-weight: bold; text-shadow: 1px 1px 0px #fff; color: #999; font-size: 12px"))
                                         {
                                             Write("Administrator has disabled \"Delete\" button");
                                         }
@@ -367,13 +367,13 @@ namespace ManagerServer.HttpHandlers
                             else
                             {
                                 InputButton(id: "btnUpdate",
-                                        cssClass: "btn btn-primary" + (canUpdate ? "" : " disabled"),
-                                        cssStyle: "font-weight: bold",
+                                        @class: "btn btn-primary" + (canUpdate ? "" : " disabled"),
+                                        style: "font-weight: bold",
                                         value: Strings.Update);
 
                                 if (!canUpdate)
                                 {
-                                    using (Span(cssStyle: "margin-left: 20px; font-weight: bold; text-shadow: 1px 1px 0px #fff; color: #999; font-size: 12px"))
+                                    using (Span(style: "margin-left: 20px; font-weight: bold; text-shadow: 1px 1px 0px #fff; color: #999; font-size: 12px"))
                                     {
                                         Write("Administrator has disabled \"Update\" button");
                                     }
@@ -750,44 +750,44 @@ namespace ManagerServer.HttpHandlers
             {
                 if (fieldInfo.FieldType == typeof(string))
                 {
-                    this.InputHidden(cssClass: null, id: null, value: null, eValue: null, bind: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
+                    this.InputHidden(@class: null, id: null, value: null, eValue: null, dataBindValue: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
                 }
                 else if (fieldInfo.FieldType == typeof(Guid) || fieldInfo.FieldType == typeof(Guid?))
                 {
-                    this.InputHidden(cssClass: null, id: null, value: null, eValue: null, bind: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: (" + fieldInfo.Name + "() == null ? '' : " + fieldInfo.Name + "().id)");
+                    this.InputHidden(@class: null, id: null, value: null, eValue: null, dataBindValue: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: (" + fieldInfo.Name + "() == null ? '' : " + fieldInfo.Name + "().id)");
                 }
                 else if (fieldInfo.FieldType == typeof(DateTime) || fieldInfo.FieldType == typeof(DateTime?))
                 {
-                    this.InputHidden(cssClass: null, id: null, value: null, eValue: null, bind: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: (" + fieldInfo.Name + ".Year()+'-'+" + fieldInfo.Name + ".Month()+'-'+" + fieldInfo.Name + ".Day())");
+                    this.InputHidden(@class: null, id: null, value: null, eValue: null, dataBindValue: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: (" + fieldInfo.Name + ".Year()+'-'+" + fieldInfo.Name + ".Month()+'-'+" + fieldInfo.Name + ".Day())");
                 }
                 else if (fieldInfo.FieldType == typeof(int) || fieldInfo.FieldType == typeof(int?))
                 {
-                    this.InputHidden(cssClass: null, id: null, value: null, eValue: null, bind: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
+                    this.InputHidden(@class: null, id: null, value: null, eValue: null, dataBindValue: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
                 }
                 else if (fieldInfo.FieldType == typeof(long) || fieldInfo.FieldType == typeof(long?))
                 {
-                    this.InputHidden(cssClass: null, id: null, value: null, eValue: null, bind: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
+                    this.InputHidden(@class: null, id: null, value: null, eValue: null, dataBindValue: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
                 }
                 else if (fieldInfo.FieldType == typeof(decimal) || fieldInfo.FieldType == typeof(decimal?))
                 {
-                    this.InputHidden(cssClass: null, id: null, value: null, eValue: null, bind: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
+                    this.InputHidden(@class: null, id: null, value: null, eValue: null, dataBindValue: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
                 }
                 else if (fieldInfo.FieldType == typeof(bool) || fieldInfo.FieldType == typeof(bool?))
                 {
-                    this.InputHidden(cssClass: null, id: null, value: null, eValue: null, bind: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
+                    this.InputHidden(@class: null, id: null, value: null, eValue: null, dataBindValue: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
                 }
                 else if (fieldInfo.FieldType.IsEnum || fieldInfo.FieldType.IsNullableEnum())
                 {
-                    this.InputHidden(cssClass: null, id: null, value: null, eValue: null, bind: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
+                    this.InputHidden(@class: null, id: null, value: null, eValue: null, dataBindValue: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name);
                 }
                 else if (fieldInfo.FieldType.IsArray)
                 {
                     // We just pass through the length then rebuild the array on the server.
-                    this.InputHidden(cssClass: null, id: prefix + fieldInfo.Name, value: null, eValue: null, bind: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name + "().length");
+                    this.InputHidden(@class: null, id: prefix + fieldInfo.Name, value: null, eValue: null, dataBindValue: "attr: { name: '" + prefix + fieldInfo.Name + "' }, value: " + fieldInfo.Name + "().length");
 
                     var itemType = fieldInfo.FieldType.GetElementType();
 
-                    using (Div(cssClass: null, id: null, cssStyle: null, data_bind: "foreach: " + fieldInfo.Name))
+                    using (Div(@class: null, id: null, style: null, dataBindValue: "foreach: " + fieldInfo.Name))
                     {
                         DisplayHiddenFields(itemType, prefix + fieldInfo.Name + "['+$index()+'].");
                     }
@@ -804,7 +804,7 @@ namespace ManagerServer.HttpHandlers
                 var buffer = new byte[10000];
                 rnd.NextBytes(buffer);
 
-                this.InputHidden(cssClass: null, id: "temp", value: Convert.ToBase64String(buffer), eValue: null);
+                this.InputHidden(@class: null, id: "temp", value: Convert.ToBase64String(buffer), eValue: null);
             }
         }
     }

@@ -34,17 +34,17 @@ namespace ManagerServer.HttpHandlers.About
                     Write("Product Key");
                 Br();
 
-                using (var form_obj = Form(method: "POST", cssClass: "form-inline"))
+                using (var form_obj = Form(method: "POST", @class: "form-inline"))
                 {
-                    InputText(cssClass: "form-control", maxLength: 4, style: "text-align: center; width: 80px", name: "Value1", value: form.Value1.ToString(), placeholder: "XXXX");
+                    InputText(@class: "form-control", maxLength: 4, style: "text-align: center; width: 80px", name: "Value1", value: form.Value1.ToString(), placeholder: "XXXX");
                     Write(" - ");
-                    InputText(cssClass: "form-control", maxLength: 4, style: "text-align: center; width: 80px", name: "Value2", value: form.Value2.ToString(), placeholder: "XXXX");
+                    InputText(@class: "form-control", maxLength: 4, style: "text-align: center; width: 80px", name: "Value2", value: form.Value2.ToString(), placeholder: "XXXX");
                     Write(" - ");
-                    InputText(cssClass: "form-control", maxLength: 4, style: "text-align: center; width: 80px", name: "Value3", value: form.Value3.ToString(), placeholder: "XXXX");
+                    InputText(@class: "form-control", maxLength: 4, style: "text-align: center; width: 80px", name: "Value3", value: form.Value3.ToString(), placeholder: "XXXX");
                     Write(" - ");
-                    InputText(cssClass: "form-control", maxLength: 4, style: "text-align: center; width: 80px", name: "Value4", value: form.Value4.ToString(), placeholder: "XXXX");
+                    InputText(@class: "form-control", maxLength: 4, style: "text-align: center; width: 80px", name: "Value4", value: form.Value4.ToString(), placeholder: "XXXX");
                     Write(" - ");
-                    InputText(cssClass: "form-control", maxLength: 4, style: "text-align: center; width: 80px", name: "Value5", value: form.Value5.ToString(), placeholder: "XXXX");
+                    InputText(@class: "form-control", maxLength: 4, style: "text-align: center; width: 80px", name: "Value5", value: form.Value5.ToString(), placeholder: "XXXX");
                     Br();
                     Br();
                     using (P(style: "color: #666; font-size: 12px"))
@@ -55,7 +55,7 @@ namespace ManagerServer.HttpHandlers.About
                         Write(" to obtain your product key.");
                     }
                     Br();
-                    InputSubmit(value: "Continue", cssClass: "btn btn-primary", style: "font-weight: bold");
+                    InputSubmit(value: "Continue", @class: "btn btn-primary", style: "font-weight: bold");
                     if (error)
                     {
                         Br();

@@ -13,7 +13,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
             {
                 var bs = this.Objects.Get(this.FileID.Value);
                 var tabHandler = new HttpHandler { FileID = this.FileID, Application = base.Application, Request = base.Request };
-                var tabs = Tabs.GetTabs(tabHandler, true);
+                var tabs = Extensions.Tabs.GetTabs(tabHandler, true);
                 var tab = tabs.GetAll().FirstOrDefault(x => x.Visible);
 
                 if (tab != null)

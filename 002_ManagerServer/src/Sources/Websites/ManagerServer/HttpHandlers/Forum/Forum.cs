@@ -76,7 +76,7 @@ namespace ManagerServer.HttpHandlers.Forum
                         Write("#topic-list tbody tr:nth-child(2n) { background-color: #FAFAFA; }");
                     }
 
-                    using (Div("content"))
+                    using (Div(@class: "content"))
                     using (Div(style: "text-align: center"))
                         Img("resources/ajax-loader.gif");
 
@@ -97,7 +97,7 @@ namespace ManagerServer.HttpHandlers.Forum
 
                     var users = content.users.ToDictionary(x => x.id);
 
-                    using (Table("topic-list"))
+                    using (Table(@class: "topic-list"))
                     {
                         using (THead())
                         {

@@ -1,0 +1,12 @@
+namespace ManagerServer
+{
+    public enum Edition
+    {
+        Server,
+        Cloud,
+        Local,
+        Desktop,
+        ManagerPersonal,
+        Demo
+    }
+}

@@ -1,0 +1,7 @@
+namespace ManagerServer.HttpHandlers
+{
+    // Concrete page base: also used bare, as the context of the current request (current user, tabs...).
+    public class HttpHandler : ManagerServer.HttpHandler
+    {
+    }
+}

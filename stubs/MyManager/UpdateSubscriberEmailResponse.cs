@@ -1,0 +1,12 @@
+// Stand-in for the maker's cloud account and billing service (MyManager), used by the Cloud edition pages.
+// It reaches no network: see Client for what it answers.
+namespace MyManager
+{
+    // OK: the e-mail was changed; otherwise Error says why.
+    public sealed class UpdateSubscriberEmailResponse
+    {
+        public bool OK;
+
+        public string Error;
+    }
+}
