@@ -125,6 +125,17 @@ namespace Manager.Tests
             browser.LogIn();
 
             Assert.Equal("file-corruped?FileID=" + business, browser.Get("start?FileID=" + business).RedirectLocation);
+            var recovered = browser.Post("file-corruped?FileID=" + business).RedirectLocation;
+            var copy = browser.Application.Objects.Get(Guid.Empty).OfType<Business>().Single(x => x.Name == "Acme").Key;
+            Assert.Equal("summary?FileID=" + copy, recovered);
+            Assert.NotEmpty(browser.Application.Objects.Get(copy).OfType<GeneralLedgerAccount>());
+
+            var newer = new Manager.Persistence.PersistentDictionary(Path.Combine(browser.Folder, copy + ".manager"));
+            newer.Put(Guid.NewGuid(), Guid.NewGuid().ToByteArray());
+            newer.Dispose();
+            browser.Application = new ManagerServer.HttpApplication(ManagerServer.Edition.Server, browser.Folder);
+            browser.LogIn();
+            Assert.Equal("new-version-required?FileID=" + copy, browser.Get("start?FileID=" + copy).RedirectLocation);
         }
 
         [Fact]

@@ -76,7 +76,7 @@ namespace Manager
 
         public static Type GetTypeByGuid(Guid guid)
         {
-            return guids[guid];
+            return guids.ContainsKey(guid) ? guids[guid] : throw new SerializationException();
         }
 
         public static Type[] GetTypes()
