@@ -1,10 +1,13 @@
 namespace Manager.Model
 {
     using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Manager.Query;
     using ProtoBuf;
 
     [ProtoContract]
-    public sealed class JournalEntry : Object
+    public sealed class JournalEntry : Object, ITransaction
     {
         [ProtoMember(1)]
         public DateTime? Date;
@@ -23,5 +26,16 @@ namespace Manager.Model
 
         [ProtoMember(6)]
         public Guid? Currency;
+
+        Transaction[] ITransaction.GetTransactions(GeneralLedgerContext.Context context)
+        {
+            if (Date == null)
+                return null;
+
+            var transactions = (Lines ?? new TransactionLine[0]).Select(x => DocumentLines.GetTransaction(x, (x.Debit ?? 0) - (x.Credit ?? 0))).ToArray();
+            foreach (var transaction in transactions)
+                transaction.Description = transaction.Description ?? Narration;
+            return DocumentLines.Complete(transactions, Key, Date.Value, TransactionType.JournalEntry, Reference, null, Currency);
+        }
     }
 }

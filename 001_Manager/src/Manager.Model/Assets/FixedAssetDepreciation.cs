@@ -1,10 +1,13 @@
 namespace Manager.Model
 {
     using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Manager.Query;
     using ProtoBuf;
 
     [ProtoContract]
-    public sealed class FixedAssetDepreciation : Object
+    public sealed class FixedAssetDepreciation : Object, ITransaction
     {
         [ProtoMember(1)]
         public DateTime Date;
@@ -20,5 +23,15 @@ namespace Manager.Model
 
         [ProtoMember(5)]
         public Guid? TrackingCode;
+
+        Transaction[] ITransaction.GetTransactions(GeneralLedgerContext.Context context)
+        {
+            var transactions = new[]
+            {
+                new Transaction { Account = ChartOfAccounts.FixedAssetDepreciation, FixedAsset = FixedAsset, TransactionAmount = Amount, TrackingCode = TrackingCode, Description = Description },
+                new Transaction { Account = ChartOfAccounts.FixedAssetsAccumulatedDepreciation, FixedAsset = FixedAsset, TransactionAmount = -Amount, Description = Description }
+            };
+            return DocumentLines.Complete(transactions, Key, Date, TransactionType.FixedAssetDepreciation, null, null, null);
+        }
     }
 }

@@ -2,11 +2,13 @@ namespace Manager.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using Manager.Model.Enums;
+    using Manager.Query;
     using ProtoBuf;
 
     [ProtoContract]
-    public sealed class Receipt : Object
+    public sealed class Receipt : Object, ITransaction
     {
         [ProtoMember(1)]
         public DateTime Date;
@@ -40,5 +42,25 @@ namespace Manager.Model
 
         [ProtoMember(11)]
         public JournalEntry Obsolete_JournalEntry;
+
+        Transaction[] ITransaction.GetTransactions(GeneralLedgerContext.Context context)
+        {
+            var money = DocumentLines.GetMoneyTransaction(context, DebitAccount, 0);
+            var transactions = new List<Transaction>();
+            foreach (var line in Lines ?? new TransactionLine[0])
+            {
+                var amount = DocumentLines.GetAmount(context, line, true, money.TransactionCurrency);
+                money.TransactionAmount += amount;
+                transactions.Add(DocumentLines.GetTransaction(line, -amount));
+            }
+
+            transactions.Add(money);
+            foreach (var transaction in transactions)
+            {
+                transaction.Description = transaction.Description ?? Description;
+                transaction.IsCashTransaction = true;
+            }
+            return DocumentLines.Complete(transactions, Key, Date, TransactionType.Receipt, Reference, Payer, money.TransactionCurrency);
+        }
     }
 }

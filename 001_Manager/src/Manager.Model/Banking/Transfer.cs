@@ -1,11 +1,14 @@
 namespace Manager.Model
 {
     using System;
+    using System.Collections.Generic;
+    using System.Linq;
     using Manager.Model.Enums;
+    using Manager.Query;
     using ProtoBuf;
 
     [ProtoContract]
-    public sealed class Transfer : Object
+    public sealed class Transfer : Object, ITransaction
     {
         [ProtoMember(1)]
         public DateTime Date;
@@ -42,5 +45,16 @@ namespace Manager.Model
 
         [ProtoMember(12)]
         public JournalEntry Obsolete_JournalEntry;
+
+        Transaction[] ITransaction.GetTransactions(GeneralLedgerContext.Context context)
+        {
+            var transactions = new[] { DocumentLines.GetMoneyTransaction(context, CreditAccount, -CreditAmount), DocumentLines.GetMoneyTransaction(context, DebitAccount, DebitAmount) };
+            foreach (var transaction in transactions)
+            {
+                transaction.Description = Description;
+                transaction.IsCashTransaction = true;
+            }
+            return DocumentLines.Complete(transactions, Key, Date, TransactionType.Transfer, Reference, null, null);
+        }
     }
 }

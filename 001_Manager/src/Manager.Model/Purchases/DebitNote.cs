@@ -2,10 +2,12 @@ namespace Manager.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
+    using Manager.Query;
     using ProtoBuf;
 
     [ProtoContract]
-    public sealed class DebitNote : Object
+    public sealed class DebitNote : Object, ITransaction
     {
         [ProtoMember(1)]
         public DateTime IssueDate;
@@ -30,5 +32,26 @@ namespace Manager.Model
 
         [ProtoMember(8)]
         public Dictionary<Guid, string> CustomFields;
+
+        Transaction[] ITransaction.GetTransactions(GeneralLedgerContext.Context context)
+        {
+            var supplier = Supplier.HasValue && context.Suppliers.ContainsKey(Supplier.Value) ? context.Suppliers[Supplier.Value] : null;
+            var currency = supplier == null ? null : supplier.Currency;
+            var transactions = new List<Transaction>();
+            var total = 0M;
+            foreach (var line in Lines ?? new TransactionLine[0])
+            {
+                var amount = DocumentLines.GetAmount(context, line, AmountsIncludeTax, currency);
+                total += amount;
+                transactions.Add(DocumentLines.GetTransaction(line, -amount));
+            }
+
+            // against the purchase invoice it names, else a credit with the supplier
+            if (PurchaseInvoice.HasValue && context.PurchaseInvoices.ContainsKey(PurchaseInvoice.Value))
+                transactions.Add(new Transaction { Account = ChartOfAccounts.AccountsPayable, PurchaseInvoice = PurchaseInvoice, Supplier = Supplier, TransactionAmount = total, Description = Description });
+            else
+                transactions.Add(new Transaction { Account = ChartOfAccounts.SupplierCredits, Supplier = Supplier, TransactionAmount = total, Description = Description });
+            return DocumentLines.Complete(transactions, Key, IssueDate, TransactionType.DebitNote, Reference, supplier == null ? null : supplier.Name, currency);
+        }
     }
 }

@@ -2,10 +2,12 @@ namespace Manager.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
+    using Manager.Query;
     using ProtoBuf;
 
     [ProtoContract]
-    public sealed class PurchaseInvoice : Object
+    public sealed class PurchaseInvoice : Object, ITransaction
     {
         [ProtoMember(1)]
         public DateTime IssueDate;
@@ -43,6 +45,23 @@ namespace Manager.Model
         public DateTime? GetDueDate()
         {
             return this.DueDate;
+        }
+
+        Transaction[] ITransaction.GetTransactions(GeneralLedgerContext.Context context)
+        {
+            var supplier = From.HasValue && context.Suppliers.ContainsKey(From.Value) ? context.Suppliers[From.Value] : null;
+            var currency = supplier == null ? null : supplier.Currency;
+            var transactions = new List<Transaction>();
+            var total = 0M;
+            foreach (var line in Lines ?? new TransactionLine[0])
+            {
+                var amount = DocumentLines.GetAmount(context, line, AmountsIncludeTax, currency);
+                total += amount;
+                transactions.Add(DocumentLines.GetTransaction(line, amount));
+            }
+
+            transactions.Add(new Transaction { Account = ChartOfAccounts.AccountsPayable, PurchaseInvoice = Key, Supplier = From, TransactionAmount = -total, Description = Description });
+            return DocumentLines.Complete(transactions, Key, IssueDate, TransactionType.PurchaseInvoice, Reference, supplier == null ? null : supplier.Name, currency);
         }
     }
 }

@@ -2,10 +2,12 @@ namespace Manager.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
+    using Manager.Query;
     using ProtoBuf;
 
     [ProtoContract]
-    public sealed class CreditNote : Object
+    public sealed class CreditNote : Object, ITransaction
     {
         [ProtoMember(1)]
         public Guid? To;
@@ -15,5 +17,31 @@ namespace Manager.Model
 
         [ProtoMember(3)]
         public Dictionary<Guid, string> CustomFields;
+
+        [ProtoMember(4)]
+        public DateTime IssueDate;
+
+        [ProtoMember(5)]
+        public string Reference;
+
+        [ProtoMember(6)]
+        public bool AmountsIncludeTax;
+
+        Transaction[] ITransaction.GetTransactions(GeneralLedgerContext.Context context)
+        {
+            var customer = To.HasValue && context.Customers.ContainsKey(To.Value) ? context.Customers[To.Value] : null;
+            var currency = customer == null ? null : customer.Currency;
+            var transactions = new List<Transaction>();
+            var total = 0M;
+            foreach (var line in Lines ?? new TransactionLine[0])
+            {
+                var amount = DocumentLines.GetAmount(context, line, AmountsIncludeTax, currency);
+                total += amount;
+                transactions.Add(DocumentLines.GetTransaction(line, amount));
+            }
+
+            transactions.Add(new Transaction { Account = ChartOfAccounts.CustomerCredits, Customer = To, TransactionAmount = -total });
+            return DocumentLines.Complete(transactions, Key, IssueDate, TransactionType.CreditNote, Reference, customer == null ? null : customer.Name, currency);
+        }
     }
 }

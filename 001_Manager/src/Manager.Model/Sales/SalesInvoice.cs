@@ -2,11 +2,13 @@ namespace Manager.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using Manager.Model.Enums;
+    using Manager.Query;
     using ProtoBuf;
 
     [ProtoContract]
-    public sealed class SalesInvoice : Object
+    public sealed class SalesInvoice : Object, ITransaction
     {
         [ProtoMember(1)]
         public DateTime IssueDate;
@@ -71,6 +73,38 @@ namespace Manager.Model
         public DateTime? GetDueDate()
         {
             return DueDate;
+        }
+
+        Transaction[] ITransaction.GetTransactions(GeneralLedgerContext.Context context)
+        {
+            var customer = To.HasValue && context.Customers.ContainsKey(To.Value) ? context.Customers[To.Value] : null;
+            var currency = customer == null ? null : customer.Currency;
+            var transactions = new List<Transaction>();
+            var total = 0M;
+            foreach (var line in Lines ?? new TransactionLine[0])
+            {
+                var amount = DocumentLines.GetAmount(context, line, AmountsIncludeTax, currency);
+                total += amount;
+                transactions.Add(DocumentLines.GetTransaction(line, -amount));
+            }
+
+            var rounded = RoundingMethod == RoundingMethod.Nearest ? Math.Round(total, MidpointRounding.AwayFromZero) : RoundingMethod == RoundingMethod.RoundDown ? Math.Floor(total) : total;
+            if (rounded != total)
+                transactions.Add(new Transaction { Account = ChartOfAccounts.RoundingExpense, TransactionAmount = total - rounded });
+
+            var withholdingTax = WithholdingTaxType == WithholdingTaxType.Amount ? WithholdingTaxAmount ?? 0 : context.Round(rounded * (TdsRate ?? 0) / 100, currency);
+            if (withholdingTax != 0)
+                transactions.Add(new Transaction { Account = ChartOfAccounts.WithholdingTaxReceivable, Customer = To, TransactionAmount = withholdingTax });
+            transactions.Add(new Transaction { Account = ChartOfAccounts.AccountsReceivable, SalesInvoice = Key, Customer = To, TransactionAmount = rounded - withholdingTax });
+            DocumentLines.Complete(transactions, Key, IssueDate, TransactionType.SalesInvoice, Reference, customer == null ? null : customer.Name, currency);
+
+            // a fee on the balance due for each month past the due date; the ledger query works out the amount
+            var dueDate = GetDueDate();
+            if (LatePaymentFees == LatePaymentFees.ChargePercentageMonthly && LatePaymentFeesPercentage > 0 && dueDate.HasValue)
+                for (var date = dueDate.Value.AddMonths(1); date <= DateTimeWithTimeZone.Today; date = date.AddMonths(1))
+                    transactions.Add(new Transaction { Key = Key, Date = date, Type = TransactionType.LatePaymentFees, Account = ChartOfAccounts.AccountsReceivable, SalesInvoice = Key, Customer = To, TransactionCurrency = currency, Reference = Reference });
+
+            return transactions.ToArray();
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Manager.Query
             context.Receipts = objects.Get(entityId).OfType<Receipt>().ToDictionary(x => x.Key);
             context.Payments = objects.Get(entityId).OfType<Payment>().ToDictionary(x => x.Key);
             context.Transfers = objects.Get(entityId).OfType<Transfer>().ToDictionary(x => x.Key);
-            var startDateRecord = objects.Get(entityId).OfType<StartDate>().SingleOrDefault(x => x.Key == Serialization.StartDate);
+            var startDateRecord = objects.Get(entityId).OfType<Manager.Model.StartDate>().SingleOrDefault(x => x.Key == Serialization.StartDate);
             if (startDateRecord != null && startDateRecord.Date.HasValue)
                 context.StartDate = startDateRecord.Date.Value;
             var preferenceRecord = objects.Get(entityId).OfType<Manager.Model.BaseCurrency>().SingleOrDefault(x => x.Key == Serialization.BaseCurrency);
@@ -68,7 +68,7 @@ namespace Manager.Query
             }
             if (context.BaseCurrency != null)
             {
-                foreach (var currency in Currencies.Values)
+                foreach (var currency in Manager.Model.Master.Currencies.Values)
                 {
                     context.ExchangeRates.Add(currency.Key, new List<Tuple<DateTime, Decimal>>());
                     var exchangeRate = currency.ExchangeRate;

@@ -180,7 +180,7 @@ public static Item[] GetCashBankTransactions (this ApplicationData objects, Guid
 		foreach (var item in transactions.Where (x => x.Status == BankClearStatus.Cleared && x.ClearDate < startDate)) {
 			item.Amount = 0m;
 		}
-		foreach (var item in transactions.Where (x => x.Status == BankClearStatus.Reconcile && x.Date < startDate && !bankAccounts.ContainsKey (x.Account))) {
+		foreach (var item in transactions.Where (x => x.Status == BankClearStatus.Uncleared && x.Date < startDate && !bankAccounts.ContainsKey (x.Account))) {
 			item.Amount = 0m;
 		}
 	}

@@ -698,7 +698,7 @@ namespace Manager.Query
 				}
 			}
 
-			if (accountingBasis == AccountingBasis.Accruals)
+			if (accountingBasis == AccountingBasis.Accrual)
 			{
 				var unbilledTimeBySalesInvoice = transactions.Where(x => x.Type == TransactionType.BillableTimeEntry && x.SalesInvoice.HasValue && x.Account == ChartOfAccounts.BillableTimeUnbilled).GroupBy(x => x.SalesInvoice.Value).ToDictionary(x => x.Key);
 				var invoicedTimeBySalesInvoice = transactions.Where(x => x.Type == TransactionType.SalesInvoice && x.Account == ChartOfAccounts.BillableTimeInvoiced).GroupBy(x => x.Key.Value).ToDictionary(x => x.Key);
@@ -746,7 +746,7 @@ namespace Manager.Query
 				}
 			}
 
-			if (accountingBasis == AccountingBasis.Accruals)
+			if (accountingBasis == AccountingBasis.Accrual)
 			{
 				foreach (var e in invoicedDisbursements)
 				{
