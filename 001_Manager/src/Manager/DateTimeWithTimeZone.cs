@@ -11,5 +11,13 @@ namespace Manager
         {
             get { return TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, TimeZone).Date; }
         }
+
+        // a date kept in UTC, as the installation's time zone shows it
+        public static DateTime ToLocalTime(DateTime date)
+        {
+            if (date.Kind == DateTimeKind.Local)
+                date = date.ToUniversalTime();
+            return TimeZoneInfo.ConvertTimeFromUtc(date, TimeZone);
+        }
     }
 }

@@ -6,11 +6,9 @@ using System.Reflection;
 using System.Threading;
 using HttpFramework;
 using HttpFramework.Html;
-using Manager.Extensions;
 using Manager.Globalization;
 using Manager.Model;
 using ManagerServer.Extensions;
-using ManagerServer.HttpHandlers.Commons.BusinessData.Export;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business
 {
@@ -30,7 +28,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
 
                 var u = this.GetCurrentUser();
 
-                if (u != null && u.Type == UserType.User)
+                if (u != null && u.Type == UserType.Restricted)
                 {
                     Write("This section is available to administrators only.");
                     return;

@@ -9,13 +9,13 @@ namespace ManagerServer.Extensions
 		{
 			switch (category)
 			{
-				case ChartOfAccountsCategory.Income:
+				case ChartOfAccountsCategory.Revenue:
 					return Strings.Income;
-				case ChartOfAccountsCategory.Expenses:
+				case ChartOfAccountsCategory.Expense:
 					return Strings.Expenses;
 				case ChartOfAccountsCategory.Assets:
 					return Strings.Assets;
-				case ChartOfAccountsCategory.Liabilities:
+				case ChartOfAccountsCategory.Liability:
 					return Strings.Liabilities;
 				case ChartOfAccountsCategory.Equity:
 					return Strings.Equity;

@@ -46,6 +46,12 @@ namespace HttpFramework
             Response.Write(text);
         }
 
+        // one line of tab-separated values (line breaks in a value become spaces, tabs are dropped)
+        public void WriteValues(string[] values)
+        {
+            Write(string.Join("\t", values.Select(x => (x ?? "").Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' ').Replace("\t", ""))) + "\r\n");
+        }
+
         public static string GetName(Type type)
         {
             return Regex.Replace(type.Name, "(?<=[a-z0-9])([A-Z])|(?<=[A-Z])([A-Z][a-z])", "-$1$2").ToLowerInvariant();

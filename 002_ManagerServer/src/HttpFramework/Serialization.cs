@@ -39,6 +39,14 @@ namespace HttpFramework
                     Array.Copy(items, array, items.Length);
                     value = array;
                 }
+                else if (type == typeof(Dictionary<Guid, string>))
+                {
+                    // "CustomFields.<guid>"
+                    var entries = values.Where(x => x.Key.StartsWith(key + ".", StringComparison.Ordinal)).ToArray();
+                    if (entries.Length == 0)
+                        continue;
+                    value = entries.ToDictionary(x => Guid.Parse(x.Key.Substring(key.Length + 1)), x => x.Value);
+                }
                 else if (type.IsArray && type.GetElementType().GetConstructor(Type.EmptyTypes) != null)
                 {
                     var indexes = Indexes(values, key).ToArray();

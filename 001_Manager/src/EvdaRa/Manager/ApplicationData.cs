@@ -68,6 +68,11 @@ namespace Manager
 			return entityObjects[entityId].Values.ToArray();
 		}
 		
+		public T[] Get<T>(Guid entityId) where T : Manager.Model.Object
+		{
+			return Get(entityId).OfType<T>().ToArray();
+		}
+		
 		public Guid Put(Guid entityId, Manager.Model.Object o)
 		{
 			Get(entityId);

@@ -10,14 +10,14 @@ namespace Manager.Model
 
         public Object DeepClone2()
         {
-            var obj = ProtoBuf.Serializer.DeepClone(this);
+            var obj = (Object)ProtoBuf.Serializer.NonGeneric.DeepClone(this);
             obj.Key = this.Key;
             return obj;
         }
 
         public virtual bool Contains(Guid key)
         {
-            return false;
+            return References.Contain(this, key);
         }
     }
 }

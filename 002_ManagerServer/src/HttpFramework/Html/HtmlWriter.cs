@@ -235,9 +235,9 @@ namespace HttpFramework.Html
             Tag("input", Attributes(attributes, "type", "checkbox", "id", id, "class", @class, "style", style, "name", name ?? id, "value", value, "title", title, "checked", Flag("checked", @checked == true), "data-bind", dataBindValue, "disabled", Flag("disabled", disabled)));
         }
 
-        public void InputSubmit(string id = null, string @class = null, string style = null, string name = null, string dataBindValue = null, string value = null, int? tabIndex = null, params Tuple<string, string>[] attributes)
+        public void InputSubmit(string id = null, string @class = null, string style = null, string name = null, string dataBindValue = null, string value = null, int? tabIndex = null, string onclick = null, params Tuple<string, string>[] attributes)
         {
-            Tag("input", Attributes(attributes, "type", "submit", "id", id, "class", @class, "style", style, "name", name ?? id, "data-bind", dataBindValue, "value", value, "tabindex", Number(tabIndex)));
+            Tag("input", Attributes(attributes, "type", "submit", "id", id, "class", @class, "style", style, "name", name ?? id, "data-bind", dataBindValue, "value", value, "tabindex", Number(tabIndex), "onclick", onclick));
         }
 
         public void InputButton(string id = null, string @class = null, string style = null, string value = null, string dataBindValue = null, string onclick = null, params Tuple<string, string>[] attributes)
@@ -250,9 +250,9 @@ namespace HttpFramework.Html
             Tag("input", Attributes(attributes, "type", "file", "id", id, "class", @class, "style", style, "name", name ?? id, "accept", accept));
         }
 
-        public void Textarea(string id = null, string @class = null, string style = null, string name = null, string placeholder = null, string value = null, string title = null, string dataBindValue = null, bool readOnly = false, string eValue = null, params Tuple<string, string>[] attributes)
+        public void Textarea(string id = null, string @class = null, string style = null, string name = null, string placeholder = null, string value = null, string title = null, string dataBindValue = null, bool readOnly = false, bool? spellcheck = null, bool autofocus = false, params Tuple<string, string>[] attributes)
         {
-            Write("<textarea" + Attributes(attributes, "id", id, "class", @class, "style", style, "name", name ?? id, "placeholder", placeholder, "title", title, "data-bind", dataBindValue, "readonly", Flag("readonly", readOnly)) + ">" + WebUtility.HtmlEncode(value) + eValue + "</textarea>");
+            Write("<textarea" + Attributes(attributes, "id", id, "class", @class, "style", style, "name", name ?? id, "placeholder", placeholder, "title", title, "data-bind", dataBindValue, "readonly", Flag("readonly", readOnly), "spellcheck", spellcheck == null ? null : spellcheck.Value ? "true" : "false", "autofocus", Flag("autofocus", autofocus)) + ">" + WebUtility.HtmlEncode(value) + "</textarea>");
         }
     }
 }

@@ -11,7 +11,7 @@ namespace ManagerServer.Extensions
 
     static class Accounts
     {
-        static void GetTransactions(ref Dictionary<Guid, Account> accounts, Guid file, Model.Object[] objects, Model.Enums.AccountingBasis accountingBasis)
+        static void GetTransactions(ref Dictionary<Guid, Account> accounts, Guid file, Manager.ApplicationData objects, Model.Enums.AccountingBasis accountingBasis)
         {
             foreach (IGrouping<Guid, Transaction> transactions in GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(objects, file, accountingBasis).ToArray().GroupBy(x => x.Account))
             {
@@ -147,7 +147,7 @@ namespace ManagerServer.Extensions
             }
 
             var tabs = Tabs.GetTabs(httpHandler, false);
-            bool hasLatePaymentFees = objects.OfType<Model.SalesInvoice>().Any(x => x.LatePaymentFees == Manager.Model.Enums.LatePaymentFees.Charge);
+            bool hasLatePaymentFees = objects.OfType<Model.SalesInvoice>().Any(x => x.LatePaymentFees == Manager.Model.Enums.LatePaymentFees.ChargePercentageMonthly);
 
             bool sales = tabs.SalesInvoices.Visible;
             bool purchases = tabs.PurchaseInvoices.Visible;

@@ -56,7 +56,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
                         {
                             Write(Strings.ThereAreDuplicatesInThisView);
 
-                            using (A(new ChartOfAccountsFindAndMerge { FileID = FileID }.ToUrl(), classes: "btn btn-default btn-xs", style: "margin-left: 5px"))
+                            using (A(new ChartOfAccountsFindAndMerge { FileID = FileID }.ToUrl(), @class: "btn btn-default btn-xs", style: "margin-left: 5px"))
                             {
                                 Write(Strings.FindAndMerge);
                             }
@@ -81,11 +81,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
                         }
                     }
 
-                    using (Div(classes: "panel panel-default"))
+                    using (Div(@class: "panel panel-default"))
                     {
-                        using (Div(classes: "panel-heading"))
+                        using (Div(@class: "panel-heading"))
                         {
-                            using (Span("header"))
+                            using (Span(@class: "header"))
                             {
                                 if (category != null)
                                 {
@@ -99,7 +99,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
 
                             if (categoryInt != 0)
                             {
-                                using (A(new GeneralLedgerAccountForm { FileID = FileID, Category = category.Value, Referrer = referrer }.ToUrl(), classes: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
+                                using (A(new GeneralLedgerAccountForm { FileID = FileID, Category = category.Value, Referrer = referrer }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
                                 {
                                     Write(Strings.New_account);
                                 }
@@ -108,7 +108,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
 
                         if (accounts.Values.Any(x => (int)x.Category == categoryInt) == false)
                         {
-                            using (Div(classes: "well", style: "text-align: center; padding: 50px"))
+                            using (Div(@class: "well", style: "text-align: center; padding: 50px"))
                             using (Span(style: "color: #ccc; font-size: 18px; font-weight: bold; text-shadow: 1px 1px 0px #fff"))
                             {
                                 Write(Strings.NoAccounts);
@@ -117,7 +117,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
                             }
                         }
 
-                        using (Table(classes: "table table-striped"))
+                        using (Table(@class: "table table-striped"))
                         {
                             using (THead())
                             using (Tr())
@@ -165,14 +165,14 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
                                     {
                                         if (account.IsGeneralLedgerAccount)
                                         {
-                                            using (A(new GeneralLedgerAccountForm { FileID = FileID, Key = account.Key, Referrer = referrer }.ToUrl(), classes: "btn-xs btn-default btn"))
+                                            using (A(new GeneralLedgerAccountForm { FileID = FileID, Key = account.Key, Referrer = referrer }.ToUrl(), @class: "btn-xs btn-default btn"))
                                             {
                                                 Write(Strings.Edit);
                                             }
                                         }
                                         else
                                         {
-                                            using (A(new ControlAccountForm { FileID = FileID, Key = account.Key, Placeholder = account.SystemName, Referrer = referrer }.ToUrl(), classes: "btn-xs btn-default btn"))
+                                            using (A(new ControlAccountForm { FileID = FileID, Key = account.Key, Placeholder = account.SystemName, Referrer = referrer }.ToUrl(), @class: "btn-xs btn-default btn"))
                                             {
                                                 Write(Strings.Edit);
                                             }
@@ -249,14 +249,14 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
                 {
                     using (Td(style: "width: 50%; vertical-align: top; padding: 0px; padding-right: 10px"))
                     {
-                        display(ChartOfAccountsCategory.Asset);
+                        display(ChartOfAccountsCategory.Assets);
                         display(ChartOfAccountsCategory.Liability);
                     }
 
                     using (Td(style: "width: 50%; vertical-align: top; padding: 0px; padding-left: 10px"))
                     {
                         display(ChartOfAccountsCategory.Equity);
-                        display(ChartOfAccountsCategory.Income);
+                        display(ChartOfAccountsCategory.Revenue);
                         display(ChartOfAccountsCategory.Expense);
                         display(null);
                     }

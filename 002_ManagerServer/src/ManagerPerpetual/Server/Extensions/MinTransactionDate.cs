@@ -20,7 +20,7 @@ namespace ManagerServer.Extensions
             if (o.OfType<PurchaseInvoice>().Any())
                 dates.Add(o.OfType<PurchaseInvoice>().Min(x => x.IssueDate));
             if (o.OfType<JournalEntry>().Any())
-                dates.Add(o.OfType<JournalEntry>().Min(x => x.Date));
+                dates.Add(o.OfType<JournalEntry>().Min(x => x.Date) ?? DateTime.MinValue);
             if (o.OfType<Payment>().Any())
                 dates.Add(o.OfType<Payment>().Min(x => x.Date));
             if (o.OfType<Receipt>().Any())

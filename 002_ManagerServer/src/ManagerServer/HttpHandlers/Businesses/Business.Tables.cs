@@ -38,7 +38,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
 
                                 foreach (var button in x.Buttons)
                                 {
-                                    using (A(href: button.HttpHandler.ToUrl(), css: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
+                                    using (A(href: button.HttpHandler.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
                                     {
                                         Write(button.Name);
                                     }

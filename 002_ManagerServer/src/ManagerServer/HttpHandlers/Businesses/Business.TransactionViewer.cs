@@ -45,12 +45,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
                 .ThenBy(x => x.IsAutomaticEntry)
                 .ToArray();
 
-            var taxCodes = TaxCodes.GetTaxCodes(Objects, FileID.Value).ToDictionary(x => x.Key, x => x.Name);
+            var taxCodes = Manager.Query.TaxCodes.GetTaxCodes(Objects, FileID.Value).ToDictionary(x => x.Key, x => x.Name);
             var inventoryItems = Objects.Get(FileID.Value).OfType<InventoryItem>().ToDictionary(x => x.Key);
 
             if (AccountCurrency)
             {
-                transactions = transactions.Where(T => T.AccountAmount != 0 || T.Type != TransactionType.Budget).ToArray();
+                transactions = transactions.Where(T => T.AccountAmount != 0 || T.Type != TransactionType.ExchangeGainLossAccountAdjustment).ToArray();
             }
 
             foreach (Transaction t in transactions)

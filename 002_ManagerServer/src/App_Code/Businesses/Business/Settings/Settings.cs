@@ -28,9 +28,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings
 
                 using (Div(style: "margin-top: 30px"))
                 {
-                    foreach (var item in Extensions.Settings.GetSettings(this, forSettingsPage: true).GetAll().OrderBy(x => x.DisplayName).Where(x => x.Visible))
+                    foreach (var item in Extensions.Settings.GetSettings(this, applyUserPermissions: true).GetAll().OrderBy(x => x.DisplayName).Where(x => x.Visible))
                     {
-                        using (A(item.Url, cssClass: "item"))
+                        using (A(item.Url, @class: "item"))
                         {
                             Img("resources/webalys/_32px/" + item.Icon + ".png");
 

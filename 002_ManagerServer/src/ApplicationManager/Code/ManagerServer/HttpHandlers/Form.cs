@@ -223,7 +223,7 @@ namespace ManagerServer.HttpHandlers
                                             var width = "300px";
                                             if (customField.FieldSize == CustomFieldSize.Medium) width = "500px";
                                             if (customField.FieldSize == CustomFieldSize.Large) width = "700px";
-                                            Textarea(@class: "form-control input-sm", style: "width: " + width + "; height: 100px", name: inputML, eValue: value);
+                                            Textarea(@class: "form-control input-sm", style: "width: " + width + "; height: 100px", name: inputML, value: value);
                                         }
 
                                         if(customField.FieldType == CustomFieldStyle.DropdownList)

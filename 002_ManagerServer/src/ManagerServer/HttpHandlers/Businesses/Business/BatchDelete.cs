@@ -17,7 +17,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
         public override void Get()
         {
             using (new Template(this, Strings.BatchDelete))
-                if (GetCurrentUser()?.Type == UserType.Restricted)
+                if (this.GetCurrentUser()?.Type == UserType.Restricted)
                 {
                     Write("This section is available to administrators only.");
                     return;
@@ -35,7 +35,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
                             
                             {
                                 var objects = this.GetBatchDeleteObjects();
-                                var objectType = Serialization.GetTypeByGuid(this.Type);
+                                var objectType = Manager.Serialization.GetTypeByGuid(this.Type);
 
                                 new ImportTable(this)
                                 {
@@ -54,7 +54,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
 
         Manager.Model.Object[] GetBatchDeleteObjects()
         {
-            var objectType = Serialization.GetTypeByGuid(this.Type);
+            var objectType = Manager.Serialization.GetTypeByGuid(this.Type);
             var objects = this.Objects.Get(base.FileID.Value).Where(x => x.GetType().Equals(objectType)).ToList();
             var objectArray = objects.ToArray();
 

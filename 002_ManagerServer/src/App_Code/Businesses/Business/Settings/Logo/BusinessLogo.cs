@@ -5,7 +5,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.Logo
     using HttpFramework;
     using Manager.Model;
 
-    internal sealed class BusinessLogo : HttpHandler
+    internal sealed class BusinessLogo : ManagerServer.HttpHandlers.HttpHandler
     {
         public Guid Key;
 

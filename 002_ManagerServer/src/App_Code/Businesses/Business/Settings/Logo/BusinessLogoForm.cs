@@ -13,37 +13,37 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.Logo
         {
             using (new Template(this, Manager.Globalization.Strings.BusinessLogo))
             using (Form(enctype: Enctype.MultipartFormData))
-            using (Div(cssClass: "panel panel-default"))
+            using (Div(@class: "panel panel-default"))
             {
-                using (Div(cssClass: "panel-heading"))
-                using (Span(cssClass: "header"))
+                using (Div(@class: "panel-heading"))
+                using (Span(@class: "header"))
                 {
                     Write(Manager.Globalization.Strings.BusinessLogo);
                 }
 
-                using (Div(cssClass: "panel-body", style: "background-color: #f9f9f9; padding: 30px; box-shadow: inset 0px 1px 0px #fff;"))
+                using (Div(@class: "panel-body", style: "background-color: #f9f9f9; padding: 30px; box-shadow: inset 0px 1px 0px #fff;"))
                 {
                     var logo = Objects.Get(FileID.Value).OfType<Logo>().FirstOrDefault();
 
                     if (logo != null)
                     if (logo.Content != null && logo.Content.Length > 0)
-                    Img(url: new BusinessLogo { FileID = FileID, Key = logo.Key }.ToUrl(), cssClass: "max-width: 300px; max-height: 150px; border: 2px #ccc inset; margin-bottom: 20px");
+                    Img(src: new BusinessLogo { FileID = FileID, Key = logo.Key }.ToUrl(), style: "max-width: 300px; max-height: 150px; border: 2px #ccc inset; margin-bottom: 20px");
 
-                    using (Div(cssClass: "form-group"))
+                    using (Div(@class: "form-group"))
                     {
                         using (Label()) Write(Manager.Globalization.Strings.SelectFileFromYourComputer);
 
                         InputFile(name: "File");
 
-                        using (P(cssClass: "help-block")) Write("Logo must be less than 1 MB is size.");
+                        using (P(@class: "help-block")) Write("Logo must be less than 1 MB is size.");
                     }
                 }
 
-                using (Div(cssClass: "panel-footer", style: "padding: 15px 30px"))
+                using (Div(@class: "panel-footer", style: "padding: 15px 30px"))
                 {
-                    InputSubmit(value: Manager.Globalization.Strings.Update, cssClass: "btn btn-success", style: "font-weight: bold");
+                    InputSubmit(value: Manager.Globalization.Strings.Update, @class: "btn btn-success", style: "font-weight: bold");
 
-                    InputSubmit(name: "Delete", value: Manager.Globalization.Strings.Delete, cssClass: "btn btn-danger", style: "font-weight: bold; margin-left: 10px");
+                    InputSubmit(name: "Delete", value: Manager.Globalization.Strings.Delete, @class: "btn btn-danger", style: "font-weight: bold; margin-left: 10px");
                 }
             }
         }

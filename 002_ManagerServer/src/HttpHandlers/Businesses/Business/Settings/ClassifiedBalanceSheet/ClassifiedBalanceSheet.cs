@@ -15,7 +15,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ClassifiedBala
         {
             using (new Template(this, Strings.ClassifiedBalanceSheet))
             {
-                var accounts = ManagerServer.Extensions.Accounts.GetAccounts(this).Where(x => x.Key != ChartOfAccounts.Suspense).Where(x => x.Category == ChartOfAccountsCategory.Asset || x.Category == ChartOfAccountsCategory.Liability || x.Category == ChartOfAccountsCategory.Equity).ToArray();
+                var accounts = ManagerServer.Extensions.Accounts.GetAccounts(this).Where(x => x.Key != Manager.Model.ChartOfAccounts.Suspense).Where(x => x.Category == ChartOfAccountsCategory.Assets || x.Category == ChartOfAccountsCategory.Liability || x.Category == ChartOfAccountsCategory.Equity).ToArray();
 
                 var assetGroups = Objects.Get(FileID.Value).OfType<ClassifiedBalanceSheetAssetGroup>().ToArray();
                 var assetGroupLookup = assetGroups.ToDictionary(x => x.Key);
@@ -82,11 +82,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ClassifiedBala
                                     using (Th()) Write(Strings.Group);
                                 }
 
-                                foreach (var account in accounts.Where(x => x.Category == ChartOfAccountsCategory.Asset).OrderBy(x => x.NameWithCode))
+                                foreach (var account in accounts.Where(x => x.Category == ChartOfAccountsCategory.Assets).OrderBy(x => x.NameWithCode))
                                 {
                                     using (Tr())
                                     {
-                                        using (Td(null, null, "width: 1px; text-align: center; white-space: nowrap")) if (account.IsGeneralLedgerAccount) using (A(new ClassifiedBalanceSheetGeneralLedgerAccountForm { FileID = FileID, Name = account.Name, Category = ChartOfAccountsCategory.Asset, Key = account.Key, Referrer = ToReferrer() }.ToUrl(), null, "btn-xs btn-default btn")) Write(Strings.Edit); else using (A(new ClassifiedBalanceSheetControlAccountForm { FileID = FileID, Name = account.Name, Category = ChartOfAccountsCategory.Asset, Key = account.Key, Referrer = ToReferrer() }.ToUrl(), null, "btn-xs btn-default btn")) Write(Strings.Edit);
+                                        using (Td(null, null, "width: 1px; text-align: center; white-space: nowrap")) if (account.IsGeneralLedgerAccount) using (A(new ClassifiedBalanceSheetGeneralLedgerAccountForm { FileID = FileID, Name = account.Name, Category = ChartOfAccountsCategory.Assets, Key = account.Key, Referrer = ToReferrer() }.ToUrl(), null, "btn-xs btn-default btn")) Write(Strings.Edit); else using (A(new ClassifiedBalanceSheetControlAccountForm { FileID = FileID, Name = account.Name, Category = ChartOfAccountsCategory.Assets, Key = account.Key, Referrer = ToReferrer() }.ToUrl(), null, "btn-xs btn-default btn")) Write(Strings.Edit);
                                         using (Td()) Write(WebUtility.HtmlEncode(account.Name));
                                         using (Td()) if (account.ClassifiedBalanceSheetAssetGroup.HasValue && assetGroupLookup.ContainsKey(account.ClassifiedBalanceSheetAssetGroup.Value)) Write(WebUtility.HtmlEncode(assetGroupLookup[account.ClassifiedBalanceSheetAssetGroup.Value].Name));
                                     }
@@ -183,7 +183,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ClassifiedBala
                                     using (Tr())
                                     using (Td(null, null, "font-weight: bold")) Write(WebUtility.HtmlEncode(assetGroup.Name));
 
-                                    foreach (var account in accounts.Where(x => x.Category == ChartOfAccountsCategory.Asset && x.ClassifiedBalanceSheetAssetGroup.HasValue && x.ClassifiedBalanceSheetAssetGroup.Value == assetGroup.Key).OrderBy(x => x.NameWithCode))
+                                    foreach (var account in accounts.Where(x => x.Category == ChartOfAccountsCategory.Assets && x.ClassifiedBalanceSheetAssetGroup.HasValue && x.ClassifiedBalanceSheetAssetGroup.Value == assetGroup.Key).OrderBy(x => x.NameWithCode))
                                     {
                                         using (Tr())
                                         using (Td(null, null, "padding-left: 20px")) Write(WebUtility.HtmlEncode(account.Name));

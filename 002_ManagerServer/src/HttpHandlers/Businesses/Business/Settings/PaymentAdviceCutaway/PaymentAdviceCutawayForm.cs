@@ -53,7 +53,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PaymentAdviceC
                             }
                         }
 
-                        using (this.Div(visibility: "visible: Enabled"))
+                        using (this.Div(dataBindValue: "visible: Enabled"))
                         {
                             using (this.Div(null, "checkbox"))
                             {
@@ -95,7 +95,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PaymentAdviceC
 
                     using (this.Td(style: "verical-align: top"))
                     {
-                        using (this.Div(style: "background-color: #fff; border: 1px solid #ccc; padding: 20px; box-shadow: 0px 0px 5px #ccc inset; width: 600px; border-radius: 5px", visibility: "visible: Enabled"))
+                        using (this.Div(style: "background-color: #fff; border: 1px solid #ccc; padding: 20px; box-shadow: 0px 0px 5px #ccc inset; width: 600px; border-radius: 5px", dataBindValue: "visible: Enabled"))
                         {
                             using (this.Table(style: "width: 100%"))
                             {
@@ -126,40 +126,40 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PaymentAdviceC
                                             {
                                                 using (this.Tr())
                                                 {
-                                                    using (this.Td(style: "padding: 5px; padding-top: 10px; padding-bottom: 10px", colSpan: 4))
+                                                    using (this.Td(style: "padding: 5px; padding-top: 10px; padding-bottom: 10px", colspan: 4))
                                                     {
                                                         using (this.Table())
                                                         {
                                                             using (this.Tr())
                                                             {
-                                                                using (this.Td(style: "border: 1px solid #000; width: 16px; height: 24px", visibility: "visible: Visa"))
+                                                                using (this.Td(style: "border: 1px solid #000; width: 16px; height: 24px", dataBindValue: "visible: Visa"))
                                                                 {
                                                                 }
-                                                                using (this.Td(style: "padding-left: 10px; padding-right: 20px", visibility: "visible: Visa"))
+                                                                using (this.Td(style: "padding-left: 10px; padding-right: 20px", dataBindValue: "visible: Visa"))
                                                                 {
                                                                     Write("Visa");
                                                                 }
 
-                                                                using (this.Td(style: "border: 1px solid #000; width: 16px; height: 24px", visibility: "visible: Mastercard"))
+                                                                using (this.Td(style: "border: 1px solid #000; width: 16px; height: 24px", dataBindValue: "visible: Mastercard"))
                                                                 {
                                                                 }
-                                                                using (this.Td(style: "padding-left: 10px; padding-right: 20px", visibility: "visible: Mastercard"))
+                                                                using (this.Td(style: "padding-left: 10px; padding-right: 20px", dataBindValue: "visible: Mastercard"))
                                                                 {
                                                                     Write("Mastercard");
                                                                 }
 
-                                                                using (this.Td(style: "border: 1px solid #000; width: 16px; height: 24px", visibility: "visible: AmericanExpress"))
+                                                                using (this.Td(style: "border: 1px solid #000; width: 16px; height: 24px", dataBindValue: "visible: AmericanExpress"))
                                                                 {
                                                                 }
-                                                                using (this.Td(style: "padding-left: 10px; padding-right: 20px", visibility: "visible: AmericanExpress"))
+                                                                using (this.Td(style: "padding-left: 10px; padding-right: 20px", dataBindValue: "visible: AmericanExpress"))
                                                                 {
                                                                     Write("AMEX");
                                                                 }
 
-                                                                using (this.Td(style: "border: 1px solid #000; width: 16px; height: 24px", visibility: "visible: Diners"))
+                                                                using (this.Td(style: "border: 1px solid #000; width: 16px; height: 24px", dataBindValue: "visible: Diners"))
                                                                 {
                                                                 }
-                                                                using (this.Td(style: "padding-left: 10px; padding-right: 20px", visibility: "visible: Diners"))
+                                                                using (this.Td(style: "padding-left: 10px; padding-right: 20px", dataBindValue: "visible: Diners"))
                                                                 {
                                                                     Write("Diners");
                                                                 }
@@ -174,7 +174,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PaymentAdviceC
                                                     {
                                                         Write("Card number");
                                                     }
-                                                    using (this.Td(style: "padding: 5px 0px", colSpan: 3))
+                                                    using (this.Td(style: "padding: 5px 0px", colspan: 3))
                                                     {
                                                         using (this.Table(style: "border-collapse: collapse"))
                                                         {
@@ -283,7 +283,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PaymentAdviceC
                                                         }
                                                     }
 
-                                                    using (this.Td(style: "padding: 5px 0px", colSpan: 2))
+                                                    using (this.Td(style: "padding: 5px 0px", colspan: 2))
                                                     {
                                                         using (this.Table(style: "border-collapse: collapse; float: right"))
                                                         {
@@ -302,7 +302,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PaymentAdviceC
                                                                 using (this.Td(style: "border: 1px solid #000; width: 16px; height: 24px"))
                                                                 {
                                                                 }
-                                                                using (this.Td(style: "border: 1px solid #000; width: 16px; height: 24px", visibility: "visible: AmericanExpress"))
+                                                                using (this.Td(style: "border: 1px solid #000; width: 16px; height: 24px", dataBindValue: "visible: AmericanExpress"))
                                                                 {
                                                                 }
                                                             }
@@ -316,7 +316,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PaymentAdviceC
                                                     {
                                                         Write("Cardholder name");
                                                     }
-                                                    using (this.Td(style: "padding: 5px; border-bottom: 1px solid #000", colSpan: 3))
+                                                    using (this.Td(style: "padding: 5px; border-bottom: 1px solid #000", colspan: 3))
                                                     {
                                                         Write("");
                                                     }

@@ -39,15 +39,15 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Emails
 				using (Style())
 					Write("@media print { div.frame h3 { text-align: left; font-size: 24pt } }");
 
-				using (Div(cl: "panel panel-default"))
+				using (Div(@class: "panel panel-default"))
 				{
-					using (Div(cl: "panel-heading"))
-					using (Span(cl: "header"))
+					using (Div(@class: "panel-heading"))
+					using (Span(@class: "header"))
 						Write("Email");
 
-					using (Div(cl: "panel-body well"))
+					using (Div(@class: "panel-body well"))
 					{
-						using (Div(cl: "panel", style: "max-width: 800px; font-size: 12px; padding: 30px"))
+						using (Div(@class: "panel", style: "max-width: 800px; font-size: 12px; padding: 30px"))
 						{
 							using (H1(style: "margin-bottom: 20px; margin-top: 0px"))
 								Write(System.Net.WebUtility.HtmlEncode(email.Subject));
@@ -93,9 +93,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Emails
 						}
 					}
 
-					using (Div(cl: "panel-footer", style: "padding: 10px"))
+					using (Div(@class: "panel-footer", style: "padding: 10px"))
 						using (var form = Form(method: "POST", style: "text-align: right"))
-							InputSubmit(value: Strings.Delete, cl: "btn btn-danger btn-xs", onclick: "return ConfirmDelete();");
+							InputSubmit(value: Strings.Delete, @class: "btn btn-danger btn-xs", onclick: "return ConfirmDelete();");
 				}
 
 				using (Script())

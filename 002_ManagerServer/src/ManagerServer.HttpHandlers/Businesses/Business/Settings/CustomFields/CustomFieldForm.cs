@@ -3,7 +3,6 @@ using Manager;
 using Manager.Globalization;
 using Manager.Model;
 using Manager.Model.Enums;
-using HttpFramework.Handlers;
 using HttpFramework.Html;
 
 
@@ -24,7 +23,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.CustomFields {
                 //Text box
                 using (Label())
                     Write(Strings.Position);
-                InputText(@class: "form-control input-sm", style: "width: 80px; text-align: center", placeholder: Strings.Optional, bind: "value: Position");
+                InputText(@class: "form-control input-sm", style: "width: 80px; text-align: center", placeholder: Strings.Optional, dataBindValue: "value: Position");
             }
 
             //Label
@@ -32,14 +31,14 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.CustomFields {
                 //Text box
                 using (Label())
                     Write(Strings.Label);
-                InputText(@class: "form-control input-sm", style: "width: 300px", bind: "value: Name");
+                InputText(@class: "form-control input-sm", style: "width: 300px", dataBindValue: "value: Name");
             }
 
             //Display on list
             if (Type==Serialization.SalesInvoice||Type==Serialization.InventoryItem||Type==Serialization.Customer||Type==Serialization.SalesQuote||Type==Serialization.SalesOrder||Type==Serialization.PurchaseOrder||Type==Serialization.Employee||Type==Serialization.Payslip||Type==Serialization.InventoryWriteOff||Type==Serialization.FixedAsset||Type==Serialization.Supplier||Type==Serialization.ExpenseClaim) {
                 using (Div(@class: "form-group")) {
                     using (Label(@class: "checkbox", style: "margin-bottom: 0px; min-height: none")) {
-                        InputCheckbox(style: "margin-top: 2px", bind: "checked: DisplayOnList");
+                        InputCheckbox(style: "margin-top: 2px", dataBindValue: "checked: DisplayOnList");
                         Write(Strings.ShowCustomFieldAsColumn);
                     }
                 }
@@ -49,7 +48,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.CustomFields {
             if (Type==Serialization.SalesInvoice||Type==Serialization.SalesQuote||Type==Serialization.PurchaseOrder||Type==Serialization.Customer||Type==Serialization.WithholdingTaxReceipt||Type==Serialization.Employee||Type==Serialization.Payslip) {
                 using (Div(@class: "form-group")) {
                     using (Label(@class: "checkbox", style: "margin-bottom: 0px; min-height: none")) {
-                        InputCheckbox(style: "margin-top: 2px", bind: "checked: DisplayOnView");
+                        InputCheckbox(style: "margin-top: 2px", dataBindValue: "checked: DisplayOnView");
                         Write(Strings.ShowCustomFieldOnView);
                     }
                 }
@@ -60,30 +59,30 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.CustomFields {
                 using (Label())
                     Write(Strings.Type);
                 using (Div(@class: "controls"))
-                using (var style=Select(bind: "select2value: FieldType")) {
-                    Option(value: $"{CustomFieldStyle.SingleText}", text: Strings.SingleLineText);
-                    Option(value: $"{CustomFieldStyle.MultiText}", text: Strings.ParagraphText);
-                    Option(value: $"{CustomFieldStyle.DropdownList}", text: Strings.DropdownList);
+                using (var style=Select(dataBindValue: "select2value: FieldType")) {
+                    Option(value: $"{CustomFieldStyle.SingleText}", name: Strings.SingleLineText);
+                    Option(value: $"{CustomFieldStyle.MultiText}", name: Strings.ParagraphText);
+                    Option(value: $"{CustomFieldStyle.DropdownList}", name: Strings.DropdownList);
                 }
             }
 
             //Dropdown options
-            using (Div(@class: "form-group", bind: $"visible: (FieldType() == '{CustomFieldStyle.DropdownList}')")) {
+            using (Div(@class: "form-group", dataBindValue: $"visible: (FieldType() == '{CustomFieldStyle.DropdownList}')")) {
                 using (Label())
                     Write(Strings.OptionsForDropdownList);
                 using (Div(@class: "controls"))
-                    Textarea(@class: "form-control input-sm", style: "height: 100px; width: 250px", placeholder: Strings.OneOptionPerLine, bind: "value: DropdownValues");
+                    Textarea(@class: "form-control input-sm", style: "height: 100px; width: 250px", placeholder: Strings.OneOptionPerLine, dataBindValue: "value: DropdownValues");
             }
 
             //Field size
-            using (Div(@class: "form-group", bind: $"visible: (FieldType() == '{CustomFieldStyle.SingleText}' || FieldType() == '{CustomFieldStyle.MultiText}')")) {
+            using (Div(@class: "form-group", dataBindValue: $"visible: (FieldType() == '{CustomFieldStyle.SingleText}' || FieldType() == '{CustomFieldStyle.MultiText}')")) {
                 using (Label())
                     Write("Size");
                 using (Div(@class: "controls"))
-                using (var style=Select(bind: "select2value: FieldSize")) {
-                    Option(value: $"{CustomFieldSize.Small}", text: Strings.Small);
-                    Option(value: $"{CustomFieldSize.Medium}", text: Strings.Medium);
-                    Option(value: $"{CustomFieldSize.Large}", text: Strings.Large);
+                using (var style=Select(dataBindValue: "select2value: FieldSize")) {
+                    Option(value: $"{CustomFieldSize.Small}", name: Strings.Small);
+                    Option(value: $"{CustomFieldSize.Medium}", name: Strings.Medium);
+                    Option(value: $"{CustomFieldSize.Large}", name: Strings.Large);
                 }
             }
 
@@ -98,14 +97,14 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.CustomFields {
             }
 
             //Default Text
-            using (Div(@class: "form-group", bind: $"visible: (FieldType() == '{CustomFieldStyle.SingleText}' || FieldType() == '{CustomFieldStyle.MultiText}')")) {
+            using (Div(@class: "form-group", dataBindValue: $"visible: (FieldType() == '{CustomFieldStyle.SingleText}' || FieldType() == '{CustomFieldStyle.MultiText}')")) {
                 using (Label())
                     Write("Default text");
 
-                using (Div(@class: "controls", bind: $"visible: (FieldType() == '{CustomFieldStyle.SingleText}')"))
-                    InputText(@class: "form-control input-sm", bind: "value: DefaultValue, css: 'makeSingleText'+FieldSize()");
-                using (Div(@class: "controls", bind: $"visible: (FieldType() == '{CustomFieldStyle.MultiText}')"))
-                    Textarea(@class: "form-control input-sm", style: "height: 100px", bind: "value: DefaultValue, css: 'makeMultiText'+FieldSize()");
+                using (Div(@class: "controls", dataBindValue: $"visible: (FieldType() == '{CustomFieldStyle.SingleText}')"))
+                    InputText(@class: "form-control input-sm", dataBindValue: "value: DefaultValue, css: 'makeSingleText'+FieldSize()");
+                using (Div(@class: "controls", dataBindValue: $"visible: (FieldType() == '{CustomFieldStyle.MultiText}')"))
+                    Textarea(@class: "form-control input-sm", style: "height: 100px", dataBindValue: "value: DefaultValue, css: 'makeMultiText'+FieldSize()");
             }
         }
     }

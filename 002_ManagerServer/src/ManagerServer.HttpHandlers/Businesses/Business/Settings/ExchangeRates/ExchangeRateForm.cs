@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using HttpFramework.Handlers;
 using HttpFramework.Html;
 using ManagerServer.Extensions;
 using Manager.Model;
@@ -67,7 +66,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ExchangeRates 
                     Write(Globalization.Strings.ExchangeRates);
 
                 //Textboxes
-                using (Div(@class: "controls", style: "margin-bottom: 5px", bind: "foreach: Rates")) {
+                using (Div(@class: "controls", style: "margin-bottom: 5px", dataBindValue: "foreach: Rates")) {
                     //Textbox
                     using (Div(@class: "input-group input-group-sm", style: "padding: 0px")) {
                         //Label
@@ -75,10 +74,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ExchangeRates 
                             Write("1 "+currency.Code+" =");
 
                         //Input rate
-                        InputText(@class: "form-control", style: "text-align: right", bind: "value: Rate");
+                        InputText(@class: "form-control", style: "text-align: right", dataBindValue: "value: Rate");
 
                         //Close label
-                        using (Span(@class: "input-group-addon", bind: "text: Currency().currency"))
+                        using (Span(@class: "input-group-addon", dataBindValue: "text: Currency().currency"))
                             return;
                     }
                 }

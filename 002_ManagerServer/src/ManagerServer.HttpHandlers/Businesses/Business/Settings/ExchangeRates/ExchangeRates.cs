@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using HttpFramework.Handlers.Collection;
 using ManagerServer.Extensions;
 using Manager.Model;
 using Manager;

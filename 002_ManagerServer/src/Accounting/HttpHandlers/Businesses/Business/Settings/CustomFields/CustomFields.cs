@@ -1,4 +1,3 @@
-using Manager.Extensions;
 using Manager.Globalization;
 using Manager.Model;
 using Manager.Model.Enums;
@@ -32,7 +31,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.CustomFields
                     new Cell { Text = y.Name },
                 }
             }).ToArray());
-            var tabs       = Tabs.GetTabs(this);
+            var tabs       = ManagerServer.Extensions.Tabs.GetTabs(this);
             var settings   = ManagerServer.Extensions.Settings.GetSettings(this);
             var si         = this.Objects.Get(FileID.Value).OfType<SalesInvoice>().ToArray();
             var dataTables = new List<DataTable>();

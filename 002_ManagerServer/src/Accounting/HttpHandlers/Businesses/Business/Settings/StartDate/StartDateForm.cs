@@ -1,6 +1,3 @@
-using DotLiquid;
-using Manager.Cache;
-using Manager.Extensions;
 using Manager.Globalization;
 using Manager.Model;
 using System;

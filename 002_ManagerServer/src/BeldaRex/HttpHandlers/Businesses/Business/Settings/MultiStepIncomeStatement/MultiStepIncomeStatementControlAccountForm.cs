@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Web;
 using Manager.Globalization;
-using FluentValidation;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncomeStatement
 {
@@ -27,28 +26,28 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
 
         protected override void InnerGet()
         {
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.Position);
 
-                InputText(cssClass: "form-control input-sm", style: "width: 50px; text-align: center", attribute: "value: Position", placeholder: "0");
+                InputText(@class: "form-control input-sm", style: "width: 50px; text-align: center", dataBindValue: "value: Position", placeholder: "0");
             }
 
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.Name);
-                using (Div(cssClass: "controls"))
-                    InputText(cssClass: "form-control input-sm", style: "width: 300px", value: Name, disabled: true);
+                using (Div(@class: "controls"))
+                    InputText(@class: "form-control input-sm", style: "width: 300px", value: Name, disabled: true);
             }
 
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.Group);
-                using (Div(cssClass: "controls"))
-                    using (var select = Select(cssClass: null, style: "width: 200px", attribute: "select2data: MultiStepIncomeStatementGroup"))
+                using (Div(@class: "controls"))
+                    using (var select = Select(@class: null, style: "width: 200px", dataBindValue: "select2data: MultiStepIncomeStatementGroup"))
                     {
                         Option();
                         foreach (var o in Objects.Get(FileID.Value).OfType<global::Manager.Model.MultiStepIncomeStatementGroup>().OrderBy(x => x.Position ?? 0).ToArray())

@@ -1,6 +1,5 @@
 using System.Web;
 using Manager.Globalization;
-using FluentValidation;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncomeStatement
 {
@@ -16,20 +15,20 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
 
         protected override void InnerGet()
         {
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.Position);
 
-                InputText(cssClass: "form-control input-sm", style: "width: 50px; text-align: center", attribute: "value: Position", placeholder: "0");
+                InputText(@class: "form-control input-sm", style: "width: 50px; text-align: center", dataBindValue: "value: Position", placeholder: "0");
             }
 
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.Name);
 
-                InputText(cssClass: "form-control input-sm", style: "width: 400px", attribute: "value: Name");
+                InputText(@class: "form-control input-sm", style: "width: 400px", dataBindValue: "value: Name");
             }
         }
     }

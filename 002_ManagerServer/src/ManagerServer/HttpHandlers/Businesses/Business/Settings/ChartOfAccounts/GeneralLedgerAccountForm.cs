@@ -6,8 +6,6 @@ using Strings = Manager.Globalization.Strings;
 using Manager.Model.Enums;
 using Manager.Model;
 using Manager.Query;
-using Manager.Model.Master.Currencies;
-using Action = ManagerServer.Action;
 using HttpFramework.Html;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccounts
@@ -23,7 +21,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
       if (!this.Key.HasValue)
       {
         o.Category = this.Category;
-        if (o.Category == ChartOfAccountsCategory.Income || o.Category == ChartOfAccountsCategory.Liabilities ||
+        if (o.Category == ChartOfAccountsCategory.Revenue || o.Category == ChartOfAccountsCategory.Liability ||
           o.Category == ChartOfAccountsCategory.Equity)
         {
           o.StartingBalanceType = StartingBalanceType.Credit;
@@ -36,29 +34,29 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
       using (Div(@class: "form-group pull-right"))
       {
         using (Label()) Write(Strings.Code);
-        InputText(@class: "form-control input-sm", style: "width: 100px; text-align: center", placeholder: Strings.Optional, @for: "value: Code");
+        InputText(@class: "form-control input-sm", style: "width: 100px; text-align: center", placeholder: Strings.Optional, dataBindValue: "value: Code");
       }
 
       using (Div(@class: "form-group"))
       {
         using (Label()) Write(Strings.Name);
-        InputText(@class: "form-control input-sm", style: "width: 400px", @for: "value: Name, valueUpdate: 'afterkeydown'");
+        InputText(@class: "form-control input-sm", style: "width: 400px", dataBindValue: "value: Name, valueUpdate: 'afterkeydown'");
       }
 
       using (Div(@class: "form-group"))
       {
         using (Label()) Write(Strings.Category);
-        using (Div(@class: "controls")) using (Select(style: "width: 200px", @for: "select2value: Category"))
+        using (Div(@class: "controls")) using (Select(style: "width: 200px", dataBindValue: "select2value: Category"))
         {
-          Option(text: Strings.Income, value: ChartOfAccountsCategory.Income.ToString());
-          Option(text: Strings.Expenses, value: ChartOfAccountsCategory.Expenses.ToString());
-          Option(text: Strings.Assets, value: ChartOfAccountsCategory.Assets.ToString());
-          Option(text: Strings.Liabilities, value: ChartOfAccountsCategory.Liabilities.ToString());
-          Option(text: Strings.Equity, value: ChartOfAccountsCategory.Equity.ToString());
+          Option(name: Strings.Income, value: ChartOfAccountsCategory.Revenue.ToString());
+          Option(name: Strings.Expenses, value: ChartOfAccountsCategory.Expense.ToString());
+          Option(name: Strings.Assets, value: ChartOfAccountsCategory.Assets.ToString());
+          Option(name: Strings.Liabilities, value: ChartOfAccountsCategory.Liability.ToString());
+          Option(name: Strings.Equity, value: ChartOfAccountsCategory.Equity.ToString());
         }
       }
 
-      if (Query.TaxCodes.HasTaxCodes(Objects, FileID.Value))
+      if (Manager.Query.TaxCodes.HasTaxCodes(Objects, FileID.Value))
       {
         using (Div(@class: "form-group"))
         {
@@ -66,8 +64,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
           using (Div(@class: "controls")) using (Select(null, null, "width: 200px", "select2data: TaxCode", null, null, false, Tuple.Create("placeholder", Strings.NoTax)))
           {
             Option();
-            foreach (var t in Query.TaxCodes.GetTaxCodes(Objects, FileID.Value).OrderByDescending(x => x.GetEffectiveRate()))
-              Option(value: t.Key.ToString(), text: t.Name);
+            foreach (var t in Manager.Query.TaxCodes.GetTaxCodes(Objects, FileID.Value).OrderByDescending(x => x.GetEffectiveRate()))
+              Option(value: t.Key.ToString(), name: t.Name);
           }
         }
       }
@@ -75,7 +73,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
       var currency = this.GetBaseCurrency();
       if (currency != null)
       {
-        using (Div(@for: "visible: (Category() == '" + ChartOfAccountsCategory.Assets.ToString() + "' || Category() == '" + ChartOfAccountsCategory.Liabilities.ToString() + "')"))
+        using (Div(dataBindValue: "visible: (Category() == '" + ChartOfAccountsCategory.Assets.ToString() + "' || Category() == '" + ChartOfAccountsCategory.Liability.ToString() + "')"))
         {
           using (Div(@class: "form-group"))
           {
@@ -85,13 +83,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
               Option();
               foreach (var t in Manager.Model.Master.Currencies.Values)
                 if (t.Key != currency.Key)
-                  Option(value: t.Key.ToString(), text: t.Code + " - " + t.Name);
+                  Option(value: t.Key.ToString(), name: t.Code + " - " + t.Name);
             }
           }
         }
       }
 
-      using (Div(@for: "visible: (Category() == '" + ChartOfAccountsCategory.Assets.ToString() + "' || Category() == '" + ChartOfAccountsCategory.Liabilities.ToString() + "' || Category() == '" + ChartOfAccountsCategory.Equity.ToString() + "')"))
+      using (Div(dataBindValue: "visible: (Category() == '" + ChartOfAccountsCategory.Assets.ToString() + "' || Category() == '" + ChartOfAccountsCategory.Liability.ToString() + "' || Category() == '" + ChartOfAccountsCategory.Equity.ToString() + "')"))
       {
         var StartDate = Manager.Query.StartDate.GetStartDate(Objects, FileID.Value);
 
@@ -100,7 +98,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
           // class="checkbox"
           using (Label(@class: "checkbox", style: "margin-bottom: 5px"))
           {
-            InputCheckbox(style: "margin-top: 3px", @for: "checked: HasStartingBalance");
+            InputCheckbox(style: "margin-top: 3px", dataBindValue: "checked: HasStartingBalance");
             if (StartDate.HasValue)
               Write(string.Format(Strings.StartingBalanceAsAt, StartDate.Value.ToLocalShortDisplayString()));
             else
@@ -108,7 +106,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
           }
 
           // Starting balance
-          using (Div(@for: "visible: HasStartingBalance"))
+          using (Div(dataBindValue: "visible: HasStartingBalance"))
           {
             if (!StartDate.HasValue)
             {
@@ -120,19 +118,19 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
               using (Table())
               using (Tr())
               {
-                using (Td()) using (Select(@for: "select2value: StartingBalanceType"))
+                using (Td()) using (Select(dataBindValue: "select2value: StartingBalanceType"))
                 {
-                  Option(text: Strings.Debit, value: StartingBalanceType.Debit.ToString());
-                  Option(text: Strings.Credit, value: StartingBalanceType.Credit.ToString());
+                  Option(name: Strings.Debit, value: StartingBalanceType.Debit.ToString());
+                  Option(name: Strings.Credit, value: StartingBalanceType.Credit.ToString());
                 }
 
                 using (Td()) using (Div(@class: "input-group", style: "margin-bottom: 0px"))
                 {
-                  InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", @for: "value: StartingBalance");
+                  InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", dataBindValue: "value: StartingBalance");
 
                   if (currency != null)
                   {
-                    using (Span(@class: "input-group-addon input-sm", @for: "text: (Currency() != null ? Currency().currency : '" + currency.Code + "')"));
+                    using (Span(@class: "input-group-addon input-sm", dataBindValue: "text: (Currency() != null ? Currency().currency : '" + currency.Code + "')"));
                   }
                 }
               }

@@ -15,7 +15,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ExpenseClaimPa
       using (Div(@class: "form-group"))
       {
         using (Label()) Write(Strings.Name);
-        InputText(@class: "form-control input-sm", style: "width: 200px", @for: "value: Name");
+        InputText(@class: "form-control input-sm", style: "width: 200px", dataBindValue: "value: Name");
       }
     }
   }

@@ -1,6 +1,5 @@
 using Manager.Globalization;
 using Manager.Model;
-using Manager.Objects;
 using HttpFramework;
 using HttpFramework.Html;
 using System.Linq;
@@ -32,16 +31,16 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
             using (Div())
             {
                 using (Label()) Write(Strings.Position);
-                InputText(cssClass: "form-control input-sm", style: "width: 50px; text-align: center", maxLength: 1, bind: "value: Position");
+                InputText(@class: "form-control input-sm", style: "width: 50px; text-align: center", maxLength: 1, dataBindValue: "value: Position");
             }
 
             using (Div())
             {
                 using (Label()) Write(Strings.Name);
 
-                using (Div(cssClass: "controls"))
+                using (Div(@class: "controls"))
                 {
-                    InputText(cssClass: "form-control input-sm", style: "width: 300px", readOnly: true, value: Name);
+                    InputText(@class: "form-control input-sm", style: "width: 300px", readOnly: true, value: Name);
                 }
             }
 
@@ -49,14 +48,14 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
             {
                 using (Label()) Write(Strings.Group);
 
-                using (Div(cssClass: "controls"))
+                using (Div(@class: "controls"))
                 {
-                    using (Select(style: "width: 200px", bind: "select2data: MultiStepIncomeStatementGroup"))
+                    using (Select(style: "width: 200px", dataBindValue: "select2data: MultiStepIncomeStatementGroup"))
                     {
                         Option();
 
                         foreach (MultiStepIncomeStatementGroup multiStepIncomeStatementGroup in Objects.Get<MultiStepIncomeStatementGroup>(FileID.GetValueOrDefault()).OrderBy(x => x.Position ?? 0).ToArray())
-                            Option(value: multiStepIncomeStatementGroup.Key.ToString(), text: multiStepIncomeStatementGroup.Name);
+                            Option(value: multiStepIncomeStatementGroup.Key.ToString(), name: multiStepIncomeStatementGroup.Name);
                     }
                 }
             }

@@ -3,7 +3,6 @@ using HttpFramework;
 using HttpFramework.Html;
 using Manager.Globalization;
 using Manager.Model;
-using Manager.Objects;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncomeStatement
 {
@@ -22,26 +21,26 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
             using (Div())
             {
                 using (Label()) Write(Strings.Position);
-                InputText(cssClass: "form-control input-sm", style: "width: 50px; text-align: center", maxLength: 1, bind: "value: Position");
+                InputText(@class: "form-control input-sm", style: "width: 50px; text-align: center", maxLength: 1, dataBindValue: "value: Position");
             }
 
             using (Div())
             {
                 using (Label()) Write(Strings.Name);
 
-                using (Div(cssClass: "input-group"))
+                using (Div(@class: "input-group"))
                 {
-                    using (Span(cssClass: "input-group-addon", style: "font-size: 12px", show: "visible: IsExpense"))
+                    using (Span(@class: "input-group-addon", style: "font-size: 12px", dataBindValue: "visible: IsExpense"))
                         Write("Less:");
 
-                    InputText(cssClass: "form-control input-sm", style: "width: 400px", bind: "value: Name");
+                    InputText(@class: "form-control input-sm", style: "width: 400px", dataBindValue: "value: Name");
                 }
             }
 
             using (Div())
-            using (Label(cssClass: "checkbox", style: "margin-bottom: 0px; min-height: none"))
+            using (Label(@class: "checkbox", style: "margin-bottom: 0px; min-height: none"))
             {
-                InputCheckbox(style: "margin-top: 2px", bind: "checked: IsExpense");
+                InputCheckbox(style: "margin-top: 2px", dataBindValue: "checked: IsExpense");
                 Write(Strings.Expenses);
             }
 
@@ -49,14 +48,14 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
             {
                 using (Label()) Write(Strings.Total);
 
-                using (Div(cssClass: "controls"))
+                using (Div(@class: "controls"))
                 {
-                    using (Select(style: "width: 200px", bind: "select2data: MultiStepIncomeStatementTotal"))
+                    using (Select(style: "width: 200px", dataBindValue: "select2data: MultiStepIncomeStatementTotal"))
                     {
                         Option();
 
                         foreach (MultiStepIncomeStatementTotal multiStepIncomeStatementTotal in Objects.Get<MultiStepIncomeStatementTotal>(FileID.GetValueOrDefault()).OrderBy(x => x.Position ?? 0).ToArray())
-                            Option(value: multiStepIncomeStatementTotal.Key.ToString(), text: multiStepIncomeStatementTotal.Name);
+                            Option(value: multiStepIncomeStatementTotal.Key.ToString(), name: multiStepIncomeStatementTotal.Name);
                     }
                 }
             }

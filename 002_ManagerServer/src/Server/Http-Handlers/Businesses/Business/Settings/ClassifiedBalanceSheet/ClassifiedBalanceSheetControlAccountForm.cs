@@ -29,31 +29,31 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ClassifiedBala
 
         protected override void InnerGet()
         {
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Name);
                 }
 
-                using (Div("controls"))
+                using (Div(@class: "controls"))
                 {
                     InputText(null, "form-control input-sm", null, "width: 300px", null, Name, true);
                 }
             }
 
-            if (Category == ChartOfAccountsCategory.Asset)
+            if (Category == ChartOfAccountsCategory.Assets)
             {
-                using (Div("form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                     {
                         Write(Strings.Group);
                     }
 
-                    using (Div("controls"))
+                    using (Div(@class: "controls"))
                     {
-                        using (Select(style: "width: 200px", data: "select2data: ClassifiedBalanceSheetAssetGroup"))
+                        using (Select(style: "width: 200px", dataBindValue: "select2data: ClassifiedBalanceSheetAssetGroup"))
                         {
                             Option();
 
@@ -61,7 +61,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ClassifiedBala
                                                                                                            orderby x.Position ?? 0
                                                                                                            select x).ToArray())
                             {
-                                Option(value: classifiedBalanceSheetAssetGroup.Key.ToString(), text: classifiedBalanceSheetAssetGroup.Name);
+                                Option(value: classifiedBalanceSheetAssetGroup.Key.ToString(), name: classifiedBalanceSheetAssetGroup.Name);
                             }
                         }
                     }
@@ -71,16 +71,16 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ClassifiedBala
 
             if (Category == ChartOfAccountsCategory.Liability)
             {
-                using (Div("form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                     {
                         Write(Strings.Group);
                     }
 
-                    using (Div("controls"))
+                    using (Div(@class: "controls"))
                     {
-                        using (Select(style: "width: 200px", data: "select2data: ClassifiedBalanceSheetLiabilityGroup"))
+                        using (Select(style: "width: 200px", dataBindValue: "select2data: ClassifiedBalanceSheetLiabilityGroup"))
                         {
                             Option();
 
@@ -88,7 +88,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ClassifiedBala
                                                                                                                    orderby x.Position ?? 0
                                                                                                                    select x).ToArray())
                             {
-                                Option(value: classifiedBalanceSheetLiabilityGroup.Key.ToString(), text: classifiedBalanceSheetLiabilityGroup.Name);
+                                Option(value: classifiedBalanceSheetLiabilityGroup.Key.ToString(), name: classifiedBalanceSheetLiabilityGroup.Name);
                             }
                         }
                     }

@@ -27,19 +27,19 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.LockDate
 
         protected override void InnerGet()
         {
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.LockDate);
                 }
 
-                using (Div("controls"))
+                using (Div(@class: "controls"))
                 {
                     InputDate("Date", null);
                 }
 
-                using (P(cssClass: "help-block"))
+                using (P(@class: "help-block"))
                 {
                     Write(Strings.LockDateDescription);
                 }

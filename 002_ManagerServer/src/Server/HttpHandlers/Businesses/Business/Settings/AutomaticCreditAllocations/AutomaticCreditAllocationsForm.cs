@@ -27,7 +27,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.AutomaticCredi
 				using (this.Div(null, "checkbox"))
 				using (this.Label())
 				{
-					this.InputCheckbox(value: "true", uncheckedValue: null, propertyBindingText: "checked: Enabled");
+					this.InputCheckbox(value: "true", dataBindValue: "checked: Enabled");
 					this.Write("Enable automatic credit allocations (if this box is checked, Manager will automatically apply customer & supplier credit to outstanding invoices)");
 				}
 		}

@@ -12,22 +12,22 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.BaseCurrency
 
         protected override void InnerGet()
         {
-            using (Div(css: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Manager.Globalization.Strings.BaseCurrency);
                 }
 
-                using (Div(css: "controls"))
+                using (Div(@class: "controls"))
                 {
-                    using (Select(style: "width: 300px", data: "select2data: Currency", placeholder: Manager.Globalization.Strings.Empty))
+                    using (Select(style: "width: 300px", dataBindValue: "select2data: Currency", placeholder: Manager.Globalization.Strings.Empty))
                     {
                         Option();
 
-                        foreach (Currencies.InBuiltCurrency i in Currencies.Values)
+                        foreach (Manager.Model.Master.Currencies.InBuiltCurrency i in Manager.Model.Master.Currencies.Values)
                         {
-                            Option(value: i.Key.ToString(), text: i.Code + " - " + i.Name);
+                            Option(value: i.Key.ToString(), name: i.Code + " - " + i.Name);
                         }
                     }
                 }

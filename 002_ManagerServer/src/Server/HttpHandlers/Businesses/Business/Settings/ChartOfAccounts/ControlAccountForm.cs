@@ -22,65 +22,65 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
 
         protected override void InnerGet()
         {
-            using (Div(css: "form-group pull-right"))
+            using (Div(@class: "form-group pull-right"))
             {
                 using (Label())
                 {
                     Write(Manager.Globalization.Strings.Code);
                 }
 
-                InputText(css: "form-control input-sm", style: "width: 100px; text-align: center", placeholder: Manager.Globalization.Strings.Optional, valueUpdate: "value: Code");
+                InputText(@class: "form-control input-sm", style: "width: 100px; text-align: center", placeholder: Manager.Globalization.Strings.Optional, dataBindValue: "value: Code");
             }
 
-            using (Div(css: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Manager.Globalization.Strings.Name);
                 }
 
-                InputText(css: "form-control input-sm", style: "width: 400px", placeholder: Placeholder, valueUpdate: "value: Name, valueUpdate: 'afterkeydown'");
+                InputText(@class: "form-control input-sm", style: "width: 400px", placeholder: Placeholder, dataBindValue: "value: Name, valueUpdate: 'afterkeydown'");
             }
 
             if (this.Key.Value == Manager.Model.ChartOfAccounts.CapitalAccounts)
             {
-                using (Div(css: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                     {
                         Write(Manager.Globalization.Strings.Category);
                     }
 
-                    using (Div(css: "controls"))
+                    using (Div(@class: "controls"))
                     {
-                        using (Select(style: "width: 200px", data: "select2value: Category"))
+                        using (Select(style: "width: 200px", dataBindValue: "select2value: Category"))
                         {
-                            Option(text: Manager.Globalization.Strings.Assets, value: ChartOfAccountsCategory.Assets.ToString());
-                            Option(text: Manager.Globalization.Strings.Liabilities, value: ChartOfAccountsCategory.Liabilities.ToString());
-                            Option(text: Manager.Globalization.Strings.Equity, value: ChartOfAccountsCategory.Equity.ToString());
+                            Option(name: Manager.Globalization.Strings.Assets, value: ChartOfAccountsCategory.Assets.ToString());
+                            Option(name: Manager.Globalization.Strings.Liabilities, value: ChartOfAccountsCategory.Liability.ToString());
+                            Option(name: Manager.Globalization.Strings.Equity, value: ChartOfAccountsCategory.Equity.ToString());
                         }
                     }
                 }
             }
 
-            if (new System.Guid[] { Manager.Model.ChartOfAccounts.InventorySales, Manager.Model.ChartOfAccounts.BillableTimeInvoiced, Manager.Model.ChartOfAccounts.BillableExpensesAssetAccount }.Contains(this.Key.Value) && TaxCodes.HasTaxCodes(this.Objects, FileID.Value))
+            if (new System.Guid[] { Manager.Model.ChartOfAccounts.InventorySales, Manager.Model.ChartOfAccounts.BillableTimeInvoiced, Manager.Model.ChartOfAccounts.BillableExpensesAssetAccount }.Contains(this.Key.Value) && Manager.Query.TaxCodes.HasTaxCodes(this.Objects, FileID.Value))
             {
-                using (Div(css: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                     {
                         Write(Manager.Globalization.Strings.TaxCode);
                     }
 
-                    using (Div(css: "controls"))
+                    using (Div(@class: "controls"))
                     {
-                        using (Select(style: "width: 200px", data: "select2data: TaxCode", placeholder: Manager.Globalization.Strings.NoTax))
+                        using (Select(style: "width: 200px", dataBindValue: "select2data: TaxCode", placeholder: Manager.Globalization.Strings.NoTax))
                         {
                             Option();
 
-                            foreach (TaxCodes.Item i in TaxCodes.GetTaxCodes(this.Objects, FileID.Value).OrderByDescending(x => x.GetEffectiveRate()))
+                            foreach (Manager.Query.TaxCodes.Item i in Manager.Query.TaxCodes.GetTaxCodes(this.Objects, FileID.Value).OrderByDescending(x => x.GetEffectiveRate()))
                             {
-                                Option(value: i.Key.ToString(), text: i.Name);
+                                Option(value: i.Key.ToString(), name: i.Name);
                             }
                         }
                     }
@@ -89,19 +89,19 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
 
             if (this.Key == Manager.Model.ChartOfAccounts.RetainedEarnings || this.Key == Manager.Model.ChartOfAccounts.TaxLiability || this.Key == Manager.Model.ChartOfAccounts.PayrollLiabilities)
             {
-                DateTime? startDate = StartDate.GetStartDate(this.Objects, this.FileID.Value);
+                DateTime? startDate = Manager.Query.StartDate.GetStartDate(this.Objects, this.FileID.Value);
 
-                using (Div(css: "form-group"))
+                using (Div(@class: "form-group"))
                 {
-                    using (Label(css: "checkbox", style: "margin-bottom: 5px"))
+                    using (Label(@class: "checkbox", style: "margin-bottom: 5px"))
                     {
-                        InputCheckbox(style: "margin-top: 3px", @checked: "checked: HasStartingBalance");
+                        InputCheckbox(style: "margin-top: 3px", dataBindValue: "checked: HasStartingBalance");
 
                         if (startDate == null) Write(Manager.Globalization.Strings.StartingBalance);
                         else Write(string.Format(Manager.Globalization.Strings.StartingBalanceAsAt, startDate.Value.ToLocalShortDisplayString()));
                     }
 
-                    using (Div(data: "visible: HasStartingBalance"))
+                    using (Div(dataBindValue: "visible: HasStartingBalance"))
                     {
                         if (startDate == null)
                         {
@@ -118,13 +118,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
                                 {
                                     using (Td())
                                     {
-                                        using (Select(data: "select2value: StartingBalanceType"))
+                                        using (Select(dataBindValue: "select2value: StartingBalanceType"))
                                         {
-                                            Option(text: Manager.Globalization.Strings.Debit, value: StartingBalanceType.Debit.ToString());
-                                            Option(text: Manager.Globalization.Strings.Credit, value: StartingBalanceType.Credit.ToString());
+                                            Option(name: Manager.Globalization.Strings.Debit, value: StartingBalanceType.Debit.ToString());
+                                            Option(name: Manager.Globalization.Strings.Credit, value: StartingBalanceType.Credit.ToString());
                                         }
                                     }
-                                    using (Td()) InputText(css: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", valueUpdate: "value: StartingBalance");
+                                    using (Td()) InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", dataBindValue: "value: StartingBalance");
                                 }
                             }
                         }

@@ -12,7 +12,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.CurrencyPrefix
 
         protected override void InnerGet()
         {
-            using (Div(css: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
@@ -25,13 +25,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.CurrencyPrefix
                     {
                         using (Td())
                         {
-                            using (Div(css: "input-group"))
+                            using (Div(@class: "input-group"))
                             {
-                                InputText(css: "form-control input-sm", style: "text-align: center; width: 60px", valueUpdate: "value: Prefix");
+                                InputText(@class: "form-control input-sm", style: "text-align: center; width: 60px", dataBindValue: "value: Prefix");
 
-                                using (Span(css: "input-group-addon")) Write(1234.56m.ToCurrencyString(null, true));
+                                using (Span(@class: "input-group-addon")) Write(1234.56m.ToCurrencyString(null, true));
 
-                                InputText(css: "form-control input-sm", style: "text-align: center; width: 60px", valueUpdate: "value: Suffix");
+                                InputText(@class: "form-control input-sm", style: "text-align: center; width: 60px", dataBindValue: "value: Suffix");
                             }
                         }
                     }
@@ -40,7 +40,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.CurrencyPrefix
                 string symbol = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol;
                 if (string.IsNullOrWhiteSpace(symbol)) symbol = "$";
 
-                using (Span(css: "help-block"))
+                using (Span(@class: "help-block"))
                 {
                     Write(string.Format("Enter currency symbol prefix and/or suffix such as {0} if required to be shown on invoices", "<b>" + symbol + "</b>"));
                 }

@@ -6,7 +6,6 @@ using Manager;
 using Manager.Globalization;
 using Manager.Model;
 using ManagerServer.Extensions;
-using Parameter = HttpFramework.Parameter;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncomeStatement
 {

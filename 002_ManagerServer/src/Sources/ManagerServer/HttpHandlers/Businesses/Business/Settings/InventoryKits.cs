@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using Manager.Model;
 using Manager.Globalization;
-using Manager.Extensions;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits
 {
@@ -26,9 +25,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits
 
                 var inventoryItems = this.Objects.Get(FileID.Value).OfType<InventoryItem>().ToDictionary(x => x.Key);
 
-                using (this.Div(classes: "panel panel-default"))
+                using (this.Div(@class: "panel panel-default"))
                 {
-                    using (this.Div(classes: "panel-heading"))
+                    using (this.Div(@class: "panel-heading"))
                     {
                         using (this.Span(null, "header")) Write(Strings.InventoryKit);
 
@@ -39,7 +38,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits
                             FileID = this.FileID,
                             Key = Key,
                             Referrer = ToReferrer()
-                        }.ToUrl(), classes: "btn btn-default btn-sm", style: "font-weight: bold")) this.Write(Strings.Edit);
+                        }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold")) this.Write(Strings.Edit);
 
                         Write("&nbsp;");
 
@@ -49,10 +48,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits
                             AppendKeyToReferrer = true,
                             Referrer = new InventoryKitView { FileID = FileID }.ToReferrer(),
                             Source = Key,
-                        }.ToUrl(), classes: "btn btn-default btn-sm", style: "font-weight: bold")) this.Write(Strings.Clone);
+                        }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold")) this.Write(Strings.Clone);
                     }
 
-                    using (this.Div(classes: "panel-body well"))
+                    using (this.Div(@class: "panel-body well"))
                     using (this.Div("printable-content", "panel", style: "max-width: 800px; font-size: 12px; padding: 30px"))
                     {
                         using (this.Style())
@@ -82,7 +81,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits
                             using (this.THead())
                             using (this.Tr())
                             {
-                                using (this.Th(_class: null, style: 
+                                using (this.Th(@class: null, style: 
                                     @"border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 20px; white-space: no-wrap; text-align: center")) Write("<b>" + Strings.Qty + "</b>");
                                 using (this.Th(null, null, style: @"border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; text-align: left")) Write("<b>" + Strings.InventoryItem + "</b>");
                             }
@@ -93,9 +92,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits
                                 {
                                     using (this.Tr())
                                     {
-                                        using (this.Td(_class: "amount", style: 
+                                        using (this.Td(@class: "amount", style: 
                                             @"border-left: 1px solid #000; text-align: center; width: 20px; white-space: no-wrap")) Write((item.Qty ?? 1M).ToString());
-                                        using (this.Td(_class: "description", style: @"border-left: 1px solid #000")) 
+                                        using (this.Td(@class: "description", style: @"border-left: 1px solid #000")) 
                                         {
                                             if (item.InventoryItem != null && inventoryItems.ContainsKey(item.InventoryItem.Value))
                                             {
@@ -107,8 +106,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits
 
                                 using (this.Tr())
                                 {
-                                    using (this.Td(_class: "amount", style: @"border-left: 1px solid #000")) Write("&nbsp;");
-                                    using (this.Td(_class: "description", style: @"border-left: 1px solid #000")) Write("&nbsp;");
+                                    using (this.Td(@class: "amount", style: @"border-left: 1px solid #000")) Write("&nbsp;");
+                                    using (this.Td(@class: "description", style: @"border-left: 1px solid #000")) Write("&nbsp;");
                                 }
                             }
                         }
@@ -165,34 +164,34 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits
 
         protected override void InnerGet()
         {
-            using (this.Div(classes: "form-group"))
+            using (this.Div(@class: "form-group"))
             {
                 using (this.Label()) this.Write(Strings.Name);
 
-                using (this.Div(classes: "controls"))
+                using (this.Div(@class: "controls"))
                 {
-                    this.InputText(classes: @"form-control input-sm", style: "width: 300px", bind: "value: Name");
+                    this.InputText(@class: @"form-control input-sm", style: "width: 300px", dataBindValue: "value: Name");
                 }
             }
 
-            using (this.Div(classes: "form-group"))
+            using (this.Div(@class: "form-group"))
             {
                 using (this.Label()) this.Write(Strings.Description);
 
-                using (this.Div(classes: "controls"))
+                using (this.Div(@class: "controls"))
                 {
-                    this.InputText(classes: @"form-control input-sm", style: "width: 400px", bind: "value: Description");
+                    this.InputText(@class: @"form-control input-sm", style: "width: 400px", dataBindValue: "value: Description");
                 }
             }
 
-            using (this.Div(classes: "form-group"))
+            using (this.Div(@class: "form-group"))
             {
                 using (this.Label()) this.Write(Strings.SalePrice);
 
-                this.InputText(classes: @"form-control input-sm", style: "width: 100px", bind: "value: SalePrice");
+                this.InputText(@class: @"form-control input-sm", style: "width: 100px", dataBindValue: "value: SalePrice");
             }
 
-            using (this.Div(classes: "form-group"))
+            using (this.Div(@class: "form-group"))
             {
                 using (this.Table(style: "margin-left: -20px"))
                 {
@@ -206,22 +205,22 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits
                     using (this.TBody("sortable: { data: BillOfMaterials, options: { handle: '.sortableHandle', cursor: 'move' } }"))
                     using (this.Tr())
                     {
-                        using (this.Td(_class: "sortableHandle", style: "cursor: move"))
+                        using (this.Td(@class: "sortableHandle", style: "cursor: move"))
                         {
                             this.Img(src: "resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", 
-                                bind: "style: { opacity: ($root.BillOfMaterials().length > 1) ? '0.25' : '0' }");
+                                dataBindValue: "style: { opacity: ($root.BillOfMaterials().length > 1) ? '0.25' : '0' }");
                         }
 
                         using (this.Td(style: "vertical-align: top")) 
                         {
-                            this.InputText(classes: @"regular form-control input-sm", 
-                                style: @"width: 80px; text-align: center; margin-bottom: 0px; line-height: 14px", placeholder: "1", bind: "value: Qty");
+                            this.InputText(@class: @"regular form-control input-sm", 
+                                style: @"width: 80px; text-align: center; margin-bottom: 0px; line-height: 14px", placeholder: "1", dataBindValue: "value: Qty");
                         }
 
                         using (this.Td(style: "vertical-align: top"))
                         {
                             this.InputHidden(
-                                bind: "select2data: InventoryItem",
+                                dataBindValue: "select2data: InventoryItem",
                                 attributes: new Tuple<string, string>[]
                                     {
                                         new Tuple<string, string>("placeholder", Strings.InventoryItem),
@@ -232,7 +231,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits
                         }
 
                         using (this.Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px"))
-                        using (this.A(classes: "close", style: "font-size: 24px; float: none", bind: "click: $root.RemoveBillOfMaterials, visible: $root.BillOfMaterials().length > 1", href: "#"))
+                        using (this.A(@class: "close", style: "font-size: 24px; float: none", dataBindValue: "click: $root.RemoveBillOfMaterials, visible: $root.BillOfMaterials().length > 1", href: "#"))
                         {
                             Write("&times;");
                         }
@@ -241,24 +240,24 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits
 
                 using (this.Div(style: "margin-top: 5px"))
                 {
-                    using (this.Button(_class: "btn btn-default btn-xs", bind: "click: AddBillOfMaterials")) this.Write(Strings.AddLine);
+                    using (this.Button(@class: "btn btn-default btn-xs", dataBindValue: "click: AddBillOfMaterials")) this.Write(Strings.AddLine);
                 }
             }
 
             if (Manager.Query.TaxCodes.HasTaxCodes(this.Objects, this.FileID.Value))
             {
-                using (this.Div(classes: "form-group"))
+                using (this.Div(@class: "form-group"))
                 {
                     using (this.Label()) this.Write(Strings.TaxCode);
 
-                    using (this.Div(classes: "controls"))
-                    using (this.Select(style: "width: 200px", @bind: "select2data: TaxCode", attributes: new Tuple<string, string>[] { new Tuple<string, string>("placeholder", Strings.NoTax) }))
+                    using (this.Div(@class: "controls"))
+                    using (this.Select(style: "width: 200px", dataBindValue: "select2data: TaxCode", attributes: new Tuple<string, string>[] { new Tuple<string, string>("placeholder", Strings.NoTax) }))
                     {
-                        this.Option(_value: null, text: null);
+                        this.Option(value: null, name: null);
 
                         foreach (var taxCode in Manager.Query.TaxCodes.GetTaxCodes(this.Objects, this.FileID.Value).OrderByDescending(x => x.GetEffectiveRate()))
                         {
-                            this.Option(_value: taxCode.Key.ToString(), text: taxCode.Name);
+                            this.Option(value: taxCode.Key.ToString(), name: taxCode.Name);
                         }
                     }
                 }

@@ -20,19 +20,19 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CashSummary
 
         protected override void InnerGet()
         {
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Strings.Title);
-                InputText(cssClass: "form-control input-sm", style: "width: 300px", placeholder: Strings.CashSummary, bind: "value: Title");
+                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.CashSummary, dataBindValue: "value: Title");
             }
 
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Strings.Description);
-                InputText(cssClass: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, bind: "value: Description");
+                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, dataBindValue: "value: Description");
             }
 
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Table(style: "margin-left: -20px"))
                 {
@@ -48,28 +48,28 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CashSummary
                     using (TBody("sortable: { data: Periods, options: { handle: '.sortableHandle', cursor: 'move' } }"))
                     using (Tr())
                     {
-                        using (Td(cssClass: "sortableHandle", style: "cursor: move")) Img("resources/webalys/_16px/interface-30.png", "margin-right: 4px", null, null, null, null, "style: { opacity: ($root.Periods().length > 1) ? '0.25' : '0' }");
+                        using (Td(@class: "sortableHandle", style: "cursor: move")) Img("resources/webalys/_16px/interface-30.png", "margin-right: 4px", null, null, null, null, "style: { opacity: ($root.Periods().length > 1) ? '0.25' : '0' }");
                         using (Td()) { InputDate("From"); }
                         using (Td()) { InputDate("To"); }
-                        using (Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px")) using (A(url: "#", cssClass: "close", style: "font-size: 24px; float: none", dataBind: "click: $root.RemovePeriods, visible: $root.Periods().length > 1")) Write("&times;");
+                        using (Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px")) using (A(href: "#", @class: "close", style: "font-size: 24px; float: none", dataBindValue: "click: $root.RemovePeriods, visible: $root.Periods().length > 1")) Write("&times;");
                     }
                 }
 
-                using (Button(cssClass: "btn btn-default btn-sm", style: "margin-top: 10px", dataBind: "click: AddPeriods")) Write(Strings.AddComparativeColumn);
+                using (Button(@class: "btn btn-default btn-sm", style: "margin-top: 10px", dataBindValue: "click: AddPeriods")) Write(Strings.AddComparativeColumn);
             }
 
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Strings.Footer);
-                Textarea(cssClass: "form-control input-sm", style: "width: 500px; height: 100px", spellcheck: true, bind: "value: Footer");
+                Textarea(@class: "form-control input-sm", style: "width: 500px; height: 100px", spellcheck: true, dataBindValue: "value: Footer");
             }
 
             if (Extensions.AccountCodes.AccountCodesInUse(this))
             {
-                using (Div(cssClass: "checkbox"))
+                using (Div(@class: "checkbox"))
                 using (Label())
                 {
-                    InputCheckbox(bind: "checked: AccountCodes");
+                    InputCheckbox(dataBindValue: "checked: AccountCodes");
                     Write(Strings.ShowAccountCodes);
                 }
             }

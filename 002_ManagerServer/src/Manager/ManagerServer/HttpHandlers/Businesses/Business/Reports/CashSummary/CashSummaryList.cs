@@ -15,11 +15,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CashSummary
             {
                 var cashSummaries = (from c in Objects.Get(FileID.Value).OfType<Manager.Model.CashSummary>() where c.Periods != null && c.Periods.Length > 0 orderby c.Periods[0].From ascending select c);
 
-                using (Div(cssClass: "panel panel-default"))
+                using (Div(@class: "panel panel-default"))
                 {
-                    using (Div(cssClass: "panel-heading"))
+                    using (Div(@class: "panel-heading"))
                     {
-                        using (Span(cssClass: "header")) Write(Strings.CashSummary);
+                        using (Span(@class: "header")) Write(Strings.CashSummary);
 
                         var cashSummaryForm = new CashSummaryForm
                         {
@@ -27,12 +27,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CashSummary
                             Referrer = ToReferrer()
                         };
 
-                        using (A(url: cashSummaryForm.ToUrl(), cssClass: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px")) Write(Strings.NewReport);
+                        using (A(href: cashSummaryForm.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px")) Write(Strings.NewReport);
                     }
 
                     if (!cashSummaries.Any())
                     {
-                        using (Div(cssClass: "well", style: "text-align: center; padding: 50px"))
+                        using (Div(@class: "well", style: "text-align: center; padding: 50px"))
                         {
                             var cashSummaryForm = new CashSummaryForm
                             {
@@ -40,12 +40,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CashSummary
                                 Referrer = ToReferrer()
                             };
 
-                            using (A(url: cashSummaryForm.ToUrl(), cssClass: "btn btn-primary btn-lg", style: "font-weight: bold")) Write(Strings.NewReport);
+                            using (A(href: cashSummaryForm.ToUrl(), @class: "btn btn-primary btn-lg", style: "font-weight: bold")) Write(Strings.NewReport);
                         }
                         return;
                     }
 
-                    using (Table(cssClass: "table table-striped"))
+                    using (Table(@class: "table table-striped"))
                     {
                         using (THead())
                         using (Tr())
@@ -68,7 +68,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CashSummary
                                     Referrer = ToReferrer()
                                 };
 
-                                using (Td(style: "width: 1px")) using (A(url: cashSummaryForm.ToUrl(), cssClass: "btn-xs btn-default btn")) Write(Strings.Edit);
+                                using (Td(style: "width: 1px")) using (A(href: cashSummaryForm.ToUrl(), @class: "btn-xs btn-default btn")) Write(Strings.Edit);
 
                                 var cashSummaryView = new CashSummaryView
                                 {
@@ -76,7 +76,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CashSummary
                                     Key = cashSummary.Key
                                 };
 
-                                using (Td(style: "width: 1px")) using (A(url: cashSummaryView.ToUrl(), cssClass: "btn-xs btn-default btn")) Write(Strings.View);
+                                using (Td(style: "width: 1px")) using (A(href: cashSummaryView.ToUrl(), @class: "btn-xs btn-default btn")) Write(Strings.View);
                                 using (Td(style: "text-align: center; white-space: nowrap; width: 100px")) Write(cashSummary.Periods[0].From.ToLocalShortDisplayString());
                                 using (Td(style: "text-align: center; white-space: nowrap; width: 100px")) Write(cashSummary.Periods[0].To.ToLocalShortDisplayString());
                                 using (Td()) Write(cashSummary.Description);

@@ -43,7 +43,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CashSummary
 
             var accountsDictionary = Accounts.GetAccounts(this).ToDictionary(x => x.Key);
 
-            var transactionsDictionary = GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Cash).GroupBy(x => x.Account).ToDictionary(x => x.Key, x => x.ToArray());
+            var transactionsDictionary = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Cash).GroupBy(x => x.Account).ToDictionary(x => x.Key, x => x.ToArray());
 
             for (int i = 0; i < 2; i++)
             {

@@ -1,0 +1,50 @@
+namespace ManagerServer.HttpHandlers.Businesses.Business.Reports
+{
+    using System;
+    using System.Linq;
+    using Manager.Globalization;
+    using Manager.Model;
+    using ManagerServer.Extensions;
+
+    // The Reports tab: the reports of Navigation.Reports by category, each linking to its list of report definitions
+    // (the handler <Namespace>List in ...Business.Reports.<Namespace>) where that page exists.
+    internal sealed class Reports : HtmlResource
+    {
+        public override void Get()
+        {
+            var permissions = this.GetCurrentUserPermissions();
+            var items = Navigation.Reports.GetAll()
+                .Where(x => permissions.AccessType != AccessType.CustomAccess || (bool)typeof(UserPermissions).GetField(x.Namespace).GetValue(permissions))
+                .ToArray();
+
+            using (new Template(this, Strings.Reports))
+            using (Table(style: "width: 100%"))
+            using (Tr())
+                foreach (var column in items.GroupBy(x => x.Column).OrderBy(x => x.Key))
+                    using (Td(style: "vertical-align: top; width: 50%; padding: 0px 10px"))
+                        foreach (var category in column.GroupBy(x => x.Category))
+                            using (Div(@class: "panel panel-default"))
+                            {
+                                using (Div(@class: "panel-heading"))
+                                using (Span(@class: "header"))
+                                    Write(category.Key);
+                                using (Ul(@class: "list-group"))
+                                    foreach (var item in category)
+                                        using (Li(@class: "list-group-item"))
+                                        {
+                                            var page = typeof(Reports).Assembly.GetType(typeof(Reports).Namespace + "." + item.Namespace + "." + item.Namespace + "List");
+                                            if (page == null)
+                                            {
+                                                using (Span(style: "color: #999"))
+                                                    Write(item.DisplayName);
+                                                continue;
+                                            }
+                                            var handler = (HttpHandler)Activator.CreateInstance(page);
+                                            handler.FileID = FileID;
+                                            using (A(handler.ToUrl(), style: "font-weight: bold"))
+                                                Write(item.DisplayName);
+                                        }
+                            }
+        }
+    }
+}
