@@ -6,8 +6,9 @@ namespace HttpFramework
     using System.Linq;
     using System.Reflection;
 
-    // Routes ~/kebab-case-name to the handler class of that name in the root namespace, and ~/resources/... to the
-    // assembly's embedded resources.
+    // Routes ~/kebab-case-name to the handler class of that name in the root namespace, with the query string bound
+    // to its public fields (a page parses its posted form itself), and ~/resources/... to the assembly's embedded
+    // resources.
     public abstract class HttpApplication
     {
         readonly Assembly assembly;
@@ -55,7 +56,6 @@ namespace HttpFramework
             handler.Response = response;
             handler.Application = this;
             Serialization.Bind(handler, request.QueryString, "");
-            Serialization.Bind(handler, request.Form, "");
 
             switch (request.HttpMethod)
             {

@@ -9,8 +9,8 @@ namespace HttpFramework
     using System.Text.RegularExpressions;
     using HttpFramework.Html;
 
-    // A page: served at ~/ + the kebab-case of its class name, with the query string and posted fields bound to
-    // its public fields, then Get, Post, Put or Delete run by the request's method.
+    // A page: served at ~/ + the kebab-case of its class name, with the query string bound to its public fields,
+    // then Get, Post, Put or Delete run by the request's method.
     public abstract class HttpHandler : HtmlWriter
     {
         static readonly ConcurrentDictionary<Guid, string> referrers = new ConcurrentDictionary<Guid, string>();
