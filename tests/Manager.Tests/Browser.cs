@@ -16,7 +16,7 @@ namespace Manager.Tests
 
         public ManagerServer.HttpApplication Application;
 
-        Cookie session;
+        public Cookie Session;
 
         public Browser()
         {
@@ -41,10 +41,10 @@ namespace Manager.Tests
             var query = System.Web.HttpUtility.ParseQueryString(uri.Query);
             foreach (var key in query.AllKeys)
                 request.QueryString[key] = query[key];
-            if (session != null)
-                request.Cookies.Add(session);
+            if (Session != null)
+                request.Cookies.Add(Session);
             var response = Application.ProcessRequest(request);
-            session = response.Cookies["session"] ?? session;
+            Session = response.Cookies["session"] ?? Session;
             return response;
         }
 

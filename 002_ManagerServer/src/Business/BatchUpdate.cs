@@ -148,9 +148,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
 
                 Guid key = Guid.Empty;
 
-                if (keyIndex.HasValue)
+                // a row with a key updates that object, a row without one adds an object
                 {
-                    if (parts.Length > keyIndex.Value)
+                    if (keyIndex.HasValue && parts.Length > keyIndex.Value)
                     {
                         var v = parts[keyIndex.Value];
 
@@ -158,13 +158,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
                             Guid.TryParse(v, out key);
                     }
 
-                    if (key != Guid.Empty)
+                    // the object
                     {
-                        if (objectsByKey.ContainsKey(key))
+                        if (key == Guid.Empty || objectsByKey.ContainsKey(key))
                         {
-                            if (objectsByKey[key].GetType() == type)
+                            if (key == Guid.Empty || objectsByKey[key].GetType() == type)
                             {
-                                var obj = objectsByKey[key].DeepClone2();
+                                var obj = key == Guid.Empty ? (Manager.Model.Object)Activator.CreateInstance(type) : objectsByKey[key].DeepClone2();
 
                                 for (int i = 0; i < header.Length; i++)
                                 {
@@ -237,6 +237,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
                                     }    
                                 }
 
+                                if (obj.Key == Guid.Empty)
+                                    obj.Key = Guid.NewGuid();
                                 objectsToWrite.Add(obj);
                             }
                         }
@@ -265,7 +267,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
                                 Type = type,
                                 Items = objectsToWrite.Select(x => new ImportTable.Item
                                 {
-                                    OldObject = objectsByKey[x.Key],
+                                    OldObject = objectsByKey.ContainsKey(x.Key) ? objectsByKey[x.Key] : null,
                                     NewObject = x
                                 }).ToArray()
                             }.Write();

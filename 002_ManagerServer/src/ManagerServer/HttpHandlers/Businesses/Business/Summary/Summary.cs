@@ -30,17 +30,17 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Summary
                     using (Table(@class: "table"))
                     {
                         Heading(Strings.Balance_sheet);
-                        Section(Strings.Assets, accounts.Where(x => x.Account.Category == ChartOfAccountsCategory.Assets).Select(x => Tuple.Create(x.Account, x.Balance)), null);
-                        Section(Strings.Liabilities, accounts.Where(x => x.Account.Category == ChartOfAccountsCategory.Liability).Select(x => Tuple.Create(x.Account, -x.Balance)), null);
-                        Section(Strings.Equity, accounts.Where(x => x.Account.Category == ChartOfAccountsCategory.Equity).Select(x => Tuple.Create(x.Account, -x.Balance)), profit);
+                        Section(Strings.Assets, accounts.Where(x => x.Account.Category == ChartOfAccountsCategory.Assets).Select(x => Tuple.Create(x.Account, x.Balance)));
+                        Section(Strings.Liabilities, accounts.Where(x => x.Account.Category == ChartOfAccountsCategory.Liability).Select(x => Tuple.Create(x.Account, -x.Balance)));
+                        Section(Strings.Equity, accounts.Where(x => x.Account.Category == ChartOfAccountsCategory.Equity).Select(x => Tuple.Create(x.Account, -x.Balance)));
                     }
 
                     using (Td(style: "width: 50%; vertical-align: top; padding-left: 10px"))
                     using (Table(@class: "table"))
                     {
                         Heading(Strings.Profit_and_loss_statement);
-                        Section(Strings.Income, accounts.Where(x => x.Account.Category == ChartOfAccountsCategory.Revenue).Select(x => Tuple.Create(x.Account, -x.Balance)), null);
-                        Section(Strings.Expenses, accounts.Where(x => x.Account.Category == ChartOfAccountsCategory.Expense).Select(x => Tuple.Create(x.Account, x.Balance)), null);
+                        Section(Strings.Income, accounts.Where(x => x.Account.Category == ChartOfAccountsCategory.Revenue).Select(x => Tuple.Create(x.Account, -x.Balance)));
+                        Section(Strings.Expenses, accounts.Where(x => x.Account.Category == ChartOfAccountsCategory.Expense).Select(x => Tuple.Create(x.Account, x.Balance)));
                         using (Tr())
                         {
                             using (Td(style: "font-weight: bold"))
@@ -60,8 +60,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Summary
                 Write(name);
         }
 
-        // the accounts of a category with their balances, and the net profit to date in equity
-        void Section(string name, System.Collections.Generic.IEnumerable<Tuple<Accounts.Account, decimal>> balances, decimal? profit)
+        // the accounts of a category with their balances (retained earnings holds the profit to date)
+        void Section(string name, System.Collections.Generic.IEnumerable<Tuple<Accounts.Account, decimal>> balances)
         {
             using (Tr())
             using (Td(colspan: 2, style: "font-weight: bold"))
@@ -77,17 +77,6 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Summary
                         Write(balance.Item1.Name);
                     using (Td(style: "text-align: right"))
                         Write(balance.Item2.ToCurrencyString(null));
-                }
-            }
-            if (profit.HasValue)
-            {
-                total += profit.Value;
-                using (Tr())
-                {
-                    using (Td(style: "padding-left: 20px"))
-                        Write(Strings.Net_profit_loss);
-                    using (Td(style: "text-align: right"))
-                        Write(profit.Value.ToCurrencyString(null));
                 }
             }
             using (Tr())
