@@ -20,6 +20,20 @@ namespace Manager.Query
             return amount;
         }
 
+        // the transactions of a document's lines, debited (sign 1) or credited (sign -1), and their total
+        public static List<Transaction> GetTransactions(GeneralLedgerContext.Context context, TransactionLine[] lines, bool amountsIncludeTax, Guid? currency, int sign, out decimal total)
+        {
+            var transactions = new List<Transaction>();
+            total = 0;
+            foreach (var line in lines ?? new TransactionLine[0])
+            {
+                var amount = GetAmount(context, line, amountsIncludeTax, currency);
+                total += amount;
+                transactions.Add(GetTransaction(line, sign * amount));
+            }
+            return transactions;
+        }
+
         public static Transaction GetTransaction(TransactionLine line, decimal amount)
         {
             return new Transaction

@@ -46,13 +46,9 @@ namespace Manager.Model
         Transaction[] ITransaction.GetTransactions(GeneralLedgerContext.Context context)
         {
             var money = DocumentLines.GetMoneyTransaction(context, CreditAccount, 0);
-            var transactions = new List<Transaction>();
-            foreach (var line in Lines ?? new TransactionLine[0])
-            {
-                var amount = DocumentLines.GetAmount(context, line, true, money.TransactionCurrency);
-                money.TransactionAmount -= amount;
-                transactions.Add(DocumentLines.GetTransaction(line, amount));
-            }
+            decimal total;
+            var transactions = DocumentLines.GetTransactions(context, Lines, true, money.TransactionCurrency, 1, out total);
+            money.TransactionAmount = -total;
 
             transactions.Add(money);
             foreach (var transaction in transactions)

@@ -37,14 +37,8 @@ namespace Manager.Model
         {
             var supplier = Supplier.HasValue && context.Suppliers.ContainsKey(Supplier.Value) ? context.Suppliers[Supplier.Value] : null;
             var currency = supplier == null ? null : supplier.Currency;
-            var transactions = new List<Transaction>();
-            var total = 0M;
-            foreach (var line in Lines ?? new TransactionLine[0])
-            {
-                var amount = DocumentLines.GetAmount(context, line, AmountsIncludeTax, currency);
-                total += amount;
-                transactions.Add(DocumentLines.GetTransaction(line, -amount));
-            }
+            decimal total;
+            var transactions = DocumentLines.GetTransactions(context, Lines, AmountsIncludeTax, currency, -1, out total);
 
             // against the purchase invoice it names, else a credit with the supplier
             if (PurchaseInvoice.HasValue && context.PurchaseInvoices.ContainsKey(PurchaseInvoice.Value))

@@ -51,14 +51,8 @@ namespace Manager.Model
         {
             var supplier = From.HasValue && context.Suppliers.ContainsKey(From.Value) ? context.Suppliers[From.Value] : null;
             var currency = supplier == null ? null : supplier.Currency;
-            var transactions = new List<Transaction>();
-            var total = 0M;
-            foreach (var line in Lines ?? new TransactionLine[0])
-            {
-                var amount = DocumentLines.GetAmount(context, line, AmountsIncludeTax, currency);
-                total += amount;
-                transactions.Add(DocumentLines.GetTransaction(line, amount));
-            }
+            decimal total;
+            var transactions = DocumentLines.GetTransactions(context, Lines, AmountsIncludeTax, currency, 1, out total);
 
             transactions.Add(new Transaction { Account = ChartOfAccounts.AccountsPayable, PurchaseInvoice = Key, Supplier = From, TransactionAmount = -total, Description = Description });
             return DocumentLines.Complete(transactions, Key, IssueDate, TransactionType.PurchaseInvoice, Reference, supplier == null ? null : supplier.Name, currency);

@@ -31,14 +31,8 @@ namespace Manager.Model
         {
             var customer = To.HasValue && context.Customers.ContainsKey(To.Value) ? context.Customers[To.Value] : null;
             var currency = customer == null ? null : customer.Currency;
-            var transactions = new List<Transaction>();
-            var total = 0M;
-            foreach (var line in Lines ?? new TransactionLine[0])
-            {
-                var amount = DocumentLines.GetAmount(context, line, AmountsIncludeTax, currency);
-                total += amount;
-                transactions.Add(DocumentLines.GetTransaction(line, amount));
-            }
+            decimal total;
+            var transactions = DocumentLines.GetTransactions(context, Lines, AmountsIncludeTax, currency, 1, out total);
 
             transactions.Add(new Transaction { Account = ChartOfAccounts.CustomerCredits, Customer = To, TransactionAmount = -total });
             return DocumentLines.Complete(transactions, Key, IssueDate, TransactionType.CreditNote, Reference, customer == null ? null : customer.Name, currency);

@@ -79,14 +79,8 @@ namespace Manager.Model
         {
             var customer = To.HasValue && context.Customers.ContainsKey(To.Value) ? context.Customers[To.Value] : null;
             var currency = customer == null ? null : customer.Currency;
-            var transactions = new List<Transaction>();
-            var total = 0M;
-            foreach (var line in Lines ?? new TransactionLine[0])
-            {
-                var amount = DocumentLines.GetAmount(context, line, AmountsIncludeTax, currency);
-                total += amount;
-                transactions.Add(DocumentLines.GetTransaction(line, -amount));
-            }
+            decimal total;
+            var transactions = DocumentLines.GetTransactions(context, Lines, AmountsIncludeTax, currency, -1, out total);
 
             var rounded = RoundingMethod == RoundingMethod.Nearest ? Math.Round(total, MidpointRounding.AwayFromZero) : RoundingMethod == RoundingMethod.RoundDown ? Math.Floor(total) : total;
             if (rounded != total)
