@@ -103,6 +103,39 @@ namespace Manager.Tests
         }
 
         [Fact]
+        public void MergedAccountKeepsTheStartingBalance()
+        {
+            Put(new StartDate { Key = Serialization.StartDate, Date = new DateTime(2026, 1, 1) });
+            Put(new GeneralLedgerAccount { Name = "Delivery van", Category = ChartOfAccountsCategory.Assets });
+            Put(new GeneralLedgerAccount { Name = "Delivery van", Category = ChartOfAccountsCategory.Assets, HasStartingBalance = true, StartingBalance = 12000 });
+            Assert.Contains("12,000.00", Page("summary"));
+
+            Page("chart-of-accounts-find-and-merge");
+
+            var kept = Assert.Single(browser.Application.Objects.Get<GeneralLedgerAccount>(business), x => x.Name == "Delivery van");
+            Assert.True(kept.HasStartingBalance);
+            Assert.Equal(12000, kept.StartingBalance);
+            Assert.Contains("12,000.00", Page("summary"));
+        }
+
+        [Fact]
+        public void AccountCustomFieldIsShownSavedAndExported()
+        {
+            var type = Serialization.GetGuidByType(typeof(GeneralLedgerAccount)).ToString();
+            browser.Post("custom-field-form?FileID=" + business + "&Type=" + type, ("Name", "Plate"), ("Type", type), ("FieldType", "SingleText"));
+            var field = browser.Application.Objects.Get<CustomField>(business).Single().Key;
+            Assert.Contains("CustomFields." + field, Page("general-ledger-account-form?Category=Assets"));
+
+            browser.Post("general-ledger-account-form?FileID=" + business + "&Category=Assets", ("Name", "Van"), ("Category", "Assets"), ("CustomFields." + field, "AB-123"));
+            var van = browser.Application.Objects.Get<GeneralLedgerAccount>(business).Single(x => x.Name == "Van");
+            Assert.Equal("AB-123", van.CustomFields[field]);
+            Assert.Contains("AB-123", Page("general-ledger-account-form?Key=" + van.Key));
+            var export = Page("export?Type=" + type);
+            Assert.Contains("CustomField[Plate]", export);
+            Assert.Contains("\tAB-123\t" + van.Key, export);
+        }
+
+        [Fact]
         public void FormRefusesAPostOnOrBeforeTheLockDate()
         {
             Put(new LockDate { Key = Serialization.LockDate, Date = new DateTime(2026, 3, 31) });

@@ -1,6 +1,7 @@
 namespace Manager.Model
 {
     using System;
+    using System.Collections.Generic;
     using Manager.Model.Enums;
     using ProtoBuf;
 
@@ -42,6 +43,9 @@ namespace Manager.Model
 
         [ProtoMember(12)]
         public Guid? ClassifiedBalanceSheetLiabilityGroup;
+
+        [ProtoMember(13)]
+        public Dictionary<Guid, string> CustomFields;
 
         public string NameWithCode
         {

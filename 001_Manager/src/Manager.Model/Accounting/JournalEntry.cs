@@ -27,6 +27,9 @@ namespace Manager.Model
         [ProtoMember(6)]
         public Guid? Currency;
 
+        [ProtoMember(7)]
+        public Dictionary<Guid, string> CustomFields;
+
         Transaction[] ITransaction.GetTransactions(GeneralLedgerContext.Context context)
         {
             if (Date == null)

@@ -147,6 +147,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccount
                 }
 
                 target.StartingBalance = openingBalance;
+                target.HasStartingBalance = openingBalance != 0;
                 target.StartingBalanceType = StartingBalanceType.Debit;
 
                 if (target.StartingBalance < 0)
