@@ -1,6 +1,8 @@
 // Stand-in for the maker's cloud account and billing service (MyManager), used by the Cloud edition pages.
 // It reaches no network and never reports a success it did not have: the subscription is unpaid unless a test
-// sets Paid, passwords are refused, billing changes are refused, e-mail and HTML-to-PDF are not available.
+// sets Paid, passwords are refused, billing changes are refused, e-mail is not available. HTML to PDF (the maker's
+// renderer) is a plain stand-in: the HTML is kept as it is, in a file of the temporary folder, and that file's URL is
+// the answer; nothing turns it into a PDF.
 namespace MyManager
 {
     using System;
@@ -62,7 +64,9 @@ namespace MyManager
 
         public PostHtmlResponse PostHtml(PostHtmlRequest request)
         {
-            throw new NotSupportedException("HTML to PDF through the cloud service is not available in this installation.");
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "manager-" + Guid.NewGuid() + ".html");
+            System.IO.File.WriteAllText(path, request.Html);
+            return new PostHtmlResponse { OK = true, Url = new Uri(path).AbsoluteUri };
         }
     }
 }

@@ -24,6 +24,13 @@ namespace HttpFramework
                 .ToDictionary(x => HttpHandler.GetName(x), StringComparer.OrdinalIgnoreCase);
         }
 
+        // the handler class served at ~/ + path, or null
+        protected Type GetHandlerType(string path)
+        {
+            Type type;
+            return handlers.TryGetValue(path.Length == 0 ? "default" : path, out type) ? type : null;
+        }
+
         public virtual HttpResponse ProcessRequest(HttpRequest request)
         {
             var response = new HttpResponse();

@@ -57,14 +57,15 @@ namespace HttpFramework
             return Regex.Replace(type.Name, "(?<=[a-z0-9])([A-Z])|(?<=[A-Z])([A-Z][a-z])", "-$1$2").ToLowerInvariant();
         }
 
-        // The page's address, relative to the application's root, with its public fields as the query string.
+        // The page's address, relative to the application's root, with its public fields as the query string (an empty
+        // Guid left out, so that a key can be appended to a referrer).
         public string ToUrl()
         {
             var name = GetName(GetType());
             var query = string.Join("&", Serialization.Members(GetType())
                 .Where(x => Serialization.IsSimple(x is FieldInfo ? ((FieldInfo)x).FieldType : ((PropertyInfo)x).PropertyType))
                 .Select(x => new { x.Name, Value = x is FieldInfo ? ((FieldInfo)x).GetValue(this) : ((PropertyInfo)x).GetValue(this) })
-                .Where(x => x.Value != null)
+                .Where(x => x.Value != null && !Guid.Empty.Equals(x.Value))
                 .Select(x => x.Name + "=" + Uri.EscapeDataString(Serialization.ToString(x.Value))));
             if (name == "default")
                 name = ".";

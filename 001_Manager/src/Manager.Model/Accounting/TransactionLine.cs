@@ -1,8 +1,14 @@
 namespace Manager.Model
 {
     using System;
+    using Manager.Model.Attributes;
     using ProtoBuf;
 
+    // The line grid's totals read these numbers of each line (Globalize parses what the user typed).
+    [ComputedObservable("AmountAsNumber", "var v = Globalize.parseFloat(String(self.Amount() || '')); return isNaN(v) ? 0 : v;")]
+    [ComputedObservable("DebitAsNumber", "var v = Globalize.parseFloat(String(self.Debit() || '')); return isNaN(v) ? 0 : v;")]
+    [ComputedObservable("CreditAsNumber", "var v = Globalize.parseFloat(String(self.Credit() || '')); return isNaN(v) ? 0 : v;")]
+    [ComputedObservable("LineTotal", "var q = Globalize.parseFloat(String(self.Qty() || '')), d = Globalize.parseFloat(String(self.Discount() || '')); return self.AmountAsNumber() * (isNaN(q) ? 1 : q) * (100 - (isNaN(d) ? 0 : d)) / 100;", 1)]
     [ProtoContract]
     public sealed class TransactionLine
     {

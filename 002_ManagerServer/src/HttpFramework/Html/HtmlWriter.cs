@@ -142,9 +142,11 @@ namespace HttpFramework.Html
             return Open(new Fieldset(), "fieldset", Attributes(attributes, "id", id, "class", @class, "style", style, "data-bind", dataBindValue));
         }
 
-        public Button Button(string id = null, string @class = null, string style = null, string dataBindValue = null, string type = null, string onclick = null, string toggle = null)
+        // attributes: "name=value" pairs, written as data-name="value"
+        public Button Button(string id = null, string @class = null, string style = null, string dataBindValue = null, string type = null, string onclick = null, string toggle = null, params string[] attributes)
         {
-            return Open(new Button(), "button", Attributes(null, "id", id, "class", @class, "style", style, "data-bind", dataBindValue, "type", type ?? "button", "onclick", onclick, "data-toggle", toggle));
+            var more = attributes.Select(x => x.Split(new[] { '=' }, 2)).Select(x => Tuple.Create(x[0], x[1])).ToArray();
+            return Open(new Button(), "button", Attributes(more, "id", id, "class", @class, "style", style, "data-bind", dataBindValue, "type", type ?? "button", "onclick", onclick, "data-toggle", toggle));
         }
 
         public Table Table(string id = null, string @class = null, string style = null, string dataBindValue = null, params Tuple<string, string>[] attributes)
@@ -193,6 +195,11 @@ namespace HttpFramework.Html
             return Open(new Select(), "select", Attributes(attributes, "id", id, "class", @class, "style", style, "data-bind", dataBindValue, "placeholder", placeholder, "name", name ?? id, "multiple", Flag("multiple", multiple)));
         }
 
+        public OptGroup OptGroup(string label = null)
+        {
+            return Open(new OptGroup(), "optgroup", Attributes(null, "label", label));
+        }
+
         // name is the option's text
         public void Option(string id = null, string @class = null, string style = null, string value = null, bool? selected = null, string name = null, string title = null, string dataBindValue = null, params Tuple<string, string>[] attributes)
         {
@@ -225,6 +232,11 @@ namespace HttpFramework.Html
         }
 
         // eValue: a value already HTML-encoded, written as it is
+        public void InputHidden(string id, string name, string value, string @class, string dataBindValue, string style, params Tuple<string, string>[] attributes)
+        {
+            InputHidden(id, name, value, @class, dataBindValue, style, null, attributes);
+        }
+
         public void InputHidden(string id = null, string name = null, string value = null, string @class = null, string dataBindValue = null, string style = null, string eValue = null, params Tuple<string, string>[] attributes)
         {
             Tag("input", Attributes(attributes, "type", "hidden", "id", id, "name", name ?? id, "value", value, "class", @class, "data-bind", dataBindValue, "style", style) + (eValue == null ? "" : " value=\"" + eValue + "\""));

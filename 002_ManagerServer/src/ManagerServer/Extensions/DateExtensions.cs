@@ -10,5 +10,10 @@ namespace ManagerServer.Extensions
         {
             return date.ToString("d", Thread.CurrentThread.CurrentCulture);
         }
+
+        public static string ToLocalShortDisplayString(this DateTime? date)
+        {
+            return date == null ? string.Empty : date.Value.ToLocalShortDisplayString();
+        }
     }
 }

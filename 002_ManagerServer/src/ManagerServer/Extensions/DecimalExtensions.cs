@@ -21,5 +21,10 @@ namespace ManagerServer.Extensions
                 text = inBuilt.Code + " " + text;
             return bold ? "<b>" + text + "</b>" : text;
         }
+
+        public static string ToCurrencyString(this decimal? value, Guid? currency)
+        {
+            return value == null ? string.Empty : value.Value.ToCurrencyString(currency);
+        }
     }
 }

@@ -7,27 +7,27 @@ namespace ManagerServer.Extensions
 {
     public static class EmailTemplateExtensions
     {
-        public static EmailTemplate GetEmailTemplate(this HttpFramework.HttpHandler httpHandler, Guid type)
+        public static EmailTemplate GetEmailTemplate(this HttpHandler httpHandler, Guid type)
         {
             var template = httpHandler.Objects.Get(httpHandler.FileID.Value).OfType<EmailTemplate>().SingleOrDefault(x => x.Key == type) ?? new EmailTemplate();
             if (string.IsNullOrWhiteSpace(template.Subject))
             {
                 if (type == Serialization.EmailTemplateCreditNote)
-                    template.Subject = Globalization.Strings.CreditNote;
+                    template.Subject = Manager.Globalization.Strings.CreditNote;
                 if (type == Serialization.EmailTemplateCustomerStatement)
-                    template.Subject = Globalization.Strings.CustomerStatement;
+                    template.Subject = Manager.Globalization.Strings.CustomerStatement;
                 if (type == Serialization.EmailTemplateDeliveryNote)
-                    template.Subject = Globalization.Strings.DeliveryNote;
+                    template.Subject = Manager.Globalization.Strings.DeliveryNote;
                 if (type == Serialization.EmailTemplatePayslip)
-                    template.Subject = Globalization.Strings.Payslip;
+                    template.Subject = Manager.Globalization.Strings.Payslip;
                 if (type == Serialization.EmailTemplatePurchaseOrder)
-                    template.Subject = Globalization.Strings.PurchaseOrder;
+                    template.Subject = Manager.Globalization.Strings.PurchaseOrder;
                 if (type == Serialization.EmailTemplateRemittanceAdvice)
-                    template.Subject = Globalization.Strings.RemittanceAdvice;
+                    template.Subject = Manager.Globalization.Strings.RemittanceAdvice;
                 if (type == Serialization.EmailTemplateSalesInvoice)
-                    template.Subject = Globalization.Strings.SalesInvoice;
+                    template.Subject = Manager.Globalization.Strings.SalesInvoice;
                 if (type == Serialization.EmailTemplateSalesQuote)
-                    template.Subject = Globalization.Strings.SalesQuote;
+                    template.Subject = Manager.Globalization.Strings.SalesQuote;
 
             }
             return template;

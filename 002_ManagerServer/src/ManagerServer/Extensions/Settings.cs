@@ -19,13 +19,18 @@ namespace ManagerServer.Extensions
 
         public sealed class Collection
         {
+            public Item BusinessDetails;
+            public Item EmailSettings;
             public Item ChartOfAccounts;
             public Item SalesInvoiceItems;
             public Item PurchaseInvoiceItems;
             public Item SalesInvoiceTemplate;
             public Item CurrencyPrefixSuffix;
+            public Item WindowFacedEnvelope;
             public Item BusinessLogo;
+            public Item TaxCodes;
             public Item StartDate;
+            public Item TrackingCodes;
             public Item CustomFields;
             public Item ClassifiedBalanceSheet;
             public Item PaymentAdviceCutaway;
@@ -33,6 +38,7 @@ namespace ManagerServer.Extensions
             public Item BaseCurrency;
             public Item ExpenseClaimPayers;
             public Item MultiStepIncomeStatement;
+            public Item EmailTemplates;
             public Item LockDate;
             public Item AutomaticCreditAllocations;
             public Item InventoryKits;
@@ -40,18 +46,24 @@ namespace ManagerServer.Extensions
             public Item[] GetAll()
             {
                 return new[] {
+                    BusinessDetails,
+                    EmailSettings,
                     ChartOfAccounts,
                     CustomFields,
                     ClassifiedBalanceSheet,
                     SalesInvoiceTemplate,
                     CurrencyPrefixSuffix,
+                    WindowFacedEnvelope,
                     BusinessLogo,
+                    TaxCodes,
                     StartDate,
+                    TrackingCodes,
                     PaymentAdviceCutaway,
                     ExchangeRates,
                     BaseCurrency,
                     ExpenseClaimPayers,
                     MultiStepIncomeStatement,
+                    EmailTemplates,
                     LockDate,
                     AutomaticCreditAllocations,
                     InventoryKits,
@@ -81,22 +93,28 @@ namespace ManagerServer.Extensions
 
             var settings = new Collection
             {
+                BusinessDetails = new Item { Name = "BusinessDetails", DisplayName = Strings.BusinessDetails, Icon = "business-17", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.BusinessDetails.BusinessDetailsForm { FileID = httpHandler.FileID, Key = Serialization.BusinessDetails, Referrer = referrer }.ToUrl(), Visible = true },
+                EmailSettings = new Item { Name = "EmailSettings", DisplayName = Strings.EmailSettings, Icon = "communication-41", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.EmailSettings.EmailSettingsForm { FileID = httpHandler.FileID, Key = Serialization.EmailSettings, Referrer = referrer }.ToUrl(), Visible = true },
                 ChartOfAccounts = new Item { Name = "ChartOfAccounts", DisplayName = Strings.Chart_of_accounts, Icon = "content-33", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.ChartOfAccounts.ChartOfAccounts { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
                 CustomFields = new Item { Name = "CustomFields", DisplayName = Strings.CustomFields, Icon = "edition-10", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.CustomFields.CustomFields { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
                 SalesInvoiceItems = new Item { Name = "SalesInvoiceItems", DisplayName = Strings.SalesInvoiceItems, Icon = "content-41", Visible = tabs.SalesInvoices.Visible },
                 PurchaseInvoiceItems = new Item { Name = "PurchaseInvoiceItems", DisplayName = Strings.PurchaseInvoiceItems, Icon = "content-41", Visible = tabs.PurchaseInvoices.Visible || tabs.PurchaseOrders.Visible },
                 BusinessLogo = new Item { Name = "BusinessLogo", DisplayName = Strings.BusinessLogo, Icon = "multimedia-14", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.Logo.BusinessLogoForm { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
+                TaxCodes = new Item { Name = "TaxCodes", DisplayName = Strings.TaxCodes, Icon = "business-23", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.TaxCodes.TaxCodes { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
                 StartDate = new Item { Name = "StartDate", DisplayName = Strings.StartDate, Icon = "time-2", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.StartDate.StartDateForm { FileID = httpHandler.FileID, Key = Manager.Serialization.StartDate, Referrer = referrer }.ToUrl(), Visible = true },
+                TrackingCodes = new Item { Name = "TrackingCodes", DisplayName = Strings.TrackingCodes, Icon = "business-77", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.TrackingCodes.TrackingCodes { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
                 ClassifiedBalanceSheet = new Item { Name = "ClassifiedBalanceSheet", DisplayName = Strings.ClassifiedBalanceSheet, Icon = "content-37", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.ClassifiedBalanceSheet.ClassifiedBalanceSheet { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
                 ExchangeRates = new Item { Name = "ExchangeRates", DisplayName = Strings.ExchangeRates, Icon = "business-72", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.ExchangeRates.ExchangeRates { FileID = httpHandler.FileID }.ToUrl(), Visible = Manager.Query.Currencies.GetActiveForeignCurrencies (httpHandler.Objects, fileId).Length > 0 },
                 BaseCurrency = new Item { Name = "BaseCurrency", DisplayName = Strings.BaseCurrency, Icon = "business-64", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.BaseCurrency.BaseCurrencyForm { FileID = httpHandler.FileID, Key = Serialization.BaseCurrency, Referrer = referrer }.ToUrl(), Visible = true },
                 ExpenseClaimPayers = new Item { Name = "ExpenseClaimPayers", DisplayName = Strings.ExpenseClaimPayers, Icon = "users-23", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.ExpenseClaimPayers.ExpenseClaimsPayers { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.ExpenseClaims.Visible },
                 MultiStepIncomeStatement = new Item { Name = "MultiStepIncomeStatement", DisplayName = Strings.MultiStepIncomeStatement, Icon = "text-39", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncomeStatement.MultiStepIncomeStatement { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
+                EmailTemplates = new Item { Name = "EmailTemplates", DisplayName = Strings.EmailTemplates, Icon = "communication-66", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.EmailTemplates.EmailTemplates { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.SalesInvoices.Visible || tabs.SalesQuotes.Visible || tabs.DeliveryNotes.Visible || tabs.PurchaseInvoices.Visible || tabs.PurchaseOrders.Visible || tabs.Payslips.Visible },
                 LockDate = new Item { Name = "LockDate", DisplayName = Strings.LockDate, Icon = "edition-55", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.LockDate.LockDateForm { FileID = httpHandler.FileID, Key = Serialization.LockDate, Referrer = referrer }.ToUrl(), Visible = true },
                 InventoryKits = new Item { Name = "InventoryKits", DisplayName = Strings.InventoryKits, Icon = "programing-2", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits.InventoryKits { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.InventoryItems.Visible },
 
                 SalesInvoiceTemplate = new Item { Name = "SalesInvoiceTemplate", DisplayName = "Sales Invoice Template", Icon = "design-14", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.SalesInvoiceTemplate.SalesInvoiceTemplateForm { FileID = httpHandler.FileID, Key = Serialization.SalesInvoiceTemplate, Referrer = referrer }.ToUrl(), Visible = all.Any(x => x.Key == Serialization.SalesInvoiceTemplate) },
                 CurrencyPrefixSuffix = new Item { Name = "CurrencyPrefixSuffix", DisplayName = "Currency Prefix / Suffix", Icon = "business-64", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.CurrencyPrefixSuffix.CurrencyPrefixSuffixForm { FileID = httpHandler.FileID, Key = Serialization.CurrencyPrefixSuffix, Referrer = referrer }.ToUrl(), Visible = all.Any(x => x.Key == Serialization.CurrencyPrefixSuffix) },
+                WindowFacedEnvelope = new Item { Name = "WindowFacedEnvelope", DisplayName = "Window Faced Envelope", Icon = "communication-64", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.WindowFacedEnvelope.WindowFacedEnvelopeForm { FileID = httpHandler.FileID, Key = Serialization.WindowFacedEnvelope, Referrer = referrer }.ToUrl(), Visible = all.Any(x => x.Key == Serialization.WindowFacedEnvelope) },
                 PaymentAdviceCutaway = new Item { Name = "PaymentAdviceCutaway", DisplayName = "Payment Advice Cut-away", Icon = "business-21", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.PaymentAdviceCutaway.PaymentAdviceCutawayForm { FileID = httpHandler.FileID, Key = Serialization.PaymentAdviceCutaway, Referrer = referrer }.ToUrl(), Visible = all.Any(x => x.Key == Serialization.PaymentAdviceCutaway) },
 
                 AutomaticCreditAllocations = new Item { Name = "AutomaticCreditAllocations", DisplayName = "Automatic Credit Allocations", Icon = "content-36", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.AutomaticCreditAllocations.AutomaticCreditAllocationsForm { FileID = httpHandler.FileID, Key = Serialization.AutomaticCreditAllocations, Referrer = referrer }.ToUrl(), Visible = all.Any(x => x.Key == Serialization.AutomaticCreditAllocations) },
@@ -110,6 +128,10 @@ namespace ManagerServer.Extensions
                 {
                     foreach (var item in settings.GetAll())
                         item.Visible = false;
+                    if (currentUserPermissions.BusinessDetails)
+                        settings.BusinessDetails.Visible = true;
+                    if (currentUserPermissions.EmailSettings)
+                        settings.EmailSettings.Visible = true;
                     if (currentUserPermissions.ChartOfAccounts)
                         settings.ChartOfAccounts.Visible = true;
                     settings.SalesInvoiceItems.Visible = currentUserPermissions.SalesInvoiceItems;
@@ -118,8 +140,14 @@ namespace ManagerServer.Extensions
                         settings.SalesInvoiceTemplate.Visible = true;
                     if (currentUserPermissions.CurrencyPrefixSuffix)
                         settings.CurrencyPrefixSuffix.Visible = true;
+                    if (currentUserPermissions.WindowFacedEnvelope)
+                        settings.WindowFacedEnvelope.Visible = true;
                     if (currentUserPermissions.BusinessLogo)
                         settings.BusinessLogo.Visible = true;
+                    if (currentUserPermissions.TaxCodes)
+                        settings.TaxCodes.Visible = true;
+                    if (currentUserPermissions.TrackingCodes)
+                        settings.TrackingCodes.Visible = true;
                     if (currentUserPermissions.CustomFields)
                         settings.CustomFields.Visible = true;
                     if (currentUserPermissions.StartDate)
@@ -136,6 +164,8 @@ namespace ManagerServer.Extensions
                         settings.ExpenseClaimPayers.Visible = true;
                     if (currentUserPermissions.MultiStepIncomeStatement)
                         settings.MultiStepIncomeStatement.Visible = true;
+                    if (currentUserPermissions.EmailTemplates)
+                        settings.EmailTemplates.Visible = true;
                     if (currentUserPermissions.LockDate)
                         settings.LockDate.Visible = true;
                     if (currentUserPermissions.AutomaticCreditAllocations)

@@ -7,7 +7,7 @@ namespace ManagerServer.Extensions
 {
 	internal static class StartDate
 	{
-		internal static DateTime? GetOpeningBalancesDate(this HttpFramework.HttpHandler httpHandler)
+		internal static DateTime? GetOpeningBalancesDate(this HttpHandler httpHandler)
 		{
 			
 			var d = httpHandler.Objects.Get(httpHandler.FileID.Value).OfType<Manager.Model.StartDate>().SingleOrDefault(x => x.Key == Serialization.StartDate);

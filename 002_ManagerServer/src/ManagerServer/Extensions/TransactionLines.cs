@@ -13,7 +13,7 @@ using Manager.Model.Enums;
 
 namespace ManagerServer.Extensions
 {
-	internal sealed class TransactionLines : HttpFramework.HttpHandler
+	internal sealed class TransactionLines : HttpHandler
 	{
 		public Manager.Model.TransactionLine[] Lines;
 		public Guid Key;
@@ -29,7 +29,7 @@ namespace ManagerServer.Extensions
 		public decimal LateFeeCharges;
 		public decimal? TaxDeductionAtSource;
 		
-		public TransactionLines (HttpFramework.HttpHandler httpHandler)
+		public TransactionLines (HttpHandler httpHandler)
 		{
 			this.Request     = httpHandler.Request;
 			this.Response    = httpHandler.Response;
@@ -64,7 +64,7 @@ namespace ManagerServer.Extensions
 			
 			var baseCode  = Manager.Query.BaseCurrency.GetBaseCurrency(this.Objects, this.FileID.Value);
 			var code      = Currency ?? baseCode;
-			var prefSuff  = this.Objects.Get(this.FileID.Value).OfType<Manager.Model.CurrencyPrefixSuffix>().FirstOrDefault(x => (x.Key == Serialization.CurrencyPrefixSuffix)) ?? new CurrencyPrefixSuffix();
+			var prefSuff  = this.Objects.Get(this.FileID.Value).OfType<Manager.Model.CurrencyPrefixSuffix>().FirstOrDefault(x => (x.Key == Manager.Serialization.CurrencyPrefixSuffix)) ?? new CurrencyPrefixSuffix();
 			var prefix    = prefSuff.Prefix;
 			var suffix    = prefSuff.Suffix;
 			
@@ -80,12 +80,12 @@ namespace ManagerServer.Extensions
 				suffix = null;
 			}
 			
-			int decimalDigits = Currencies.GetDecimalDigits(code);
+			int decimalDigits = Manager.Model.Master.Currencies.GetDecimalDigits(code);
 			
 			var taxCodeList    = Manager.Query.TaxCodes.GetTaxCodes(this.Objects, this.FileID.Value).ToDictionary(x => x.Key);
 			var taxTotalAmount = taxCodeList.Values.SelectMany(x => x.Components).Where(x => x.Rate > 0).Select(x => x.Name).Distinct().ToDictionary(x => x, x => 0m);
 			
-			int decimalDigitsC = Currencies.GetDecimalDigits(code);
+			int decimalDigitsC = Manager.Model.Master.Currencies.GetDecimalDigits(code);
 			
 			var sales            = this.Objects.Get(this.FileID.Value).OfType<Manager.Model.SalesInvoiceItem>().ToDictionary(x => x.Key);
 			var inventorySales   = this.Objects.Get(this.FileID.Value).OfType<Manager.Model.PurchaseInvoiceItem>().ToDictionary(x => x.Key);
@@ -343,7 +343,7 @@ namespace ManagerServer.Extensions
 					
 					var rounding = 0.0m;
 					
-					if (RoundingMethod == Manager.Model.Enums.RoundingMethod.Down)
+					if (RoundingMethod == Manager.Model.Enums.RoundingMethod.RoundDown)
 					{
 						rounding = Math.Floor(totalTax) - totalTax;
 						totalTax = totalTax + rounding;

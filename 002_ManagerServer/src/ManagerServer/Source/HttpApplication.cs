@@ -308,6 +308,11 @@ namespace ManagerServer {
 					return new HttpResponse { RedirectLocation = new Login().ToUrl() };
 				}
 
+				var roled = GetHandlerType(request.AppRelativeCurrentExecutionFilePath.Substring(2))?.GetCustomAttributes(typeof(HttpHandlers.RoledAttribute), false).OfType<HttpHandlers.RoledAttribute>().SingleOrDefault();
+				if (roled != null && roled.Role == HttpHandlers.RoleNames.Administrator && user.Type != Manager.Model.UserType.Administrator) {
+					return new HttpResponse { StatusCode = 403 };
+				}
+
 				if (user.Type == Manager.Model.UserType.Restricted && fileID != Guid.Empty) {
 					context.FileID = fileID;
 					if (context.GetCurrentUserPermissions().AccessType == Manager.Model.AccessType.None) {

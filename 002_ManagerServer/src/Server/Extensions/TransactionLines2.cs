@@ -14,7 +14,7 @@ namespace ManagerServer.Extensions
     /// <summary>
     /// * Precondition: There should not be any Element(s) in the 'html' which has not ended, when an instance of this class is disposed.
     /// </summary>
-    internal sealed class TransactionLines2 : HttpHandler, IDisposable
+    internal sealed class TransactionLines2 : ManagerServer.HttpHandler, IDisposable
     {
         TransactionLine[] Lines;
         decimal? AmountDue;
@@ -30,7 +30,7 @@ namespace ManagerServer.Extensions
         decimal? TaxDeductionAtSource = null;
         decimal? WithholdingTaxAmount = null;
 
-        public TransactionLines2(HttpHandler httpHandler, TransactionLine[] lines = null, decimal? amountDue = null,
+        public TransactionLines2(ManagerServer.HttpHandler httpHandler, TransactionLine[] lines = null, decimal? amountDue = null,
             DateTime? dueDate = null, bool amountsIncludeTax = false, bool purchaseInvoice = false, string description = null, Guid? currency = null,
             RoundingMethod roundingMethod = RoundingMethod.None, bool payment = false, bool receipt = false, decimal lateFeeCharges = 0, decimal? taxDeductionAtSource = null, decimal? withholdingTaxAmount = null)
         {
@@ -91,7 +91,7 @@ namespace ManagerServer.Extensions
             // Currency decimal digits.
             int cdd = Manager.Model.Master.Currencies.GetDecimalDigits(this.Currency);
 
-            Dictionary<Guid, TaxCodes.Item> taxCodes = TaxCodes.GetTaxCodes(this.Objects, this.FileID.Value).ToDictionary(x => x.Key);
+            Dictionary<Guid, Manager.Query.TaxCodes.Item> taxCodes = Manager.Query.TaxCodes.GetTaxCodes(this.Objects, this.FileID.Value).ToDictionary(x => x.Key);
             Dictionary<string, decimal> eigs = taxCodes.Values.SelectMany(x => x.Components).Where(x => x.Rate > 0).Select(x => x.Name).Distinct().ToDictionary(x => x, x => 0M);
 
             int ddd = Manager.Model.Master.Currencies.GetDecimalDigits(this.Currency);
@@ -246,7 +246,7 @@ namespace ManagerServer.Extensions
                     if (this.AmountsIncludeTax == false) { total += eigs.Sum(x => x.Value); }
                     decimal rounding = 0;
                     if (this.RoundingMethod == Manager.Model.Enums.RoundingMethod.RoundDown) { rounding = Math.Floor(total) - total; total += rounding; }
-                    if (this.RoundingMethod == Manager.Model.Enums.RoundingMethod.RoundUp) { rounding = Math.Round(total, 0, MidpointRounding.AwayFromZero) - total; total += rounding; }
+                    if (this.RoundingMethod == Manager.Model.Enums.RoundingMethod.Nearest) { rounding = Math.Round(total, 0, MidpointRounding.AwayFromZero) - total; total += rounding; }
 
                     int span = 1;
                     if (ignr2) { span++; }

@@ -8,7 +8,7 @@ namespace ManagerServer.Extensions
 {
     internal static class PrintEmailButtons
     {
-        internal static void WritePrintEmailButtons(this HttpHandler httpHandler, string subject, string to, string content)
+        internal static void WritePrintEmailButtons(this HttpHandler httpHandler, string subject, string to = null, string content = null)
         {
             var writer = new Writer(httpHandler);
             writer.Write(subject, to, content, httpHandler);
@@ -28,34 +28,34 @@ namespace ManagerServer.Extensions
             {
                 var s = this.GetEntityObjects().OfType<EmailSettings>().SingleOrDefault(x => x.Key == Manager.Serialization.EmailSettings) ?? new EmailSettings();
 
-                using (Button(cssClass: "btn btn-default btn-sm", style: "font-weight: bold", onClick: "javascript:window.print()"))
+                using (Button(@class: "btn btn-default btn-sm", style: "font-weight: bold", onclick: "javascript:window.print()"))
                 { 
                   Write(Strings.Print);
                 }
 
                 this.Write("&nbsp;");
 
-                using (Button(cssClass: "btn btn-default btn-sm", style: "font-weight: bold", attributes: new[] { "toggle=modal", "target=#email-modal" }))
+                using (Button(@class: "btn btn-default btn-sm", style: "font-weight: bold", attributes: new[] { "toggle=modal", "target=#email-modal" }))
                 {
                     Write(Strings.Send_email);
                 }
 
-                using (var emailModal = Div(id: "email-modal", cssClass: "modal"))
-                using (Div(cssClass: "modal-dialog"))
-                using (Div(cssClass: "modal-content"))
+                using (var emailModal = Div(id: "email-modal", @class: "modal"))
+                using (Div(@class: "modal-dialog"))
+                using (Div(@class: "modal-content"))
                 {
-                    using (Div(cssClass: "modal-header"))
+                    using (Div(@class: "modal-header"))
                     {
                         Write("<button type=\"button\" class=\"close\" data-dismiss=\"modal\" aria-hidden=\"true\">&times;</button>");
-                        using (H4(cssClass: "modal-title"))
+                        using (H4(@class: "modal-title"))
                         {
                             Write(Strings.EmailAsPdf);
                         }
                     }
 
-                    using (Div(cssClass: "modal-body"))
+                    using (Div(@class: "modal-body"))
                     {
-                        using (Div(cssClass: "form-group"))
+                        using (Div(@class: "form-group"))
                         {
                             using (Label())
                             {
@@ -69,30 +69,30 @@ namespace ManagerServer.Extensions
                                 from = from.Replace("&lt;", "<").Replace("&gt;", ">");
                             }
 
-                            this.InputText(id: "email-modal-from", cssClass: "form-control", style: "width: 100%", name: "From", value: from, placeholder: "no-reply@mailer.example");
+                            this.InputText(id: "email-modal-from", @class: "form-control", style: "width: 100%", name: "From", value: from, placeholder: "no-reply@mailer.example");
                         }
 
-                        using (Div(cssClass: "form-group"))
+                        using (Div(@class: "form-group"))
                         {
                             using (Label())
                             {
                                 Write(Strings.To);
                             }
 
-                            this.InputText(id: "email-modal-to", cssClass: "form-control", style: "width: 100%", name: "To", value: to);
+                            this.InputText(id: "email-modal-to", @class: "form-control", style: "width: 100%", name: "To", value: to);
                         }
 
-                        using (Div(cssClass: "form-group"))
+                        using (Div(@class: "form-group"))
                         {
                             using (Label())
                             {
                                 Write(Strings.Subject);
                             }
 
-                            this.InputText(id: "email-modal-subject", cssClass: "form-control", style: "width: 100%", name: "Subject", value: subject, placeholder: subject);
+                            this.InputText(id: "email-modal-subject", @class: "form-control", style: "width: 100%", name: "Subject", value: subject, placeholder: subject);
                         }
 
-                        using (Div(cssClass: "form-group"))
+                        using (Div(@class: "form-group"))
                         {
                             using (Label())
                             {
@@ -108,13 +108,13 @@ namespace ManagerServer.Extensions
                         }
                     }
 
-                    using (Div(cssClass: "modal-footer"))
+                    using (Div(@class: "modal-footer"))
                     {
-                        using (Button(cssClass: "btn btn-default", style: "font-weight: bold", attributes: new[] { "dismiss=modal" }))
+                        using (Button(@class: "btn btn-default", style: "font-weight: bold", attributes: new[] { "dismiss=modal" }))
                         {
                             Write(Strings.Cancel);
                         }
-                        using (Button(id: "email-btn", cssClass: "btn btn-primary", style: "font-weight: bold", onClick: "javascript:email()"))
+                        using (Button(id: "email-btn", @class: "btn btn-primary", style: "font-weight: bold", onclick: "javascript:email()"))
                         { 
                             Write(Strings.Send_email);
                         }

@@ -79,7 +79,7 @@ namespace ManagerServer.Helpers.Forms
 			if (baseCurrencyID.HasValue)
 				baseCurrencySymbol = currencies[baseCurrencyID.Value];
 
-			var taxCodes = TaxCodes.GetTaxCodes(this.Objects, this.FileID.Value);
+			var taxCodes = Manager.Query.TaxCodes.GetTaxCodes(this.Objects, this.FileID.Value);
 
 			var hasTrackingCode = this.Objects.Get(fileId.Value).OfType<TrackingCode>().Any();
 
@@ -145,7 +145,7 @@ namespace ManagerServer.Helpers.Forms
 			var v = "(Account() != null && (Account().id == '" + ChartOfAccounts.InventorySales.ToString() + "' || Account().id == '" + ChartOfAccounts.InventoryOnHand.ToString() + "'))";
 			var showQtyCondition = "(function() { for (i = 0; i < $root.Lines().length; i++) { var line = $root.Lines()[i]; if (line.Account() != null && (line.Account().id == '" + ChartOfAccounts.InventoryOnHand.ToString() + "' || line.Account().id == '" + ChartOfAccounts.InventorySales.ToString() + "')) return true; }; return false; }())";
 
-			using (var table = this.Table(cssStyle: "margin-left: -20px"))
+			using (var table = this.Table(style: "margin-left: -20px"))
 			{
 				using (this.THead())
 				using (var tr = this.Tr())
@@ -155,77 +155,77 @@ namespace ManagerServer.Helpers.Forms
 					}
 					if (salesInvoiceItemColumn)
 					{
-						using (this.Th(cssStyle: "text-align: left; min-width: 150px"))
+						using (this.Th(style: "text-align: left; min-width: 150px"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Item);
 					}
 					if (purchaseInvoiceItemsColumn)
 					{
-						using (this.Th(cssStyle: "text-align: left; min-width: 150px"))
+						using (this.Th(style: "text-align: left; min-width: 150px"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Item);
 					}
 					if (accountColumn)
 					{
-						using (this.Th(colspan: 3, cssStyle: "text-align: left; min-width: 300px"))
+						using (this.Th(colspan: 3, style: "text-align: left; min-width: 300px"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Account);
 					}
 					if (descriptionColumn)
 					{
-						using (this.Th(dataBind: hideDescriptionOnSingleLineItem ? "visible: (Lines().length > 1)" : null, cssStyle: "text-align: left"))
+						using (this.Th(dataBindValue: hideDescriptionOnSingleLineItem ? "visible: (Lines().length > 1)" : null, style: "text-align: left"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Description);
 					}
 					if (qtyColumn)
 					{
-						using (this.Th(cssStyle: "text-align: center"))
+						using (this.Th(style: "text-align: center"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Qty);
 					}
 					if (unitPriceColumn)
 					{
-						using (this.Th(cssStyle: "text-align: center"))
+						using (this.Th(style: "text-align: center"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Unit_price);
 					}
 					if (!qtyColumn)
 					{
-						using (this.Th(cssStyle: "text-align: center", dataBind: "visible: " + showQtyCondition))
+						using (this.Th(style: "text-align: center", dataBindValue: "visible: " + showQtyCondition))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Qty);
 					}
 					if (discountColumn)
 					{
-						using (this.Th(cssStyle: "text-align: center"))
+						using (this.Th(style: "text-align: center"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Discount);
 					}
 					if (amountColumn)
 					{
-						using (this.Th(cssStyle: "text-align: center"))
+						using (this.Th(style: "text-align: center"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Amount);
 					}
 					if (debitsCreditsColumns)
 					{
-						using (this.Th(cssStyle: "text-align: center"))
+						using (this.Th(style: "text-align: center"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Debit);
 
-						using (this.Th(cssStyle: "text-align: center"))
+						using (this.Th(style: "text-align: center"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Credit);
 					}
 					if ((debitsCreditsColumns || amountColumn) && taxCodes.Any())
 					{
-						using (this.Th(cssStyle: "min-width: 100px; text-align: center"))
+						using (this.Th(style: "min-width: 100px; text-align: center"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.Tax);
 					}
 					if (hasTrackingCode)
 					{
-						using (this.Th(cssStyle: "min-width: 100px; text-align: center"))
+						using (this.Th(style: "min-width: 100px; text-align: center"))
 							using (var lbl = this.Label())
 								this.Write(Manager.Globalization.Strings.TrackingCode);
 					}
@@ -234,13 +234,13 @@ namespace ManagerServer.Helpers.Forms
 				using (this.TBody("sortable: { data: " + propertyName + ", options: { handle: '.sortableHandle', cursor: 'move' } }"))
 				using (var tr = this.Tr())
 				{
-					using (this.Td(cssClass: "sortableHandle", cssStyle: "cursor: move"))
-						this.Img("resources/webalys/_16px/interface-30.png", cssStyle: "margin-right: 4px", dataBind: "style: { opacity: ($root." + propertyName + "().length > 1) ? '0.25' : '0' }");
+					using (this.Td(@class: "sortableHandle", style: "cursor: move"))
+						this.Img("resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", dataBindValue: "style: { opacity: ($root." + propertyName + "().length > 1) ? '0.25' : '0' }");
 
 					if (salesInvoiceItemColumn)
 					{
-						using (this.Td(cssStyle: "vertical-align: top; min-width: 150px"))
-							this.InputHidden(dataBind: "select2data: Item", attributes: new[] {
+						using (this.Td(style: "vertical-align: top; min-width: 150px"))
+							this.InputHidden(dataBindValue: "select2data: Item", attributes: new[] {
 								Tuple.Create("width", "100%"),
 								Tuple.Create("autocomplete", new SalesInvoiceItemAutocomplete { FileID = fileId.Value }.ToUrl()),
 							});
@@ -248,8 +248,8 @@ namespace ManagerServer.Helpers.Forms
 
 					if (purchaseInvoiceItemsColumn)
 					{
-						using (this.Td(cssStyle: "vertical-align: top; min-width: 150px"))
-							this.InputHidden(dataBind: "select2data: Item", attributes: new[] {
+						using (this.Td(style: "vertical-align: top; min-width: 150px"))
+							this.InputHidden(dataBindValue: "select2data: Item", attributes: new[] {
 								Tuple.Create("width", "100%"),
 								Tuple.Create("placeholder", Manager.Globalization.Strings.Item),
 								Tuple.Create("autocomplete", new PurchaseInvoiceItemAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -279,8 +279,8 @@ namespace ManagerServer.Helpers.Forms
 						var condition = "(" +  string.Join(" || ", accountsSupportingContraAccounts.Select(x => "Account().id == '" + x.ToString() + "'").ToArray()) + ")";
 						var colspan = string.Format("Account() != null && {0} ? '1' : '3'", condition);
 
-						using (this.Td(cssStyle: "vertical-align: top", dataBind: "attr: { colspan: " + colspan + " }"))
-						using (var sel = this.Select(dataBind: "select2data: Account", attributes: new[] {
+						using (this.Td(style: "vertical-align: top", dataBindValue: "attr: { colspan: " + colspan + " }"))
+						using (var sel = this.Select(dataBindValue: "select2data: Account", attributes: new[] {
 								Tuple.Create("placeholder", Manager.Globalization.Strings.Suspense),
 								Tuple.Create("width", "100%"),
 							}))
@@ -290,7 +290,7 @@ namespace ManagerServer.Helpers.Forms
 								.GroupBy(x => x.Category);
 
 							if (expenseAccountsFirst)
-								accountsByCategory = accountsByCategory.OrderByDescending(x => x.Key == ChartOfAccountsCategory.Expenses)
+								accountsByCategory = accountsByCategory.OrderByDescending(x => x.Key == ChartOfAccountsCategory.Expense)
 								.ThenBy(x => (int)x.Key);
 							else
 								accountsByCategory = accountsByCategory.OrderBy(x => (int)x.Key);
@@ -318,8 +318,8 @@ namespace ManagerServer.Helpers.Forms
 
 						if (accountKeys.Contains(ChartOfAccounts.CashAtBank))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.CashAtBank + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: BankAccount", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.CashAtBank + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: BankAccount", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.Bank_account),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new BankAccountAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -327,8 +327,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.CashOnHand))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.CashOnHand + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: CashAccount", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.CashOnHand + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: CashAccount", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.CashAccount),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new CashAccountAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -336,8 +336,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.AccountsReceivable))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.AccountsReceivable + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: SalesInvoice", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.AccountsReceivable + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: SalesInvoice", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.SalesInvoice),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new SalesInvoiceAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -345,8 +345,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.AccountsPayable))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.AccountsPayable + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: PurchaseInvoice", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.AccountsPayable + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: PurchaseInvoice", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.PurchaseInvoice),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new PurchaseInvoiceAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -354,8 +354,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.BillableExpensesAssetAccount) && billableExpenses)
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.BillableExpensesAssetAccount + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: Customer", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.BillableExpensesAssetAccount + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: Customer", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.Customer),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new CustomerAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -363,8 +363,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.CustomerCredits))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.CustomerCredits + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: Customer", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.CustomerCredits + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: Customer", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.Customer),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new CustomerAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -372,8 +372,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.SupplierCredits))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.SupplierCredits + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: Supplier", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.SupplierCredits + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: Supplier", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.Supplier),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new SupplierAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -381,8 +381,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.FixedAssets))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.FixedAssets + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: FixedAsset", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.FixedAssets + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: FixedAsset", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.FixedAsset),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new FixedAssetAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -390,8 +390,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.IntangibleAssets))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.IntangibleAssets + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: IntangibleAsset", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.IntangibleAssets + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: IntangibleAsset", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.IntangibleAsset),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new IntangibleAssetAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -399,8 +399,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.EmployeeClearingAccount))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.EmployeeClearingAccount + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: Employee", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.EmployeeClearingAccount + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: Employee", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.Employee),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new EmployeeClearingAccountAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -408,8 +408,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.ExpenseClaims))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.ExpenseClaims + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: ExpenseClaimPayer", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.ExpenseClaims + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: ExpenseClaimPayer", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.Payer),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new ExpenseClaimPayerAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -417,14 +417,14 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.CapitalAccounts))
 						{
-							using (this.Td(dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.CapitalAccounts + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: Member", attributes: new[] {
+							using (this.Td(dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.CapitalAccounts + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: Member", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.CapitalAccount),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new MemberAutocomplete { FileID = fileId.Value }.ToUrl()),
 								});
-							using (this.Td(dataBind: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.CapitalAccounts + "')", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: MemberAccount", attributes: new[] {
+							using (this.Td(dataBindValue: "visible: (Account() != null && Account().id == '" + ChartOfAccounts.CapitalAccounts + "')", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: MemberAccount", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.SubAccount),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new MemberAccountAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -432,8 +432,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.InventoryOnHand))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && (Account().id == '" + ChartOfAccounts.InventoryOnHand + "'))", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: InventoryItem", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && (Account().id == '" + ChartOfAccounts.InventoryOnHand + "'))", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: InventoryItem", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.InventoryItem),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new InventoryOnHandItemAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -441,8 +441,8 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (accountKeys.Contains(ChartOfAccounts.InventorySales))
 						{
-							using (this.Td(colspan: 2, dataBind: "visible: (Account() != null && (Account().id == '" + ChartOfAccounts.InventorySales + "'))", cssStyle: "vertical-align: top"))
-								this.InputHidden(dataBind: "select2data: InventoryItem", attributes: new[] {
+							using (this.Td(colspan: 2, dataBindValue: "visible: (Account() != null && (Account().id == '" + ChartOfAccounts.InventorySales + "'))", style: "vertical-align: top"))
+								this.InputHidden(dataBindValue: "select2data: InventoryItem", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.InventoryItem),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new SalesOfInventoryItemsItemAutocomplete { FileID = fileId.Value }.ToUrl()),
@@ -452,18 +452,18 @@ namespace ManagerServer.Helpers.Forms
 
 					if (descriptionColumn)
 					{
-						using (this.Td(dataBind: hideDescriptionOnSingleLineItem ? "visible: ($parent.Lines().length > 1)" : null, cssStyle: "vertical-align: top"))
+						using (this.Td(dataBindValue: hideDescriptionOnSingleLineItem ? "visible: ($parent.Lines().length > 1)" : null, style: "vertical-align: top"))
 						{
 							if (multiline)
 							{
-								this.Textarea(cssClass: "form-control input-sm autosize", cssStyle: "height: 20px; width: 300px; margin-bottom: 0px; resize:none", dataBind: "value: Description, autosize: Description" + (!string.IsNullOrWhiteSpace(descriptionPlaceholder) ? " , attr: { placeholder: $parent." + descriptionPlaceholder + " }" : ""), autoResize: true);
+								this.Textarea(@class: "form-control input-sm autosize", style: "height: 20px; width: 300px; margin-bottom: 0px; resize:none", dataBindValue: "value: Description, autosize: Description" + (!string.IsNullOrWhiteSpace(descriptionPlaceholder) ? " , attr: { placeholder: $parent." + descriptionPlaceholder + " }" : ""));
 							}
 							else
 							{
 								this.InputText(
-									cssClass: "form-control input-sm",
-									cssStyle: "width: 300px; margin-bottom: 0px",
-									dataBind: "value: Description" + (!string.IsNullOrWhiteSpace(descriptionPlaceholder) ? " , attr: { placeholder: $parent." + descriptionPlaceholder + " }" : "")
+									@class: "form-control input-sm",
+									style: "width: 300px; margin-bottom: 0px",
+									dataBindValue: "value: Description" + (!string.IsNullOrWhiteSpace(descriptionPlaceholder) ? " , attr: { placeholder: $parent." + descriptionPlaceholder + " }" : "")
 								);
 							}
 
@@ -472,49 +472,49 @@ namespace ManagerServer.Helpers.Forms
 
 					if (qtyColumn)
 					{
-						using (this.Td(cssStyle: "vertical-align: top"))
-						this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 80px; text-align: center; margin-bottom: 0px; line-height: 14px", placeholder: "1", dataBind: "value: Qty, valueUpdate:'afterkeydown'");
+						using (this.Td(style: "vertical-align: top"))
+						this.InputText(@class: "regular form-control input-sm", style: "width: 80px; text-align: center; margin-bottom: 0px; line-height: 14px", placeholder: "1", dataBindValue: "value: Qty, valueUpdate:'afterkeydown'");
 					}
 
 					if (unitPriceColumn)
 					{
-						using (this.Td(cssStyle: "vertical-align: top"))
-						this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBind: "value: Amount, valueUpdate:'afterkeydown'");
+						using (this.Td(style: "vertical-align: top"))
+						this.InputText(@class: "regular form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBindValue: "value: Amount, valueUpdate:'afterkeydown'");
 					}
 
 					if (!qtyColumn)
 					{
-						using (this.Td(cssStyle: "vertical-align: top", dataBind: "visible: " + showQtyCondition))
+						using (this.Td(style: "vertical-align: top", dataBindValue: "visible: " + showQtyCondition))
 						{
-							this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 80px; text-align: center; margin-bottom: 0px; line-height: 14px", placeholder: "1", dataBind: "value: Qty, valueUpdate:'afterkeydown', visible: " + v);
-							this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 80px; margin-bottom: 0px", disabled: true, dataBind: "visible: !" + v);
+							this.InputText(@class: "regular form-control input-sm", style: "width: 80px; text-align: center; margin-bottom: 0px; line-height: 14px", placeholder: "1", dataBindValue: "value: Qty, valueUpdate:'afterkeydown', visible: " + v);
+							this.InputText(@class: "regular form-control input-sm", style: "width: 80px; margin-bottom: 0px", disabled: true, dataBindValue: "visible: !" + v);
 						}
 					}
 
 					if (discountColumn)
 					{
-						using (this.Td(cssStyle: "vertical-align: top"))
-							using (var div = this.Div(cssClass: "input-group", cssStyle: "margin-bottom: 0px"))
+						using (this.Td(style: "vertical-align: top"))
+							using (var div = this.Div(@class: "input-group", style: "margin-bottom: 0px"))
 						{
-							this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 50px; text-align: center; margin-bottom: 0px; line-height: 14px", placeholder: "0", dataBind: "value: Discount, valueUpdate:'afterkeydown'");
-							using (this.Span(cssClass: "input-group-addon", cssStyle: "vertical-align: top; padding-left: 5px; padding-right: 5px"))
+							this.InputText(@class: "regular form-control input-sm", style: "width: 50px; text-align: center; margin-bottom: 0px; line-height: 14px", placeholder: "0", dataBindValue: "value: Discount, valueUpdate:'afterkeydown'");
+							using (this.Span(@class: "input-group-addon", style: "vertical-align: top; padding-left: 5px; padding-right: 5px"))
 								this.Write("%");
 						}
 					}
 					if (amountColumn)
 					{
-						using (this.Td(cssStyle: "vertical-align: top"))
+						using (this.Td(style: "vertical-align: top"))
 						{
 							if (baseCurrencyID.HasValue)
 							{
-								using (var div = this.Div(cssClass: "input-group", cssStyle: "margin-bottom: 0px"))
+								using (var div = this.Div(@class: "input-group", style: "margin-bottom: 0px"))
 								{
 									if (unitPriceColumn)
-										this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", disabled: true, dataBind: "value: FormattedLineTotal");
+										this.InputText(@class: "regular form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", disabled: true, dataBindValue: "value: FormattedLineTotal");
 									else
-										this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBind: "value: Amount, valueUpdate:'afterkeydown'");
+										this.InputText(@class: "regular form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBindValue: "value: Amount, valueUpdate:'afterkeydown'");
 
-									using (this.Span(cssClass: "input-group-addon input-sm", cssStyle: "vertical-align: top; line-height: 14px; color: #999; text-shadow: 1px 1px 0px #fff", dataBind: "text: " + this.getFunction("$root." + currencyExpression, baseCurrencySymbol)))
+									using (this.Span(@class: "input-group-addon input-sm", style: "vertical-align: top; line-height: 14px; color: #999; text-shadow: 1px 1px 0px #fff", dataBindValue: "text: " + this.getFunction("$root." + currencyExpression, baseCurrencySymbol)))
 									{
 									}
 								}
@@ -522,42 +522,42 @@ namespace ManagerServer.Helpers.Forms
 							else
 							{
 								if (unitPriceColumn)
-									this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", disabled: true, dataBind: "value: FormattedLineTotal");
+									this.InputText(@class: "regular form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", disabled: true, dataBindValue: "value: FormattedLineTotal");
 								else
-									this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBind: "value: Amount, valueUpdate:'afterkeydown'");
+									this.InputText(@class: "regular form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBindValue: "value: Amount, valueUpdate:'afterkeydown'");
 							}
 						}
 					}
 					if (debitsCreditsColumns)
 					{
-						using (this.Td(cssStyle: "vertical-align: top"))
-							this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBind: "value: Debit, valueUpdate:'afterkeydown'");
-						using (this.Td(cssStyle: "vertical-align: top"))
+						using (this.Td(style: "vertical-align: top"))
+							this.InputText(@class: "regular form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBindValue: "value: Debit, valueUpdate:'afterkeydown'");
+						using (this.Td(style: "vertical-align: top"))
 						{
 							if (baseCurrencyID.HasValue)
 							{
-								using (var div = this.Div(cssClass: "input-group", cssStyle: "margin-bottom: 0px"))
+								using (var div = this.Div(@class: "input-group", style: "margin-bottom: 0px"))
 								{
-									this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBind: "value: Credit, valueUpdate:'afterkeydown'");
-									using (this.Span(cssClass: "input-group-addon input-sm", cssStyle: "vertical-align: top; line-height: 14px; color: #999; text-shadow: 1px 1px 0px #fff", dataBind: "text: " + this.getFunction("$root." + currencyExpression, baseCurrencySymbol)))
+									this.InputText(@class: "regular form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBindValue: "value: Credit, valueUpdate:'afterkeydown'");
+									using (this.Span(@class: "input-group-addon input-sm", style: "vertical-align: top; line-height: 14px; color: #999; text-shadow: 1px 1px 0px #fff", dataBindValue: "text: " + this.getFunction("$root." + currencyExpression, baseCurrencySymbol)))
 									{
 									}
 								}
 							}
 							else
-								this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBind: "value: Credit, valueUpdate:'afterkeydown'");
+								this.InputText(@class: "regular form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBindValue: "value: Credit, valueUpdate:'afterkeydown'");
 						}
 					}
 					if ((debitsCreditsColumns || amountColumn) && taxCodes.Any())
 					{
-						using (this.Td(cssStyle: "vertical-align: top"))
+						using (this.Td(style: "vertical-align: top"))
 						{
-							using (var div = this.Div(dataBind: "visible: Account() == null || (Account().id != '" + ChartOfAccounts.CashAtBank + "' && Account().id != '" + ChartOfAccounts.CashOnHand
+							using (var div = this.Div(dataBindValue: "visible: Account() == null || (Account().id != '" + ChartOfAccounts.CashAtBank + "' && Account().id != '" + ChartOfAccounts.CashOnHand
 								+ "' && Account().id != '" + ChartOfAccounts.AccountsReceivable + "' && Account().id != '" + ChartOfAccounts.AccountsPayable + "' && Account().id != '" + ChartOfAccounts.CustomerCredits
 								+ "' && Account().id != '" + ChartOfAccounts.SupplierCredits + "' && Account().id != '" + ChartOfAccounts.RetainedEarnings + "' && Account().id != '" + ChartOfAccounts.TaxLiability 
 								+ "' && Account().id != '" + ChartOfAccounts.PayrollLiabilities 
 								+ "' && Account().id != '" + ChartOfAccounts.EmployeeClearingAccount + "' && Account().id != '" + ChartOfAccounts.ExpenseClaims + "' && Account().id != '" + ChartOfAccounts.CapitalAccounts + "')"))
-								using (var sel = this.Select(dataBind: "select2data: TaxCode", attributes: new[] {
+								using (var sel = this.Select(dataBindValue: "select2data: TaxCode", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.NoTax),
 									Tuple.Create("width", "100%"),
 								}))
@@ -566,33 +566,33 @@ namespace ManagerServer.Helpers.Forms
 									foreach (var rate in taxCodes.OrderByDescending(x => x.GetEffectiveRate()))
 										this.Option(value: rate.Key.ToString(), name: rate.Name);
 								}
-							using (var div = this.Div(dataBind: "visible: Account() != null && (Account().id == '" + ChartOfAccounts.CashAtBank + "' || Account().id == '" + ChartOfAccounts.CashOnHand
+							using (var div = this.Div(dataBindValue: "visible: Account() != null && (Account().id == '" + ChartOfAccounts.CashAtBank + "' || Account().id == '" + ChartOfAccounts.CashOnHand
 								+ "' || Account().id == '" + ChartOfAccounts.AccountsReceivable  + "' || Account().id == '" + ChartOfAccounts.AccountsPayable + "' || Account().id == '" + ChartOfAccounts.CustomerCredits
 								+ "' || Account().id == '" + ChartOfAccounts.SupplierCredits + "' || Account().id == '" + ChartOfAccounts.RetainedEarnings + "' || Account().id == '" + ChartOfAccounts.TaxLiability
 								+ "' || Account().id == '" + ChartOfAccounts.PayrollLiabilities
 								+ "' || Account().id == '" + ChartOfAccounts.EmployeeClearingAccount + "' || Account().id == '" + ChartOfAccounts.ExpenseClaims + "' || Account().id == '" + ChartOfAccounts.CapitalAccounts + "')"))
-									this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 150px; margin-bottom: 0px", disabled: true);
+									this.InputText(@class: "regular form-control input-sm", style: "width: 150px; margin-bottom: 0px", disabled: true);
 						}
 					}
 					if (hasTrackingCode)
 					{
-						using (this.Td(cssStyle: "vertical-align: top"))
+						using (this.Td(style: "vertical-align: top"))
 						{
-							using (var div = this.Div(dataBind: "visible: Account() == null || (Account().id != '" + ChartOfAccounts.AccountsReceivable 
+							using (var div = this.Div(dataBindValue: "visible: Account() == null || (Account().id != '" + ChartOfAccounts.AccountsReceivable 
 								+ "' && Account().id != '" + ChartOfAccounts.AccountsPayable + "' && Account().id != '" + ChartOfAccounts.EmployeeClearingAccount + "' && Account().id != '" + ChartOfAccounts.PayrollLiabilities + "')"))
-								this.InputHidden(dataBind: "select2data: TrackingCode", attributes: new[] {
+								this.InputHidden(dataBindValue: "select2data: TrackingCode", attributes: new[] {
 									Tuple.Create("placeholder", Manager.Globalization.Strings.TrackingCode),
 									Tuple.Create("width", "100%"),
 									Tuple.Create("autocomplete", new TrackingCodesAutocomplete { FileID = fileId.Value }.ToUrl()),
 								});
-							using (var div = this.Div(dataBind: "visible: Account() != null && (Account().id == '" + ChartOfAccounts.AccountsReceivable
+							using (var div = this.Div(dataBindValue: "visible: Account() != null && (Account().id == '" + ChartOfAccounts.AccountsReceivable
 								+ "' || Account().id == '" + ChartOfAccounts.AccountsPayable + "' || Account().id == '" + ChartOfAccounts.EmployeeClearingAccount + "' || Account().id == '" + ChartOfAccounts.PayrollLiabilities + "')"))
-								this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 150px; margin-bottom: 0px", disabled: true);
+								this.InputText(@class: "regular form-control input-sm", style: "width: 150px; margin-bottom: 0px", disabled: true);
 						}
 					}
 
-					using (this.Td(cssStyle: "vertical-align: top; padding-left: 5px; padding-top: 5px"))
-						using (var a = this.A("#", cssClass: "close", cssStyle: "font-size: 24px; float: none", dataBind: "click: $root.Remove" + propertyName + ", visible: $root." + propertyName + "().length > 1"))
+					using (this.Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px"))
+						using (var a = this.A("#", @class: "close", style: "font-size: 24px; float: none", dataBindValue: "click: $root.Remove" + propertyName + ", visible: $root." + propertyName + "().length > 1"))
 							this.Write("&times;");
 
 					if (baseCurrencyID.HasValue)
@@ -614,12 +614,12 @@ namespace ManagerServer.Helpers.Forms
 
 						foreach (KeyValuePair<Guid, string> y in texts)
 						{
-							using (this.Td(cssStyle: "vertical-align: top; padding-left: 10px", colspan: 2, dataBind: "visible: (Account() != null && Account().id == '" + y.Key + "' && " + y.Value 
+							using (this.Td(style: "vertical-align: top; padding-left: 10px", colspan: 2, dataBindValue: "visible: (Account() != null && Account().id == '" + y.Key + "' && " + y.Value 
 								+ "() != null && " + y.Value + "().currency != " + getFunction("$root." + currencyExpression, baseCurrencySymbol) + ")"))
-							using (var div = this.Div(cssClass: "input-group", cssStyle: "margin-bottom: 0px"))
+							using (var div = this.Div(@class: "input-group", style: "margin-bottom: 0px"))
 							{
-								this.InputText(cssClass: "regular form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBind: "value: ProposedAccountAmount");
-								using (this.Span(cssClass: "input-group-addon input-sm", cssStyle: "vertical-align: top; line-height: 14px; color: #999; text-shadow: 1px 1px 0px #fff; width: 40px", dataBind: "text: (" + y.Value + "() != null ? " + y.Value + "().currency : null)"))
+								this.InputText(@class: "regular form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; line-height: 14px", dataBindValue: "value: ProposedAccountAmount");
+								using (this.Span(@class: "input-group-addon input-sm", style: "vertical-align: top; line-height: 14px; color: #999; text-shadow: 1px 1px 0px #fff; width: 40px", dataBindValue: "text: (" + y.Value + "() != null ? " + y.Value + "().currency : null)"))
 								{
 
 								}
@@ -655,7 +655,7 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (descriptionColumn)
 						{
-							using (this.Td(dataBind: hideDescriptionOnSingleLineItem ? "visible: (Lines().length > 1)" : null))
+							using (this.Td(dataBindValue: hideDescriptionOnSingleLineItem ? "visible: (Lines().length > 1)" : null))
 							{
 							}
 						}
@@ -673,7 +673,7 @@ namespace ManagerServer.Helpers.Forms
 						}
 						if (!qtyColumn)
 						{
-							using (this.Td(dataBind: "visible: " + showQtyCondition))
+							using (this.Td(dataBindValue: "visible: " + showQtyCondition))
 							{
 							}
 						}
@@ -695,17 +695,17 @@ namespace ManagerServer.Helpers.Forms
 							using (this.Td())
 							if (baseCurrencyID.HasValue)
 							{
-								using (var div = this.Div(cssClass: "input-group", cssStyle: "margin-bottom: 0px"))
+								using (var div = this.Div(@class: "input-group", style: "margin-bottom: 0px"))
 								{
-									this.InputText(cssClass: "form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBind: totalLineTotal);
-									using (this.Span(cssClass: "input-group-addon input-sm", cssStyle: "color: #999; text-shadow: 1px 1px 0px #fff", dataBind: "text: " + this.getFunction(currencyExpression, baseCurrencySymbol)))
+									this.InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBindValue: totalLineTotal);
+									using (this.Span(@class: "input-group-addon input-sm", style: "color: #999; text-shadow: 1px 1px 0px #fff", dataBindValue: "text: " + this.getFunction(currencyExpression, baseCurrencySymbol)))
 									{
 									}
 								}
 							}
 							else
 							{
-								this.InputText(cssClass: "form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBind: totalLineTotal);
+								this.InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBindValue: totalLineTotal);
 							}
 						}
 						else if (amountColumn)
@@ -714,39 +714,39 @@ namespace ManagerServer.Helpers.Forms
 							{
 								if (baseCurrencyID.HasValue)
 								{
-									using (var div = this.Div(cssClass: "input-group", cssStyle: "margin-bottom: 0px"))
+									using (var div = this.Div(@class: "input-group", style: "margin-bottom: 0px"))
 									{
-										this.InputText(cssClass: "form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBind: totalValue);
-										using (this.Span(cssClass: "input-group-addon input-sm", cssStyle: "color: #999; text-shadow: 1px 1px 0px #fff", dataBind: "text: " + this.getFunction(currencyExpression, baseCurrencySymbol)))
+										this.InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBindValue: totalValue);
+										using (this.Span(@class: "input-group-addon input-sm", style: "color: #999; text-shadow: 1px 1px 0px #fff", dataBindValue: "text: " + this.getFunction(currencyExpression, baseCurrencySymbol)))
 										{
 										}
 									}
 								}
 								else
-									this.InputText(cssClass: "form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBind: totalValue);
+									this.InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBindValue: totalValue);
 							}
 						}
 						if (debitsCreditsColumns)
 						{
 							using (this.Td())
-								this.InputText(cssClass: "form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBind: totalDebit);
+								this.InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBindValue: totalDebit);
 							using (this.Td())
 							{
 								if (baseCurrencyID.HasValue)
 								{
-									using (var div = this.Div(cssClass: "input-group", cssStyle: "margin-bottom: 0px"))
+									using (var div = this.Div(@class: "input-group", style: "margin-bottom: 0px"))
 									{
-										this.InputText(cssClass: "form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBind: totalCredit);
-										using (this.Span(cssClass: "input-group-addon input-sm", cssStyle: "color: #999; text-shadow: 1px 1px 0px #fff", dataBind: "text: " + this.getFunction(currencyExpression, baseCurrencySymbol)))
+										this.InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBindValue: totalCredit);
+										using (this.Span(@class: "input-group-addon input-sm", style: "color: #999; text-shadow: 1px 1px 0px #fff", dataBindValue: "text: " + this.getFunction(currencyExpression, baseCurrencySymbol)))
 										{
 										}
 									}
 								}
 								else
-									this.InputText(cssClass: "form-control input-sm", cssStyle: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBind: totalCredit);
+									this.InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right; margin-bottom: 0px; font-weight: bold", disabled: true, dataBindValue: totalCredit);
 							}
 							using (this.Td())
-							using (this.Span(cssStyle: "margin-left: 5px; color: red; font-weight: bold; font-size: 12px", dataBind: totalVariance))
+							using (this.Span(style: "margin-left: 5px; color: red; font-weight: bold; font-size: 12px", dataBindValue: totalVariance))
 							{
 							}
 						}
@@ -770,28 +770,28 @@ namespace ManagerServer.Helpers.Forms
 			if (amountColumn || debitsCreditsColumns)
 				topMargin = "-50px";
 
-			using (var div = this.Div(cssClass: "btn-group", cssStyle: "margin-top: " + topMargin + "; margin-left: 3px"))
+			using (var div = this.Div(@class: "btn-group", style: "margin-top: " + topMargin + "; margin-left: 3px"))
 			{
-				using (this.Button(cssClass: "btn btn-default btn-xs", dataBind: "click: Add" + propertyName))
+				using (this.Button(@class: "btn btn-default btn-xs", dataBindValue: "click: Add" + propertyName))
 					this.Write(Manager.Globalization.Strings.AddLine);
 
 				this.Write("<button class=\"btn btn-default btn-xs dropdown-toggle\" data-toggle=\"dropdown\" style=\"min-width: 0px\"><span class=\"caret\"></span></button>");
-				using (this.Ul(cssClass: "dropdown-menu"))
+				using (this.Ul(@class: "dropdown-menu"))
 				{
 					using (var li = this.Li())
-					using (var a = this.A("#", dataBind: "click: Add" + propertyName))
+					using (var a = this.A("#", dataBindValue: "click: Add" + propertyName))
 						this.Write(Manager.Globalization.Strings.AddLine);
 
 					using (var li = this.Li())
-					using (var a = this.A("#", dataBind: "click: Add5" + propertyName))
+					using (var a = this.A("#", dataBindValue: "click: Add5" + propertyName))
 						this.Write(Manager.Globalization.Strings.AddLine + " (5&times;)");
 
 					using (var li = this.Li())
-					using (var a = this.A("#", dataBind: "click: Add10" + propertyName))
+					using (var a = this.A("#", dataBindValue: "click: Add10" + propertyName))
 						this.Write(Manager.Globalization.Strings.AddLine + " (10&times;)");
 
 					using (var li = this.Li())
-					using (var a = this.A("#", dataBind: "click: Add20" + propertyName))
+					using (var a = this.A("#", dataBindValue: "click: Add20" + propertyName))
 						this.Write(Manager.Globalization.Strings.AddLine + " (20&times;)");
 				}
 			}

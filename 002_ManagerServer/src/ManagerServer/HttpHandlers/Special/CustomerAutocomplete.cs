@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using HttpServer;
 using Manager.Model;
 using ManagerServer.Extensions;
 using HttpFramework;
@@ -17,7 +16,7 @@ namespace ManagerServer.HttpHandlers.Special {
 		override public void Get () {
 			Response.ContentType = "text/json";
 			var baseCurrency = Manager.Query.BaseCurrency.GetBaseCurrency (Objects, FileID.Value);
-			var currencies = Currencies.Values.ToDictionary (x => x.Key, x => x.Code);
+			var currencies = Manager.Model.Master.Currencies.Values.ToDictionary (x => x.Key, x => x.Code);
 			var items = Objects.Get (FileID.Value).OfType<Customer> ().Where (x => !x.Inactive).OrderBy (x => x.Name).ToArray ();
 			if (!string.IsNullOrWhiteSpace (Term)) {
 				items = items.Where (x => x.Name.Contains (Term, StringComparison.CurrentCultureIgnoreCase)).ToArray ();

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using HttpFramework;
-using HttpServer;
 using Manager.Model;
 using ManagerServer.Extensions;
 

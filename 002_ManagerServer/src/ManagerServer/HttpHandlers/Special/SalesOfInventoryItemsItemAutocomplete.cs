@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using HttpFramework;
-using HttpServer;
 using Manager.Model;
 using ManagerServer.Extensions;
 

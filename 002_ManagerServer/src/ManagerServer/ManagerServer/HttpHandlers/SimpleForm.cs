@@ -353,41 +353,41 @@ $('.tt-query').css('background-color','#fff');
             {
                 if (field.FieldType == typeof(string))
                 {
-                    InputHidden(attributes: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
+                    InputHidden(dataBindValue: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
                 }
                 else if (field.FieldType == typeof(Guid) || field.FieldType == typeof(Guid?))
                 {
-                    InputHidden(attributes: "attr: { name: '" + prefix + field.Name + "' }, value: (" + field.Name + "() == null ? '' : " + field.Name + "().id)");
+                    InputHidden(dataBindValue: "attr: { name: '" + prefix + field.Name + "' }, value: (" + field.Name + "() == null ? '' : " + field.Name + "().id)");
                 }
                 else if (field.FieldType == typeof(DateTime) || field.FieldType == typeof(DateTime?))
                 {
-                    InputHidden(attributes: "attr: { name: '" + prefix + field.Name + "' }, value: (" + field.Name + ".Year()+'-'+" + field.Name + ".Month()+'-'+" + field.Name + ".Day())");
+                    InputHidden(dataBindValue: "attr: { name: '" + prefix + field.Name + "' }, value: (" + field.Name + ".Year()+'-'+" + field.Name + ".Month()+'-'+" + field.Name + ".Day())");
                 }
                 else if (field.FieldType == typeof(int) || field.FieldType == typeof(int?))
                 {
-                    InputHidden(attributes: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
+                    InputHidden(dataBindValue: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
                 }
                 else if (field.FieldType == typeof(long) || field.FieldType == typeof(long?))
                 {
-                    InputHidden(attributes: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
+                    InputHidden(dataBindValue: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
                 }
                 else if (field.FieldType == typeof(decimal) || field.FieldType == typeof(decimal?))
                 {
-                    InputHidden(attributes: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
+                    InputHidden(dataBindValue: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
                 }
                 else if (field.FieldType == typeof(bool) || field.FieldType == typeof(bool?))
                 {
-                    InputHidden(attributes: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
+                    InputHidden(dataBindValue: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
                 }
                 else if (field.FieldType.IsEnum || field.FieldType.IsNullableEnum())
                 {
-                    InputHidden(attributes: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
+                    InputHidden(dataBindValue: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name);
                 }
                 else if (field.FieldType.IsArray)
                 {
-                    InputHidden(name: prefix + field.Name, attributes: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name + "().length");
+                    InputHidden(name: prefix + field.Name, dataBindValue: "attr: { name: '" + prefix + field.Name + "' }, value: " + field.Name + "().length");
                     var elementType = field.FieldType.GetElementType();
-                    using (Div(attributes: "foreach: " + field.Name))
+                    using (Div(dataBindValue: "foreach: " + field.Name))
                     {
                         DisplayHiddenFields(elementType, prefix + field.Name + "['+$index()+'].");
                     }

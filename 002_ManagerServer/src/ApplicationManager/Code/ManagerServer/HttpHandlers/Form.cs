@@ -49,7 +49,7 @@ namespace ManagerServer.HttpHandlers
 
             var businessGuid = FileID ?? Guid.Empty;
 
-            var lockDate = this.Objects.Get(businessGuid).OfType<LockDate>().SingleOrDefault(x => x.Key == Manager.Serialization.LockDate);
+            var lockDate = this.Objects.Get(businessGuid).OfType<Manager.Model.LockDate>().SingleOrDefault(x => x.Key == Manager.Serialization.LockDate);
             var businessTransactionDate = GetTransactionDate(o);
 
             using (new Template(this, Text))
@@ -722,7 +722,7 @@ namespace ManagerServer.HttpHandlers
         {
             T o = HttpFramework.Serialization.Parse<T>(this.Request.Form);
 
-            var lockDate = this.Objects.Get(FileID ?? Guid.Empty).OfType<LockDate>().SingleOrDefault(x => x.Key == Manager.Serialization.LockDate);
+            var lockDate = this.Objects.Get(FileID ?? Guid.Empty).OfType<Manager.Model.LockDate>().SingleOrDefault(x => x.Key == Manager.Serialization.LockDate);
             if (lockDate != null && lockDate.Date.HasValue)
             {
                 var businessTransactionDate = GetTransactionDate(o);

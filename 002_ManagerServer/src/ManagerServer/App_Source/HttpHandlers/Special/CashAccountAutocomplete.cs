@@ -5,7 +5,6 @@ using ManagerServer.Extensions;
 using Manager.Model;
 using Manager.Model.Master;
 using Manager.Query;
-using Manager.Utilities;
 using HttpFramework;
 
 namespace ManagerServer.HttpHandlers.Special
@@ -23,7 +22,7 @@ namespace ManagerServer.HttpHandlers.Special
             this.Response.ContentType = "text/json";
 
             var baseCurrency = Manager.Query.BaseCurrency.GetBaseCurrency(this.Objects, this.FileID.Value);
-            var currencies = Currencies.Values.ToDictionary(x => x.Key, x => x.Code);
+            var currencies = Manager.Model.Master.Currencies.Values.ToDictionary(x => x.Key, x => x.Code);
 
             IEnumerable<CashAccount> query = from x in this.Objects.Get(this.FileID.Value).OfType<CashAccount>() orderby x.Name select x;
 
@@ -37,7 +36,7 @@ namespace ManagerServer.HttpHandlers.Special
             {
                 more = queryArray.Length >= 10,
 
-                records = queryArray.Take(10)
+                results = queryArray.Take(10)
                     .Select(x => new
                     {
                         id = x.Key.ToString(),

@@ -5,7 +5,6 @@ using ManagerServer.Extensions;
 using Manager.Model;
 using Manager.Query;
 using Manager.Model.Master;
-using Manager.Utilities;
 using HttpFramework;
 
 namespace ManagerServer.HttpHandlers.Special
@@ -22,8 +21,8 @@ namespace ManagerServer.HttpHandlers.Special
         {
             this.Response.ContentType = "text/json";
 
-            var baseCurrency = BaseCurrency.GetBaseCurrency(this.Objects, this.FileID.Value);
-            var currencies = Currencies.Values.ToDictionary(x => x.Key, x => x.Code);
+            var baseCurrency = Manager.Query.BaseCurrency.GetBaseCurrency(this.Objects, this.FileID.Value);
+            var currencies = Manager.Model.Master.Currencies.Values.ToDictionary(x => x.Key, x => x.Code);
 
             IEnumerable<Employee> query = from x in this.Objects.Get(this.FileID.Value).OfType<Employee>() where !x.Inactive orderby x.Name select x;
 
@@ -37,7 +36,7 @@ namespace ManagerServer.HttpHandlers.Special
             {
                 more = queryArray.Length >= 10,
 
-                records = queryArray.Take(10)
+                results = queryArray.Take(10)
                     .Select(x => new
                     {
                         id = x.Key.ToString(),

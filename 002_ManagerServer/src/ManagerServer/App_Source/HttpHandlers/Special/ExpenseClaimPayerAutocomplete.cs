@@ -31,7 +31,7 @@ namespace ManagerServer.HttpHandlers.Special
             {
                 more = queryArray.Length >= 10,
 
-                records = queryArray.Take(10)
+                results = queryArray.Take(10)
                     .Select(x => new
                     {
                         id = x.Key.ToString(),

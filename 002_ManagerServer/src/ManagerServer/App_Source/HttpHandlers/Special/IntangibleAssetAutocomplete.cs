@@ -3,7 +3,6 @@ using System.Linq;
 using ManagerServer.Extensions;
 using Manager.Model;
 using Manager.Query;
-using Manager.Utilities;
 using HttpFramework;
 
 namespace ManagerServer.HttpHandlers.Special
@@ -35,7 +34,7 @@ namespace ManagerServer.HttpHandlers.Special
             {
                 more = queryArray.Length >= 10,
 
-                records = queryArray.Take(10)
+                results = queryArray.Take(10)
                     .Select(x => new
                     {
                         id = x.Key.ToString(),

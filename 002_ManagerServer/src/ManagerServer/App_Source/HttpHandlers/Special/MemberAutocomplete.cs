@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ManagerServer.Extensions;
 using Manager.Model;
-using Manager.Utilities;
 using HttpFramework;
 
 namespace ManagerServer.HttpHandlers.Special
@@ -32,7 +31,7 @@ namespace ManagerServer.HttpHandlers.Special
             {
                 more = queryArray.Length >= 10,
 
-                records = queryArray.Take(10)
+                results = queryArray.Take(10)
                     .Select(x => new
                     {
                         id = x.Key.ToString(),

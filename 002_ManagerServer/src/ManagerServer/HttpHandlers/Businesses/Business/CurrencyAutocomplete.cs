@@ -22,12 +22,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
 
             WriteJson(new
             {
-                More = options.Length >= 10,
-                Results = options.Take(10).Select(x => new
+                more = options.Length >= 10,
+                results = options.Take(10).Select(x => new
                 {
-                    key = x.Key.ToString(),
-                    name = x.Name,
-                    id = x.Code
+                    id = x.Key.ToString(),
+                    text = x.Name,
+                    currency = x.Code
                 }).ToArray()
             });
         }

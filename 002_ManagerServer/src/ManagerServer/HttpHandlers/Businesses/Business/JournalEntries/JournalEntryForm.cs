@@ -3,11 +3,9 @@ using HttpFramework.Html;
 using System;
 using System.Linq;
 using Manager;
-using Server = ManagerServer.Managers;
 using ManagerServer.Extensions;
 using ManagerServer.Helpers.Forms;
 using Manager.Model;
-using Dates = Manager.Model.Dates;
 using Manager.Globalization;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.JournalEntries
@@ -48,46 +46,46 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.JournalEntries
         {
             using (this.Div(style: "float: right"))
             {
-                using (this.Div("form-group"))
+                using (this.Div(@class: "form-group"))
                 {
                     using (this.Label())
                         Write(Strings.Reference);
-                    using (var c2 = this.Div("input-group", style: "margin-bottom: 0px"))
+                    using (var c2 = this.Div(@class: "input-group", style: "margin-bottom: 0px"))
                     {
-                        using (this.Span("input-group-addon"))
+                        using (this.Span(@class: "input-group-addon"))
                             Write("#");
-                        InputText(null, "form-control input-sm", style: "width: 80px; text-align: center", data: "value: Reference");
+                        InputText(null, "form-control input-sm", style: "width: 80px; text-align: center", dataBindValue: "value: Reference");
                     }
                 }
                 var baseCurrency = this.GetBaseCurrency();
                 if (baseCurrency != null)
-                    using (Div("form-group"))
+                    using (Div(@class: "form-group"))
                     {
                         using (Label())
                             Write(Strings.Currency);
-                        using (var c2 = Div("controls"))
+                        using (var c2 = Div(@class: "controls"))
                             InputHidden(null, null, null, null, "select2data: Currency", null, new[] { new Tuple<string, string>("placeholder", baseCurrency.Code + " - " + baseCurrency.Name), new Tuple<string, string>("width", "300px"), new Tuple<string, string>("autocomplete", new CurrencyAutocomplete { FileID = FileID }.ToUrl()) });
                     }
             }
-            using (this.Div("form-group"))
+            using (this.Div(@class: "form-group"))
             {
                 using (this.Label())
                     Write(Strings.Date);
-                using (this.Div("controls"))
+                using (this.Div(@class: "controls"))
                     this.InputDate("Date");
             }
-            using (this.Div("form-group"))
+            using (this.Div(@class: "form-group"))
             {
                 using (this.Label())
                     Write(Strings.Narration);
-                InputText(null, "form-control input-sm", style: "width: 400px", data: "value: Narration, valueUpdate:'afterkeydown'");
+                InputText(null, "form-control input-sm", style: "width: 400px", dataBindValue: "value: Narration, valueUpdate:'afterkeydown'");
             }
             this.DisplayLines("Lines", FileID, true, true, false, false, true, false, false, true, true, true, false, false, false, false, true, true, true, false, true, true, false, true, false, "Narration", false, true, true, true, true, false, "Currency().currency", true, true);
-            using (this.Div("form-group"))
+            using (this.Div(@class: "form-group"))
             {
                 using (this.Label())
                     Write(Strings.Notes);
-                Textarea(null, "form-control input-sm", style: "width: 400px; height: 100px", data: "value: Notes", spellcheck: true);
+                Textarea(null, "form-control input-sm", style: "width: 400px; height: 100px", dataBindValue: "value: Notes", spellcheck: true);
             }
         }
 

@@ -25,7 +25,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.JournalEntries
                     return;
                 }
                 var accounts = this.GetAccounts().ToDictionary(x => x.Key);
-                var taxCodes = Query.TaxCodes.GetTaxCodes(Objects, FileID.Value).ToDictionary(x => x.Key);
+                var taxCodes = Manager.Query.TaxCodes.GetTaxCodes(Objects, FileID.Value).ToDictionary(x => x.Key);
                 var defaultCurrency = this.GetBaseCurrencyGuid();
                 Guid? currency;
                 currency = null;
@@ -47,23 +47,20 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.JournalEntries
                     {
                         using (Span(@class: "header")) Write(Strings.Journal_entry);
                         Write("&nbsp;&nbsp;");
-                        using (A(url: new JournalEntryForm { FileID = FileID, Key = Key, Referrer = this.ToReferrer() }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold"))
+                        using (A(href: new JournalEntryForm { FileID = FileID, Key = Key, Referrer = this.ToReferrer() }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold"))
                         {
                             Write(Strings.Edit);
                         }
                         Write("&nbsp;");
-                        using (Button(@class: "btn btn-default btn-sm", style: "font-weight: bold", onclick: "javascript:window.print()"))
-                        {
-                            Write(Strings.Print);
-                        }
+                        this.WritePrintEmailButtons(Strings.Journal_entry);
                         Write("&nbsp;");
-                        using (A(url: new JournalEntryForm { FileID = FileID, Source = Key, Referrer = new JournalEntryView { FileID = FileID }.ToReferrer(), AppendKeyToReferrer = true }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold"))
+                        using (A(href: new JournalEntryForm { FileID = FileID, Source = Key, Referrer = new JournalEntryView { FileID = FileID }.ToReferrer(), AppendKeyToReferrer = true }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold"))
                         {
                             Write(Strings.Clone);
                         }
                     }
                     using (var frame = Div(@class: "panel-body well"))
-                    using (Div(@class: "panel", style: "max-width: 800px; font-size: 12px; padding: 30px"))
+                    using (Div(id: "printable-content", @class: "panel", style: "max-width: 800px; font-size: 12px; padding: 30px"))
                     {
                         using (H1(style: "margin-bottom: 20px; margin-top: 0px")) Write(Strings.Journal_entry);
                         using (Table(style: "width: 100%"))

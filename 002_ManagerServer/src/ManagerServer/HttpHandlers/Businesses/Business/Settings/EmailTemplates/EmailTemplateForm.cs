@@ -15,24 +15,24 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.EmailTemplates
 
         protected override void InnerGet()
         {
-            using (new Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Subject);
                 }
 
-                InputText("form-control input-sm", style: "width: 600px", databind: "value: Subject");
+                InputText(@class: "form-control input-sm", style: "width: 600px", dataBindValue: "value: Subject");
             }
 
-            using (new Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Message_body);
                 }
 
-                Textarea("form-control input-sm", style: "width: 600px; height: 120px", databind: "value: Body", branched: true);
+                Textarea(@class: "form-control input-sm", style: "width: 600px; height: 120px", dataBindValue: "value: Body");
             }
         }
 

@@ -16,15 +16,15 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.TaxCodes
 			var taxes = Manager.Model.TaxCodes.MasterTaxCodes.Select(x => new Tuple<Guid, string>(x.Key, x.Country.ToDisplayName() + (!string.IsNullOrWhiteSpace(x.Description) ? " (" + x.Description + ")" : string.Empty) + " - " + x.Code)).ToList();
 
 			// add VAT FRS as a special entity
-			taxes.Add(new Tuple<Guid, string>(Manager.Serialization.CountryUnitedKingdomVatFlatRateTaxCode, ManagerServer.Extensions.Countries.ToDisplayName(Manager.Model.Enums.Country.GreatBritain) + " - " + "VAT FRS"));
+			taxes.Add(new Tuple<Guid, string>(Manager.Serialization.CountryUnitedKingdomVatFlatRateTaxCode, ManagerServer.Extensions.Countries.ToDisplayName(Manager.Model.Enums.Country.UnitedKingdom) + " - " + "VAT FRS"));
 
 			using (new Template(this, Manager.Globalization.Strings.NewTaxCode))
 			{
 				using (Form())
-				using (Div("panel panel-default"))
+				using (Div(@class: "panel panel-default"))
 				{
-					using (Div("panel-heading")) using (Span("header")) Write(Manager.Globalization.Strings.NewTaxCode);
-					using (Div("panel-body", "background-color: #f9f9f9; padding: 30px; box-shadow: inset 0px 1px 0px #fff;"))
+					using (Div(@class: "panel-heading")) using (Span(@class: "header")) Write(Manager.Globalization.Strings.NewTaxCode);
+					using (Div(@class: "panel-body", style: "background-color: #f9f9f9; padding: 30px; box-shadow: inset 0px 1px 0px #fff;"))
 					{
 						using (Label()) Write(Manager.Globalization.Strings.SelectInBuiltTaxCode);
 						using (Div())
@@ -34,19 +34,19 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.TaxCodes
 
 							foreach (var tax in taxes.OrderBy(x => x.Item2))
 							{
-								s.Option(value: tax.Item1.ToString(), text: tax.Item2);
+								s.Option(value: tax.Item1.ToString(), name: tax.Item2);
 							}
 						}
 
-						using (Div(styles: "padding-top: 5px; font-size: 11px"))
+						using (Div(style: "padding-top: 5px; font-size: 11px"))
 						using (A(href: new TaxCodeForm { FileID = FileID, Referrer = new TaxCodes { FileID = FileID }.ToReferrer() }.ToUrl()))
 						{
 							Write(Manager.Globalization.Strings.NewCustomTaxCode);
 						}
 					}
-					using (Div("panel-footer", "padding: 15px 30px"))
+					using (Div(@class: "panel-footer", style: "padding: 15px 30px"))
 					{
-						InputSubmit(styles: "font-weight: bold", classes: "btn btn-primary", value: Manager.Globalization.Strings.Create);
+						InputSubmit(style: "font-weight: bold", @class: "btn btn-primary", value: Manager.Globalization.Strings.Create);
 					}
 				}
 				Script("resources/jquery/jquery-1-8-2-min.js");

@@ -1,0 +1,7 @@
+namespace ManagerServer.HttpHandlers
+{
+    public static class RoleNames
+    {
+        public const string Administrator = "Administrator";
+    }
+}
