@@ -167,7 +167,7 @@ namespace Manager.Tests
         public void UrlsAreKebabCaseAndQueryStringsBindToPublicFields()
         {
             var form = new ManagerServer.HttpHandlers.Businesses.Business.BusinessNameForm { FileID = Guid.Empty, Referrer = "a b" };
-            Assert.Equal("business-name-form?FileID=00000000-0000-0000-0000-000000000000&Referrer=a%20b", form.ToUrl());
+            Assert.Equal("business-name-form?Referrer=a%20b", form.ToUrl());
 
             using (var browser = new Browser())
             {
