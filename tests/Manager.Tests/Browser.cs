@@ -10,7 +10,7 @@ namespace Manager.Tests
     using ManagerServer;
 
     // Sends requests to the server's HttpApplication as the running server does, keeping the session cookie.
-    sealed class Browser : IDisposable
+    public sealed class Browser : IDisposable
     {
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "manager-tests-" + Guid.NewGuid());
 

@@ -9,39 +9,8 @@ namespace Manager.Tests
     using Xunit;
     using Serialization = Manager.Serialization;
 
-    public class BusinessFrameTests : IDisposable
+    public class BusinessFrameTests : BusinessTests
     {
-        readonly Browser browser = new Browser();
-
-        readonly Guid business;
-
-        public BusinessFrameTests()
-        {
-            browser.LogIn();
-            business = browser.CreateBusiness("Acme");
-        }
-
-        public void Dispose()
-        {
-            browser.Dispose();
-        }
-
-        string Page(string url)
-        {
-            return browser.Text(browser.Get(url + (url.Contains("?") ? "&" : "?") + "FileID=" + business));
-        }
-
-        Guid Account(string name)
-        {
-            return browser.Application.Objects.Get<GeneralLedgerAccount>(business).Single(x => x.Name == name).Key;
-        }
-
-        Guid Put(Manager.Model.Object o)
-        {
-            o.Key = o.Key == Guid.Empty ? Guid.NewGuid() : o.Key;
-            return browser.Application.Objects.Put(business, o);
-        }
-
         void Journal(Guid debit, Guid credit, decimal amount)
         {
             Put(new JournalEntry { Date = new DateTime(2026, 3, 1), Lines = new[] { new TransactionLine { Account = debit, Debit = amount }, new TransactionLine { Account = credit, Credit = amount } } });
@@ -139,22 +108,12 @@ namespace Manager.Tests
         public void FormRefusesAPostOnOrBeforeTheLockDate()
         {
             Put(new LockDate { Key = Serialization.LockDate, Date = new DateTime(2026, 3, 31) });
-            var locked = Post(new JournalEntryTestForm(), ("Date", "2026-03-31"));
-            var open = Post(new JournalEntryTestForm(), ("Date", "2026-04-01"));
+            var locked = browser.Post("journal-entry-form?FileID=" + business, ("Date", "2026-03-31"));
+            var open = browser.Post("journal-entry-form?FileID=" + business, ("Date", "2026-04-01"));
 
             Assert.Equal(400, locked.StatusCode);
             Assert.Equal(200, open.StatusCode);
             Assert.Single(browser.Application.Objects.Get<JournalEntry>(business));
-        }
-
-        HttpResponse Post(ManagerServer.HttpHandlers.HtmlResource form, params (string, string)[] fields)
-        {
-            form.FileID = business;
-            form.Application = browser.Application;
-            form.Request = new HttpRequest { HttpMethod = "POST", Form = fields.ToDictionary(x => x.Item1, x => x.Item2), Cookies = { browser.Session } };
-            form.Response = new HttpResponse();
-            form.Post();
-            return form.Response;
         }
 
         [Fact]
@@ -212,12 +171,5 @@ namespace Manager.Tests
     sealed class CustomerTestForm : ManagerServer.HttpHandlers.Form<Customer>
     {
         protected override string Text => "Customer";
-    }
-
-    sealed class JournalEntryTestForm : ManagerServer.HttpHandlers.Form<JournalEntry>
-    {
-        protected override string Text => "Journal entry";
-
-        protected override DateTime? GetTransactionDate(JournalEntry o) => o.Date;
     }
 }

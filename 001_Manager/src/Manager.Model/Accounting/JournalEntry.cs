@@ -37,7 +37,7 @@ namespace Manager.Model
 
             var transactions = (Lines ?? new TransactionLine[0]).Select(x => DocumentLines.GetTransaction(x, (x.Debit ?? 0) - (x.Credit ?? 0))).ToArray();
             foreach (var transaction in transactions)
-                transaction.Description = transaction.Description ?? Narration;
+                transaction.Description = string.IsNullOrEmpty(transaction.Description) ? Narration : transaction.Description;
             return DocumentLines.Complete(transactions, Key, Date.Value, TransactionType.JournalEntry, Reference, null, Currency);
         }
     }

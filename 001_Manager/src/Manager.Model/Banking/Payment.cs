@@ -53,7 +53,7 @@ namespace Manager.Model
             transactions.Add(money);
             foreach (var transaction in transactions)
             {
-                transaction.Description = transaction.Description ?? Description;
+                transaction.Description = string.IsNullOrEmpty(transaction.Description) ? Description : transaction.Description;
                 transaction.IsCashTransaction = true;
             }
             return DocumentLines.Complete(transactions, Key, Date, TransactionType.Payment, Reference, Payee, money.TransactionCurrency);

@@ -1,0 +1,41 @@
+namespace Manager.Tests
+{
+    using System;
+    using System.Linq;
+    using Manager.Model;
+
+    // A logged-in administrator in a created business, with the pages and objects of that business at hand.
+    public abstract class BusinessTests : IDisposable
+    {
+        protected readonly Browser browser = new Browser();
+
+        protected readonly Guid business;
+
+        protected BusinessTests()
+        {
+            browser.LogIn();
+            business = browser.CreateBusiness("Acme");
+        }
+
+        public void Dispose()
+        {
+            browser.Dispose();
+        }
+
+        protected string Page(string url)
+        {
+            return browser.Text(browser.Get(url + (url.Contains("?") ? "&" : "?") + "FileID=" + business));
+        }
+
+        protected Guid Account(string name)
+        {
+            return browser.Application.Objects.Get<GeneralLedgerAccount>(business).Single(x => x.Name == name).Key;
+        }
+
+        protected Guid Put(Manager.Model.Object o)
+        {
+            o.Key = o.Key == Guid.Empty ? Guid.NewGuid() : o.Key;
+            return browser.Application.Objects.Put(business, o);
+        }
+    }
+}
