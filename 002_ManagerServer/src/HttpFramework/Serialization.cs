@@ -105,7 +105,8 @@ namespace HttpFramework
             var underlying = Nullable.GetUnderlyingType(type);
             if (type == typeof(string))
                 return text;
-            if (string.IsNullOrWhiteSpace(text))
+            // an unset date of a form posts as "undefined-undefined-undefined" (or "null-null-null" once cleared)
+            if (string.IsNullOrWhiteSpace(text) || ((underlying ?? type) == typeof(DateTime) && !text.Any(char.IsDigit)))
                 return underlying != null ? null : Activator.CreateInstance(type);
             type = underlying ?? type;
             text = text.Trim();

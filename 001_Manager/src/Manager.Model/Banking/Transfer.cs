@@ -48,7 +48,10 @@ namespace Manager.Model
 
         Transaction[] ITransaction.GetTransactions(GeneralLedgerContext.Context context)
         {
-            var transactions = new[] { DocumentLines.GetMoneyTransaction(context, CreditAccount, -CreditAmount), DocumentLines.GetMoneyTransaction(context, DebitAccount, DebitAmount) };
+            // the amount received is the amount sent, unless the two accounts are in different currencies
+            var transactions = new[] { DocumentLines.GetMoneyTransaction(context, CreditAccount, -CreditAmount), DocumentLines.GetMoneyTransaction(context, DebitAccount, CreditAmount) };
+            if ((transactions[0].TransactionCurrency ?? context.BaseCurrency) != (transactions[1].TransactionCurrency ?? context.BaseCurrency))
+                transactions[1].TransactionAmount = DebitAmount;
             foreach (var transaction in transactions)
             {
                 transaction.Description = Description;

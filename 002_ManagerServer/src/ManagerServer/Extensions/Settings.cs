@@ -42,6 +42,7 @@ namespace ManagerServer.Extensions
             public Item LockDate;
             public Item AutomaticCreditAllocations;
             public Item InventoryKits;
+            public Item BankRules;
 
             public Item[] GetAll()
             {
@@ -67,6 +68,7 @@ namespace ManagerServer.Extensions
                     LockDate,
                     AutomaticCreditAllocations,
                     InventoryKits,
+                    BankRules,
                 };
             }
         }
@@ -111,6 +113,7 @@ namespace ManagerServer.Extensions
                 EmailTemplates = new Item { Name = "EmailTemplates", DisplayName = Strings.EmailTemplates, Icon = "communication-66", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.EmailTemplates.EmailTemplates { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.SalesInvoices.Visible || tabs.SalesQuotes.Visible || tabs.DeliveryNotes.Visible || tabs.PurchaseInvoices.Visible || tabs.PurchaseOrders.Visible || tabs.Payslips.Visible },
                 LockDate = new Item { Name = "LockDate", DisplayName = Strings.LockDate, Icon = "edition-55", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.LockDate.LockDateForm { FileID = httpHandler.FileID, Key = Serialization.LockDate, Referrer = referrer }.ToUrl(), Visible = true },
                 InventoryKits = new Item { Name = "InventoryKits", DisplayName = Strings.InventoryKits, Icon = "programing-2", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits.InventoryKits { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.InventoryItems.Visible },
+                BankRules = new Item { Name = "BankRules", DisplayName = Strings.BankRules, Icon = "design-24", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.BankRules.BankRules { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.BankAccounts.Visible },
 
                 SalesInvoiceTemplate = new Item { Name = "SalesInvoiceTemplate", DisplayName = "Sales Invoice Template", Icon = "design-14", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.SalesInvoiceTemplate.SalesInvoiceTemplateForm { FileID = httpHandler.FileID, Key = Serialization.SalesInvoiceTemplate, Referrer = referrer }.ToUrl(), Visible = all.Any(x => x.Key == Serialization.SalesInvoiceTemplate) },
                 CurrencyPrefixSuffix = new Item { Name = "CurrencyPrefixSuffix", DisplayName = "Currency Prefix / Suffix", Icon = "business-64", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.CurrencyPrefixSuffix.CurrencyPrefixSuffixForm { FileID = httpHandler.FileID, Key = Serialization.CurrencyPrefixSuffix, Referrer = referrer }.ToUrl(), Visible = all.Any(x => x.Key == Serialization.CurrencyPrefixSuffix) },
@@ -172,6 +175,8 @@ namespace ManagerServer.Extensions
                         settings.AutomaticCreditAllocations.Visible = true;
                     if (currentUserPermissions.InventoryKits)
                         settings.InventoryKits.Visible = true;
+                    if (currentUserPermissions.BankRules)
+                        settings.BankRules.Visible = true;
                 }
             }
             return settings;

@@ -84,22 +84,22 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
             // reference
             using (Div(style: "float: right"))
             {
-                using (Div(klass: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label()) Write(Strings.Reference);
-                    using (Div(klass: "input-group", style: "margin-bottom: 0px"))
+                    using (Div(@class: "input-group", style: "margin-bottom: 0px"))
                     {
-                        using (Span(klass: "input-group-addon")) Write("#");
-                        InputText(klass: "form-control input-sm", style: "width: 80px; text-align: center", placeholder: Strings.Optional, data: "value: Reference");
+                        using (Span(@class: "input-group-addon")) Write("#");
+                        InputText(@class: "form-control input-sm", style: "width: 80px; text-align: center", placeholder: Strings.Optional, dataBindValue: "value: Reference");
                     }
                 }
             }
 
             // date
-            using (Div(klass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Strings.Date);
-                using (Div(klass: "controls")) InputDate("Date");
+                using (Div(@class: "controls")) InputDate("Date");
             }
 
             var baseCurrency = Manager.Query.BaseCurrency.GetBaseCurrency(Objects, FileID.Value);
@@ -110,24 +110,24 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
             using (Tr())
             {
                 using (Td())
-                using (Div(klass: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label()) Write(Strings.ReceivedIn);
-                    using (Div(klass: "controls"))
+                    using (Div(@class: "controls"))
                     {
                         if (Key == null && DebitAccount != null)
                         {
-                            InputText(klass: "form-control input-sm", style: "width: 300px", disabled: true, data: "value: DebitAccount().text");
+                            InputText(@class: "form-control input-sm", style: "width: 300px", disabled: true, dataBindValue: "value: DebitAccount().text");
                         }
                         else
                         {
-                            using (var select = Select(style: "width: 300px", data: "select2data: DebitAccount", meta: new Tuple<string, string>("placeholder", Strings.Suspense)))
+                            using (var select = Select(style: "width: 300px", dataBindValue: "select2data: DebitAccount", attributes: new Tuple<string, string>("placeholder", Strings.Suspense)))
                             {
                                 Option();
                                 var bankAccounts = Objects.Get(FileID.Value).OfType<BankAccount>().OrderBy(x => x.Name).ToArray();
                                 if (bankAccounts.Any())
                                 {
-                                    using (OptGroup(null, null, null, null, Strings.Cash_at_bank))
+                                    using (OptGroup(label: Strings.Cash_at_bank))
                                     {
                                         foreach (var i in bankAccounts)
                                         {
@@ -138,14 +138,14 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                                                 var uid = i.Currency != null ? i.Currency.Value : baseCurrency.Value;
                                                 meta.Add(new Tuple<string, string>("currency", currencyCodes[uid]));
                                             }
-                                            Option(value: i.Key.ToString(), text: i.Name, meta: meta.ToArray());
+                                            Option(value: i.Key.ToString(), name: i.Name, attributes: meta.ToArray());
                                         }
                                     }
                                 }
                                 var cashAccounts = Objects.Get(FileID.Value).OfType<CashAccount>().OrderBy(x => x.Name).ToArray();
                                 if (cashAccounts.Any())
                                 {
-                                    using (OptGroup(null, null, null, null, Strings.Cash_on_hand))
+                                    using (OptGroup(label: Strings.Cash_on_hand))
                                     {
                                         foreach (var i in cashAccounts)
                                         {
@@ -156,7 +156,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                                                 var uid = i.Currency != null ? i.Currency.Value : baseCurrency.Value;
                                                 meta.Add(new Tuple<string, string>("currency", currencyCodes[uid]));
                                             }
-                                            Option(value: i.Key.ToString(), text: i.Name, meta: meta.ToArray());
+                                            Option(value: i.Key.ToString(), name: i.Name, attributes: meta.ToArray());
                                         }
                                     }
                                 }
@@ -167,25 +167,25 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 
 
                 using (Td())
-                using (Div(klass: "form-group", data: "visible: DebitAccount() != null && DebitAccount().type == 'bank'"))
+                using (Div(@class: "form-group", dataBindValue: "visible: DebitAccount() != null && DebitAccount().type == 'bank'"))
                 {
                     using (Label()) Write(Strings.Status);
-                    using (Div(klass: "controls"))
+                    using (Div(@class: "controls"))
                     {
                         if (Key == null && Cleared != null)
                         {
                             InputText(
-                                klass: "form-control input-sm",
+                                @class: "form-control input-sm",
                                 style: "width: 100px",
                                 disabled: true,
-                                text: Cleared.Value ? Strings.Cleared : Strings.Uncleared);
+                                value: Cleared.Value ? Strings.Cleared : Strings.Uncleared);
                         }
                         else
                         {
-                            using (var select = Select(data: "select2value: BankClearStatus"))
+                            using (var select = Select(dataBindValue: "select2value: BankClearStatus"))
                             {
-                                Option(text: Strings.Cleared, value: BankClearStatus.Cleared.ToString());
-                                Option(text: Strings.Uncleared, value: BankClearStatus.Uncleared.ToString());
+                                Option(name: Strings.Cleared, value: BankClearStatus.Cleared.ToString());
+                                Option(name: Strings.Uncleared, value: BankClearStatus.Uncleared.ToString());
                             }
                         }
                     }
@@ -194,29 +194,29 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                 if (Cleared == null)
                 {
                     using (Td())
-                    using (Div(klass: "form-group", data: "visible: DebitAccount() != null && DebitAccount().type == 'bank' && BankClearStatus() == '" + BankClearStatus.Cleared.ToString() + "'"))
+                    using (Div(@class: "form-group", dataBindValue: "visible: DebitAccount() != null && DebitAccount().type == 'bank' && BankClearStatus() == '" + BankClearStatus.Cleared.ToString() + "'"))
                     {
                         using (Label()) Write("&nbsp;");
-                        using (Div(klass: "controls")) InputDate("BankClearDate", placeholder: Strings.Date);
+                        using (Div(@class: "controls")) InputDate("BankClearDate", placeholder: Strings.Date);
                     }
                 }
             }
 
-            using (Div(data: "visible: DebitAccount() != null"))
+            using (Div(dataBindValue: "visible: DebitAccount() != null"))
             {
 
                 // payer
-                using (Div(klass: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label()) Write(Strings.Payer);
-                    using (Div(klass: "controls")) InputStringAutocomplete("Payer", style: "width: 300px", url: new ContactAutocomplete { FileID = FileID }.ToUrl());
+                    using (Div(@class: "controls")) InputStringAutocomplete("Payer", style: "width: 300px", autocomplete: new ContactAutocomplete { FileID = FileID }.ToUrl());
                 }
 
                 // description
-                using (Div(klass: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label()) Write(Strings.Description);
-                    InputText(klass: "form-control input-sm", style: "width: 500px", data: "value: Description, valueUpdate:'afterkeydown'");
+                    InputText(@class: "form-control input-sm", style: "width: 500px", dataBindValue: "value: Description, valueUpdate:'afterkeydown'");
                 }
 
                 this.DisplayLines(
@@ -253,10 +253,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                     false,
                     "DebitAccount().currency");
 
-                using (Div(klass: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label()) Write(Strings.Notes);
-                    Textarea(klass: "form-control input-sm", style: "width: 400px; height: 100px", data: "value: Notes");
+                    Textarea(@class: "form-control input-sm", style: "width: 400px; height: 100px", dataBindValue: "value: Notes");
                 }
             }
         }

@@ -49,7 +49,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.CashAccounts
                     {
                         Option();
 
-                        foreach (var currency in Currencies.Values)
+                        foreach (var currency in Manager.Model.Master.Currencies.Values)
                         {
                             if (currency.Key != baseCurrency.Key)
                             {
@@ -62,7 +62,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.CashAccounts
                 }
             }
 
-            var startDate = StartDate.GetStartDate(Objects, FileID.Value);
+            var startDate = Manager.Query.StartDate.GetStartDate(Objects, FileID.Value);
 
             using (var p = Div(null, "form-group"))
             {
@@ -94,7 +94,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.CashAccounts
                         InputText(null, "form-control input-sm", null, "width: 100px; text-align: right", null, null, false, "0", "value: StartingBalance");
 
                         if (baseCurrency != null)
-                            using (Span(null, "input-group-addon input-sm", null, null, "text: (Currency() != null ? Currency().currency : '" + baseCurrency.Code + "')"))
+                            using (Span(null, "input-group-addon input-sm", null, dataBindValue: "text: (Currency() != null ? Currency().currency : '" + baseCurrency.Code + "')"))
                             { }
                     }
                 }

@@ -1,5 +1,4 @@
 using System.Linq;
-using ManagerServer.Model;
 using System;
 using Manager.Model;
 using ProtoBuf;
@@ -32,27 +31,27 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Internal
 					if (grouped.ContainsKey (false)) {
 						var amount = accounts.Sum (x => x.Amount);
 						if (amount > 0) {
-							var rec = new Receipt { Date = je.Date, Description = je.Narration, Key = je.Key, Obsolete_JournalEntry = je, Reference = je.Reference, Lines = grouped [false].ToArray (), DebitAccount = accounts [0].Account };
+							var rec = new Receipt { Date = je.Date.Value, Description = je.Narration, Key = je.Key, Obsolete_JournalEntry = je, Reference = je.Reference, Lines = grouped [false].ToArray (), DebitAccount = accounts [0].Account };
 							foreach (var line in rec.Lines) {
 								line.Amount *= -1;
 							}
 							Objects.Put (FileID.Value, rec);
 						}
 						if (amount < 0) {
-							var pay = new Payment { Date = je.Date, Description = je.Narration, Key = je.Key, Obsolete_JournalEntry = je, Reference = je.Reference, Lines = grouped [false].ToArray (), CreditAccount = accounts [0].Account };
+							var pay = new Payment { Date = je.Date.Value, Description = je.Narration, Key = je.Key, Obsolete_JournalEntry = je, Reference = je.Reference, Lines = grouped [false].ToArray (), CreditAccount = accounts [0].Account };
 							Objects.Put (FileID.Value, pay);
 						}
 						if (accounts.Length > 1) {
 							foreach (var ta in accounts.Skip (1)) {
 								if (ta.Amount > 0)
-									Objects.Put (FileID.Value, new Transfer { Date = je.Date, Description = je.Narration, Key = Guid.NewGuid(), Reference = je.Reference, CreditAmount = ta.Amount, CreditAccount = accounts [0].Account, DebitAccount = ta.Account, Obsolete_JournalEntry = je }); 
+									Objects.Put (FileID.Value, new Transfer { Date = je.Date.Value, Description = je.Narration, Key = Guid.NewGuid(), Reference = je.Reference, CreditAmount = ta.Amount, CreditAccount = accounts [0].Account, DebitAccount = ta.Account, Obsolete_JournalEntry = je }); 
 								if (ta.Amount < 0)
-									Objects.Put (FileID.Value, new Transfer { Date = je.Date, Description = je.Narration, Key = Guid.NewGuid(), Reference = je.Reference, CreditAmount = ta.Amount * -1, CreditAccount = ta.Account, DebitAccount = accounts [0].Account , Obsolete_JournalEntry = je }); 
+									Objects.Put (FileID.Value, new Transfer { Date = je.Date.Value, Description = je.Narration, Key = Guid.NewGuid(), Reference = je.Reference, CreditAmount = ta.Amount * -1, CreditAccount = ta.Account, DebitAccount = accounts [0].Account , Obsolete_JournalEntry = je }); 
 							}
 						}
 					} else {
 						accounts = grouped [true].GroupBy (x => x.Account.Value).Select (x => new { Account = x.Key, Amount = x.Sum (y => y.Amount) }).OrderBy (x => x.Amount).ToArray ();
-						var tr = new Transfer { Date = je.Date, Key = je.Key, Description = je.Narration, Reference = je.Reference, CreditAmount = accounts[0].Amount * -1, CreditAccount = accounts [0].Account, DebitAccount = accounts [1].Account , Obsolete_JournalEntry = je};
+						var tr = new Transfer { Date = je.Date.Value, Key = je.Key, Description = je.Narration, Reference = je.Reference, CreditAmount = accounts[0].Amount * -1, CreditAccount = accounts [0].Account, DebitAccount = accounts [1].Account , Obsolete_JournalEntry = je};
 						Objects.Put (FileID.Value, tr);
 					}
 				}

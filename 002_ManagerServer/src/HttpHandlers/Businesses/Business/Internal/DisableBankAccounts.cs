@@ -1,5 +1,4 @@
 using System.Linq;
-using ManagerServer.Model;
 using Manager.Model;
 using System.Collections.Generic;
 using Manager;
@@ -47,10 +46,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Internal
 				Objects.Put (FileID.Value, tr.Obsolete_JournalEntry);
 			}
 			foreach (var ba in Objects.Get(FileID.Value).OfType<BankAccount> ().ToArray ()) {
-				Objects.Put (FileID.Value, new GeneralLedgerAccount { Key = ba.Key, Category = ChartOfAccountsCategory.AddBack, Name = ba.Name });
+				Objects.Put (FileID.Value, new GeneralLedgerAccount { Key = ba.Key, Category = ChartOfAccountsCategory.Assets, Name = ba.Name });
 			}
 			foreach (var ca in Objects.Get (FileID.Value).OfType<CashAccount> ().ToArray ()) {
-				Objects.Put (FileID.Value, new GeneralLedgerAccount { Key = ca.Key, Category = ChartOfAccountsCategory.AddBack, Name = ca.Name });
+				Objects.Put (FileID.Value, new GeneralLedgerAccount { Key = ca.Key, Category = ChartOfAccountsCategory.Assets, Name = ca.Name });
 			}
 			foreach (var je in Objects.Get(FileID.Value).OfType<JournalEntry>().ToArray()) {
 				foreach (var tl in je.Lines) {
@@ -61,9 +60,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Internal
 				}
 				Objects.Put (FileID.Value, je);
 			}
-			foreach (var tab in Objects.Get (FileID.Value).OfType<Tabs> ().ToArray ()) {
+			foreach (var tab in Objects.Get (FileID.Value).OfType<Manager.Model.Tabs> ().ToArray ()) {
 				tab.BankAccounts = false;
 				tab.CashAccounts = false;
+				Objects.Put (FileID.Value, tab);
 			}
 			Write ("OK");
 		}

@@ -177,9 +177,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
             }
         }
 
+        // buttons: none where a page returns null
         void Buttons(IEnumerable<TitleButton> buttons, string @class)
         {
-            foreach (var button in buttons)
+            foreach (var button in buttons ?? new TitleButton[0])
                 using (A(button.HttpHandler.ToUrl(), @class: @class, style: "font-weight: bold; margin-left: 10px"))
                     Write(button.Name);
         }

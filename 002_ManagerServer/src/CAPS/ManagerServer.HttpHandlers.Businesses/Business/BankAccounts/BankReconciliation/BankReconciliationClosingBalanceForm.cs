@@ -29,11 +29,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts.BankReconc
 
 			var currency = Manager.Query.BaseCurrency.GetBaseCurrency(Objects, FileID.Value);
 
-			using (Div("form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label(style: "width: 400px; line-height: 200%"))
 					Write(string.Format(Manager.Globalization.Strings.ClosingBalanceAsPerBankStatement, "<span style=\"background-color: yellow; padding: 3px; font-weight: bold\">" + WebUtility.HtmlEncode(ba.Name ?? string.Empty).Replace(" ", "&nbsp;") + "</span>", "<span style=\"background-color: yellow; padding: 3px; font-weight: bold\">" + WebUtility.HtmlEncode(Date.ToString("dd MMMM yyyy")).Replace(" ", "&nbsp;") + "</span>"));
-				InputText(@class: "form-control", style: "width: 150px; text-align: right", value: 0m.ToCurrencyString(currency, true), bind: "ClosingBalance");
+				InputText(@class: "form-control", style: "width: 150px; text-align: right", value: 0m.ToCurrencyString(currency, true), dataBindValue: "value: ClosingBalance");
 				using (P(@class: "help-block", style: "width: 400px"))
 					Write(Manager.Globalization.Strings.ClosingBalanceAsPerBankStatementDescription);
 			}

@@ -43,7 +43,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 		public override void Get()
 		{
 			var allAccounts = Accounts.GetAccounts(this).ToDictionary(x => x.Key);
-			var allTaxCodes = TaxCodes.GetTaxCodes(Objects, this.FileID.Value).ToDictionary(x => x.Key, x => x.Name);
+			var allTaxCodes = Manager.Query.TaxCodes.GetTaxCodes(Objects, this.FileID.Value).ToDictionary(x => x.Key, x => x.Name);
 			var bankAccounts = (from b in Objects.Get(this.FileID.Value).OfType<BankAccount>() select b).ToDictionary(x => x.Key, x => x.Name);
 			var allTransactions = new List<Row>();
 			foreach (var payment in Objects.Get(this.FileID.Value).OfType<Payment>())
@@ -146,7 +146,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 			}
 			var transactions = allTransactions.Skip(Skip.Value).Take(Take.Value).ToArray();
 			var hasContact = transactions.Any(x => !string.IsNullOrWhiteSpace(x.Contact));
-			var baseCurrency = BaseCurrency.GetBaseCurrency(Objects, this.FileID.Value);
+			var baseCurrency = Manager.Query.BaseCurrency.GetBaseCurrency(Objects, this.FileID.Value);
 			using (new Template(this, Strings.FindAndRecode))
 			{
 				Script("resources/jquery/jquery-1-8-2-min.js?v=" + typeof(Template).Assembly.GetName().Version);
@@ -164,7 +164,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
 				}
 				using (Div(@class:"panel panel-default"))
 				{
-					using (var form = Form(action: new FindAndRecodeBankTransactions().ToUrl(), method: "GET", class_: "form-inline"))
+					using (var form = Form(action: new FindAndRecodeBankTransactions().ToUrl(), method: "GET", @class: "form-inline"))
 					{
                         using (Div(@class: "panel-heading", style: "border-bottom: 1px solid #ddd"))
 						{
@@ -185,7 +185,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
 					HiddenRows(Term, extra, new FindAndRecodeBankTransactions {BankAccount = BankAccount, FileID = this.FileID}.ToUrl());
 					if (transactions.Length == 0)
 					{
-						using (Div(style: "text-align: center; padding: 50px", class_: "well"))
+						using (Div(style: "text-align: center; padding: 50px", @class: "well"))
 						{
 							using (Span(style: "color: #ccc; font-size: 18px; font-weight: bold; text-shadow: 1px 1px 0px #fff")) Write(Strings.Empty);
 						}
@@ -194,7 +194,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
 					using (var form = Form(action: ToUrl(), method: "POST"))
 					{
 						var n = 0;
-						using (var table = Table(style: "margin-bottom: 0px", class_: "table table-striped"))
+						using (var table = Table(style: "margin-bottom: 0px", @class: "table table-striped"))
 						{
 							using (THead())
 							{
@@ -218,14 +218,14 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
 								{
 									using (Td(style: "width: 1px")) 
 									{ 
-										InputCheckbox(class_:"bulk", name: "Items["+n+"].Key", value: transaction.Key.ToString());
+										InputCheckbox(@class:"bulk", name: "Items["+n+"].Key", value: transaction.Key.ToString());
 										InputHidden(name: "Items["+n+"].Index", value: transaction.Index.ToString());
 										n++;
 									}
 									using (Td(style: "width: 1px"))
 									{
 										var url = new PaymentForm { FileID = this.FileID, Key = transaction.Key, Referrer = this.ToReferrer()}.ToUrl();
-										using (A(href: url, class_: "btn btn-default btn-xs")) Write(Strings.Edit);
+										using (A(href: url, @class: "btn btn-default btn-xs")) Write(Strings.Edit);
 									}
 									using (Td(style: "text-align: center; width: 1px; white-space: nowrap; color: #666")) Write(transaction.Date.ToLocalShortDisplayString());
 									if (!BankAccount.HasValue) using (Td(style: "color: #666")) Write(transaction.BankAccount);
@@ -233,7 +233,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
 									if (allTaxCodes.Any()) using (Td(style: "text-align: center")) WriteMark((transaction.Tax ?? "").Replace("\n", "<br />"), Term);
 									using (Td(style: "color: #666")) WriteMark((transaction.Description ?? "").Replace("\n", "<br />"), Term);
 									if (hasContact) using (Td()) WriteMark(transaction.Contact, Term);
-									using (Td(class_:"text-align-right", style: "font-weight: bold; width: 100px; white-space: nowrap"))
+									using (Td(@class:"text-align-right", style: "font-weight: bold; width: 100px; white-space: nowrap"))
 									{
 										using (Span(style: transaction.Amount < 0M ? "color: red" : null)) Write(transaction.Amount.ToCurrencyString(baseCurrency, true));
 									}
@@ -266,7 +266,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
 															{
 																continue;
 															}
-															Option(value: account.Key.ToString(), text: account.Value.Name);
+															Option(value: account.Key.ToString(), name: account.Value.Name);
 														}
 													}
 												}
@@ -284,10 +284,10 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
 												{
 													Option();
 													var taxID = Guid.Empty;
-													Option(value: taxID.ToString(), text: Strings.NoTax);
+													Option(value: taxID.ToString(), name: Strings.NoTax);
 													foreach (var account in (from x in allTaxCodes orderby x.Value select x))
 													{
-														Option(value: account.Key.ToString(), text: account.Value);
+														Option(value: account.Key.ToString(), name: account.Value);
 													}
 												}
 											}

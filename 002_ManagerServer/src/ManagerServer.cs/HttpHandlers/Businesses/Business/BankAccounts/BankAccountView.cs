@@ -38,14 +38,14 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 					Write("table.lines td { border-left: 1px solid #000; padding: 5px; text-align: left; padding: 5px 10px; vertical-align: top }");
 				}
 
-				using (Div(classes: "panel panel-default"))
+				using (Div(@class: "panel panel-default"))
 				{
-					using (var heading = Div(classes: "panel-heading"))
+					using (var heading = Div(@class: "panel-heading"))
 					using (var table = Table(style: "border-collapse: separate; width: 100%"))
 					using (var tr = Tr())
 					{
 						using (var td = Td(style: "padding-right: 10px; white-space: nowrap; width: 1px; height: 32px"))
-						using (Span(classes: "header"))
+						using (Span(@class: "header"))
 							Write(WebUtility.HtmlEncode(account.Name));
 						using (var td = Td(style: "padding: 0px 10px; white-space: nowrap; width: 1px; border-right: 1px solid #ddd"))
 						using (A(href: new BankAccountForm
@@ -53,7 +53,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 							FileID = FileID,
 							Key = Key,
 							Referrer = referrer,
-						}.ToUrl(), classes: "btn btn-default btn-sm", style: "font-weight: bold; margin-right: 5px"))
+						}.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-right: 5px"))
 							Write(Strings.Edit);
 						using (var td = Td(style: "padding: 0px 10px; white-space: nowrap; width: 1px; border-left: 1px solid #fff; border-right: 1px solid #ddd"))
 						{
@@ -62,21 +62,21 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 								FileID = FileID,
 								DebitAccount = Key,
 								Referrer = referrer,
-							}.ToUrl(), classes: "btn btn-default btn-sm", style: "font-weight: bold; margin-right: 5px"))
+							}.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-right: 5px"))
 								Write(Strings.ReceiveMoney);
 							using (A(href: new PaymentForm
 							{
 								FileID = FileID,
 								CreditAccount = Key,
 								Referrer = referrer,
-							}.ToUrl(), classes: "btn btn-default btn-sm", style: "font-weight: bold; margin-right: 5px"))
+							}.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-right: 5px"))
 								Write(Strings.SpendMoney);
 							using (A(href: new TransferForm
 							{
 								FileID = FileID,
 								CreditAccount = Key,
 								Referrer = referrer,
-							}.ToUrl(), classes: "btn btn-default btn-sm", style: "font-weight: bold; margin-right: 5px"))
+							}.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-right: 5px"))
 								Write(Strings.TransferMoney);
 						}
 						using (var td = Td(style: "padding: 0px 10px; border-left: 1px solid #fff"))
@@ -84,16 +84,16 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 						{
 							FileID = FileID,
 							BankAccountID = Key,
-						}.ToUrl(), classes: "btn btn-default btn-sm", style: "font-weight: bold"))
+						}.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold"))
 							Write(Strings.ImportBankStatement);
 					}
 
-					using (var content = Div(classes: "panel-body well"))
-					using (Div(classes: "panel", id: "printable-content", style: "max-width: 800px; font-size: 12px; padding: 30px"))
+					using (var content = Div(@class: "panel-body well"))
+					using (Div(@class: "panel", id: "printable-content", style: "max-width: 800px; font-size: 12px; padding: 30px"))
 					{
 						using (Div(style: "margin-bottom: 20px; margin-top: 0px; font-weight: bold; font-size: 24px; line-height: 175%"))
 							Write(WebUtility.HtmlEncode(account.Name));
-						using (var table = Table(classes: "lines"))
+						using (var table = Table(@class: "lines"))
 						{
 							using (THead())
 							using (var tr = Tr())
@@ -107,8 +107,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 							}
 							using (TBody())
 							{
-								var cleared = transactions.Where(x => x.Status == Manager.Model.Enums.BankClearStatus.CLEARED).ToArray();
-								var uncleared = transactions.Where(x => x.Status == Manager.Model.Enums.BankClearStatus.UNCLEARED).ToArray();
+								var cleared = transactions.Where(x => x.Status == Manager.Model.Enums.BankClearStatus.Cleared).ToArray();
+								var uncleared = transactions.Where(x => x.Status == Manager.Model.Enums.BankClearStatus.Uncleared).ToArray();
 
 								var cashBalance = cleared.Sum(x => x.Amount);
 								var unclearedPayments = uncleared.Where(x => x.Amount < decimal.Zero).Sum(x => x.Amount);
@@ -154,7 +154,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 										using (var td2 = Td(style: "text-align: right"))
 											switch (item.Type)
 											{
-												case Manager.Query.BankTransactions.ItemType.PAYMENT:
+												case Manager.Query.BankTransactions.ItemType.Payment:
 													using (A(href: new PaymentForm
 													{
 														FileID = FileID,
@@ -163,7 +163,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 													}.ToUrl()))
 														Write(item.Amount.ToCurrencyString(item.Currency));
 													break;
-												case Manager.Query.BankTransactions.ItemType.RECEIPT:
+												case Manager.Query.BankTransactions.ItemType.Receipt:
 													using (A(href: new ReceiptForm
 													{
 														FileID = FileID,
@@ -172,7 +172,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 													}.ToUrl()))
 														Write(item.Amount.ToCurrencyString(item.Currency));
 													break;
-												case Manager.Query.BankTransactions.ItemType.TRANSFER:
+												case Manager.Query.BankTransactions.ItemType.Transfer:
 													using (A(href: new TransferForm
 													{
 														FileID = FileID,

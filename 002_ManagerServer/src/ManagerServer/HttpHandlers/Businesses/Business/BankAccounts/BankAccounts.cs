@@ -5,7 +5,6 @@ using Manager.Globalization;
 using Manager.Model;
 using Manager.Model.Enums;
 using Manager.Query;
-using Manager.Reporting;
 using ManagerServer;
 using ManagerServer.Extensions;
 using ManagerServer.HttpHandlers;
@@ -98,7 +97,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
             {
                 var currency = i.Currency ?? home;
 
-                var unclearedDeposits = transactions.Where(x => (Guid)x.Account == i.Key && x.Status == BankClearStatus.Reconciled).Sum(x => x.Amount);
+                var unclearedDeposits = transactions.Where(x => (Guid)x.Account == i.Key && x.Status == BankClearStatus.Cleared).Sum(x => x.Amount);
                 var unclearedReceipts = transactions.Where(x => (Guid)x.Account == i.Key && x.Status == BankClearStatus.Uncleared && x.Amount > 0).Sum(x => x.Amount);
                 var unclearedPayments = transactions.Where(x => (Guid)x.Account == i.Key && x.Status == BankClearStatus.Uncleared && x.Amount < 0).Sum(x => x.Amount) * -1;
                 var actualBalance = unclearedDeposits + unclearedReceipts - unclearedPayments;
@@ -204,7 +203,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                             FileID = this.FileID,
                             BankAccount = this.BankAccount.Value
                         };
-                        using (this.A(href: view.ToUrl(), classes: "btn btn-default btn-xs", style: "margin-left: 5px"))
+                        using (this.A(href: view.ToUrl(), @class: "btn btn-default btn-xs", style: "margin-left: 5px"))
                         {
                             this.Write(Strings.View);
                         }
@@ -215,7 +214,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 
         protected override DateTime GetMinDate()
         {
-            return StartDate.GetStartDate(this.Objects, this.FileID.Value) ?? DateTime.MinValue;
+            return Manager.Query.StartDate.GetStartDate(this.Objects, this.FileID.Value) ?? DateTime.MinValue;
         }
 
         protected override DateTime GetMaxDate()
@@ -324,7 +323,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 
             // Read bank statement transactions
             var items = BankTransactions.GetCashBankTransactions(this.Objects, this.FileID.Value)
-                .Where(x => x.Status == BankClearStatus.Reconciled)
+                .Where(x => x.Status == BankClearStatus.Cleared)
                 .OrderByDescending(x => x.Date)
                 .ThenByDescending(x => x.Reference)
                 .ThenBy(x => x.Amount > 0)
@@ -379,7 +378,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                         };
                         break;
 
-                    case BankTransactions.ItemType.BankAccount:
+                    case BankTransactions.ItemType.StartingBalance:
                         edit = new BankAccountForm
                         {
                             FileID = FileID,

@@ -1,7 +1,6 @@
 using HttpFramework;
 using HttpFramework.Html;
 using Manager.Globalization;
-using Manager.HttpResources;
 using Manager.Model;
 using ManagerServer.Extensions;
 using ManagerServer.HttpHandlers.Businesses.Business.Settings.Logo;

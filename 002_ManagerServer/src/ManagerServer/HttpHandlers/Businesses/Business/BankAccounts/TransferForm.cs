@@ -40,34 +40,34 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 		{
 			using (Div(style: "float: right"))
 			{
-				using (Div(classes: "form-group"))
+				using (Div(@class: "form-group"))
 				{
 					using (Label()) Write(Strings.Reference);
 
-					using (Div(classes: "input-group"))
+					using (Div(@class: "input-group"))
 					{
-						using (Span(classes: "input-group-addon")) Write("#");
+						using (Span(@class: "input-group-addon")) Write("#");
 
-						InputText(classes: "form-control input-sm", style: "width: 80px; text-align: center", placeholder: Strings.Optional, data_bind: "value: Reference");
+						InputText(@class: "form-control input-sm", style: "width: 80px; text-align: center", placeholder: Strings.Optional, dataBindValue: "value: Reference");
 					}
 				}
 			}
 
-			using (Div(classes: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label()) Write(Strings.Date);
 
-				using (Div(classes: "controls")) InputDate("Date");
+				using (Div(@class: "controls")) InputDate("Date");
 			}
 
-			using (Div(classes: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label()) Write(Strings.Description);
 
-				InputText(classes: "form-control input-sm", style: "width: 400px", data_bind: "value: Description");
+				InputText(@class: "form-control input-sm", style: "width: 400px", dataBindValue: "value: Description");
 			}
 
-			Guid? baseCurrency = BaseCurrency.GetBaseCurrency(Objects, FileID.Value);
+			Guid? baseCurrency = Manager.Query.BaseCurrency.GetBaseCurrency(Objects, FileID.Value);
 			var currencies = Manager.Model.Master.Currencies.Values.ToDictionary(x => x.Key, x => x.Code);
 
 			using (Table())
@@ -76,15 +76,15 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 				{
 					using (Td())
 					{
-						using (Div(classes: "form-group"))
+						using (Div(@class: "form-group"))
 						{
 							using (Label()) Write(Strings.TransferFrom);
 
-							using (Div(classes: "controls"))
+							using (Div(@class: "controls"))
 							{
-								if (CreditAccount.HasValue) InputText(classes: "form-control input-sm", style: "width: 300px", readOnly: true, data_bind: "value: CreditAccount().text");
+								if (CreditAccount.HasValue) InputText(@class: "form-control input-sm", style: "width: 300px", readOnly: true, dataBindValue: "value: CreditAccount().text");
 								else
-									using (Select(style: "width: 300px", data_bind: "select2data: CreditAccount", TupleArray: new[] { new Tuple<string, string>("placeholder", Strings.Suspense) }))
+									using (Select(style: "width: 300px", dataBindValue: "select2data: CreditAccount", attributes: new[] { new Tuple<string, string>("placeholder", Strings.Suspense) }))
 									{
 										Option(value: null);
 
@@ -98,7 +98,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 													tuples.Add(new Tuple<string, string>("type", "bank"));
 													if (baseCurrency != null) tuples.Add(new Tuple<string, string>("currency", currencies[bank.Currency ?? baseCurrency.Value]));
 
-													Option(value: bank.Key.ToString(), TupleArray: tuples.ToArray(), content: bank.Name);
+													Option(value: bank.Key.ToString(), attributes: tuples.ToArray(), name: bank.Name);
 												}
 
 										var cashAccounts = Objects.Get(FileID.Value).OfType<CashAccount>().OrderBy(x => x.Name).ToArray();
@@ -111,7 +111,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 													tuples.Add(new Tuple<string, string>("type", "cash"));
 													if (baseCurrency != null) tuples.Add(new Tuple<string, string>("currency", currencies[cashAccount.Currency ?? baseCurrency.Value]));
 
-													Option(value: cashAccount.Key.ToString(), TupleArray: tuples.ToArray(), content: cashAccount.Name);
+													Option(value: cashAccount.Key.ToString(), attributes: tuples.ToArray(), name: cashAccount.Name);
 												}
 									}
 							}
@@ -120,39 +120,39 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 
 					using (Td())
 					{
-						using (Div(classes: "form-group"))
+						using (Div(@class: "form-group"))
 						{
 							using (Div(style: "text-align: center")) using (Label()) Write(Strings.Amount);
 
-							InputText(classes: "form-control input-sm", style: "width: 100px; text-align: right", data_bind: "value: CreditAmount, valueUpdate:'afterkeydown', visible: CreditAccount() == null || CreditAccount().currency == null");
+							InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", dataBindValue: "value: CreditAmount, valueUpdate:'afterkeydown', visible: CreditAccount() == null || CreditAccount().currency == null");
 
-							using (Div(data_bind: "visible: CreditAccount() != null && CreditAccount().currency != null"))
+							using (Div(dataBindValue: "visible: CreditAccount() != null && CreditAccount().currency != null"))
 								using (Table())
 									using (Tr())
 										using (Td(style: "padding: 0px"))
-											using (Div(classes: "input-group", style: "margin-bottom: 0px"))
+											using (Div(@class: "input-group", style: "margin-bottom: 0px"))
 											{
-												InputText(classes: "form-control input-sm", style: "width: 100px; text-align: right", data_bind: "value: CreditAmount, valueUpdate:'afterkeydown'");
+												InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", dataBindValue: "value: CreditAmount, valueUpdate:'afterkeydown'");
 
-												using (Span(classes: "input-group-addon input-sm", data_bind: "text: (CreditAccount() != null ? CreditAccount().currency : null)")) { }
+												using (Span(@class: "input-group-addon input-sm", dataBindValue: "text: (CreditAccount() != null ? CreditAccount().currency : null)")) { }
 											}
 						}
 					}
 
 					using (Td())
 					{
-						using (Div(classes: "form-group", data_bind: "visible: CreditAccount() != null && CreditAccount().type == 'bank'"))
+						using (Div(@class: "form-group", dataBindValue: "visible: CreditAccount() != null && CreditAccount().type == 'bank'"))
 						{
 							using (Div(style: "text-align: center")) using (Label()) Write(Strings.Status);
 
-							using (Div(classes: "controls"))
+							using (Div(@class: "controls"))
 							{
-								if (Cleared.HasValue) InputText(classes: "form-control input-sm", style: "width: 100px", value: Cleared.Value ? Strings.Cleared : Strings.Uncleared, readOnly: true);
+								if (Cleared.HasValue) InputText(@class: "form-control input-sm", style: "width: 100px", value: Cleared.Value ? Strings.Cleared : Strings.Uncleared, readOnly: true);
 								else
-									using (Select(data_bind: "select2value: CreditClearStatus"))
+									using (Select(dataBindValue: "select2value: CreditClearStatus"))
 									{
-										Option(value: BankClearStatus.Uncleared.ToString(), content: Strings.Uncleared);
-										Option(value: BankClearStatus.Cleared.ToString(), content: Strings.Cleared);
+										Option(value: BankClearStatus.Uncleared.ToString(), name: Strings.Uncleared);
+										Option(value: BankClearStatus.Cleared.ToString(), name: Strings.Cleared);
 									}
 							}
 						}
@@ -162,11 +162,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 					{
 						using (Td())
 						{
-							using (Div(classes: "form-group", data_bind: "visible: CreditAccount() != null && CreditAccount().type == 'bank' && CreditClearStatus() == '" + BankClearStatus.Cleared.ToString() + "'"))
+							using (Div(@class: "form-group", dataBindValue: "visible: CreditAccount() != null && CreditAccount().type == 'bank' && CreditClearStatus() == '" + BankClearStatus.Cleared.ToString() + "'"))
 							{
 								using (Label()) Write("&nbsp;");
 
-								using (Div(classes: "controls")) InputDate("CreditClearDate", placeholder: Strings.Date);
+								using (Div(@class: "controls")) InputDate("CreditClearDate", placeholder: Strings.Date);
 							}
 						}
 					}
@@ -179,12 +179,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 				{
 					using (Td())
 					{
-						using (Div(classes: "form-group"))
+						using (Div(@class: "form-group"))
 						{
 							using (Label()) Write(Strings.TransferTo);
 
-							using (Div(classes: "controls"))
-								using (Select(style: "width: 300px", data_bind: "select2data: DebitAccount", TupleArray: new[] { new Tuple<string, string>("placeholder", Strings.Suspense) }))
+							using (Div(@class: "controls"))
+								using (Select(style: "width: 300px", dataBindValue: "select2data: DebitAccount", attributes: new[] { new Tuple<string, string>("placeholder", Strings.Suspense) }))
 								{
 									Option(value: null);
 
@@ -198,7 +198,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 												tuples.Add(new Tuple<string, string>("type", "bank"));
 												if (baseCurrency != null) tuples.Add(new Tuple<string, string>("currency", currencies[bank.Currency ?? baseCurrency.Value]));
 
-												Option(value: bank.Key.ToString(), TupleArray: tuples.ToArray(), content: bank.Name);
+												Option(value: bank.Key.ToString(), attributes: tuples.ToArray(), name: bank.Name);
 											}
 
 									var cashAccounts = Objects.Get(FileID.Value).OfType<CashAccount>().OrderBy(x => x.Name).ToArray();
@@ -211,7 +211,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 												tuples.Add(new Tuple<string, string>("type", "cash"));
 												if (baseCurrency != null) tuples.Add(new Tuple<string, string>("currency", currencies[cashAccount.Currency ?? baseCurrency.Value]));
 
-												Option(value: cashAccount.Key.ToString(), TupleArray: tuples.ToArray(), content: cashAccount.Name);
+												Option(value: cashAccount.Key.ToString(), attributes: tuples.ToArray(), name: cashAccount.Name);
 											}
 								}
 						}
@@ -219,62 +219,62 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 
 					using (Td())
 					{
-						using (Div(classes: "form-group", data_bind: "visible: DebitAccount() != null && CreditAccount() != null && DebitAccount().currency != CreditAccount().currency"))
+						using (Div(@class: "form-group", dataBindValue: "visible: DebitAccount() != null && CreditAccount() != null && DebitAccount().currency != CreditAccount().currency"))
 						{
 							using (Div(style: "text-align: center")) using (Label()) Write(Strings.Amount);
 
 							using (Table())
 								using (Tr())
 									using (Td(style: "padding: 0px"))
-										using (Div(classes: "input-group", style: "margin-bottom: 0px"))
+										using (Div(@class: "input-group", style: "margin-bottom: 0px"))
 										{
-											InputText(classes: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", data_bind: "value: DebitAmount");
+											InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", dataBindValue: "value: DebitAmount");
 
-											using (Span(classes: "input-group-addon input-sm", data_bind: "text: (DebitAccount() != null ? DebitAccount().currency : null)")) { }
+											using (Span(@class: "input-group-addon input-sm", dataBindValue: "text: (DebitAccount() != null ? DebitAccount().currency : null)")) { }
 										}
 						}
 
-						using (Div(classes: "form-group", data_bind: "visible: DebitAccount() != null && CreditAccount() != null && DebitAccount().currency == CreditAccount().currency"))
+						using (Div(@class: "form-group", dataBindValue: "visible: DebitAccount() != null && CreditAccount() != null && DebitAccount().currency == CreditAccount().currency"))
 						{
 							using (Div(style: "text-align: center")) using (Label()) Write(Strings.Amount);
 
-							InputText(classes: "form-control input-sm", style: "width: 100px; text-align: right", data_bind: "value: CreditAmount, valueUpdate:'afterkeydown', visible: CreditAccount() == null || CreditAccount().currency == null");
+							InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", dataBindValue: "value: CreditAmount, valueUpdate:'afterkeydown', visible: CreditAccount() == null || CreditAccount().currency == null");
 
-							using (Div(data_bind: "visible: CreditAccount() != null && CreditAccount().currency != null"))
+							using (Div(dataBindValue: "visible: CreditAccount() != null && CreditAccount().currency != null"))
 								using (Table())
 									using (Tr())
 										using (Td(style: "padding: 0px"))
-											using (Div(classes: "input-group", style: "margin-bottom: 0px"))
+											using (Div(@class: "input-group", style: "margin-bottom: 0px"))
 											{
-												InputText(classes: "form-control input-sm", style: "width: 100px; text-align: right", data_bind: "value: CreditAmount, valueUpdate:'afterkeydown'");
+												InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", dataBindValue: "value: CreditAmount, valueUpdate:'afterkeydown'");
 
-												using (Span(classes: "input-group-addon input-sm", data_bind: "text: (CreditAccount() != null ? CreditAccount().currency : null)")) { }
+												using (Span(@class: "input-group-addon input-sm", dataBindValue: "text: (CreditAccount() != null ? CreditAccount().currency : null)")) { }
 											}
 						}
 					}
 
 					using (Td())
 					{
-						using (Div(classes: "form-group", data_bind: "visible: DebitAccount() != null && DebitAccount().type == 'bank'"))
+						using (Div(@class: "form-group", dataBindValue: "visible: DebitAccount() != null && DebitAccount().type == 'bank'"))
 						{
 							using (Div(style: "text-align: center")) using (Label()) Write(Strings.Status);
 
-							using (Div(classes: "controls"))
-								using (Select(data_bind: "select2value: DebitClearStatus"))
+							using (Div(@class: "controls"))
+								using (Select(dataBindValue: "select2value: DebitClearStatus"))
 								{
-									Option(value: BankClearStatus.Uncleared.ToString(), content: Strings.Uncleared);
-									Option(value: BankClearStatus.Cleared.ToString(), content: Strings.Cleared);
+									Option(value: BankClearStatus.Uncleared.ToString(), name: Strings.Uncleared);
+									Option(value: BankClearStatus.Cleared.ToString(), name: Strings.Cleared);
 								}
 						}
 					}
 
 					using (Td())
 					{
-						using (Div(classes: "form-group", data_bind: "visible: DebitAccount() != null && DebitAccount().type == 'bank' && DebitClearStatus() == '" + BankClearStatus.Cleared.ToString() + "'"))
+						using (Div(@class: "form-group", dataBindValue: "visible: DebitAccount() != null && DebitAccount().type == 'bank' && DebitClearStatus() == '" + BankClearStatus.Cleared.ToString() + "'"))
 						{
 							using (Label()) Write("&nbsp;");
 
-							using (Div(classes: "controls")) InputDate("DebitClearDate", placeholder: Strings.Date);
+							using (Div(@class: "controls")) InputDate("DebitClearDate", placeholder: Strings.Date);
 						}
 					}
 				}

@@ -15,64 +15,64 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 
         protected override void InnerGet()
         {
-            using (Div("form-group pull-right"))
+            using (Div(@class: "form-group pull-right"))
             {
                 using (Label()) Write(Strings.CreditLimit);
-                InputText(clazz: "form-control input-sm", style: "width: 100px", placeholder: Strings.Optional, bind: "value: CreditLimit");
+                InputText(@class: "form-control input-sm", style: "width: 100px", placeholder: Strings.Optional, dataBindValue: "value: CreditLimit");
             }
 
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Strings.Name);
-                InputText(clazz: "form-control input-sm", style: "width: 300px", bind: "value: Name");
-                using (P("help-block")) Write(Strings.BankAccountNameExamples);
+                InputText(@class: "form-control input-sm", style: "width: 300px", dataBindValue: "value: Name");
+                using (P(@class: "help-block")) Write(Strings.BankAccountNameExamples);
             }
 
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Strings.AccountNumber);
-                InputText(clazz: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, bind: "value: AccountNumber");
+                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, dataBindValue: "value: AccountNumber");
             }
 
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Strings.FinancialInstitution);
-                InputText(clazz: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, bind: "value: FinancialInstitution");
+                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, dataBindValue: "value: FinancialInstitution");
             }
 
             var baseCurrency = this.GetBaseCurrency();
 
             if (baseCurrency != null)
             {
-                using (Div("form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label()) Write(Strings.Currency);
 
-                    using (var div = Div("controls"))
+                    using (var div = Div(@class: "controls"))
                     {
-                        using (Select(style: "width: 300px", bind: "select2data: Currency", placeholder: $"{baseCurrency.Code} - {baseCurrency.Name}"))
+                        using (Select(style: "width: 300px", dataBindValue: "select2data: Currency", placeholder: $"{baseCurrency.Code} - {baseCurrency.Name}"))
                         {
                             Option();
 
-                            foreach (var currency in Currencies.Values)
+                            foreach (var currency in Manager.Model.Master.Currencies.Values)
                             {
                                 if (currency.Key == baseCurrency.Key)
                                     continue;
 
-                                Option(value: currency.Key, @private: new Tag("currency", currency.Code), text: $"{currency.Code} - {currency.Name}");
+                                Option(value: currency.Key.ToString(), attributes: Tuple.Create("currency", currency.Code), name: $"{currency.Code} - {currency.Name}");
                             }
                         }
                     }
                 }
             }
 
-            var startDate = StartDate.GetStartDate(Objects, FileID.Value);
+            var startDate = Manager.Query.StartDate.GetStartDate(Objects, FileID.Value);
 
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label("checkbox", style: "margin-bottom: 5px"))
                 {
-                    InputCheckbox(style: "margin-top: 3px", bind: "checked: HasStartingBalance");
+                    InputCheckbox(style: "margin-top: 3px", dataBindValue: "checked: HasStartingBalance");
 
                     if (startDate == null)
                         Write(Strings.StartingBalance);
@@ -80,7 +80,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                         Write(string.Format(Strings.StartingBalanceAsAt, startDate.Value.ToLocalShortDisplayString()));
                 }
 
-                using (Div(@class: null, style: null, bind: "visible: HasStartingBalance"))
+                using (Div(@class: null, style: null, dataBindValue: "visible: HasStartingBalance"))
                 {
                     if (startDate == null)
                     {
@@ -94,15 +94,15 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                         using (Tr())
                         {
                             using (Td())
-                                InputText(clazz: "form-control input-sm", style: "width: 100px; margin-bottom: 0px; text-align: center", value: startDate.Value.ToLocalShortDisplayString(), disabled: true);
+                                InputText(@class: "form-control input-sm", style: "width: 100px; margin-bottom: 0px; text-align: center", value: startDate.Value.ToLocalShortDisplayString(), disabled: true);
 
                             using (Td())
                             using (Div(@class: "input-group", style: "margin-bottom: 0px"))
                             {
-                                InputText(clazz: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", bind: "value: StartingBalance");
+                                InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", dataBindValue: "value: StartingBalance");
                                 if (baseCurrency != null)
                                 {
-                                    using (Span(@class: "input-group-addon input-sm", text: "text: (Currency() != null ? Currency().currency : '" + baseCurrency.Code + "')"))
+                                    using (Span(@class: "input-group-addon input-sm", dataBindValue: "text: (Currency() != null ? Currency().currency : '" + baseCurrency.Code + "')"))
                                     {
                                     }
                                 }

@@ -29,7 +29,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 
         public override void Get()
         {
-            var accounts = GetAccounts().ToDictionary(x => x.Key);
+            var accounts = this.GetAccounts().ToDictionary(x => x.Key);
 
             if (accounts.ContainsKey(ChartOfAccounts.Suspense))
             {
@@ -146,20 +146,20 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.checked); });
                 });");
                 }
-                using (Div(className: "panel panel-default"))
+                using (Div(@class: "panel panel-default"))
                 {
-                    using (var form = Form(new UncategorizedBankTransactions().ToUrl(), method: "GET", className: "form-inline"))
-                    using (var header = Div(className: "panel-heading", style: "border-bottom: 1px solid #ddd"))
+                    using (var form = Form(new UncategorizedBankTransactions().ToUrl(), method: "GET", @class: "form-inline"))
+                    using (var header = Div(@class: "panel-heading", style: "border-bottom: 1px solid #ddd"))
                     {
-                        using (Span(className: "header", style: "margin-right: 10px")) Write(Strings.UncategorizedTransactions);
+                        using (Span(@class: "header", style: "margin-right: 10px")) Write(Strings.UncategorizedTransactions);
                         InputHidden(name: "FileID", value: FileID.ToString());
                         InputHidden(name: "BankAccount", value: BankAccount.ToString());
 
-                        using (Div(className: "form-group")) InputText(className: "form-control input-sm", name: "Term", value: Term, placeholder: Strings.Search);
+                        using (Div(@class: "form-group")) InputText(@class: "form-control input-sm", name: "Term", value: Term, placeholder: Strings.Search);
 
                         Write("&nbsp;");
 
-                        using (Button(className: "btn btn-default btn-sm")) Write(Strings.Search);
+                        using (Button(@class: "btn btn-default btn-sm")) Write(Strings.Search);
                     }
 
                     var count = result - items.Count;
@@ -168,7 +168,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
 
                     if (pageItems.Count == 0)
                     {
-                        using (Div(className: "well", style: "text-align: center; padding: 50px"))
+                        using (Div(@class: "well", style: "text-align: center; padding: 50px"))
                         using (Span(style: "color: #ccc; font-size: 18px; font-weight: bold; text-shadow: 1px 1px 0px #fff"))
                         {
                             Write(Strings.Empty);
@@ -179,7 +179,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
 
                     using (var form = Form(ToUrl(), method: "POST"))
                     {
-                        using (Table(className: "table table-striped", style: "margin-bottom: 0px"))
+                        using (Table(@class: "table table-striped", style: "margin-bottom: 0px"))
                         {
                             using (THead())
                             using (var row = Tr())
@@ -208,7 +208,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
                                     {
                                         if (bankRule != null)
                                         {
-                                            InputCheckbox(name: "Items[" + i + "].Key", value: item.Key.ToString(), className: "bulk");
+                                            InputCheckbox(name: "Items[" + i + "].Key", value: item.Key.ToString(), @class: "bulk");
                                             InputHidden(name: "Items[" + i + "].Line", value: item.Line.ToString());
                                         }
                                         else
@@ -227,7 +227,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
                                                 Referrer = ToReferrer(),
                                             }.ToUrl();
 
-                                            using (A(editLink, className: "btn btn-default btn-xs")) Write(Strings.Edit);
+                                            using (A(editLink, @class: "btn btn-default btn-xs")) Write(Strings.Edit);
                                         }
 
                                         if (item.Type == typeof(Receipt))
@@ -239,7 +239,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
                                                 Referrer = ToReferrer(),
                                             }.ToUrl();
 
-                                            using (A(editLink, className: "btn btn-default btn-xs")) Write(Strings.Edit);
+                                            using (A(editLink, @class: "btn btn-default btn-xs")) Write(Strings.Edit);
                                         }
                                     }
                                     using (Td(style: "text-align: center; width: 1px; white-space: nowrap")) Write(item.Date.ToLocalShortDisplayString());
@@ -273,22 +273,22 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
                                                 Referrer = referrer,
                                             }.ToUrl();
 
-                                            using (A(newBankRuleLink, className: "btn btn-xs btn-default", style: "margin-left: 5px")) Write(Strings.NewBankRule);
+                                            using (A(newBankRuleLink, @class: "btn btn-xs btn-default", style: "margin-left: 5px")) Write(Strings.NewBankRule);
                                         }
                                     }
                                     using (Td(style: "font-size: 11px; color: #666")) WriteMark((item.Description ?? string.Empty).Replace("\n", "<br />"), Term);
                                     using (Td()) WriteMark(item.Contact, Term);
-                                    using (Td(className: "text-align-right", style: "font-weight: bold; width: 100px; white-space: nowrap"))
+                                    using (Td(@class: "text-align-right", style: "font-weight: bold; width: 100px; white-space: nowrap"))
                                     using (Span(style: item.Amount < 0 ? "color: red" : null)) Write(item.Amount.ToCurrencyString(currency, true));
                                 }
                             }
 
                             InputHidden(name: "Items", value: i.ToString());
                         }
-                        using (Div(className: "panel-footer"))
+                        using (Div(@class: "panel-footer"))
                         {
                             Img("resources/webalys/_32px/interface-1.png", style: "opacity: 0.1");
-                            InputSubmit(className: "btn btn-success", value: Strings.BulkUpdate, style: "font-weight: bold; margin-left: 10px");
+                            InputSubmit(@class: "btn btn-success", value: Strings.BulkUpdate, style: "font-weight: bold; margin-left: 10px");
                         }
                         Pagination(Skip.Value, Take.Value, items.Count, new UncategorizedBankTransactions { FileID = FileID, BankAccount = BankAccount }.ToUrl(), true);
                     }
@@ -319,7 +319,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
                 return;
             }
 
-            var accounts = GetAccounts().ToDictionary(x => x.Key);
+            var accounts = this.GetAccounts().ToDictionary(x => x.Key);
 
             if (accounts.ContainsKey(ChartOfAccounts.Suspense))
             {

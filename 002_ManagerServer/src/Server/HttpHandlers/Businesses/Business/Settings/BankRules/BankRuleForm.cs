@@ -63,7 +63,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.BankRules
 												this.Option(null, null, null, account.Key.ToString(), null, account.NameWithCode);
 								}
 							}
-							var taxCodes = TaxCodes.GetTaxCodes(this.Objects, FileID.Value);
+							var taxCodes = Manager.Query.TaxCodes.GetTaxCodes(this.Objects, FileID.Value);
 							if (taxCodes.Any())
 								using (this.Td(null, null, "padding-left: 5px"))
 								using (var select = this.Select(null, null, null, "select2data: TaxCode", null, null, false, Tuple.Create<String, string>("placeholder", Strings.NoTax)))

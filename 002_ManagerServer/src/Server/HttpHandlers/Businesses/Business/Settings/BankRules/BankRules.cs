@@ -38,7 +38,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.BankRules
 			var accounts = Objects.Get(FileID.Value).OfType<BankAccount>().ToDictionary(x => x.Key, x => x.Name);
 			var bankRules = Objects.Get(FileID.Value).OfType<BankRule>().ToArray();
 			var generalLedgerAccounts = Objects.Get(FileID.Value).OfType<GeneralLedgerAccount>().ToDictionary(x => x.Key, x => x.Name);
-			var taxCodes = TaxCodes.GetTaxCodes(Objects, FileID.Value).ToDictionary(x => x.Key);
+			var taxCodes = Manager.Query.TaxCodes.GetTaxCodes(Objects, FileID.Value).ToDictionary(x => x.Key);
 			var rows = new Row[bankRules.Length];
 			for (var i = 0; i < rows.Length; i++)
 			{

@@ -3,7 +3,6 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using HttpFramework.ModelBinding;
 	using Manager;
 	using Manager.Query;
 	using Manager.Globalization;
@@ -12,7 +11,6 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 	using Manager.Model.Master;
 	using ManagerServer.Helpers.Forms;
 	using HttpFramework;
-	using Manager.Model.Persistence;
 	using Query = Manager.Query;
 
 	sealed class PaymentForm : Form<Payment>
@@ -123,11 +121,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 
                     using (Div(null, "input-group"))
                     {
-                        using (Span(className: "input-group-addon"))
+                        using (Span(@class: "input-group-addon"))
                         {
                             Write("#");
                         }
-                        InputText(null, "form-control input-sm", width: 80, style: "text-align: center", placeholder: Strings.Optional, data_bind: "value: Reference");
+                        InputText(null, "form-control input-sm", style: "width: 80px; text-align: center", placeholder: Strings.Optional, dataBindValue: "value: Reference");
                     }
                 }
             }
@@ -142,8 +140,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                 }
             }
 
-            var baseCurrency = BaseCurrency.GetBaseCurrency(this.Objects, FileID.Value);
-            var currencies = Currencies.Values.ToDictionary(x => x.Key, x => x.Code);
+            var baseCurrency = Manager.Query.BaseCurrency.GetBaseCurrency(this.Objects, FileID.Value);
+            var currencies = Manager.Model.Master.Currencies.Values.ToDictionary(x => x.Key, x => x.Code);
             using (Table())
             {
                 using (Tr())
@@ -158,11 +156,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                             {
                                 if (Key == null && CreditAccount != null)
                                 {
-                                    this.InputText(null, "form-control input-sm", width: 300, disabled: true, data_bind: "value: CreditAccount().text", placeholder: null);
+                                    this.InputText(null, "form-control input-sm", style: "width: 300px", disabled: true, dataBindValue: "value: CreditAccount().text", placeholder: null);
                                 }
                                 else
                                 {
-                                    using (Select(null, null, style: "width: 300px", data_bind: "select2data: CreditAccount", multiple: false, placeholder: Strings.Suspense))
+                                    using (Select(null, null, style: "width: 300px", dataBindValue: "select2data: CreditAccount", multiple: false, placeholder: Strings.Suspense))
                                     {
                                         Option();
                                         var bankAccounts = (this.Objects.Get(FileID.Value).OfType<BankAccount>().OrderBy(x => x.Name)).ToArray();
@@ -180,7 +178,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                                                         attributes.Add(new Tuple<string, string>("currency", currencies[currency]));
                                                     }
 
-                                                    Option(value: bankAccount.Key.ToString(), text: bankAccount.Name, attributes: attributes.ToArray());
+                                                    Option(value: bankAccount.Key.ToString(), name: bankAccount.Name, attributes: attributes.ToArray());
                                                 }
                                             }
                                         }
@@ -200,7 +198,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                                                         attributes.Add(new Tuple<string, string>("currency", currencies[currency]));
                                                     }
 
-                                                    Option(value: cashAccount.Key.ToString(), text: cashAccount.Name, attributes: attributes.ToArray());
+                                                    Option(value: cashAccount.Key.ToString(), name: cashAccount.Name, attributes: attributes.ToArray());
                                                 }
                                             }
                                         }
@@ -211,19 +209,19 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                     }
                     using (Td())
                     {
-                        using (Div(null, "form-group", style: null, data_visible: "CreditAccount() != null && CreditAccount().type == 'bank'"))
+                        using (Div(null, "form-group", style: null, dataBindValue: "visible: CreditAccount() != null && CreditAccount().type == 'bank'"))
                         {
                             using (Label())
                                 Write(Strings.Status);
                             if (Key == null && Cleared != null)
                             {
-                                InputText(null, "form-control input-sm", width: 100, read_only: true, value: Cleared.Value ? Strings.Cleared : Strings.Uncleared);
+                                InputText(null, "form-control input-sm", style: "width: 100px", readOnly: true, value: Cleared.Value ? Strings.Cleared : Strings.Uncleared);
                             }
                             else
                             {
                                 using (Div(null, "controls"))
                                 {
-                                    using (Select(null, null, null, data_bind: "select2value: BankClearStatus"))
+                                    using (Select(null, null, null, dataBindValue: "select2value: BankClearStatus"))
                                     {
                                         Option(null, null, null, BankClearStatus.Cleared.ToString(), null, Strings.Cleared);
                                         Option(null, null, null, BankClearStatus.Uncleared.ToString(), null, Strings.Uncleared);
@@ -236,7 +234,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                     {
                         using (Td())
                         {
-                            using (Div(null, "form-group", style: null, data_visible: "CreditAccount() != null && CreditAccount().type == 'bank' && BankClearStatus() == '" + BankClearStatus.Cleared + "'"))
+                            using (Div(null, "form-group", style: null, dataBindValue: "visible: CreditAccount() != null && CreditAccount().type == 'bank' && BankClearStatus() == '" + BankClearStatus.Cleared + "'"))
                             {
                                 using (Label())
                                     Write("&nbsp;");
@@ -250,7 +248,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                 }
             }
 
-            using (Div(null, null, null, data_visible: "CreditAccount() != null"))
+            using (Div(null, null, null, dataBindValue: "visible: CreditAccount() != null"))
             {
                 using (Div(null, "form-group"))
                 {
@@ -258,7 +256,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                         Write(Strings.Payee);
                     using (Div(null, "controls"))
                     {
-                        this.InputStringAutocomplete("Payee", width: "300px", autoCompleteUrl: new ContactAutocomplete { FileID = FileID }.ToUrl());
+                        this.InputStringAutocomplete("Payee", style: "width: 300px", autocomplete: new ContactAutocomplete { FileID = FileID }.ToUrl());
                     }
                 }
 
@@ -266,53 +264,15 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
                 {
                     using (Label())
                         Write(Strings.Description);
-                    this.InputText(null, "form-control input-sm", width: 500, data_bind: "value: Description, valueUpdate:'afterkeydown'");
+                    this.InputText(null, "form-control input-sm", style: "width: 500px", dataBindValue: "value: Description, valueUpdate:'afterkeydown'");
                 }
 
-                this.DisplayLines("Lines", FileID, true,
-                        showFreeSize: false,
-                        showFreeDimension: false,
-                        showProduct: false,
-                        showSerial: false,
-                        showDescription: true,
-                        showUnitPrice: false,
-                        showTaxRateCalculator: false,
-                        showAccount: true,
-                        showQuantityInput: false,
-                        showCustomer: true,
-                        showForCustomer: true,
-                        showWho: true,
-                        showPurchaseOrder: false,
-                        showSalesOrder: false,
-                        showPurchaseInvoice: PurchaseInvoice != null,
-                        showSalesInvoice: SalesInvoice != null,
-                        showTaxRate: false,
-                        showTaxRate2: false,
-                        showTaxInclusive: false,
-                        showTotal: false,
-                        showDueDate: false,
-                        showActivity: false,
-                        showJob: false,
-                        showSupplier: false,
-                        showForSupplier: false,
-                        enabled: true,
-                        showCurrency: true,
-                        showForCurrency: true,
-                        showExchangeRate: true,
-                        focusField: "Description",
-                        master: true,
-                        showRowWise: true,
-                        showColumnWise: true,
-                        showCustomFields: false,
-                        currencyDataBind: "CreditAccount().currency",
-                        showAnalysis: true,
-                        showAccountCurrency: true
-                    );
+                this.DisplayLines("Lines", FileID, true, false, false, false, true, false, false, true, true, true, false, true, false, false, true, true, true, false, true, true, false, true, false, "Description", true, true, true, true, true, false, "CreditAccount().currency");
                 using (Div(null, "form-group"))
                 {
                     using (Label())
                         Write(Strings.Notes);
-                    this.Textarea(null, "form-control input-sm", "width: 400px; height: 100px", data_bind: "value: Notes", autofocus: true);
+                    this.Textarea(null, "form-control input-sm", "width: 400px; height: 100px", dataBindValue: "value: Notes", autofocus: true);
                 }
             }
         }

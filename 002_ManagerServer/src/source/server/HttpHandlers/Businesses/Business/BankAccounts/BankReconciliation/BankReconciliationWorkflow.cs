@@ -1,3 +1,9 @@
+using System;
+using System.Linq;
+using Manager.Model;
+using Manager.Model.Enums;
+using ManagerServer.Extensions;
+
 namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts.BankReconciliation;
 
 internal sealed class BankReconciliationWorkflow : HtmlResource
