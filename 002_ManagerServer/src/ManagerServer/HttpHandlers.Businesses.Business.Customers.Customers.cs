@@ -2,7 +2,7 @@ using Manager;
 using Manager.Globalization;
 using Manager.Model.Enums;
 using Manager.Query;
-using Manager.Serialization;
+using static Manager.Serialization;
 using ManagerServer.Extensions;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Manager;
 using Manager.Globalization;
-using ManagerServer.Server;
 using System;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStatement

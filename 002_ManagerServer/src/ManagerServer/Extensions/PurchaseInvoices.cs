@@ -1,5 +1,4 @@
 using Manager;
-using Manager.Correspondence;
 using Manager.Model;
 using Manager.Model.Enums;
 using Manager.Query;

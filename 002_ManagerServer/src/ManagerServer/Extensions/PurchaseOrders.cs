@@ -1,5 +1,4 @@
 using Manager;
-using Manager.Correspondence;
 using Manager.Model;
 using Manager.Query;
 using System;

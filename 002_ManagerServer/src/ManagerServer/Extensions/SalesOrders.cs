@@ -4,7 +4,6 @@ using Manager;
 using Manager.Model;
 using ManagerServer;
 using HttpFramework;
-using Manager.Data;
 using Manager.Query;
 using Manager.Model.Enums;
 using System.Collections.Generic;

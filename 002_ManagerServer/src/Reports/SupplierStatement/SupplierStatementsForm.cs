@@ -1,6 +1,5 @@
 using System;
 using HttpFramework.Html;
-using HttpFramework.Model;
 using Manager;
 using Manager.Globalization;
 using Manager.Model;

@@ -1,5 +1,4 @@
 using System.Linq;
-using ManagerServer.Model;
 using System;
 using Manager;
 using Manager.Model;

@@ -5,7 +5,7 @@ using System.Linq;
 namespace ManagerServer.HttpHandlers.Businesses.Business.DebitNotes {
   
   
-  internal sealed class DebitNoteForm : global::ManagerServer.Helpers.Forms.Form<global::Manager.Model.DebitNote> {
+  internal sealed class DebitNoteForm : global::ManagerServer.HttpHandlers.Form<global::Manager.Model.DebitNote> {
     
     protected override global::System.String Text {
       get {

@@ -1,7 +1,6 @@
 using System.Web;
 using Manager.Globalization;
 using ManagerServer.Extensions;
-using FluentValidation;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ViewTemplates
 {

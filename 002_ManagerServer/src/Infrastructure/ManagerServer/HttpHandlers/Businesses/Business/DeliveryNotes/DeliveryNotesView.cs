@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using HttpFramework;
 using HttpFramework.Html;
-using HttpFramework.Server.Handlers;
 using ManagerServer.Extensions;
 using ManagerServer.HttpHandlers.Businesses.Business.Settings.Logo;
 using Manager.Model;

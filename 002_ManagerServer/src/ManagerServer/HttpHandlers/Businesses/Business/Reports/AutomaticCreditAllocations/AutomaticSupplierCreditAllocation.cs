@@ -4,7 +4,7 @@ using ManagerServer.Extensions;
 using System.Linq;
 using ManagerServer.HttpHandlers.Businesses.Business.Reports.Report;
 using Manager.Query;
-using MTransaction = Manager.Model.Transaction;
+using MTransaction = Manager.Query.Transaction;
 using Manager.Model;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.AutomaticCreditAllocations

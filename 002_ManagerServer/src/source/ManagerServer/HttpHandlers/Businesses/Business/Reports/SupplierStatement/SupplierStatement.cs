@@ -1,5 +1,4 @@
 using HttpFramework;
-using HttpFramework.Authentication;
 using HttpFramework.Html;
 using Manager;
 using Manager.Globalization;
@@ -7,9 +6,6 @@ using Manager.Model;
 using Manager.Model.Enums;
 using Manager.Query;
 using ManagerServer.Extensions;
-using ManagerServer.Extensions.Businesses.Business.Reports.OpenAccountItems;
-using ManagerServer.HttpHandlers.Businesses.Business.Documents;
-using ManagerServer.Liquid;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
