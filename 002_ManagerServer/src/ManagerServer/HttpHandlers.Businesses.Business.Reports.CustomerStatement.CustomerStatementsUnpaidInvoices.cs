@@ -72,7 +72,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 			var dictionary2 = (from x in this.Objects.Get(this.FileID.Value).OfType<SalesInvoice>()
 			where x.IssueDate <= this.To
 			select x).ToDictionary((SalesInvoice x) => x.Key);
-			foreach (var anon in (from x in GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, this.FileID.Value, AccountingBasis.Accrual).Where((Transaction x) => x.Date <= this.To)
+			foreach (var anon in (from x in Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, this.FileID.Value, AccountingBasis.Accrual).Where((Transaction x) => x.Date <= this.To)
 			where x.Account == ChartOfAccounts.AccountsReceivable
 			group x by x.SalesInvoice.Value into x
 			select new

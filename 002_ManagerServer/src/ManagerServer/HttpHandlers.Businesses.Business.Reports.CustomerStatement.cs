@@ -61,7 +61,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 				Currency = ((baseCurrency == null) ? null : ((x.Currency == null) ? baseCurrency : x.Currency))
 			}).ToDictionary((Item x) => x.Customer);
 			var dictionary2 = this.Objects.Get(this.FileID.Value).OfType<SalesInvoice>().ToDictionary((SalesInvoice x) => x.Key);
-			foreach (Transaction current in (from x in GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, this.FileID.Value, AccountingBasis.Accrual).Where((Transaction x) => x.Date <= this.To)
+			foreach (Transaction current in (from x in Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, this.FileID.Value, AccountingBasis.Accrual).Where((Transaction x) => x.Date <= this.To)
 			where x.Account == ChartOfAccounts.AccountsReceivable || x.Account == ChartOfAccounts.CustomerCredits
 			select x).ToArray<Transaction>())
 			{

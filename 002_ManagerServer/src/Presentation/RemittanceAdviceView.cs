@@ -24,13 +24,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.RemittanceAdvic
 			using (new Template(this, Strings.RemittanceAdvice))
 			{
 				var supplier = Objects.Get(FileID.Value).OfType<Supplier>().Single(x => x.Key == Supplier);
-				var template = Objects.Get(FileID.Value).OfType<SalesInvoiceTemplate>().FirstOrDefault(x => x.Key == Serialization.SalesInvoiceTemplate);
-				var businessDetails = (Objects.Get(FileID.Value).OfType<BusinessDetails>().FirstOrDefault(x => x.Key == Serialization.BusinessDetails) ?? new BusinessDetails());
-				var envelope = (Objects.Get(FileID.Value).OfType<WindowFacedEnvelope>().FirstOrDefault(x => x.Key == Serialization.WindowFacedEnvelope) ?? new WindowFacedEnvelope());
+				var template = Objects.Get(FileID.Value).OfType<SalesInvoiceTemplate>().FirstOrDefault(x => x.Key == Manager.Serialization.SalesInvoiceTemplate);
+				var businessDetails = (Objects.Get(FileID.Value).OfType<BusinessDetails>().FirstOrDefault(x => x.Key == Manager.Serialization.BusinessDetails) ?? new BusinessDetails());
+				var envelope = (Objects.Get(FileID.Value).OfType<WindowFacedEnvelope>().FirstOrDefault(x => x.Key == Manager.Serialization.WindowFacedEnvelope) ?? new WindowFacedEnvelope());
 
-				var transactions = GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Cash).Where(x => x.Date <= Date);
+				var transactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Cash).Where(x => x.Date <= Date);
 
-				var balances = transactions.Where(x => x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice.HasValue && x.Type == TransactionType.Invoice).GroupBy(x => x.PurchaseInvoice.Value).ToDictionary(x => x.Key, x => x.Sum(y => y.AccountAmount) * -1);
+				var balances = transactions.Where(x => x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice.HasValue && x.Type == TransactionType.PurchaseInvoice).GroupBy(x => x.PurchaseInvoice.Value).ToDictionary(x => x.Key, x => x.Sum(y => y.AccountAmount) * -1);
 				var amounts = transactions.Where(x => x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice.HasValue).GroupBy(x => x.PurchaseInvoice.Value).ToDictionary(x => x.Key, x => x.Sum(y => y.AccountAmount) * -1);
 
 				transactions = transactions.Where(x => x.Key == Transaction && x.Supplier == Supplier && x.AccountAmount != 0).ToArray();
@@ -46,20 +46,20 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.RemittanceAdvic
 					businessDetails.BusinessName = BusinessName.GetBusinessName(this);
 				}
 
-				using (Div(className: "panel panel-default"))
+				using (Div(@class: "panel panel-default"))
 				{
-					using (Div(className: "panel-heading"))
+					using (Div(@class: "panel-heading"))
 					{
-						using (Span(className: "header", style: "margin-right: 10px")) Write(Strings.RemittanceAdvice);
+						using (Span(@class: "header", style: "margin-right: 10px")) Write(Strings.RemittanceAdvice);
 
-						var emailTemplate = this.GetEmailTemplate(Serialization.EmailTemplateRemittanceAdvice);
+						var emailTemplate = this.GetEmailTemplate(Manager.Serialization.EmailTemplateRemittanceAdvice);
 
 						PrintEmailButtons.WritePrintEmailButtons(this, emailTemplate.Subject, supplier.Email, emailTemplate.Body);
 					}
 
-					using (Div(className: "panel-body well"))
+					using (Div(@class: "panel-body well"))
 					{
-						using (Div(id: "printable-content", className: "panel", style: "max-width: 800px; font-size: 12px; padding: 30px"))
+						using (Div(id: "printable-content", @class: "panel", style: "max-width: 800px; font-size: 12px; padding: 30px"))
 						{
 							using (Style())
 							{
@@ -150,7 +150,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.RemittanceAdvic
 
 							using (Div(style: "clear: both")) { }
 
-							using (Table(className: "invoice-lines", style: "width: 100%; margin-top: 20px; border-spacing: 0px; margin-bottom: 0px; border-top: 1px solid #000"))
+							using (Table(@class: "invoice-lines", style: "width: 100%; margin-top: 20px; border-spacing: 0px; margin-bottom: 0px; border-top: 1px solid #000"))
 							{
 								using (THead())
 								using (Tr())
@@ -177,11 +177,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.RemittanceAdvic
 
 										using (Tr())
 										{
-											using (Td(className: "center", style: "border-left: 1px solid #000; text-align: center")) Write(elements[t.PurchaseInvoice.Value].IssueDate.ToLocalShortDisplayString());
-											using (Td(className: "description", style: "border-left: 1px solid #000")) Write(Strings.Invoice + " #" + elements[t.PurchaseInvoice.Value].Reference);
-											using (Td(className: "amount", style: "border-left: 1px solid #000")) if (balances.ContainsKey(t.PurchaseInvoice.Value)) Write(balances[t.PurchaseInvoice.Value].ToCurrencyString(supplierCurrency, true));
-											using (Td(className: "amount", style: "border-left: 1px solid #000; font-weight: bold")) Write(t.AccountAmount.ToCurrencyString(supplierCurrency, true));
-											using (Td(className: "amount", style: "border-left: 1px solid #000; border-right: 1px solid #000")) Write(amounts[t.PurchaseInvoice.Value].ToCurrencyString(supplierCurrency, true));
+											using (Td(@class: "center", style: "border-left: 1px solid #000; text-align: center")) Write(elements[t.PurchaseInvoice.Value].IssueDate.ToLocalShortDisplayString());
+											using (Td(@class: "description", style: "border-left: 1px solid #000")) Write(Strings.Invoice + " #" + elements[t.PurchaseInvoice.Value].Reference);
+											using (Td(@class: "amount", style: "border-left: 1px solid #000")) if (balances.ContainsKey(t.PurchaseInvoice.Value)) Write(balances[t.PurchaseInvoice.Value].ToCurrencyString(supplierCurrency, true));
+											using (Td(@class: "amount", style: "border-left: 1px solid #000; font-weight: bold")) Write(t.AccountAmount.ToCurrencyString(supplierCurrency, true));
+											using (Td(@class: "amount", style: "border-left: 1px solid #000; border-right: 1px solid #000")) Write(amounts[t.PurchaseInvoice.Value].ToCurrencyString(supplierCurrency, true));
 										}
 
 										tr++;
@@ -191,11 +191,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.RemittanceAdvic
 									{
 										using (Tr())
 										{
-											using (Td(className: "center", style: "border-left: 1px solid #000; text-align: center")) Write("-");
-											using (Td(className: "description", style: "border-left: 1px solid #000")) Write("-");
-											using (Td(className: "amount", style: "border-left: 1px solid #000")) Write("-");
-											using (Td(className: "amount", style: "border-left: 1px solid #000; font-weight: bold")) Write(creditTotal.ToCurrencyString(supplierCurrency, true));
-											using (Td(className: "amount", style: "border-left: 1px solid #000; font-weight: bold; border-right: 1px solid #000")) Write("-");
+											using (Td(@class: "center", style: "border-left: 1px solid #000; text-align: center")) Write("-");
+											using (Td(@class: "description", style: "border-left: 1px solid #000")) Write("-");
+											using (Td(@class: "amount", style: "border-left: 1px solid #000")) Write("-");
+											using (Td(@class: "amount", style: "border-left: 1px solid #000; font-weight: bold")) Write(creditTotal.ToCurrencyString(supplierCurrency, true));
+											using (Td(@class: "amount", style: "border-left: 1px solid #000; font-weight: bold; border-right: 1px solid #000")) Write("-");
 										}
 
 										tr++;
@@ -214,8 +214,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.RemittanceAdvic
 									{
 										using (Tr())
 										{
-											using (Td(colSpan: 3)) { }
-											using (Td(className: "amount", style: "border-left: 1px solid #000; border-right: 1px solid #000; border-bottom: 1px solid #000; font-weight: bold")) Write(transactions.Sum(x => x.AccountAmount).ToCurrencyString(supplierCurrency, true));
+											using (Td(colspan: 3)) { }
+											using (Td(@class: "amount", style: "border-left: 1px solid #000; border-right: 1px solid #000; border-bottom: 1px solid #000; font-weight: bold")) Write(transactions.Sum(x => x.AccountAmount).ToCurrencyString(supplierCurrency, true));
 											using (Td()) { }
 										}
 									}

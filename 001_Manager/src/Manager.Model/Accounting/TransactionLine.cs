@@ -9,6 +9,7 @@ namespace Manager.Model
     [ComputedObservable("DebitAsNumber", "var v = Globalize.parseFloat(String(self.Debit() || '')); return isNaN(v) ? 0 : v;")]
     [ComputedObservable("CreditAsNumber", "var v = Globalize.parseFloat(String(self.Credit() || '')); return isNaN(v) ? 0 : v;")]
     [ComputedObservable("LineTotal", "var q = Globalize.parseFloat(String(self.Qty() || '')), d = Globalize.parseFloat(String(self.Discount() || '')); return self.AmountAsNumber() * (isNaN(q) ? 1 : q) * (100 - (isNaN(d) ? 0 : d)) / 100;", 1)]
+    [ComputedObservable("FormattedLineTotal", "var t = self.LineTotal(); return Globalize.format(t, 'n' + t.getDecimals());", 2)]
     [ProtoContract]
     public sealed class TransactionLine
     {

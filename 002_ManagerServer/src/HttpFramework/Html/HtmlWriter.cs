@@ -107,6 +107,11 @@ namespace HttpFramework.Html
             return Open(new P(), "p", Attributes(attributes, "id", id, "class", @class, "style", style, "data-bind", dataBindValue));
         }
 
+        public Pre Pre(string id = null, string @class = null, string style = null, string dataBindValue = null, params Tuple<string, string>[] attributes)
+        {
+            return Open(new Pre(), "pre", Attributes(attributes, "id", id, "class", @class, "style", style, "data-bind", dataBindValue));
+        }
+
         public H1 H1(string id = null, string @class = null, string style = null, string dataBindValue = null, params Tuple<string, string>[] attributes)
         {
             return Open(new H1(), "h1", Attributes(attributes, "id", id, "class", @class, "style", style, "data-bind", dataBindValue));

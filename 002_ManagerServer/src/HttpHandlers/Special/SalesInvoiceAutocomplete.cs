@@ -27,11 +27,11 @@ namespace ManagerServer.HttpHandlers.Special
 
             WriteJson(new
             {
-                Next = xs.Length >= 10,
-                Items = xs.Take(10).Select(x => new
+                more = xs.Length >= 10,
+                results = xs.Take(10).Select(x => new
                 {
-                    Guid = x.Key.ToString(),
-                    Name = x.Name,
+                    id = x.Key.ToString(),
+                    text = x.Name,
                     Currency = baseCurrency.HasValue && x.Customer.HasValue && customers.ContainsKey(x.Customer.Value) && customers[x.Customer.Value].Currency.HasValue ? currencies[customers[x.Customer.Value].Currency.Value] : (string)null
                 }).ToArray()
             });

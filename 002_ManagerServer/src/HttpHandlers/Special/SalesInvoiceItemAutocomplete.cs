@@ -30,11 +30,11 @@ namespace ManagerServer.HttpHandlers.Special
 
             WriteJson(new
             {
-                Next = xs.Length >= 10,
-                Items = xs.Take(10).Select(x => new
+                more = xs.Length >= 10,
+                results = xs.Take(10).Select(x => new
                 {
-                    Guid = x.Key.ToString(),
-                    Name = x.Name,
+                    id = x.Key.ToString(),
+                    text = x.Name,
                     Description = x.Description ?? string.Empty,
                     Discount = x.Discount.ToNumberString(),
                     Account = x.AccountID.HasValue ? x.AccountID.Value.ToString() : string.Empty,

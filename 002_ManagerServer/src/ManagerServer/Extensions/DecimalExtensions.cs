@@ -22,6 +22,12 @@ namespace ManagerServer.Extensions
             return bold ? "<b>" + text + "</b>" : text;
         }
 
+        // a running balance as a positive amount marked Dr (debit) or Cr (credit)
+        public static string ToCurrencyStringAsDrCr(this decimal value, Guid? currency)
+        {
+            return Math.Abs(value).ToCurrencyString(currency) + (value < 0 ? " Cr" : " Dr");
+        }
+
         public static string ToCurrencyString(this decimal? value, Guid? currency)
         {
             return value == null ? string.Empty : value.Value.ToCurrencyString(currency);

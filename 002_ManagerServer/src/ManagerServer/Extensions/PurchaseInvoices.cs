@@ -32,9 +32,9 @@ namespace ManagerServer.Extensions
 
 			var purchaseInvoiceKeys = new HashSet<Guid>(purchaseInvoices.Select(x => x.Key));
 
-			var transactions = GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(httpHandler.Objects, httpHandler.FileID.Value, AccountingBasis.Accrual).Where(x => x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice != null && purchaseInvoiceKeys.Contains(x.PurchaseInvoice.Value)).ToArray();
+			var transactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(httpHandler.Objects, httpHandler.FileID.Value, AccountingBasis.Accrual).Where(x => x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice != null && purchaseInvoiceKeys.Contains(x.PurchaseInvoice.Value)).ToArray();
 
-			var purchaseInvoiceAmounts = transactions.Where(x => x.Type == TransactionType.PayPurchaseInvoice).GroupBy(x => x.PurchaseInvoice.Value).Select(x => new { Key = x.Key, Amount = x.Sum(y => y.AccountAmount) }).ToDictionary(x => x.Key);
+			var purchaseInvoiceAmounts = transactions.Where(x => x.Type == TransactionType.PurchaseInvoice).GroupBy(x => x.PurchaseInvoice.Value).Select(x => new { Key = x.Key, Amount = x.Sum(y => y.AccountAmount) }).ToDictionary(x => x.Key);
 			var purchaseInvoiceBalances = transactions.GroupBy(x => x.PurchaseInvoice.Value).Select(x => new { Key = x.Key, Balance = x.Sum(y => y.AccountAmount) * -1 }).ToDictionary(x => x.Key);
 
 			var baseCurrency = httpHandler.GetBaseCurrencyGuid();

@@ -6,7 +6,7 @@ namespace ManagerServer.Extensions
 {
 	public static class SalesInvoiceReference
 	{
-		public static long GetNextSalesInvoiceReferenceNumber(this HttpFramework.HttpHandler httpHandler)
+		public static long GetNextSalesInvoiceReferenceNumber(this HttpHandler httpHandler)
 		{
 
 			var fileID = httpHandler.FileID.Value;

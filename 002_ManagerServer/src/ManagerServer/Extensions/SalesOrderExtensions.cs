@@ -20,7 +20,7 @@ namespace ManagerServer.Extensions
 					currency = context.Customers[o.Customer.Value].Currency.HasValue ? context.Customers[o.Customer.Value].Currency.Value : currency.Value;
 				}
 			}
-			var decimalDigits = Currencies.GetDecimalDigits(currency);
+			var decimalDigits = Manager.Model.Master.Currencies.GetDecimalDigits(currency);
 
 			if (o.Lines != null)
 			{

@@ -26,34 +26,34 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
 
         protected override void InnerGet()
         {
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.StatementType);
 
-                using (Div("controls"))
-                using (var s = Select(@class: null, style: "width: 200px", bind: "select2value: StatementType"))
+                using (Div(@class: "controls"))
+                using (var s = Select(@class: null, style: "width: 200px", dataBindValue: "select2value: StatementType"))
                 {
                     Option(StatementType.UnpaidInvoices.ToString(), Strings.UnpaidInvoices);
                     Option(StatementType.Transactions.ToString(), Strings.Transactions);
                 }
             }
 
-            using (Div("form-group", bind: "visible: (StatementType() == '" + StatementType.Transactions.ToString() + "')"))
+            using (Div(@class: "form-group", dataBindValue: "visible: (StatementType() == '" + StatementType.Transactions.ToString() + "')"))
             {
                 using (Label())
                     Write(Strings.From);
 
-                using (Div("controls"))
+                using (Div(@class: "controls"))
                     InputDate("From");
             }
 
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.Until);
 
-                using (Div("controls"))
+                using (Div(@class: "controls"))
                     InputDate("To");
             }
         }

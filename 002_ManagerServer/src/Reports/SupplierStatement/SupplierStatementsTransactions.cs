@@ -42,7 +42,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                 .ToDictionary(x => x.Key);
 
             var balanceTransactions =
-                GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual)
+                Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual)
                 .Where(x => x.Date <= this.To)
                 .Where(x => x.Account == ChartOfAccounts.AccountsPayable || 
                     x.Account == ChartOfAccounts.SupplierCredits)

@@ -47,24 +47,24 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BillableExpenses
 
 		protected override void InnerGet()
 		{
-			using (Div(classes: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label())
 				{
 					Write(Strings.Status);
 				}
 
-				using (Div(classes: "controls"))
+				using (Div(@class: "controls"))
 				{
 					using (Div(style: "float: left"))
-					using (Select(data_bind: "select2value: Status"))
+					using (Select(dataBindValue: "select2value: Status"))
 					{
-						Option(value: DisbursementStatus.Uninvoiced.ToString(), text: Strings.Uninvoiced);
-						Option(value: DisbursementStatus.WrittenOff.ToString(), text: Strings.WrittenOff);
-						Option(value: DisbursementStatus.Invoiced.ToString(), text: Strings.Invoiced);
+						Option(value: DisbursementStatus.Uninvoiced.ToString(), name: Strings.Uninvoiced);
+						Option(value: DisbursementStatus.WrittenOff.ToString(), name: Strings.WrittenOff);
+						Option(value: DisbursementStatus.Invoiced.ToString(), name: Strings.Invoiced);
 					}
 
-					using (Div(style: "float: left; margin-left: 5px", data_bind: "visible: Status() == 'Invoiced'"))
+					using (Div(style: "float: left; margin-left: 5px", dataBindValue: "visible: Status() == 'Invoiced'"))
 					{
 						InputItemAutocomplete("SalesInvoice", null, "width: 300px",
 							new BillableExpenseSalesInvoiceAutocomplete
@@ -73,7 +73,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BillableExpenses
 							}.ToUrl(), Strings.SalesInvoice);
 					}
 
-					using (Div(style: "float: left; margin-left: 5px", data_bind: "visible: Status() == 'WrittenOff'"))
+					using (Div(style: "float: left; margin-left: 5px", dataBindValue: "visible: Status() == 'WrittenOff'"))
 					{
 						InputDate("WriteOffDate", null);
 					}

@@ -21,7 +21,7 @@ namespace ManagerServer.Extensions
                     if (context.Customers.ContainsKey(o.Supplier.Value))
                         currency = context.Customers[o.Supplier.Value].Currency ?? currency;
             }
-            int decimalPlaces = Currencies.GetDecimalDigits(currency);
+            int decimalPlaces = Manager.Model.Master.Currencies.GetDecimalDigits(currency);
 
             if (o.Lines != null)
             {

@@ -21,7 +21,7 @@ namespace ManagerServer.Extensions
                     if (context.Customers.ContainsKey(o.To.Value))
                         currency = context.Customers[o.To.Value].Currency ?? currency;
             }
-            int decimalPlaces = Currencies.GetDecimalDigits(currency);
+            int decimalPlaces = Manager.Model.Master.Currencies.GetDecimalDigits(currency);
 
             if (o.Lines != null)
             {
@@ -91,7 +91,7 @@ namespace ManagerServer.Extensions
                     }
                 }
 
-                if (o.RoundingMethod == Manager.Model.Enums.RoundingMethod.Up)
+                if (o.RoundingMethod == Manager.Model.Enums.RoundingMethod.RoundDown)
                 {
                     decimal roundUp = roundingTotal - Math.Floor(roundingTotal);
                     if (roundUp != 0)

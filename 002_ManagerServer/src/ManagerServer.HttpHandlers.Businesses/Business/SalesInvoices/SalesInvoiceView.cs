@@ -51,36 +51,36 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 			var salesInvoice = Objects.Get(FileID.Value).OfType<SalesInvoice>().Single(x => x.Key == Key);
 
 			using (new Template(this, Strings.SalesInvoice))
-			using (Div(css: "panel panel-default"))
+			using (Div(@class: "panel panel-default"))
 			{
-				using (Div(css: "panel-heading"))
+				using (Div(@class: "panel-heading"))
 				using (Table(style: "border-collapse: separate"))
 				using (Tr())
 				{
 					using (Td())
-					using (Span(css: "header")) Write(Strings.SalesInvoice);
+					using (Span(@class: "header")) Write(Strings.SalesInvoice);
 					using (Td(style: "border-right: 1px solid #ddd; padding: 0px 10px"))
 					{
-						using (A(href: new SalesInvoiceForm { FileID = FileID, Key = Key, Referrer = ToReferrer() }.ToUrl(), css: "btn btn-default btn-sm", style: "font-weight: bold")) Write(Strings.Edit);
+						using (A(href: new SalesInvoiceForm { FileID = FileID, Key = Key, Referrer = ToReferrer() }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold")) Write(Strings.Edit);
 						Write("&nbsp;");
-						using (A(href: new SalesInvoiceForm { FileID = FileID, AppendKeyToReferrer = true, Source = Key, Referrer = new SalesInvoiceView { FileID = FileID }.ToReferrer() }.ToUrl(), css: "btn btn-default btn-sm", style: "font-weight: bold")) Write(Strings.Clone);
+						using (A(href: new SalesInvoiceForm { FileID = FileID, AppendKeyToReferrer = true, Source = Key, Referrer = new SalesInvoiceView { FileID = FileID }.ToReferrer() }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold")) Write(Strings.Clone);
 						Write("&nbsp;");
 						{
-							var emailTemplate = this.GetEmailTemplate(Serialization.EmailTemplateSalesInvoice);
+							var emailTemplate = this.GetEmailTemplate(Manager.Serialization.EmailTemplateSalesInvoice);
 							var subject = (emailTemplate.Subject ?? "").Replace("{{reference}}", viewData.reference);
 							this.WritePrintEmailButtons(subject, viewData.customer.email, emailTemplate.Body);
 						}
 						Write("&nbsp;");
-						using (var dropDown = Div(css: "btn-group"))
+						using (var dropDown = Div(@class: "btn-group"))
 						{
-							using (Button(css: "btn btn-default dropdown-toggle btn-sm", style: "font-weight: bold", attributes: new[] { "toggle=dropdown" }))
+							using (Button(@class: "btn btn-default dropdown-toggle btn-sm", style: "font-weight: bold", attributes: new[] { "toggle=dropdown" }))
 							{
 								Write(Strings.CopyTo);
 								Write("&nbsp;…");
 							}
-							using (Ul(css: "dropdown-menu"))
+							using (Ul(@class: "dropdown-menu"))
 							{
-								var tabs = Tabs.GetTabs(this, true);
+								var tabs = ManagerServer.Extensions.Tabs.GetTabs(this, true);
 								if (tabs.CreditNotes.Visible)
 								{
 									using (var li = Li())
@@ -107,11 +107,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 						}
 					}
 					using (Td(style: "border-left: 1px solid #fff"))
-					using (A(href: new ReceiptForm { FileID = FileID, SalesInvoice = Key, Amount = viewData.balance_due, Payer = viewData.customer.name, Referrer = ToReferrer() }.ToUrl(), css: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px")) Write(Strings.ReceiveMoney);
+					using (A(href: new ReceiptForm { FileID = FileID, SalesInvoice = Key, Amount = viewData.balance_due, Payer = viewData.customer.name, Referrer = ToReferrer() }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px")) Write(Strings.ReceiveMoney);
 				}
 				using (Style()) Write("hr { border-color: #000 }");
-				using (Div(css: "panel-body well"))
-				using (Div(id: "printable-content", css: "panel", style: "max-width: 800px; font-size: 12px; padding: 30px"))
+				using (Div(@class: "panel-body well"))
+				using (Div(id: "printable-content", @class: "panel", style: "max-width: 800px; font-size: 12px; padding: 30px"))
 				{
 					string html = null, css = null, liquid = null;
 					ViewTemplate viewTemplate = null;
@@ -287,7 +287,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 						if (!string.IsNullOrWhiteSpace(viewData.notes)) using (Div(style: "margin-top: 20px")) Write(viewData.notes);
 
 						var markdown = new Markdown { StrictBoldItalic = true, AutoNewLines = true };
-						foreach (var customField in Objects.Get(FileID.Value).OfType<CustomField>().Where(x => x.Type == Serialization.SalesInvoice && x.DisplayOnView).OrderBy(x => x.Position).ThenBy(x => x.Name))
+						foreach (var customField in Objects.Get(FileID.Value).OfType<CustomField>().Where(x => x.Type == Manager.Serialization.SalesInvoice && x.DisplayOnView).OrderBy(x => x.Position).ThenBy(x => x.Name))
 						{
 							if (salesInvoice.CustomFields != null && salesInvoice.CustomFields.ContainsKey(customField.Key))
 							{
@@ -317,7 +317,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 					{
 						var template = DotLiquid.Template.Parse(liquid);
 						Hash parameters = FromObject(viewData);
-						var result = template.Render(new RenderParameters { Filters = new[] { typeof(MoneyFilters) }, LocalVariables = parameters });
+						var result = template.Render(new RenderParameters(System.Globalization.CultureInfo.CurrentCulture) { Filters = new[] { typeof(MoneyFilters) }, LocalVariables = parameters });
 						Write(result);
 						return;
 					}
@@ -342,14 +342,14 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 			var salesInvoice = Objects.Get(FileID.Value).OfType<SalesInvoice>().SingleOrDefault(x => x.Key == Key);
 			if (salesInvoice == null) return null;
 
-			var salesInvoiceGuid = Serialization.GetGuidByType(typeof(SalesInvoice));
-			var inventoryItemGuid = Serialization.GetGuidByType(typeof(InventoryItem));
-			var customerGuid = Serialization.GetGuidByType(typeof(Customer));
+			var salesInvoiceGuid = Manager.Serialization.GetGuidByType(typeof(SalesInvoice));
+			var inventoryItemGuid = Manager.Serialization.GetGuidByType(typeof(InventoryItem));
+			var customerGuid = Manager.Serialization.GetGuidByType(typeof(Customer));
 
 			var customersDictionary = Objects.Get(FileID.Value).OfType<Customer>().ToDictionary(x => x.Key);
 			var customFieldsDictionary = Objects.Get(FileID.Value).OfType<CustomField>().GroupBy(x => x.Type).ToDictionary(x => x.Key, x => x.ToArray());
 
-			var template = Objects.Get(FileID.Value).OfType<SalesInvoiceTemplate>().FirstOrDefault(x => x.Key == Serialization.SalesInvoiceTemplate) ?? new SalesInvoiceTemplate();
+			var template = Objects.Get(FileID.Value).OfType<SalesInvoiceTemplate>().FirstOrDefault(x => x.Key == Manager.Serialization.SalesInvoiceTemplate) ?? new SalesInvoiceTemplate();
 			if (string.IsNullOrWhiteSpace(template.Title))
 			{
 				template.Title = Strings.Invoice;
@@ -357,26 +357,26 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 				if (salesInvoice.Lines.Any(x => x.TaxCode != null && taxInvoiceTaxCodes.Contains(x.TaxCode.Value))) template.Title = "Tax Invoice";
 			}
 
-			var paymentAdviceCutaway = Objects.Get(FileID.Value).OfType<PaymentAdviceCutaway>().FirstOrDefault(x => x.Key == Serialization.PaymentAdviceCutaway) ?? new PaymentAdviceCutaway();
+			var paymentAdviceCutaway = Objects.Get(FileID.Value).OfType<PaymentAdviceCutaway>().FirstOrDefault(x => x.Key == Manager.Serialization.PaymentAdviceCutaway) ?? new PaymentAdviceCutaway();
 
 			var businessDetails = this.GetBusinessDetails();
-			var envelope = Objects.Get(FileID.Value).OfType<WindowFacedEnvelope>().FirstOrDefault(x => x.Key == Serialization.WindowFacedEnvelope) ?? new WindowFacedEnvelope();
+			var envelope = Objects.Get(FileID.Value).OfType<WindowFacedEnvelope>().FirstOrDefault(x => x.Key == Manager.Serialization.WindowFacedEnvelope) ?? new WindowFacedEnvelope();
 
 			if (string.IsNullOrWhiteSpace(businessDetails.BusinessName)) businessDetails.BusinessName = this.GetBusinessName();
 
 			var transactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual).Where(x => x.Account == ChartOfAccounts.AccountsReceivable && x.SalesInvoice == Key).ToArray();
 			var balanceDue = transactions.Sum(x => x.AccountAmount);
-			var paidLate = transactions.Where(x => x.Type == Manager.Query.TransactionType.Paidlate).Sum(x => x.AccountAmount);
+			var paidLate = transactions.Where(x => x.Type == Manager.Query.TransactionType.LatePaymentFees).Sum(x => x.AccountAmount);
 
 			var customer = salesInvoice.To != null && customersDictionary.ContainsKey(salesInvoice.To.Value) ? customersDictionary[salesInvoice.To.Value] : new Customer();
 
-			var tabs = Tabs.GetTabs(this, true);
+			var tabs = ManagerServer.Extensions.Tabs.GetTabs(this, true);
 
 			Guid? currency = null;
 			var baseCurrency = this.GetBaseCurrencyGuid();
 			if (baseCurrency != null && customer != null) currency = customer.Currency ?? baseCurrency.Value;
-			var decimalDigits = Currencies.GetDecimalDigits(currency);
-			var prefixSuffix = Objects.Get(FileID.Value).OfType<CurrencyPrefixSuffix>().FirstOrDefault(x => x.Key == Serialization.CurrencyPrefixSuffix) ?? new CurrencyPrefixSuffix();
+			var decimalDigits = Manager.Model.Master.Currencies.GetDecimalDigits(currency);
+			var prefixSuffix = Objects.Get(FileID.Value).OfType<CurrencyPrefixSuffix>().FirstOrDefault(x => x.Key == Manager.Serialization.CurrencyPrefixSuffix) ?? new CurrencyPrefixSuffix();
 			var prefix = prefixSuffix.Prefix;
 			var suffix = prefixSuffix.Suffix;
 			if (!string.IsNullOrWhiteSpace(prefix)) prefix += "&nbsp;";
@@ -419,12 +419,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 			var total = subtotal;
 			var rounding = 0m;
 			if (!salesInvoice.AmountsIncludeTax) total += taxValues.Sum(x => x.Value);
-			if (salesInvoice.RoundingMethod == RoundingMethod.Floor)
+			if (salesInvoice.RoundingMethod == RoundingMethod.RoundDown)
 			{
 				rounding = Math.Floor(total) - total;
 				total += rounding;
 			}
-			if (salesInvoice.RoundingMethod == RoundingMethod.Round)
+			if (salesInvoice.RoundingMethod == RoundingMethod.Nearest)
 			{
 				rounding = Math.Round(total, 0, MidpointRounding.AwayFromZero) - total;
 				total += rounding;
@@ -555,7 +555,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 			viewData.window_faced_envelope.horizontal_padding = envelope.CustomerAddressHorizontalPadding ?? 0;
 			viewData.window_faced_envelope.vertical_padding = envelope.CustomerAddressVerticalPadding ?? 0;
 
-			var decimals = Currencies.GetDecimalDigits(currency);
+			var decimals = Manager.Model.Master.Currencies.GetDecimalDigits(currency);
 			var lines = new List<SalesInvoiceViewData.Line>();
 			foreach (var item in salesInvoice.Lines)
 			{
@@ -659,7 +659,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 			{
 				var template = DotLiquid.Template.Parse(markup);
 				Hash parameters = FromObject(GetViewData());
-				var result = template.Render(new RenderParameters { Filters = new[] { typeof(MoneyFilters) }, LocalVariables = parameters });
+				var result = template.Render(new RenderParameters(System.Globalization.CultureInfo.CurrentCulture) { Filters = new[] { typeof(MoneyFilters) }, LocalVariables = parameters });
 				return result;
 			}
 			catch (SyntaxException ex)

@@ -23,8 +23,8 @@ namespace ManagerServer.HttpHandlers.Special {
 			}
 			items = items.Skip ((Page - 1) * 10).ToArray ();
 			WriteJson (new {
-				hasMore = items.Length >= 10,
-				items = items.Take (10).Select (x => new {
+				more = items.Length >= 10,
+				results = items.Take (10).Select (x => new {
 					id = x.Key.ToString (),
 					text = x.Name,
 					currency = (baseCurrency.HasValue) ? currencies [x.Currency ?? baseCurrency.Value] : null

@@ -29,8 +29,8 @@ namespace ManagerServer.HttpHandlers.Special {
 			}
 			items = items.Skip ((Page - 1) * 10).ToArray ();
 			WriteJson (new {
-				hasMore = items.Length >= 10,
-				items = items.Take (10).Select (x => new {
+				more = items.Length >= 10,
+				results = items.Take (10).Select (x => new {
 					id = x.Key.ToString (),
 					text = x.Text,
 					currency = (baseCurrency.HasValue && x.Supplier.HasValue && suppliers.ContainsKey (x.Supplier.Value) && suppliers[x.Supplier.Value].Currency.HasValue) ? currencies [suppliers[x.Supplier.Value].Currency ?? baseCurrency.Value] : null

@@ -21,9 +21,9 @@ namespace ManagerServer.HttpHandlers.Special {
 			}
 			items = items.Skip ((Page - 1) * 10).ToArray ();
 			WriteJson (new {
-				hasMore = items.Length >= 10,
-				items = items.Take (10).Select (x => new {
-					key = x.Key.ToString (),
+				more = items.Length >= 10,
+				results = items.Take (10).Select (x => new {
+					id = x.Key.ToString (),
 					text = x.Name,
 					description = x.Description ?? string.Empty,
 					accountId = x.AccountID.HasValue ? x.AccountID.Value.ToString () : string.Empty,

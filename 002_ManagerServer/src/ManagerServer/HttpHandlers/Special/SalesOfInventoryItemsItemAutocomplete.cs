@@ -45,9 +45,9 @@ namespace ManagerServer.HttpHandlers.Special {
 			}
 			list = list.Skip ((Page - 1) * 10).ToArray ();
 			WriteJson (new {
-				hasMore = list.Length >= 10,
-				items = list.Take (10).Select (x => new {
-					key = x.Key.ToString (),
+				more = list.Length >= 10,
+				results = list.Take (10).Select (x => new {
+					id = x.Key.ToString (),
 					text = x.Name,
 					description = x.Description ?? "",
 					unitPrice = x.UnitPrice.HasValue ? x.UnitPrice.Value.ToNumberString () : "",

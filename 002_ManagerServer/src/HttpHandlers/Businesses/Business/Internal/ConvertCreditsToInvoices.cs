@@ -14,7 +14,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Internal
     {
         public override void Get()
         {
-            var start = StartDate.GetStartDate(Objects, FileID.Value);
+            var start = Manager.Query.StartDate.GetStartDate(Objects, FileID.Value);
             if (start.HasValue && start.Value > DateTime.MinValue)
             {
                 foreach (var customer in Objects.Get(FileID.Value).OfType<Customer>().Where(x => x.HasStartingBalance && x.StartingBalance < 0))

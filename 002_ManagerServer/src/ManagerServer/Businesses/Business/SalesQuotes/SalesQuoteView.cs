@@ -17,16 +17,16 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 		public override void Get()
 		{
 			// Title
-			using(new Template(this, Globalization.Strings.SalesQuote))
+			using(new Template(this, Manager.Globalization.Strings.SalesQuote))
 			{
 				// Objects
 				SalesQuote Obj = Objects.Get(FileID.Value).OfType<SalesQuote>().SingleOrDefault(x => x.Key == Key);
 				if (Obj == null) { Response.RedirectLocation = (new SalesQuotes { FileID = FileID }).ToUrl(); return; }
 				Dictionary<Guid, Customer> Customers = Objects.Get(FileID.Value).OfType<Customer>().ToDictionary(x => x.Key);
-				SalesQuoteTemplate SalesQuoteTemplate = Objects.Get(FileID.Value).OfType<SalesQuoteTemplate>().FirstOrDefault(x => x.Key == Serialization.SalesQuoteTemplate) ?? new SalesQuoteTemplate();
+				SalesQuoteTemplate SalesQuoteTemplate = Objects.Get(FileID.Value).OfType<SalesQuoteTemplate>().FirstOrDefault(x => x.Key == Manager.Serialization.SalesQuoteTemplate) ?? new SalesQuoteTemplate();
 				// Data (Business details)
 				ManagerServer.Extensions.BusinessName.BusinessDetails BusinessDetails = ManagerServer.Extensions.BusinessName.GetBusinessDetails(this);
-				WindowFacedEnvelope WindowFacedEnvelope = Objects.Get(FileID.Value).OfType<WindowFacedEnvelope>().FirstOrDefault(x => x.Key == Serialization.WindowFacedEnvelope) ?? new WindowFacedEnvelope();
+				WindowFacedEnvelope WindowFacedEnvelope = Objects.Get(FileID.Value).OfType<WindowFacedEnvelope>().FirstOrDefault(x => x.Key == Manager.Serialization.WindowFacedEnvelope) ?? new WindowFacedEnvelope();
 				// Data
 				string ReferenceNumberPrefix = "# ";
 				if (!string.IsNullOrWhiteSpace(SalesQuoteTemplate.ReferenceNumberPrefix)) ReferenceNumberPrefix = SalesQuoteTemplate.ReferenceNumberPrefix;
@@ -45,15 +45,15 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 					// Action buttons
 					using(Div(null, "panel-heading"))
 					{
-						using(Span(null, "header")) Write(Globalization.Strings.SalesQuote);
+						using(Span(null, "header")) Write(Manager.Globalization.Strings.SalesQuote);
 						Write("&nbsp;&nbsp;");
 						string UrlEdit = (new SalesQuoteForm { FileID = FileID, Key = Key, Referrer = this.ToReferrer() }).ToUrl();
-						using(A(UrlEdit, null, "btn btn-default btn-sm", "font-weight: bold")) Write(Globalization.Strings.Edit);
+						using(A(UrlEdit, null, "btn btn-default btn-sm", "font-weight: bold")) Write(Manager.Globalization.Strings.Edit);
 						Write("&nbsp;");
-						string UrlClone = (new Businesses.Business.SalesQuotes.SalesQuoteForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new Businesses.Business.SalesQuotes.SalesQuoteView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
-						using(A(UrlClone, null, "btn btn-default btn-sm", "font-weight: bold")) Write(Globalization.Strings.Clone);
+						string UrlClone = (new HttpHandlers.Businesses.Business.SalesQuotes.SalesQuoteForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new HttpHandlers.Businesses.Business.SalesQuotes.SalesQuoteView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
+						using(A(UrlClone, null, "btn btn-default btn-sm", "font-weight: bold")) Write(Manager.Globalization.Strings.Clone);
 						Write("&nbsp;");
-						EmailTemplate Template = this.GetEmailTemplate(Serialization.EmailTemplateSalesQuote);
+						EmailTemplate Template = this.GetEmailTemplate(Manager.Serialization.EmailTemplateSalesQuote);
 						string Subject = (Template.Subject ?? "").Replace("{{reference}}", Obj.Reference);
 						ManagerServer.Extensions.PrintEmailButtons.WritePrintEmailButtons(this, Subject, CustomerEmail, Template.Body);
 						if (Tabs.SalesInvoices.Visible || Tabs.PurchaseOrders.Visible || Tabs.PurchaseInvoices.Visible || Tabs.DeliveryNotes.Visible || Tabs.SalesOrders.Visible)
@@ -63,7 +63,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 							{
 								using(Button(null, "btn btn-default dropdown-toggle btn-sm", "font-weight: bold", null, null, null, null, new string[] { "toggle=dropdown" }))
 								{
-									Write(Globalization.Strings.CopyTo);
+									Write(Manager.Globalization.Strings.CopyTo);
 									Write("&nbsp;…");
 								}
 								using(Ul(null, "dropdown-menu"))
@@ -71,32 +71,32 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 									if (Tabs.SalesOrders.Visible)
 									using(Li())
 									{
-										string Url = (new Businesses.Business.SalesOrders.SalesOrderForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new Businesses.Business.SalesOrders.SalesOrderView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
-										using(A(Url)) Write(Globalization.Strings.NewSalesOrder);
+										string Url = (new HttpHandlers.Businesses.Business.SalesOrders.SalesOrderForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new HttpHandlers.Businesses.Business.SalesOrders.SalesOrderView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
+										using(A(Url)) Write(Manager.Globalization.Strings.NewSalesOrder);
 									}
 									if (Tabs.SalesInvoices.Visible)
 									using(Li())
 									{
-										string Url = (new Businesses.Business.SalesInvoices.SalesInvoiceForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new Businesses.Business.SalesInvoices.SalesInvoiceView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
-										using(A(Url)) Write(Globalization.Strings.NewSalesInvoice);
+										string Url = (new HttpHandlers.Businesses.Business.SalesInvoices.SalesInvoiceForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new HttpHandlers.Businesses.Business.SalesInvoices.SalesInvoiceView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
+										using(A(Url)) Write(Manager.Globalization.Strings.NewSalesInvoice);
 									}
 									if (Tabs.PurchaseOrders.Visible)
 									using(Li())
 									{
-										string Url = (new Businesses.Business.PurchaseOrders.PurchaseOrderForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new Businesses.Business.PurchaseOrders.PurchaseOrderView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
-										using(A(Url)) Write(Globalization.Strings.NewPurchaseOrder);
+										string Url = (new HttpHandlers.Businesses.Business.PurchaseOrders.PurchaseOrderForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new HttpHandlers.Businesses.Business.PurchaseOrders.PurchaseOrderView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
+										using(A(Url)) Write(Manager.Globalization.Strings.NewPurchaseOrder);
 									}
 									if (Tabs.PurchaseInvoices.Visible)
 									using(Li())
 									{
-										string Url = (new Businesses.Business.PurchaseInvoices.PurchaseInvoiceForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new Businesses.Business.PurchaseInvoices.PurchaseInvoiceView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
-										using(A(Url)) Write(Globalization.Strings.NewPurchaseInvoice);
+										string Url = (new HttpHandlers.Businesses.Business.PurchaseInvoices.PurchaseInvoiceForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new HttpHandlers.Businesses.Business.PurchaseInvoices.PurchaseInvoiceView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
+										using(A(Url)) Write(Manager.Globalization.Strings.NewPurchaseInvoice);
 									}
 									if (Tabs.DeliveryNotes.Visible)
 									using(Li())
 									{
-										string Url = (new Businesses.Business.DeliveryNotes.DeliveryNoteForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new Businesses.Business.DeliveryNotes.DeliveryNoteView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
-										using(A(Url)) Write(Globalization.Strings.NewDeliveryNote);
+										string Url = (new HttpHandlers.Businesses.Business.DeliveryNotes.DeliveryNoteForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = (new HttpHandlers.Businesses.Business.DeliveryNotes.DeliveryNoteView { FileID = FileID }).ToReferrer(), Source = Key }).ToUrl();
+										using(A(Url)) Write(Manager.Globalization.Strings.NewDeliveryNote);
 									}
 								}
 							}
@@ -121,7 +121,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 									Logo T = Objects.Get(FileID.Value).OfType<Logo>().FirstOrDefault();
 									if (T != null && T.Content != null && T.Content.Length != 0)
 									{
-										using(Div(null, null, "float: right")) Img((new Businesses.Business.Settings.Logo.BusinessLogo { FileID = FileID, Key = T.Key }).ToUrl(), "max-width: 300px; max-height: 150px");
+										using(Div(null, null, "float: right")) Img((new HttpHandlers.Businesses.Business.Settings.Logo.BusinessLogo { FileID = FileID, Key = T.Key }).ToUrl(), "max-width: 300px; max-height: 150px");
 									}
 								}
 								// Header
@@ -129,7 +129,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 								{
 									if (Obj.CustomDocumentHeader && !string.IsNullOrWhiteSpace(Obj.DocumentHeader)) Write(Obj.DocumentHeader);
 									else if (!string.IsNullOrWhiteSpace(SalesQuoteTemplate.Title)) Write(SalesQuoteTemplate.Title);
-									else Write(Globalization.Strings.Quote);
+									else Write(Manager.Globalization.Strings.Quote);
 								}
 								// Customeraddress
 								{
@@ -147,7 +147,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 									{
 										int PaddingRight = 10;
 										if (WindowFacedEnvelope.CustomerAddressHorizontalPadding != null) PaddingRight += WindowFacedEnvelope.CustomerAddressHorizontalPadding.Value;
-										using(Div(null, null, "float: left; padding-right: " + PaddingRight + "px; line-height: 175%; font-size: 13px")) Write("<b>" + Globalization.Strings.To + "</b>");
+										using(Div(null, null, "float: left; padding-right: " + PaddingRight + "px; line-height: 175%; font-size: 13px")) Write("<b>" + Manager.Globalization.Strings.To + "</b>");
 										using(Div(null, null, "float: left; max-width: 250px; line-height: 175%; font-size: 13px"))
 										{
 											if (!string.IsNullOrWhiteSpace(HeaderTo)) Write(HeaderTo);
@@ -173,13 +173,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 										{
 											using(Div())
 											{
-												Write("<b>" + Globalization.Strings.Date + "</b>");
+												Write("<b>" + Manager.Globalization.Strings.Date + "</b>");
 												Br();
 												Write(Obj.IssueDate.ToLocalShortDisplayString());
 											}
 											using(Div(null, null, "margin-top: 10px"))
 											{
-												Write("<b>" + Globalization.Strings.Reference + "</b>");
+												Write("<b>" + Manager.Globalization.Strings.Reference + "</b>");
 												Br();
 												Write(ReferenceNumberPrefix);
 												Write(Obj.Reference);
@@ -220,7 +220,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 								using(Div(null, null, "margin-top: 20px")) Write(Markdown.Transform(Obj.Notes));
 							}
 							// Custom fields
-							foreach (CustomField Field in Objects.Get(FileID.Value).OfType<CustomField>().Where(x => x.Type == Serialization.SalesQuote && x.DisplayOnView).OrderBy(x => x.Position).ThenBy(x => x.Name))
+							foreach (CustomField Field in Objects.Get(FileID.Value).OfType<CustomField>().Where(x => x.Type == Manager.Serialization.SalesQuote && x.DisplayOnView).OrderBy(x => x.Position).ThenBy(x => x.Name))
 							{
 								if (Obj.CustomFields != null && Obj.CustomFields.ContainsKey(Field.Key))
 								{

@@ -22,11 +22,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.SalesInvoiceIt
 
         protected override void InnerGet()
         {
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Manager.Globalization.Strings.Name);
 
-                InputText(cssClass: "form-control input-sm", style: "width: 200px", data: "value: Name");
+                InputText(@class: "form-control input-sm", style: "width: 200px", dataBindValue: "value: Name");
             }
 
             var accounts = new List<Extensions.Accounts.Account>();
@@ -52,16 +52,16 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.SalesInvoiceIt
                 }
             }
 
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Manager.Globalization.Strings.Account);
 
-                using (var controls = Div(cssClass: "controls"))
+                using (var controls = Div(@class: "controls"))
                 using (var table = controls.Table())
                 using (var tr = table.Tr())
                 {
                     using (var td = tr.Td())
-                    using (var select2 = td.Select(style: "width: 300px", data: "select2data: AccountID",  placeholder: Manager.Globalization.Strings.Suspense))
+                    using (var select2 = td.Select(style: "width: 300px", dataBindValue: "select2data: AccountID",  placeholder: Manager.Globalization.Strings.Suspense))
                     {
                         select2.Option();
 
@@ -70,66 +70,66 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.SalesInvoiceIt
                         {
                             foreach (var account in category)
                             {
-                                optGroup.Option(value: account.Key.ToString(), text: account.Name);
+                                optGroup.Option(value: account.Key.ToString(), name: account.Name);
                             }
                         }
                     }
 
-                    using (var td = tr.Td(style: "width: 200px", data: "visible: (AccountID() != null && (AccountID().id == '" + ChartOfAccounts.InventorySales.ToString() + "'))"))
+                    using (var td = tr.Td(style: "width: 200px", dataBindValue: "visible: (AccountID() != null && (AccountID().id == '" + ChartOfAccounts.InventorySales.ToString() + "'))"))
                     {
                         td.InputHidden(
-                            data: "select2data: InventoryItem",
-                            placeholder: Manager.Globalization.Strings.InventoryItem,
-                            width: "100%",
-                            dataAutocomplete: new SalesOfInventoryItemsItemAutocomplete { FileID = FileID }.ToUrl()
+                            dataBindValue: "select2data: InventoryItem",
+                            attributes: new[] { Tuple.Create("placeholder", Manager.Globalization.Strings.InventoryItem),
+                            Tuple.Create("width", "100%"),
+                            Tuple.Create("autocomplete", new SalesOfInventoryItemsItemAutocomplete { FileID = FileID }.ToUrl()) }
                             );
                     }
                 }
             }
 
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Manager.Globalization.Strings.Description);
 
-                Textarea(cssClass: "form-control input-sm", style: "width: 400px; height: 80px", data: "value: Description", autofocus: true);
+                Textarea(@class: "form-control input-sm", style: "width: 400px; height: 80px", dataBindValue: "value: Description", autofocus: true);
             }
 
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Manager.Globalization.Strings.Unit_price);
 
-                InputText(cssClass: "form-control input-sm", style: "width: 100px", data: "value: UnitPrice");
+                InputText(@class: "form-control input-sm", style: "width: 100px", dataBindValue: "value: UnitPrice");
             }
 
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label()) Write(Manager.Globalization.Strings.Discount);
 
                 using (var table = Table())
                 using (var tr = table.Tr())
                 using (var td = tr.Td())
-                using (var div = td.Div(cssClass: "input-group"))
+                using (var div = td.Div(@class: "input-group"))
                 {
-                    div.InputText(cssClass: "regular form-control input-sm", style: "width: 50px; text-align: center", placeholder: "0", data: "value: Discount");
+                    div.InputText(@class: "regular form-control input-sm", style: "width: 50px; text-align: center", placeholder: "0", dataBindValue: "value: Discount");
 
-                    using (Span(cssClass: "input-group-addon", style: "vertical-align: top; padding-left: 5px; padding-right: 5px")) Write("%");
+                    using (Span(@class: "input-group-addon", style: "vertical-align: top; padding-left: 5px; padding-right: 5px")) Write("%");
                 }
             }
 
             if (Manager.Query.TaxCodes.HasTaxCodes(Objects, FileID.Value))
             {
-                using (Div(cssClass: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label()) Write(Manager.Globalization.Strings.TaxCode);
 
-                    using (var controls = Div(cssClass: "controls"))
-                    using (var select2 = controls.Select(style: "width: 200px", data: "select2data: TaxCode", placeholder: Manager.Globalization.Strings.NoTax))
+                    using (var controls = Div(@class: "controls"))
+                    using (var select2 = controls.Select(style: "width: 200px", dataBindValue: "select2data: TaxCode", placeholder: Manager.Globalization.Strings.NoTax))
                     {
                         select2.Option();
 
                         foreach (var item in Manager.Query.TaxCodes.GetTaxCodes(Objects, FileID.Value).OrderByDescending(x => x.GetEffectiveRate()))
                         {
-                            select2.Option(value: item.Key.ToString(), text: item.Name);
+                            select2.Option(value: item.Key.ToString(), name: item.Name);
                         }
                     }
                 }
@@ -137,29 +137,29 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.SalesInvoiceIt
 
             if (Objects.Get(FileID.Value).OfType<TrackingCode>().Any())
             {
-                using (Div(cssClass: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label()) Write(Manager.Globalization.Strings.TrackingCode);
 
-                    using (var controls = Div(cssClass: "controls"))
-                    using (var select2 = controls.Select(style: "width: 200px", data: "select2data: TrackingCode", placeholder: Manager.Globalization.Strings.NoTax))
+                    using (var controls = Div(@class: "controls"))
+                    using (var select2 = controls.Select(style: "width: 200px", dataBindValue: "select2data: TrackingCode", placeholder: Manager.Globalization.Strings.NoTax))
                     {
                         select2.Option();
 
                         foreach (var item in Objects.Get(FileID.Value).OfType<TrackingCode>().OrderBy(x => x.Name))
                         {
-                            select2.Option(value: item.Key.ToString(), text: item.Name);
+                            select2.Option(value: item.Key.ToString(), name: item.Name);
                         }
                     }
                 }
             }
 
             if (Key != null)
-            using (Div(cssClass: "form-group"))
-            using (var checkboxDiv = Div(cssClass: "checkbox"))
+            using (Div(@class: "form-group"))
+            using (var checkboxDiv = Div(@class: "checkbox"))
             using (var label = Label())
             {
-                label.InputCheckbox(value: "true", data: "checked: Inactive");
+                label.InputCheckbox(value: "true", dataBindValue: "checked: Inactive");
 
                 Write(Manager.Globalization.Strings.Inactive);
             }

@@ -28,13 +28,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.RecurringSales
             {
                 o.NextInvoice = DateTimeWithTimeZone.Today;
 
-                var amountsIncludeTax = Objects.Get(FileID.Value).OfType<SalesInvoiceAmountsTaxInclusiveDefault>().SingleOrDefault(x => x.Key == Serialization.SalesInvoiceAmountsTaxInclusiveDefault) ?? new SalesInvoiceAmountsTaxInclusiveDefault();
+                var amountsIncludeTax = Objects.Get(FileID.Value).OfType<SalesInvoiceAmountsTaxInclusiveDefault>().SingleOrDefault(x => x.Key == Manager.Serialization.SalesInvoiceAmountsTaxInclusiveDefault) ?? new SalesInvoiceAmountsTaxInclusiveDefault();
                 o.AmountsIncludeTax = amountsIncludeTax.Value;
 
-                var defaultHtmlTheme = Objects.Get(FileID.Value).OfType<SalesInvoiceDefaultHtmlTheme>().SingleOrDefault(x => x.Key == Serialization.SalesInvoiceDefaultHtmlTheme) ?? new SalesInvoiceDefaultHtmlTheme();
+                var defaultHtmlTheme = Objects.Get(FileID.Value).OfType<SalesInvoiceDefaultHtmlTheme>().SingleOrDefault(x => x.Key == Manager.Serialization.SalesInvoiceDefaultHtmlTheme) ?? new SalesInvoiceDefaultHtmlTheme();
                 o.HtmlTheme = defaultHtmlTheme.HtmlTheme;
 
-                var defaultNotes = Objects.Get(FileID.Value).OfType<SalesInvoiceDefaultNotes>().SingleOrDefault(x => x.Key == Serialization.SalesInvoiceDefaultNotes) ?? new SalesInvoiceDefaultNotes();
+                var defaultNotes = Objects.Get(FileID.Value).OfType<SalesInvoiceDefaultNotes>().SingleOrDefault(x => x.Key == Manager.Serialization.SalesInvoiceDefaultNotes) ?? new SalesInvoiceDefaultNotes();
                 o.Notes = defaultNotes.Value;
 
                 o.Lines = new TransactionLine[1];
@@ -63,88 +63,88 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.RecurringSales
         {
             this.GetTabs();
 
-            var salesInvoiceTemplate = GetEntityObjects().OfType<SalesInvoiceTemplate>().SingleOrDefault(x => x.Key == Serialization.SalesInvoiceTemplate) ?? new SalesInvoiceTemplate();
+            var salesInvoiceTemplate = this.GetEntityObjects().OfType<Manager.Model.SalesInvoiceTemplate>().SingleOrDefault(x => x.Key == Manager.Serialization.SalesInvoiceTemplate) ?? new Manager.Model.SalesInvoiceTemplate();
 
             using (Div(style: "float: right"))
             {
                 if (this.Objects.HasTaxCodes(FileID.Value))
                 {
-                    using (Div("form-group"))
+                    using (Div(@class: "form-group"))
                     {
                         using (Label("checkbox", style: "margin-bottom: 0px; min-height: none"))
                         {
-                            InputCheckbox(style: "display: block; float: left; margin-top: 3px; margin-right: 7px; margin-left: 0", checkedBind: "AmountsIncludeTax");
+                            InputCheckbox(style: "display: block; float: left; margin-top: 3px; margin-right: 7px; margin-left: 0", dataBindValue: "checked: AmountsIncludeTax");
                             Write(Manager.Globalization.Strings.AmountsAreTaxInclusive);
                         }
                         using (Div(style: "font-size: 11px; padding-left: 26px"))
-                        using (A(new SalesInvoices.SalesInvoiceAmountsTaxInclusiveDefaultForm() { FileID = FileID, Key = Serialization.SalesInvoiceAmountsTaxInclusiveDefault, Referrer = this.ToReferrer() }.ToUrl()))
+                        using (A(new SalesInvoices.SalesInvoiceAmountsTaxInclusiveDefaultForm() { FileID = FileID, Key = Manager.Serialization.SalesInvoiceAmountsTaxInclusiveDefault, Referrer = this.ToReferrer() }.ToUrl()))
                             Write(Strings.SetDefault);
                     }
                 }
-                using (Div("form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                         Write(Strings.RoundingMethod);
-                    using (Div("controls"))
-                    using (var select = Select(style: "width: 200px", selectize: true, selectedBind: "RoundingMethod"))
+                    using (Div(@class: "controls"))
+                    using (var select = Select(style: "width: 200px", dataBindValue: "select2value: RoundingMethod"))
                     {
                         string text;
                         RoundingMethod value;
 
                         text = Strings.None;
                         value = Manager.Model.Enums.RoundingMethod.None;
-                        Option(value: value.ToString(), text: text);
+                        Option(value: value.ToString(), name: text);
 
                         text = Strings.RoundToNearest;
-                        value = Manager.Model.Enums.RoundingMethod.RoundToNearest;
-                        Option(value: value.ToString(), text: text);
+                        value = Manager.Model.Enums.RoundingMethod.Nearest;
+                        Option(value: value.ToString(), name: text);
 
                         text = Strings.RoundDown;
                         value = Manager.Model.Enums.RoundingMethod.RoundDown;
-                        Option(value: value.ToString(), text: text);
+                        Option(value: value.ToString(), name: text);
                     }
                 }
             }
 
             using (Div(style: "float: left"))
             {
-                using (Div("form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                         Write(Strings.NextIssueDate);
-                    using (Div("controls"))
+                    using (Div(@class: "controls"))
                         InputDate("NextInvoice");
                 }
 
-                using (Div("form-group", style: "margin-right: 10px"))
+                using (Div(@class: "form-group", style: "margin-right: 10px"))
                 {
                     using (Label())
                         Write(Strings.Interval);
 
-                    using (Div("controls"))
+                    using (Div(@class: "controls"))
                     {
                         using (var table = Table())
                         using (var tr = Tr())
                         {
                             using (var td = Td(style: "padding: 0px"))
-                            using (var div = Div("input-group"))
+                            using (var div = Div(@class: "input-group"))
                             {
-                                using (Span("input-group-addon", style: "font-size: 12px"))
+                                using (Span(@class: "input-group-addon", style: "font-size: 12px"))
                                     Write(Strings.Every);
-                                InputText(class_: "form-control input-sm", style: "width: 40px; text-align: center", data_bind: "value: PeriodNumber");
+                                InputText(@class: "form-control input-sm", style: "width: 40px; text-align: center", dataBindValue: "value: PeriodNumber");
                             }
 
                             using (var td = Td(style: "padding: 0px; padding-left: 2px"))
-                            using (var select = Select(selectize: true, selectedBind: "PeriodType"))
+                            using (var select = Select(dataBindValue: "select2value: PeriodType"))
                             {
-                                Option(value: Manager.Model.Enums.Period.Months.ToString(), text: Strings.Months);
-                                Option(value: Manager.Model.Enums.Period.Weeks.ToString(), text: Strings.Weeks);
+                                Option(value: Manager.Model.Enums.Period.Months.ToString(), name: Strings.Months);
+                                Option(value: Manager.Model.Enums.Period.Weeks.ToString(), name: Strings.Weeks);
                             }
                         }
                     }
                 }
 
-                using (Div("form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                         Write(Strings.Due_date);
@@ -152,95 +152,75 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.RecurringSales
                     using (var table = Table())
                     using (var tr = Tr())
                     using (var td = Td())
-                    using (var div = Div("input-group", style: "margin-bottom: 0px"))
+                    using (var div = Div(@class: "input-group", style: "margin-bottom: 0px"))
                     {
-                        InputText(class_: "form-control input-sm", style: "width: 50px; text-align: center", data_bind: "value: DueDateDays");
-                        using (Span("input-group-addon input-sm"))
+                        InputText(@class: "form-control input-sm", style: "width: 50px; text-align: center", dataBindValue: "value: DueDateDays");
+                        using (Span(@class: "input-group-addon input-sm"))
                             Write(Strings.DaysAfterIssueDate);
                     }
                 }
 
-                using (Div("form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                         Write(Strings.LatePaymentFees);
-                    using (Div("controls"))
+                    using (Div(@class: "controls"))
                     using (var table = Table())
                     using (var tr = Tr())
                     {
                         using (var td = Td())
-                        using (var select = Select(style: "width: 130px", selectize: true, selectedBind: "LatePaymentFees"))
+                        using (var select = Select(style: "width: 130px", dataBindValue: "select2value: LatePaymentFees"))
                         {
                             var text = Strings.DoNotCharge;
-                            Option(value: Manager.Model.Enums.LatePaymentFees.DoNotCharge.ToString(), text: text);
+                            Option(value: Manager.Model.Enums.LatePaymentFees.DoNotCharge.ToString(), name: text);
 
                             text = Strings.ChargeMonthly;
-                            Option(value: Manager.Model.Enums.LatePaymentFees.ChargePercentageMonthly.ToString(), text: text);
+                            Option(value: Manager.Model.Enums.LatePaymentFees.ChargePercentageMonthly.ToString(), name: text);
                         }
 
                         using (var td = Td())
-                        using (var div = Div("input-group", style: "margin-bottom: 0px; width: 60px", visible: "LatePaymentFees() == '" + Manager.Model.Enums.LatePaymentFees.ChargePercentageMonthly.ToString() + "'"))
+                        using (var div = Div(@class: "input-group", style: "margin-bottom: 0px; width: 60px", dataBindValue: "visible: LatePaymentFees() == '" + Manager.Model.Enums.LatePaymentFees.ChargePercentageMonthly.ToString() + "'"))
                         {
-                            InputText(class_: "form-control input-sm", style: "width: 60px; text-align: center", data_bind: "value: LatePaymentFeesPercentage");
-                            using (Span("input-group-addon input-sm"))
+                            InputText(@class: "form-control input-sm", style: "width: 60px; text-align: center", dataBindValue: "value: LatePaymentFeesPercentage");
+                            using (Span(@class: "input-group-addon input-sm"))
                                 Write("%");
                         }
                     }
                 }
 
-                using (Div("form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                         Write(Strings.Customer);
-                    using (Div("controls"))
-                        InputItemAutocomplete("To", style: "width: 300px", url: new SalesInvoices.SalesInvoiceContactAutocomplete() { FileID = FileID }.ToUrl());
+                    using (Div(@class: "controls"))
+                        InputItemAutocomplete("To", style: "width: 300px", autocomplete: new SalesInvoices.SalesInvoiceContactAutocomplete() { FileID = FileID }.ToUrl());
                 }
 
-                using (Div("form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                         Write(Strings.Billing_address);
                     Textarea(
-                        class_: "form-control input-sm",
+                        @class: "form-control input-sm",
                         style: "width: 300px; height: 100px",
-                        databind: "value: BillingAddress"
+                        dataBindValue: "value: BillingAddress"
                         );
                 }
             }
 
             using (Div(style: "clear: both")) { };
 
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.InvoiceSummary);
 
-                InputText(class_: "form-control input-sm", style: "width: 500px", maxLength: TransactionStrings.InvoiceSummaryMaxLength, placeholder: Strings.Optional, data_bind: "value: InvoiceSummary");
+                InputText(@class: "form-control input-sm", style: "width: 500px", placeholder: Strings.Optional, dataBindValue: "value: InvoiceSummary");
             }
 
-            this.DisplayLines(
-                id: "Lines",
-                fileId: FileID,
-                isPart: false,
-                headerEnabled: true,
-                totalEnabled: true,
-                descriptionEnabled: false,
-                unitPriceEnabled: false,
-                quantityEnabled: false,
-                unitEnabled: false,
-                unitReadOnly: false,
-                unitWidth: null,
-                unitRequirement: null,
-                disabledBind: "Disabled",
-                subTotalEnabled: false,
-                taxEnabled: true,
-                relatedBill: true,
-                nominalAccountEnabled: false,
-                reportingKeysEnabled: false,
-                jobEnabled: false,
-                currencyBind: "To().currency");
+            this.DisplayLines("Lines", FileID, true, false, true, true, false, false, false, false, false, false, false, true, false, true, false, true, true, true, false, false, false, false, false, null, false, false, false, false, true, false, "To().currency");
 
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
@@ -248,23 +228,23 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.RecurringSales
                     using (Span(style: "font-size: 11px; font-weight: normal; margin-left: 5px"))
                     {
                         Write("(");
-                        using (A(new SalesInvoices.SalesInvoiceDefaultNotesForm() { FileID = FileID, Key = Serialization.SalesInvoiceDefaultNotes, Referrer = this.ToReferrer() }.ToUrl()))
+                        using (A(new SalesInvoices.SalesInvoiceDefaultNotesForm() { FileID = FileID, Key = Manager.Serialization.SalesInvoiceDefaultNotes, Referrer = this.ToReferrer() }.ToUrl()))
                             Write(Strings.SetDefault);
                         Write(")");
                     }
                 }
 
                 Textarea(
-                    class_: "form-control input-sm",
+                    @class: "form-control input-sm",
                     style: "width: 500px; height: 100px",
-                    readonly_: true,
-                    databind: "value: Notes"
+                    readOnly: true,
+                    dataBindValue: "value: Notes"
                     );
             }
 
             if (Objects.Get(FileID.Value).OfType<ViewTemplate>().Any() || Objects.Get(FileID.Value).OfType<SalesInvoicePrintTemplate>().Any())
             {
-                using (Div("form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                     {
@@ -272,13 +252,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.RecurringSales
                         using (Span(style: "font-size: 11px; font-weight: normal; margin-left: 5px"))
                         {
                             Write("(");
-                            using (A(new SalesInvoices.SalesInvoiceDefaultHtmlThemeForm() { FileID = FileID, Key = Serialization.SalesInvoiceDefaultHtmlTheme, Referrer = this.ToReferrer() }.ToUrl()))
+                            using (A(new SalesInvoices.SalesInvoiceDefaultHtmlThemeForm() { FileID = FileID, Key = Manager.Serialization.SalesInvoiceDefaultHtmlTheme, Referrer = this.ToReferrer() }.ToUrl()))
                                 Write(Strings.SetDefault);
                             Write(")");
                         }
                     }
-                    using (Div("controls"))
-                        InputItemAutocomplete("HtmlTheme", style: "width: 200px", url: new HtmlThemes.HtmlThemeAutocomplete() { FileID = FileID }.ToUrl());
+                    using (Div(@class: "controls"))
+                        InputItemAutocomplete("HtmlTheme", style: "width: 200px", autocomplete: new HtmlThemes.HtmlThemeAutocomplete() { FileID = FileID }.ToUrl());
                 }
             }
         }

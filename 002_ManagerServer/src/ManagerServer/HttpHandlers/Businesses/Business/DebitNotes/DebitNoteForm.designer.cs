@@ -33,55 +33,55 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.DebitNotes {
     }
     
     protected override void InnerGet() {
-      using (this.Div(attrClass: "pull-right", attrStyle: "float: right")) {
-        using (this.Div(attrClass: "form-group")) {
-          using (this.Label(attrClass: "control-label inline")) {
+      using (this.Div(@class: "pull-right", style: "float: right")) {
+        using (this.Div(@class: "form-group")) {
+          using (this.Label(@class: "control-label inline")) {
             this.Write(global::Manager.Globalization.Strings.Reference);
           }
-          using (this.Div(attrClass: "input-group", attrStyle: "margin-bottom: 0px")) {
-            using (this.Span(attrClass: "input-group-addon")) {
+          using (this.Div(@class: "input-group", style: "margin-bottom: 0px")) {
+            using (this.Span(@class: "input-group-addon")) {
               this.Write(@"#");
             }
-            this.InputText(controlType: "form-control", setupStyle: "width: 100px; text-align: center", attrData_Bind: "value: Reference");
+            this.InputText(@class: "form-control", style: "width: 100px; text-align: center", dataBindValue: "value: Reference");
           }
         }
         if (global::Manager.Query.TaxCodes.HasTaxCodes(this.Objects, this.FileID.Value)) {
-          using (this.Div(attrClass: "form-group")) {
-            using (this.Label(attrClass: "checkbox", attrStyle: "margin-bottom: 0px; min-height: none")) {
-              this.InputCheckbox(attrStyle: "margin-top: 2px", attrData_LocIf: "checked: AmountsIncludeTax");
+          using (this.Div(@class: "form-group")) {
+            using (this.Label(@class: "checkbox", style: "margin-bottom: 0px; min-height: none")) {
+              this.InputCheckbox(style: "margin-top: 2px", dataBindValue: "checked: AmountsIncludeTax");
               this.Write(global::Manager.Globalization.Strings.AmountsAreTaxInclusive);
             }
           }
         }
       }
-      using (this.Div(attrClass: "form-group")) {
+      using (this.Div(@class: "form-group")) {
         using (this.Label()) {
           this.Write(global::Manager.Globalization.Strings.Issue_date);
         }
-        using (this.Div(attrClass: "controls")) {
-          this.InputDate(attrData_Id: "IssueDate");
+        using (this.Div(@class: "controls")) {
+          this.InputDate("IssueDate");
         }
       }
-      using (this.Div(attrClass: "form-group")) {
+      using (this.Div(@class: "form-group")) {
         using (this.Label()) {
           this.Write(global::Manager.Globalization.Strings.Supplier);
         }
-        using (this.Div(attrClass: "controls")) {
+        using (this.Div(@class: "controls")) {
           base.InputItemAutocomplete("Supplier", null, "width: 300px", new global::ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices.PurchaseInvoiceContactAutocomplete() { FileID = this.FileID }.ToUrl());
         }
       }
-      using (this.Div(attrClass: "form-group")) {
+      using (this.Div(@class: "form-group")) {
         using (this.Label()) {
           this.Write(global::Manager.Globalization.Strings.Description);
         }
-        this.InputText(controlType: "form-control input-sm", setupStyle: "width: 500px", attrData_Bind: "value: Description, valueUpdate:'afterkeydown'");
+        this.InputText(@class: "form-control input-sm", style: "width: 500px", dataBindValue: "value: Description, valueUpdate:'afterkeydown'");
       }
-      this.DisplayLines("Lines", this.FileID, showFooter: true, isColumnReferenceHidden: false, isColumnDateHidden: true, isColumnBatchHidden: false, isColumnBinHidden: false, isColumnProductHidden: false, isColumnAccountHidden: false, isColumnProjectHidden: false, isColumnIsWorkHidden: false, isColumnQuantityHidden: false, isColumnUnitHidden: true, isColumnDiscountHidden: true, isColumnUnitPriceHidden: true, isColumnTaxCodeHidden: true, isColumnTaxHidden: true, isColumnNetHidden: false, isColumnGrossHidden: true, isColumnMargin1Hidden: true, isColumnMarkupHidden: true, isColumnPriceHidden: false, isSellPriceHidden: false, isPricingEnabled: true, isOutOfStockProductsHidden: true, preferredProductColumn: global::Manager.Model.DocumentLineColumnHelper.DescriptionID, isColumnGrossProductHidden: true, isSingleCurrency: true, currencyExpression: "Supplier().currency");
-      using (this.Div(attrClass: "form-group")) {
+      global::ManagerServer.Helpers.Forms.HtmlResourceExtension.DisplayLines(this, "Lines", this.FileID, descriptionColumn: true, unitPriceColumn: true, expenseCategoryFirst: true, amountColumn: true, purchaseInvoiceItemsColumn: true, discountColumn: true, inventoryOnHandAccount: true, accountColumn: true, qtyColumn: true, fixedAssets: true, multiline: true, descriptionPlaceholder: "Description", employeeClearingAccount: true, billableExpenses: true, currencyExpression: "Supplier().currency", intangibleAssets: true);
+      using (this.Div(@class: "form-group")) {
         using (this.Label()) {
           this.Write(global::Manager.Globalization.Strings.Debit);
         }
-        using (this.Div(attrClass: "controls")) {
+        using (this.Div(@class: "controls")) {
           base.InputItemAutocomplete("PurchaseInvoice", null, "width: 300px", new global::ManagerServer.HttpHandlers.Special.PurchaseInvoiceAutocomplete() { FileID = this.FileID }.ToUrl(), global::Manager.Globalization.Strings.SupplierCredits);
         }
       }

@@ -26,7 +26,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices
 
             var baseCurrency = BaseCurrency.GetBaseCurrency(Objects, FileID.Value);
 
-            var currencyCodes = Currencies.Values.ToDictionary
+            var currencyCodes = Manager.Model.Master.Currencies.Values.ToDictionary
             (
                 x => x.Key,
                 x => x.Code

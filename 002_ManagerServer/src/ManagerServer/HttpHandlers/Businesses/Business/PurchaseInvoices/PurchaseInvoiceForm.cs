@@ -48,7 +48,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices
                 o.From = this.From;
                 o.Lines = new Manager.Model.TransactionLine[1];
 
-                var defaults = this.Objects.Get(this.FileID.Value).OfType<Model.PurchaseOrderAmountsTaxInclusiveDefault>().SingleOrDefault(x => x.Key == Serialization.PurchaseOrderAmountsTaxInclusiveDefault) ?? new Model.PurchaseOrderAmountsTaxInclusiveDefault();
+                var defaults = this.Objects.Get(this.FileID.Value).OfType<Model.PurchaseOrderAmountsTaxInclusiveDefault>().SingleOrDefault(x => x.Key == Manager.Serialization.PurchaseOrderAmountsTaxInclusiveDefault) ?? new Model.PurchaseOrderAmountsTaxInclusiveDefault();
 
                 o.AmountsIncludeTax = defaults.Value;
 
@@ -210,7 +210,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices
                     }
                 }
 
-                if (TaxCodes.HasTaxCodes(Objects, FileID.Value))
+                if (Manager.Query.TaxCodes.HasTaxCodes(Objects, FileID.Value))
                 {
                     using (Div(null, "form-group"))
                     {
@@ -236,7 +236,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices
                             string url = new PurchaseInvoiceAmountsTaxInclusiveDefaultForm
                             {
                                 FileID = this.FileID,
-                                Key = Serialization.PurchaseOrderAmountsTaxInclusiveDefault,
+                                Key = Manager.Serialization.PurchaseOrderAmountsTaxInclusiveDefault,
                                 Referrer = this.ToReferrer()
                             }.ToUrl();
 
@@ -375,7 +375,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices
                     null,
                     null,
                     "value: Notes",
-                    null,
+                    false,
                     true
                 );
             }

@@ -21,12 +21,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices
 
 		protected override void InnerGet()
 		{
-			using (Div(Class: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label()) Write(Strings.Opening_balance);
 
-				using (Div(Class: "controls", Style: "white-space: nowrap"))
-					InputText(Class: "form-control input-sm", Style: "width: 100px; margin-bottom: 0px; text-align: right; display: inline", Name: "ConversionBalance");
+				using (Div(@class: "controls", style: "white-space: nowrap"))
+					InputText(@class: "form-control input-sm", style: "width: 100px; margin-bottom: 0px; text-align: right; display: inline", name: "ConversionBalance");
 			}
 		}
 	}

@@ -22,7 +22,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices
 				payee = supplier.Name;
 
 			const AccountingBasis basis = AccountingBasis.Accrual;
-			decimal amount = GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, basis).Where(x => x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice == PurchaseInvoice).ToArray().Sum(x => x.AccountAmount) * -1;
+			decimal amount = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, basis).Where(x => x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice == PurchaseInvoice).ToArray().Sum(x => x.AccountAmount) * -1;
 
 			return new[]
 			{
@@ -32,7 +32,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices
 
 		protected override Transaction[] GetTransactions()
 		{
-			var transactions = GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual).Where(x => x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice == PurchaseInvoice && x.Type != TransactionType.PurchaseInvoice).ToArray();
+			var transactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual).Where(x => x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice == PurchaseInvoice && x.Type != TransactionType.PurchaseInvoice).ToArray();
 			foreach (var t in transactions)
 			{
 				t.AccountAmount = t.AccountAmount * -1;

@@ -39,12 +39,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 						prefix = template.ReferenceNumberPrefix;
 					if (string.IsNullOrWhiteSpace(businessDetails.BusinessName))
 						businessDetails.BusinessName = this.GetBusinessName();
-					var codes = TaxCodes.GetTaxCodes(Objects, FileID.Value).ToDictionary(x => x.Key);
+					var codes = Manager.Query.TaxCodes.GetTaxCodes(Objects, FileID.Value).ToDictionary(x => x.Key);
 					var supplier = po.Supplier.HasValue && suppliers.ContainsKey(po.Supplier.Value) ? suppliers[po.Supplier.Value] : null;
 					string to = supplier?.Name;
 					string address = supplier?.Address;
 					string email = supplier?.Email;
-					var tabs = Tabs.GetTabs(this, true);
+					var tabs = ManagerServer.Extensions.Tabs.GetTabs(this, true);
 
 					Guid? currencyGuid = null;
 					Guid? baseCurrencyGuid = this.GetBaseCurrencyGuid();
@@ -59,15 +59,15 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 						Write("table.invoice-lines td.amount { padding: 5px; padding-right: 10px; text-align: right }");
 					}
 
-					using (Div(Class: "panel panel-default"))
+					using (Div(@class: "panel panel-default"))
 					{
-						using (Div(Class: "panel-heading"))
+						using (Div(@class: "panel-heading"))
 						{
-							using (Span(Class: "header")) Write(Strings.PurchaseOrder);
+							using (Span(@class: "header")) Write(Strings.PurchaseOrder);
 							Write("&nbsp;&nbsp;");
-							using (A(href: new PurchaseOrderForm { FileID = FileID, Key = Key, Referrer = this.ToReferrer() }.ToUrl(), Class: "btn btn-default btn-sm", Style: "font-weight: bold")) Write(Strings.Edit);
+							using (A(href: new PurchaseOrderForm { FileID = FileID, Key = Key, Referrer = this.ToReferrer() }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold")) Write(Strings.Edit);
 							Write("&nbsp;");
-							using (A(href: new PurchaseOrderForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = new PurchaseOrderView { FileID = FileID }.ToReferrer(), Source = Key }.ToUrl(), Class: "btn btn-default btn-sm", Style: "font-weight: bold")) Write(Strings.Clone);
+							using (A(href: new PurchaseOrderForm { FileID = FileID, AppendKeyToReferrer = true, Referrer = new PurchaseOrderView { FileID = FileID }.ToReferrer(), Source = Key }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold")) Write(Strings.Clone);
 							Write("&nbsp;");
 							var template1 = this.GetEmailTemplate(Serialization.EmailTemplatePurchaseOrder);
 							string subject = ((template1.Subject ?? "") as string).Replace("{{reference}}", po.Reference);
@@ -75,13 +75,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 							if (tabs.PurchaseInvoices.Visible)
 							{
 								Write("&nbsp;");
-								using (Div(Class: "btn-group"))
+								using (Div(@class: "btn-group"))
 								{
-									using (Button(Class: "btn btn-default dropdown-toggle btn-sm", Style: "font-weight: bold", data: new[] { "toggle=dropdown" }))
+									using (Button(@class: "btn btn-default dropdown-toggle btn-sm", style: "font-weight: bold", attributes: new[] { "toggle=dropdown" }))
 									{
 										Write(Strings.CopyTo); Write("&nbsp;…");
 									}
-									using (Ul(Class: "dropdown-menu"))
+									using (Ul(@class: "dropdown-menu"))
 									{
 										if (tabs.PurchaseInvoices.Visible)
 											using (Li())
@@ -91,26 +91,26 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 							}
 						}
 
-						using (Div(Class: "panel-body well"))
+						using (Div(@class: "panel-body well"))
 						{
-							using (Div(id: "printable-content", Class: "panel", Style: "max-width: 800px; font-size: 12px; padding: 30px"))
+							using (Div(id: "printable-content", @class: "panel", style: "max-width: 800px; font-size: 12px; padding: 30px"))
 							{
-								using (Div(Style: "line-height: 175%"))
+								using (Div(style: "line-height: 175%"))
 								{
 									var logo = Objects.Get(FileID.Value).OfType<Logo>().FirstOrDefault();
 									if (logo != null && logo.Content != null && logo.Content.Length > 0)
 									{
-										using (Div(Style: "float: right"))
-											Img(src: new Settings.Logo.BusinessLogo { FileID = FileID, Key = logo.Key }.ToUrl(), Style: "max-width: 300px; max-height: 150px");
+										using (Div(style: "float: right"))
+											Img(src: new Settings.Logo.BusinessLogo { FileID = FileID, Key = logo.Key }.ToUrl(), style: "max-width: 300px; max-height: 150px");
 									}
 
-									using (H1(Style: "float: left; margin-bottom: 20px; margin-top: 0px")) Write(Strings.PurchaseOrder);
+									using (H1(style: "float: left; margin-bottom: 20px; margin-top: 0px")) Write(Strings.PurchaseOrder);
 
 									int offsetAboveAddress = 20;
 									if (envelopeTemplate.CustomerAddressVerticalPadding.HasValue)
 										offsetAboveAddress = offsetAboveAddress + envelopeTemplate.CustomerAddressVerticalPadding.Value;
 
-									using (Div(Style: "clear: both; height: " + offsetAboveAddress + "px"))
+									using (Div(style: "clear: both; height: " + offsetAboveAddress + "px"))
 									{
 									}
 
@@ -120,8 +120,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 										if (envelopeTemplate.CustomerAddressHorizontalPadding.HasValue)
 											spaceBetweenLabelsAndDetails = spaceBetweenLabelsAndDetails + envelopeTemplate.CustomerAddressHorizontalPadding.Value;
 
-										using (Div(Style: "float: left; padding-right: " + spaceBetweenLabelsAndDetails + "px; line-height: 175%; font-size: 13px")) Write("<b>" + Strings.To + "</b>");
-										using (Div(Style: "float: left; max-width: 250px; line-height: 175%; font-size: 13px"))
+										using (Div(style: "float: left; padding-right: " + spaceBetweenLabelsAndDetails + "px; line-height: 175%; font-size: 13px")) Write("<b>" + Strings.To + "</b>");
+										using (Div(style: "float: left; max-width: 250px; line-height: 175%; font-size: 13px"))
 										{
 											if (!string.IsNullOrWhiteSpace(to))
 												Write(to);
@@ -134,16 +134,16 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 										}
 									}
 
-									using (Table(Style: "float: right"))
+									using (Table(style: "float: right"))
 									using (Tr())
 									{
-										using (Td(Style: "padding-right: 20px; border-right: 1px solid #000; text-align: right; vertical-align: top"))
+										using (Td(style: "padding-right: 20px; border-right: 1px solid #000; text-align: right; vertical-align: top"))
 										{
 											using (Div()) { Write("<b>" + Strings.Issue_date + "</b>"); Br(); Write(po.Date.ToLocalShortDisplayString()); }
-											if (po.DeliveryDate.HasValue) using (Div(Style: "margin-top: 10px")) { Write("<b>" + Strings.DeliveryDate + "</b>"); Br(); Write(po.DeliveryDate.ToLocalShortDisplayString()); }
-											using (Div(Style: "margin-top: 10px")) { Write("<b>" + Strings.PurchaseOrderNumber + "</b>"); Br(); Write(prefix); Write(po.Reference); }
+											if (po.DeliveryDate.HasValue) using (Div(style: "margin-top: 10px")) { Write("<b>" + Strings.DeliveryDate + "</b>"); Br(); Write(po.DeliveryDate.ToLocalShortDisplayString()); }
+											using (Div(style: "margin-top: 10px")) { Write("<b>" + Strings.PurchaseOrderNumber + "</b>"); Br(); Write(prefix); Write(po.Reference); }
 										}
-										using (Td(Style: "padding-left: 20px; vertical-align: top"))
+										using (Td(style: "padding-left: 20px; vertical-align: top"))
 										{
 											Write("<b>" + businessDetails.BusinessName + "</b>");
 											if (!string.IsNullOrWhiteSpace(businessDetails.BusinessContactInformation)) { Br(); Write(businessDetails.BusinessContactInformation.Replace("\n", "<br />")); }
@@ -152,19 +152,19 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 									}
 								}
 
-								using (Div(Style: "clear: both"))
+								using (Div(style: "clear: both"))
 								{
 								}
 
 								if (!string.IsNullOrWhiteSpace(po.Description))
 								{
-									using (Div(Style: "font-weight: bold; margin-top: 20px; font-size: 14px"))
+									using (Div(style: "font-weight: bold; margin-top: 20px; font-size: 14px"))
 									{
 										Write(po.Description);
 									}
 								}
 
-								using (Div(Style: "margin-top: 20px"))
+								using (Div(style: "margin-top: 20px"))
 									new ManagerServer.Extensions.TransactionLines(this) { Lines = po.Lines, AmountsIncludeTax = po.AmountsIncludeTax, Currency = currencyGuid }.Write();
 
 								var markdown = new MarkdownSharp.Markdown { AutoNewLines = true, StrictBoldItalic = true };
@@ -174,42 +174,42 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 									{
 										string value = po.CustomFields[field.Key];
 										if (!string.IsNullOrWhiteSpace(value))
-											using (Div(Style: "margin-top: 20px"))
+											using (Div(style: "margin-top: 20px"))
 											{
-												using (Div(Style: "font-weight: bold")) Write(field.Name);
+												using (Div(style: "font-weight: bold")) Write(field.Name);
 												using (Div()) Write(markdown.Transform(value));
 											}
 									}
 								}
 
-								using (Table(Style: "width: 100%; margin-top: 20px"))
+								using (Table(style: "width: 100%; margin-top: 20px"))
 								using (Tr())
 								{
 									if (!string.IsNullOrWhiteSpace(po.DeliveryAddress))
-										using (Td(Style: "vertical-align: top"))
-										using (Div(Style: "line-height: 175%"))
+										using (Td(style: "vertical-align: top"))
+										using (Div(style: "line-height: 175%"))
 										{
-											using (Span(Style: "font-weight: bold")) Write(Strings.DeliveryAddress);
+											using (Span(style: "font-weight: bold")) Write(Strings.DeliveryAddress);
 											Br();
 											Write(po.DeliveryAddress.Replace("\n", "<br />"));
 										}
 
 									if (!string.IsNullOrWhiteSpace(po.DeliveryInstructions))
-										using (Td(Style: "vertical-align: top"))
-										using (Div(Style: "line-height: 175%"))
+										using (Td(style: "vertical-align: top"))
+										using (Div(style: "line-height: 175%"))
 										{
-											using (Span(Style: "font-weight: bold")) Write(Strings.DeliveryInstructions);
+											using (Span(style: "font-weight: bold")) Write(Strings.DeliveryInstructions);
 											Br();
 											Write(po.DeliveryInstructions.Replace("\n", "<br />"));
 										}
 
 									if (!string.IsNullOrWhiteSpace(po.AuthorizedBy))
-										using (Td(Style: "vertical-align: bottom"))
-										using (Table(Style: "width: 100%"))
+										using (Td(style: "vertical-align: bottom"))
+										using (Table(style: "width: 100%"))
 										using (Tr())
 										{
-											using (Td(Style: "text-align: right; padding: 10px; font-weight: bold")) Write(Strings.AuthorizedBy);
-											using (Td(Style: "border: 1px solid #000; padding: 10px; text-align: center")) Write(po.AuthorizedBy);
+											using (Td(style: "text-align: right; padding: 10px; font-weight: bold")) Write(Strings.AuthorizedBy);
+											using (Td(style: "border: 1px solid #000; padding: 10px; text-align: center")) Write(po.AuthorizedBy);
 										}
 								}
 							}

@@ -92,7 +92,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 				IsOptional = true
 			});
 
-			foreach (var customField in this.Objects.Get(this.FileID.Value).OfType<CustomField>().Where(x => x.Type == Serialization.SalesInvoice && x.DisplayOnList).OrderBy(x => x.Position).ThenBy(x => x.Name))
+			foreach (var customField in this.Objects.Get(this.FileID.Value).OfType<CustomField>().Where(x => x.Type == Manager.Serialization.SalesInvoice && x.DisplayOnList).OrderBy(x => x.Position).ThenBy(x => x.Name))
 			{
 				columns.Add(new Column()
 				{
@@ -126,7 +126,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 
 		protected override Row[] GetRows()
 		{
-			var customFields = this.Objects.Get(this.FileID.Value).OfType<CustomField>().Where(x => x.Type == Serialization.SalesInvoice && x.DisplayOnList).OrderBy(x => x.Position).ThenBy(x => x.Name).ToArray();
+			var customFields = this.Objects.Get(this.FileID.Value).OfType<CustomField>().Where(x => x.Type == Manager.Serialization.SalesInvoice && x.DisplayOnList).OrderBy(x => x.Position).ThenBy(x => x.Name).ToArray();
 
 			var referrer = this.ToReferrer();
 

@@ -10,7 +10,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 
         protected override Transaction[] GetTransactions()
         {
-            var items = Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, Manager.Model.Enums.AccountingBasis.Accrual)
+            var items = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, Manager.Model.Enums.AccountingBasis.Accrual)
                 .Where(x => (x.Account == ChartOfAccounts.AccountsPayable && x.Supplier == Supplier))
                 .OrderByDescending(x => x.Date)
                 .ToArray();

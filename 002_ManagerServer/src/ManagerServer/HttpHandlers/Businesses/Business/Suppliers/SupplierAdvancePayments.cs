@@ -10,7 +10,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 
         protected override Transaction[] GetTransactions()
         {
-            return Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, Manager.Model.Enums.AccountingBasis.Accrual)
+            return Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, Manager.Model.Enums.AccountingBasis.Accrual)
                 .Where(x => (x.Account == ChartOfAccounts.SupplierCredits && x.Supplier == Supplier))
                 .OrderByDescending(x => x.Date)
                 .ToArray();

@@ -28,24 +28,24 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ViewTemplates
                 {
                     using (var cell = Td(style: "padding: 0px"))
                     {
-                        using (Div(cssClass: "form-group"))
+                        using (Div(@class: "form-group"))
                         {
                             using (Label())
                                 Write(Strings.Name);
 
-                            InputText(cssClass: "form-control input-sm", style: "width: 300px", attribute: "value: Name");
+                            InputText(@class: "form-control input-sm", style: "width: 300px", dataBindValue: "value: Name");
                         }
                     }
                     using (var cell = Td(style: "padding: 0px; width: 1px; white-space: nowrap; vertical-align: top"))
                     {
                         InputHidden("salesInvoice");
                         Write("&nbsp;");
-                        using (Button("previewButton", cssClass: "btn btn-default btn-sm", type: "button"))
+                        using (Button("previewButton", @class: "btn btn-default btn-sm", type: "button"))
                             Write("Preview");
                     }
                 }
             }
-            using (Div(cssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write("Markup");
@@ -65,17 +65,17 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ViewTemplates
                 Write("editor.setValue(viewModel.Markup(), -1);");
                 Write("editor.on('blur', function(e) { viewModel.Markup(editor.getValue()); });");
 
-                if (Application.Edition == global::Manager.Data.Edition.Lite)
+                if (Application.Edition == global::ManagerServer.Edition.Desktop)
                     Write(@"
 if (window.clipboardData) {
     editor.on('copy', function(e) { setTimeout(function(){ window.clipboardData.setData('Text', e); }, 100); });
 };");
             }
 
-            using (Div(id: "previewModal", cssClass: "modal"))
-            using (Div(cssClass: "modal-dialog", style: "width: 800px"))
-            using (Div(cssClass: "modal-content"))
-            using (Div(cssClass: "modal-body", style: "font-size: 12px; padding: 30px"))
+            using (Div(id: "previewModal", @class: "modal"))
+            using (Div(@class: "modal-dialog", style: "width: 800px"))
+            using (Div(@class: "modal-content"))
+            using (Div(@class: "modal-body", style: "font-size: 12px; padding: 30px"))
             {
                 using (Div(id: "modalLoader", style: "text-align: center"))
                     Img("resources/ajax-loader.gif");

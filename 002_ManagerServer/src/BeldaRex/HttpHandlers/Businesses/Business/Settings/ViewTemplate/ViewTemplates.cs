@@ -13,33 +13,33 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ViewTemplates
             {
                 var objects = Objects.Get(FileID.Value).OfType<global::Manager.Model.ViewTemplate>().OrderBy(x => x.Name).ToArray();
 
-                using (Div(cssClass: "panel panel-default"))
+                using (Div(@class: "panel panel-default"))
                 {
-                    using (var container = Div(cssClass: "panel-heading"))
+                    using (var container = Div(@class: "panel-heading"))
                     {
-                        using (Span(cssClass: "header"))
+                        using (Span(@class: "header"))
                             Write("View Templates");
 
                         var url = new ViewTemplateForm { FileID = FileID, Referrer = ToReferrer() }.ToUrl();
 
-                        using (var a = A(href: url, cssClass: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
+                        using (var a = A(href: url, @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
                             Write("New View Template");
                     }
 
                     if (!objects.Any())
                     {
-                        using (var container = Div(cssClass: "well", style: "text-align: center; padding: 50px"))
+                        using (var container = Div(@class: "well", style: "text-align: center; padding: 50px"))
                         {
                             var url = new ViewTemplateForm { FileID = FileID, Referrer = ToReferrer() }.ToUrl();
 
-                            using (var a = A(href: url, cssClass: "btn btn-primary btn-lg", style: "font-weight: bold"))
+                            using (var a = A(href: url, @class: "btn btn-primary btn-lg", style: "font-weight: bold"))
                                 Write("New View Template");
 
                             return;
                         }
                     }
 
-                    using (Table(cssClass: "table table-striped"))
+                    using (Table(@class: "table table-striped"))
                     {
                         using (THead())
                         {
@@ -58,7 +58,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.ViewTemplates
                                 {
                                     var url = new ViewTemplateForm { FileID = FileID, Referrer = ToReferrer(), Key = o.Key }.ToUrl();
 
-                                    using (var a = A(href: url, cssClass: "btn-xs btn-default btn"))
+                                    using (var a = A(href: url, @class: "btn-xs btn-default btn"))
                                         Write(Strings.Edit);
                                 }
 

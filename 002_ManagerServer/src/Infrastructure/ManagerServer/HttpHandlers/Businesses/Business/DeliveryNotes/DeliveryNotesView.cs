@@ -37,11 +37,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.DeliveryNotes
                 {
                     customerEmail = customers[d.Customer.Value].Email;
                 }
-                using (Div("panel panel-default"))
+                using (Div(@class: "panel panel-default"))
                 {
-                    using (Div("panel-heading"))
+                    using (Div(@class: "panel-heading"))
                     {
-                        using (Span("header"))
+                        using (Span(@class: "header"))
                             Write(Manager.Globalization.Strings.DeliveryNote);
                         Write("&nbsp;&nbsp;");
                         using (A(new DeliveryNoteForm
@@ -64,7 +64,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.DeliveryNotes
                         var etDeliveryNote = this.GetEmailTemplate(Manager.Serialization.EmailTemplateDeliveryNote);
                         this.WritePrintEmailButtons(etDeliveryNote.Subject, customerEmail, etDeliveryNote.Body);
                     }
-                    using (Div("panel-body well"))
+                    using (Div(@class: "panel-body well"))
                     {
                         using (Div(id: "printable-content", @class: "panel", style: "max-width: 800px; font-size: 12px; padding: 30px"))
                         {

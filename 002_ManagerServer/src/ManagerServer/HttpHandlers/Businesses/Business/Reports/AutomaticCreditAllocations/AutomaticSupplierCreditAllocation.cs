@@ -42,7 +42,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.AutomaticCredit
                 report.Rows.Add(row);
                 runningTotal += openingBalance;
             }                
-            foreach (var t in transactions.Where(x => x.Account == ChartOfAccounts.SupplierCredits && x.Date == Date && x.Type != Manager.Query.TransactionType.DebitNote && x.Type != Manager.Query.TransactionType.SupplierReceipt && x.Type != Manager.Query.TransactionType.Expense))
+            foreach (var t in transactions.Where(x => x.Account == ChartOfAccounts.SupplierCredits && x.Date == Date && x.Type != Manager.Query.TransactionType.DebitNote && x.Type != Manager.Query.TransactionType.Receipt && x.Type != Manager.Query.TransactionType.ExpenseClaim))
             {
                 var amount = t.AccountAmount;
                 var cells = new List<Cell>();
@@ -73,7 +73,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.AutomaticCredit
             availableCredit.Cells.Add(new Cell() { Value = runningTotal });
             report.Rows.Add(availableCredit);
             var allocations = new GroupRow() { Name = Manager.Globalization.Strings.Allocations, Total = true, TotalLabel = Manager.Globalization.Strings.Total, IsLess = true };
-            foreach (var t in transactions.Where(x => x.Date == Date && x.Account == ChartOfAccounts.AccountsPayable && x.Type == Manager.Query.TransactionType.SupplierReceipt))
+            foreach (var t in transactions.Where(x => x.Date == Date && x.Account == ChartOfAccounts.AccountsPayable && x.Type == Manager.Query.TransactionType.Receipt))
             {
                 var invoice = invoices[t.PurchaseInvoice.Value];
                 var cells = new List<Cell>();

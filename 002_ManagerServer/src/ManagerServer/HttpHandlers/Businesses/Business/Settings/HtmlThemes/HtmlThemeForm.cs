@@ -13,7 +13,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.HtmlThemes
       using (Div(@class: "form-group"))
       {
         using (Label()) Write(Strings.Name);
-        InputText(@class: "form-control input-sm", style: "width: 300px", @for: "value: Name");
+        InputText(@class: "form-control input-sm", style: "width: 300px", dataBindValue: "value: Name");
       }
 
       using (Table(style: "width: 100%"))
@@ -24,7 +24,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.HtmlThemes
           using (Div(@class: "form-group"))
           {
             using (Label()) Write("HTML");
-            Textarea(@class: "form-control input-sm", style: "width: 100%; height: 600px", @for: "value: HTML");
+            Textarea(@class: "form-control input-sm", style: "width: 100%; height: 600px", dataBindValue: "value: HTML");
           }
         }
 
@@ -35,7 +35,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.HtmlThemes
           using (Div(@class: "form-group"))
           {
             using (Label()) Write("CSS");
-            Textarea(@class: "form-control input-sm", style: "width: 100%; height: 600px", @for: "value: CSS");
+            Textarea(@class: "form-control input-sm", style: "width: 100%; height: 600px", dataBindValue: "value: CSS");
           }
         }
       }

@@ -35,7 +35,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
             if (!Key.HasValue) // New
             {
                 {
-                    PurchaseOrderTemplate p = Objects.Get(FileID.Value).OfType<PurchaseOrderTemplate>().SingleOrDefault(x => x.Key == Serialization.PurchaseOrderTemplate) ?? new PurchaseOrderTemplate();
+                    PurchaseOrderTemplate p = Objects.Get(FileID.Value).OfType<PurchaseOrderTemplate>().SingleOrDefault(x => x.Key == Manager.Serialization.PurchaseOrderTemplate) ?? new PurchaseOrderTemplate();
                 }
 
                 // Reference
@@ -59,7 +59,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
                 o.Reference = bestMax.ToString();
 
                 {
-                    PurchaseOrderAmountsTaxInclusiveDefault p = Objects.Get(FileID.Value).OfType<PurchaseOrderAmountsTaxInclusiveDefault>().SingleOrDefault(x => x.Key == Serialization.PurchaseOrderAmountsTaxInclusiveDefault) ?? new PurchaseOrderAmountsTaxInclusiveDefault();
+                    PurchaseOrderAmountsTaxInclusiveDefault p = Objects.Get(FileID.Value).OfType<PurchaseOrderAmountsTaxInclusiveDefault>().SingleOrDefault(x => x.Key == Manager.Serialization.PurchaseOrderAmountsTaxInclusiveDefault) ?? new PurchaseOrderAmountsTaxInclusiveDefault();
 
                     o.AmountsIncludeTax = p.Value;
                 }
@@ -175,24 +175,24 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 
         protected override void InnerGet()
         {
-            using (Div("float: right"))
+            using (Div(style: "float: right"))
             {
-                if (TaxCodes.HasTaxCodes(Objects, FileID.Value))
+                if (Manager.Query.TaxCodes.HasTaxCodes(Objects, FileID.Value))
                 {
 
-                    using (Div("form-group"))
+                    using (Div(@class: "form-group"))
                     {
-                        using (Label(htmlFor: null, cssClass: "checkbox", style: "margin-bottom: 0px; min-height: none"))
+                        using (Label(forId: null, @class: "checkbox", style: "margin-bottom: 0px; min-height: none"))
                         {
-                            InputCheckbox(checkedBinding: "AmountsIncludeTax", marginTop: 2);
+                            InputCheckbox(dataBindValue: "checked: AmountsIncludeTax", style: "margin-top: 2px");
                             Write(Strings.AmountsAreTaxInclusive);
                         }
-                        using (Div("padding-left: 20px; font-size: 11px")) 
+                        using (Div(style: "padding-left: 20px; font-size: 11px")) 
                         {
                             string href = new PurchaseOrderAmountsTaxInclusiveDefaultForm() 
                             { 
                                 FileID = FileID, 
-                                Key = Serialization.PurchaseOrderAmountsTaxInclusiveDefault, 
+                                Key = Manager.Serialization.PurchaseOrderAmountsTaxInclusiveDefault, 
                                 Referrer =ToReferrer(), 
                             }.ToUrl();
                             using (A(href))
@@ -205,102 +205,102 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
             }
 
             // Issue date
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Issue_date);
                 }
-                using (Div("controls"))
+                using (Div(@class: "controls"))
                 {
                     InputDate("Date");
                 }
             }
 
             // Delivery date
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.DeliveryDate);
                 }
-                using (Div("controls"))
+                using (Div(@class: "controls"))
                 {
                     InputDate("DeliveryDate");
                 }
             }
 
             // Supplier
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Supplier);
                 }
-                using (Div("controls"))
+                using (Div(@class: "controls"))
                 {
-                    InputItemAutocomplete("Supplier", autocompleteUrl: new PurchaseInvoiceContactAutocomplete() { FileID = FileID }.ToUrl());
+                    InputItemAutocomplete("Supplier", autocomplete: new PurchaseInvoiceContactAutocomplete() { FileID = FileID }.ToUrl());
                 }
             }
 
             // Reference
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Reference);
                 }
-                using (Div("input-group", style: "margin-bottom: 0px"))
+                using (Div(@class: "input-group", style: "margin-bottom: 0px"))
                 {
-                    using (Span("input-group-addon"))
+                    using (Span(@class: "input-group-addon"))
                     {
                         Write("#");
                     }
-                    InputText(cssClass: "form-control input-sm", style: "width: 80px; text-align: center", valueBinding: "Reference");
+                    InputText(@class: "form-control input-sm", style: "width: 80px; text-align: center", dataBindValue: "value: Reference");
                 }
             }
 
             // Description
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Description);
                 }
-                InputText(cssClass: "form-control input-sm", style: "width: 500px", placeholder: Strings.Optional, valueBinding: "Description");
+                InputText(@class: "form-control input-sm", style: "width: 500px", placeholder: Strings.Optional, dataBindValue: "value: Description");
             }
 
             // Lines
-            this.DisplayLines("Lines", FileID, currencyTextBinding: "Supplier().currency");
+            this.DisplayLines("Lines", FileID, currencyExpression: "Supplier().currency");
 
             // DeliveryAddress
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.DeliveryAddress);
                 }
-                Textarea(cssClass: "form-control input-sm", style: "width: 400px; height: 100px", valueBinding: "DeliveryAddress");
+                Textarea(@class: "form-control input-sm", style: "width: 400px; height: 100px", dataBindValue: "value: DeliveryAddress");
             }
 
             // Delivery instructions
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.DeliveryInstructions);
                 }
-                Textarea(cssClass: "form-control input-sm", style: "width: 400px; height: 100px", valueBinding: "DeliveryInstructions", focus: true);
+                Textarea(@class: "form-control input-sm", style: "width: 400px; height: 100px", dataBindValue: "value: DeliveryInstructions", autofocus: true);
             }
 
             // Authorized by
-            using (Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.AuthorizedBy);
                 }
-                InputText(cssClass: "form-control input-sm", style: "width: 400px", valueBinding: "AuthorizedBy");
+                InputText(@class: "form-control input-sm", style: "width: 400px", dataBindValue: "value: AuthorizedBy");
             }
         }
     }

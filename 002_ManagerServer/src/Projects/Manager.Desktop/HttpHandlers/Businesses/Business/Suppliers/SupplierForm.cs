@@ -21,7 +21,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 			if (o.StartingBalance < 0.0M)
 			{
 				o.StartingBalance = 0.0M;
-				o.StartingBalanceType = StartingBalanceType.BalanceDue;
+				o.StartingBalanceType = StartingBalanceType.Credit;
 			}
 		}
 
@@ -32,20 +32,20 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 				using (Div(@class: "form-group"))
 				{
 					using (Label()) { Write(Strings.Code); }
-					InputText(@class: "form-control input-sm", inputStyle: "width: 100px", placeholder: Strings.Optional, data_bind: "value: Code");
+					InputText(@class: "form-control input-sm", style: "width: 100px", placeholder: Strings.Optional, dataBindValue: "value: Code");
 				}
 
 				using (Div(@class: "form-group"))
 				{
 					using (Label()) { Write(Strings.CreditLimit); }
-					InputText(@class: "form-control input-sm", inputStyle: "width: 100px", placeholder: Strings.Optional, data_bind: "value: CreditLimit");
+					InputText(@class: "form-control input-sm", style: "width: 100px", placeholder: Strings.Optional, dataBindValue: "value: CreditLimit");
 				}
 			}
 
 			using (Div(@class: "form-group"))
 			{
 				using (Label()) { Write(Strings.Name); }
-				InputText(@class: "form-control input-sm", inputStyle: "width: 300px", data_bind: "value: Name");
+				InputText(@class: "form-control input-sm", style: "width: 300px", dataBindValue: "value: Name");
 			}
 
 			// Currencies
@@ -58,15 +58,15 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 				{
 					using (Label()) { Write(Strings.Currency); }
 					using (Div(@class: "controls"))
-					using (Select(inputStyle: "width: 300px", data_bind: "select2data: Currency", data: new[] { new Tuple<string, string>("placeholder", "{0} - {1}".FormatWith(baseCurrency.Code, baseCurrency.Name)) }))
+					using (Select(style: "width: 300px", dataBindValue: "select2data: Currency", attributes: new[] { new Tuple<string, string>("placeholder", "{0} - {1}".FormatWith(baseCurrency.Code, baseCurrency.Name)) }))
 					{
 						Option();
 
-						foreach (var currency in Currencies.Values)
+						foreach (var currency in Manager.Model.Master.Currencies.Values)
 						{
 							if (currency.Key != baseCurrency.Key)
 							{
-								Option(value: currency.Key.ToString(), text: currency.Code + " - " + currency.Name, data: new[]
+								Option(value: currency.Key.ToString(), name: currency.Code + " - " + currency.Name, attributes: new[]
 								{
 									new Tuple<string, string>("currency", currency.Code)
 								});
@@ -81,7 +81,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 			using (Div(@class: "form-group"))
 			{
 				using (Label()) { Write(Strings.Address); }
-				Textarea(class_: "form-control input-sm", style: "width: 300px; height: 100px", data_bind: "value: Address");
+				Textarea(@class: "form-control input-sm", style: "width: 300px; height: 100px", dataBindValue: "value: Address");
 			}
 
 			// E-mail address
@@ -89,7 +89,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 			using (Div(@class: "form-group"))
 			{
 				using (Label()) { Write(Strings.EmailAddress); }
-				InputText(@class: "form-control input-sm", inputStyle: "width: 300px", data_bind: "value: Email");
+				InputText(@class: "form-control input-sm", style: "width: 300px", dataBindValue: "value: Email");
 			}
 
 			// Telephones
@@ -97,19 +97,19 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 			using (Div(@class: "form-group"))
 			{
 				using (Label()) { Write(Strings.Telephone); }
-				InputText(@class: "form-control input-sm", inputStyle: "width: 200px", data_bind: "value: Telephone");
+				InputText(@class: "form-control input-sm", style: "width: 200px", dataBindValue: "value: Telephone");
 			}
 
 			using (Div(@class: "form-group"))
 			{
 				using (Label()) { Write(Strings.Fax); }
-				InputText(@class: "form-control input-sm", inputStyle: "width: 200px", data_bind: "value: Fax");
+				InputText(@class: "form-control input-sm", style: "width: 200px", dataBindValue: "value: Fax");
 			}
 
 			using (Div(@class: "form-group"))
 			{
 				using (Label()) { Write(Strings.Mobile_number); }
-				InputText(@class: "form-control input-sm", inputStyle: "width: 200px", data_bind: "value: Mobile");
+				InputText(@class: "form-control input-sm", style: "width: 200px", dataBindValue: "value: Mobile");
 			}
 
 			// Notes
@@ -117,18 +117,18 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 			using (Div(@class: "form-group"))
 			{
 				using (Label()) { Write(Strings.Additional_information); }
-				Textarea(class_: "form-control input-sm", style: "width: 500px; height: 100px", data_bind: "value: Notes", placeholderAsRequired: true);
+				Textarea(@class: "form-control input-sm", style: "width: 500px; height: 100px", dataBindValue: "value: Notes");
 			}
 
 			// Starting Balance
 
-			var startDate = StartDate.GetStartDate(this.Objects, this.FileID.Value);
+			var startDate = Manager.Query.StartDate.GetStartDate(this.Objects, this.FileID.Value);
 
 			using (Div(@class: "form-group"))
 			{
 				using (Label(@class: "checkbox", style: "margin-bottom: 5px"))
 				{
-					InputCheckbox(inputStyle: "margin-top: 3px", data_bind: "checked: HasStartingBalance");
+					InputCheckbox(style: "margin-top: 3px", dataBindValue: "checked: HasStartingBalance");
 
 					if (startDate == null)
 					{
@@ -140,7 +140,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 					}
 				}
 
-				using (Div(data_bind: "visible: HasStartingBalance"))
+				using (Div(dataBindValue: "visible: HasStartingBalance"))
 				{
 					if (startDate == null)
 					{
@@ -155,32 +155,32 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 						using (Tr())
 						{
 							using (Td())
-							using (Select(data_bind: "select2value: StartingBalanceType"))
+							using (Select(dataBindValue: "select2value: StartingBalanceType"))
 							{
 								StartingBalanceType type;
 
-								type = StartingBalanceType.AvailableCredit;
-								Option(value: type.ToString(), text: Strings.AvailableCredit);
+								type = StartingBalanceType.Debit;
+								Option(value: type.ToString(), name: Strings.AvailableCredit);
 
-								type = StartingBalanceType.BalanceDue;
-								Option(value: type.ToString(), text: Strings.Balance_due);
+								type = StartingBalanceType.Credit;
+								Option(value: type.ToString(), name: Strings.Balance_due);
 							}
 
-							using (Td(data_bind: "visible: StartingBalanceType() == '{0}'".FormatWith(StartingBalanceType.AvailableCredit)))
+							using (Td(dataBindValue: "visible: StartingBalanceType() == '{0}'".FormatWith(StartingBalanceType.Debit)))
 							{
 								if (baseCurrency == null)
 								{
-									InputText(@class: "form-control input-sm", inputStyle: "width: 100px; text-align: right", placeholder: "0", data_bind: "value: StartingBalance");
+									InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", dataBindValue: "value: StartingBalance");
 								}
 								else
 								{
 									using (Div(@class: "input-group", style: "margin-bottom: 0px"))
 									{
-										InputText(@class: "form-control input-sm", inputStyle: "width: 100px; text-align: right", placeholder: "0", data_bind: "value: StartingBalance");
+										InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", dataBindValue: "value: StartingBalance");
 
 										if (baseCurrency != null)
 										{
-											using (Span(@class: "input-group-addon input-sm", data_bind: "text: (Currency() != null ? Currency().currency : '{0}')".FormatWith(baseCurrency.Code)))
+											using (Span(@class: "input-group-addon input-sm", dataBindValue: "text: (Currency() != null ? Currency().currency : '{0}')".FormatWith(baseCurrency.Code)))
 											{
 											}
 										}
@@ -189,7 +189,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 							}
 						}
 
-						using (Div(data_bind: "visible: StartingBalanceType() == '{0}'".FormatWith(StartingBalanceType.BalanceDue)))
+						using (Div(dataBindValue: "visible: StartingBalanceType() == '{0}'".FormatWith(StartingBalanceType.Credit)))
 						using (Div(style: "margin-top: 10px; padding: 5px; border: 1px solid #ccc; background-color: #ffffdb; font-size: 12px; color: #555; line-height: 150%; border-radius: 3px; max-width: 400px"))
 						{
 							Write(Strings.StartingBalanceSupplierDescription);
@@ -206,7 +206,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Suppliers
 				using (Div(@class: "checkbox"))
 				using (Label())
 				{
-					InputCheckbox(data_bind: "checked: Inactive", value: "true");
+					InputCheckbox(dataBindValue: "checked: Inactive", value: "true");
 					Write("Inactive");
 				}
 			}

@@ -24,13 +24,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 
         protected override void InnerGet()
         {
-            using (Div(css: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Notes);
                 }
-                Textarea(css: "form-control input-sm", style: "width: 500px; height: 100px", data: "value: Value");
+                Textarea(@class: "form-control input-sm", style: "width: 500px; height: 100px", dataBindValue: "value: Value");
             }
         }
     }

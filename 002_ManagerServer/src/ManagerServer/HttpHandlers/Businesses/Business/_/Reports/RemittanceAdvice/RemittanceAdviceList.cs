@@ -28,7 +28,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.RemittanceAdvic
         {
             var suppliers = Objects.Get (FileID.Value).OfType<Supplier>().ToDictionary (x => x.Key);
 
-            var transactions = GeneralLedgerTransactions
+            var transactions = Manager.Query.GeneralLedgerTransactions
                 .GetAllGeneralLedgerTransactions (Objects, FileID.Value, AccountingBasis.Cash)
                 .Where (x => x.Type == TransactionType.Payment && x.AccountAmount != 0)
                 .ToArray()

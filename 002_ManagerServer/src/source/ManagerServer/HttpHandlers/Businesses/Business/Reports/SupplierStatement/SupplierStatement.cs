@@ -23,7 +23,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
 
         public override void Get()
         {
-            using (new Template(this, Globalization.Strings.SupplierStatement))
+            using (new Template(this, Manager.Globalization.Strings.SupplierStatement))
             {
                 var objects = this.Objects.Get(this.FileID.Value);
                 var supplier = objects.OfType<Supplier>().Single(x => x.Key == this.Supplier);
@@ -48,10 +48,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                     {
                         // Header Span
                         using (Span(null, "header", "margin-right: 10px"))
-                            this.Write(Globalization.Strings.SupplierStatement);
+                            this.Write(Manager.Globalization.Strings.SupplierStatement);
 
                         // PrintEmailButtons
-                        PrintEmailButtons.WritePrintEmailButtons(this, Globalization.Strings.SupplierStatement, supplier.Email);
+                        PrintEmailButtons.WritePrintEmailButtons(this, Manager.Globalization.Strings.SupplierStatement, supplier.Email);
                     }
 
                     // Content Div
@@ -93,7 +93,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
 
                                 using (H1(null, null, "float: left; margin-bottom: 20px; margin-top: 0px"))
                                 {
-                                    this.Write(Globalization.Strings.Statement);
+                                    this.Write(Manager.Globalization.Strings.Statement);
                                 }
 
                                 #region Spacer
@@ -118,7 +118,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                                     var spacing = 10;
                                     using (Div(null, null, "float: left; padding-right: " + spacing + "px"))
                                     {
-                                        this.Write("<b>" + Globalization.Strings.To + "</b>");
+                                        this.Write("<b>" + Manager.Globalization.Strings.To + "</b>");
                                     }
 
                                     #endregion
@@ -149,7 +149,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
 
                                         using (Td(null, null, "padding-right: 20px; border-right: 1px solid #000; text-align: right; vertical-align: top"))
                                         {
-                                            this.Write("<b>" + Globalization.Strings.Date + "</b>");
+                                            this.Write("<b>" + Manager.Globalization.Strings.Date + "</b>");
                                             this.Br();
                                             this.Write(this.To.ToLocalShortDisplayString());
                                         }
@@ -192,7 +192,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                             {
                                 #region Query Configuration
 
-                                var closingBalances = GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, this.FileID.Value)
+                                var closingBalances = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, this.FileID.Value, AccountingBasis.Accrual)
                                     .Where(x => x.Date <= this.To)
                                     .Where(x => x.Account == ChartOfAccounts.AccountsPayable)
                                     .ToArray();
@@ -247,34 +247,34 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                                         {
                                                 using (Th(null, null, "border: 1px solid #000; text-align: center; vertical-align: middle", null, null, 2))
                                                 {
-                                                    this.Write("<b>" + Globalization.Strings.Current + "</b>");
+                                                    this.Write("<b>" + Manager.Globalization.Strings.Current + "</b>");
                                                 }
                                                 using (Th(null, null, "border-top: 1px solid #000; padding: 5px; text-align: center", null, 4, null))
                                                 {
-                                                    this.Write(Globalization.Strings.Overdue);
+                                                    this.Write(Manager.Globalization.Strings.Overdue);
                                                 }
                                                 using (Th(null, null, "border: 1px solid #000; text-align: center; vertical-align: middle", null, null, 2))
                                                 {
-                                                    this.Write("<b>" + Globalization.Strings.Total + "</b>");
+                                                    this.Write("<b>" + Manager.Globalization.Strings.Total + "</b>");
                                                 }
                                         }
                                         using (Tr())
                                         {
                                             using (Th(null, null, "border-bottom: 1px solid #000; padding: 5px; text-align: center; width: 16%"))
                                             {
-                                                this.Write("<b>" + string.Format(Globalization.Strings.XXX_days, "1-30") + "</b>");
+                                                this.Write("<b>" + string.Format(Manager.Globalization.Strings.XXX_days, "1-30") + "</b>");
                                             }
                                             using (Th(null, null, "border-bottom: 1px solid #000; padding: 5px; text-align: center; width: 16%"))
                                             {
-                                                this.Write("<b>" + String.Format(Globalization.Strings.XXX_days, "31-60") + "</b>");
+                                                this.Write("<b>" + String.Format(Manager.Globalization.Strings.XXX_days, "31-60") + "</b>");
                                             }
                                             using (Th(null, null, "border-bottom: 1px solid #000; padding: 5px; text-align: center; width: 16%"))
                                             {
-                                                this.Write("<b>" + String.Format(Globalization.Strings.XXX_days, "61-90") + "</b>");
+                                                this.Write("<b>" + String.Format(Manager.Globalization.Strings.XXX_days, "61-90") + "</b>");
                                             }
                                             using (Th(null, null, "border-bottom: 1px solid #000; padding: 5px; text-align: center; width: 16%"))
                                             {
-                                                this.Write("<b>" + String.Format(Globalization.Strings.XXX_days, "90+") + "</b>");
+                                                this.Write("<b>" + String.Format(Manager.Globalization.Strings.XXX_days, "90+") + "</b>");
                                             }
                                         }
                                         using (Tr())
@@ -374,7 +374,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                                         {
                                             using (Th(null, null, "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 100px; text-align: center"))
                                             {
-                                                this.Write("<b>" + Globalization.Strings.Date + "</b>");
+                                                this.Write("<b>" + Manager.Globalization.Strings.Date + "</b>");
                                             }
                                             using (Th(null, null, "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; padding-left: 10px; text-align: left"))
                                             {
@@ -399,7 +399,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                                             }
                                             using (Th(null, null, "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 1px; text-align: center"))
                                             {
-                                                this.Write("<b>" + Globalization.Strings.Overdue + "</b>");
+                                                this.Write("<b>" + Manager.Globalization.Strings.Overdue + "</b>");
                                             }
 
                                         }
@@ -418,7 +418,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
 
                                                 using (Td(null, "description", "border-left: 1px solid #000; white-space: nowrap; vertical-align: top"))
                                                 {
-                                                    this.Write(Globalization.Strings.Invoice + " ");
+                                                    this.Write(Manager.Globalization.Strings.Invoice + " ");
                                                     this.Write("#" + WebUtility.HtmlEncode(purchaseInvoice.Reference));
                                                 }
 
@@ -452,10 +452,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                                                         {
                                                             if (overDueInvoice == 1)
                                                             {
-                                                                this.Write(Globalization.Strings._1_day);
+                                                                this.Write(Manager.Globalization.Strings._1_day);
                                                                 continue;
                                                             }
-                                                            this.Write(String.Format(Globalization.Strings.XXX_days, overDueInvoice.ToString()));
+                                                            this.Write(String.Format(Manager.Globalization.Strings.XXX_days, overDueInvoice.ToString()));
                                                         }
                                                         else
                                                         {
@@ -477,13 +477,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                             else
                             {
                                 #region Query Configuration
-                                var transactions = GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(
+                                var transactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(
                                     this.Objects,
-                                    this.FileID.Value)
+                                    this.FileID.Value, AccountingBasis.Accrual)
                                     .Where(x => x.Date <= this.To)
-                                    .Where(x => x.Type != TransactionType.Adjustment &&
-                                        x.Type != TransactionType.DebitNoteAllocation &&
-                                        x.Type != TransactionType.Discount)
+                                    .Where(x => x.Type != TransactionType.AutomaticSupplierCreditAllocation &&
+                                        x.Type != TransactionType.AutomaticPurchaseInvoiceCreditAllocation &&
+                                        x.Type != TransactionType.AutomaticPurchaseInvoiceOverpaymentAllocation)
                                     .Where(x => ((x.Account == ChartOfAccounts.AccountsPayable &&
                                         purchaseInvoices.ContainsKey(x.PurchaseInvoice.Value)) ||
                                         (x.Account == ChartOfAccounts.SupplierCredits &&
@@ -501,23 +501,23 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                                         {
                                             using (Th(null, null, "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 100px; text-align: center"))
                                             {
-                                                this.Write("<b>" + Globalization.Strings.Date + "</b>");
+                                                this.Write("<b>" + Manager.Globalization.Strings.Date + "</b>");
                                             }
                                             using (Th(null, null, "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; padding-left: 10px; text-align: left"))
                                             {
-                                                this.Write("<b>" + Globalization.Strings.Description + "</b>");
+                                                this.Write("<b>" + Manager.Globalization.Strings.Description + "</b>");
                                             }
                                             using (Th(null, null, "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 100px; text-align: center"))
                                             {
-                                                this.Write("<b>" + Globalization.Strings.Debit + "</b>");
+                                                this.Write("<b>" + Manager.Globalization.Strings.Debit + "</b>");
                                             }
                                             using (Th(null, null, "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 100px; text-align: center"))
                                             {
-                                                this.Write("<b>" + Globalization.Strings.Credit + "</b>");
+                                                this.Write("<b>" + Manager.Globalization.Strings.Credit + "</b>");
                                             }
                                             using (Th(null, null, "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 100px; text-align: center"))
                                             {
-                                                this.Write("<b>" + Globalization.Strings.Balance + "</b>");
+                                                this.Write("<b>" + Manager.Globalization.Strings.Balance + "</b>");
                                             }
                                         }
                                     }
@@ -539,7 +539,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
 
                                                 using (Td(null, "description", "border-left: 1px solid #000"))
                                                 {
-                                                    this.Write(Globalization.Strings.Opening_balance);
+                                                    this.Write(Manager.Globalization.Strings.Opening_balance);
                                                 }
 
                                                 using (Td(null, "amount", "border-left: 1px solid #000"))
@@ -584,13 +584,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
 
                                                                 break;
                                                             }
-                                                        case TransactionType.Journal:
+                                                        case TransactionType.JournalEntry:
                                                             {
                                                                 if (!String.IsNullOrWhiteSpace(transaction.Description))
                                                                     this.Write(WebUtility.HtmlEncode(transaction.Description));
                                                                 else
                                                                 {
-                                                                    this.Write(Globalization.Strings.Journal_entry);
+                                                                    this.Write(Manager.Globalization.Strings.Journal_entry);
                                                                     if (!String.IsNullOrWhiteSpace(transaction.Reference))
                                                                         this.Write(" " + WebUtility.HtmlEncode(transaction.Reference));
                                                                 }
@@ -599,15 +599,15 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                                                             }
                                                         case TransactionType.Payment:
                                                             {
-                                                                this.Write(Globalization.Strings.Payment);
+                                                                this.Write(Manager.Globalization.Strings.Payment);
                                                                 if (!String.IsNullOrWhiteSpace(transaction.Reference))
                                                                     this.Write(" " + WebUtility.HtmlEncode(transaction.Reference));
 
                                                                 break;
                                                             }
-                                                        case TransactionType.Refund:
+                                                        case TransactionType.Receipt:
                                                             {
-                                                                this.Write(Globalization.Strings.Refund);
+                                                                this.Write(Manager.Globalization.Strings.Refund);
                                                                 if (!String.IsNullOrWhiteSpace(transaction.Reference))
                                                                     this.Write(" " + WebUtility.HtmlEncode(transaction.Reference));
 
@@ -615,7 +615,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                                                             }
                                                         case TransactionType.PurchaseInvoice:
                                                             {
-                                                                this.Write(Globalization.Strings.Invoice);
+                                                                this.Write(Manager.Globalization.Strings.Invoice);
                                                                 if (!String.IsNullOrWhiteSpace(transaction.Reference))
                                                                     this.Write(" " + WebUtility.HtmlEncode(transaction.Reference));
 

@@ -168,7 +168,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 						IEnumerable<Transaction> transactions;
 						if (!From.HasValue)
 						{
-							transactions = GeneralLedgerTransactions
+							transactions = Manager.Query.GeneralLedgerTransactions
 								.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual)
 								.Where(x => x.Date <= To)
 								.Where(x => x.Account == ChartOfAccounts.AccountsReceivable)
@@ -232,7 +232,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 										using (var th = Th(null, null, "border: 1px solid #000; text-align: center; vertical-align: middle", null, null, 2))
 											Write("<b>" + Strings.Current + "</b>");
 
-										using (var th = Th(null, null, "border-top: 1px solid #000; padding: 5px; text-align: center", colSpan: 4))
+										using (var th = Th(null, null, "border-top: 1px solid #000; padding: 5px; text-align: center", colspan: 4))
 											Write(Strings.Overdue);
 
 										using (var th = Th(null, null, "border: 1px solid #000; text-align: center; vertical-align: middle", null, null, 2))
@@ -404,9 +404,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 							var orderedTransactions = transactionSet
 								.Where(x => x.Date <= To)
 								.Where(x =>
-									x.Type != TransactionType.InvoiceCredit &&
-									x.Type != TransactionType.InvoiceDebit &&
-									x.Type != TransactionType.UnallocatedCash
+									x.Type != TransactionType.AutomaticSalesInvoiceCreditAllocation &&
+									x.Type != TransactionType.AutomaticSalesInvoiceOverpaymentAllocation &&
+									x.Type != TransactionType.AutomaticCustomerCreditAllocation
 								)
 								.Where(x =>
 									(x.Account == ChartOfAccounts.AccountsReceivable && salesInvoices.ContainsKey(x.SalesInvoice.Value)) ||
@@ -494,7 +494,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 															Write(" " + item.Reference);
 													}
 												}
-												else if (item.Type == TransactionType.Refund)
+												else if (item.Type == TransactionType.Payment)
 												{
 													Write(Strings.Refund);
 													if (!String.IsNullOrWhiteSpace(item.Reference))
@@ -512,7 +512,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 													if (!String.IsNullOrWhiteSpace(item.Reference))
 														Write(" " + item.Reference);
 												}
-												else if (item.Type == TransactionType.CustomerOpeningBalance || item.Type == TransactionType.SupplierOpeningBalance)
+												else if (item.Type == TransactionType.AccountsReceivableOpeningBalance || item.Type == TransactionType.AccountsPayableOpeningBalance)
 												{
 													Write(Strings.Opening_balance);
 												}
@@ -599,7 +599,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 										{
 											using (var row = Tr())
 											{
-												using (var cell = Td(null, null, "padding: 5px; padding-top: 10px; padding-bottom: 10px", colSpan: 4))
+												using (var cell = Td(null, null, "padding: 5px; padding-top: 10px; padding-bottom: 10px", colspan: 4))
 												using (var table2 = Table())
 												using (var tr2 = Tr())
 												{
@@ -646,7 +646,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 												using (var cell = Td(null, null, "padding-right: 0px; padding: 5px; width: 1px; white-space: nowrap"))
 													Write("Card number");
 
-												using (var cell = Td(null, null, "padding: 5px 0px", colSpan: 3))
+												using (var cell = Td(null, null, "padding: 5px 0px", colspan: 3))
 												using (var table2 = Table(null, null, "border-collapse: collapse"))
 												using (var tr2 = Tr())
 												{
@@ -736,7 +736,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 													}
 												}
 
-												using (var cell = Td(null, null, "padding: 5px 0px", colSpan: 2))
+												using (var cell = Td(null, null, "padding: 5px 0px", colspan: 2))
 												using (var table2 = Table(null, null, "border-collapse: collapse; float: right"))
 												using (var tr2 = Tr())
 												{
@@ -765,7 +765,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 												using (var cell = Td(null, null, "padding-right: 0px; padding: 5px; width: 1px; white-space: nowrap"))
 													Write("Cardholder name");
 
-												using (var cell = Td(null, null, "padding: 5px; border-bottom: 1px solid #000", colSpan: 3))
+												using (var cell = Td(null, null, "padding: 5px; border-bottom: 1px solid #000", colspan: 3))
 													Write("");
 											}
 

@@ -1,0 +1,6 @@
+namespace HttpFramework.Html
+{
+    public sealed class Pre : Element
+    {
+    }
+}
