@@ -12,11 +12,6 @@ namespace Manager.Tests
 
     public class BankingTests : BusinessTests
     {
-        Guid Post(string page, params (string, string)[] fields)
-        {
-            return Guid.Parse(browser.Text(browser.Post(page + (page.Contains("?") ? "&" : "?") + "FileID=" + business, fields)));
-        }
-
         Guid Bank(string name = "Cheque account")
         {
             return Post("bank-account-form", ("Name", name));
@@ -25,11 +20,6 @@ namespace Manager.Tests
         Guid Receive(Guid account, decimal amount, BankClearStatus status = BankClearStatus.Cleared)
         {
             return Post("receipt-form", ("Date", "2026-03-01"), ("DebitAccount", account.ToString()), ("BankClearStatus", status.ToString()), ("Lines[0].Account", Account("Sales").ToString()), ("Lines[0].Amount", amount.ToString()));
-        }
-
-        decimal Balance(Guid account)
-        {
-            return browser.Application.Objects.GetAllGeneralLedgerTransactions(business, AccountingBasis.Accrual).Where(x => x.Account == account).Sum(x => x.BaseAmount);
         }
 
         [Fact]

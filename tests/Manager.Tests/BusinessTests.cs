@@ -3,6 +3,7 @@ namespace Manager.Tests
     using System;
     using System.Linq;
     using Manager.Model;
+    using Manager.Query;
 
     // A logged-in administrator in a created business, with the pages and objects of that business at hand.
     public abstract class BusinessTests : IDisposable
@@ -30,6 +31,17 @@ namespace Manager.Tests
         protected Guid Account(string name)
         {
             return browser.Application.Objects.Get<GeneralLedgerAccount>(business).Single(x => x.Name == name).Key;
+        }
+
+        // posts a form of the business and answers the key of the saved object
+        protected Guid Post(string page, params (string, string)[] fields)
+        {
+            return Guid.Parse(browser.Text(browser.Post(page + (page.Contains("?") ? "&" : "?") + "FileID=" + business, fields)));
+        }
+
+        protected decimal Balance(Guid account)
+        {
+            return browser.Application.Objects.GetAllGeneralLedgerTransactions(business, Manager.Model.Enums.AccountingBasis.Accrual).Where(x => x.Account == account).Sum(x => x.BaseAmount);
         }
 
         protected Guid Put(Manager.Model.Object o)

@@ -57,6 +57,8 @@ namespace ManagerServer.Extensions
                     ChartOfAccounts,
                     CustomFields,
                     ClassifiedBalanceSheet,
+                    SalesInvoiceItems,
+                    PurchaseInvoiceItems,
                     SalesQuoteTemplate,
                     SalesInvoiceTemplate,
                     PurchaseOrderTemplate,

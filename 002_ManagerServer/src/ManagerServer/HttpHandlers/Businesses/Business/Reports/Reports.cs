@@ -7,7 +7,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports
     using ManagerServer.Extensions;
 
     // The Reports tab: the reports of Navigation.Reports by category, each linking to its list of report definitions
-    // (the handler <Namespace>List in ...Business.Reports.<Namespace>) where that page exists.
+    // (the handler <Namespace>List in ...Business.Reports.<Namespace>), or to the form of a statement (namespace and
+    // list named in the singular: Reports.CustomerStatement.CustomerStatementsForm, Reports.RemittanceAdvice.RemittanceAdviceList),
+    // where that page exists.
     internal sealed class Reports : HtmlResource
     {
         public override void Get()
@@ -32,7 +34,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports
                                     foreach (var item in category)
                                         using (Li(@class: "list-group-item"))
                                         {
-                                            var page = typeof(Reports).Assembly.GetType(typeof(Reports).Namespace + "." + item.Namespace + "." + item.Namespace + "List");
+                                            var page = Page(item.Namespace);
                                             if (page == null)
                                             {
                                                 using (Span(style: "color: #999"))
@@ -45,6 +47,14 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports
                                                 Write(item.DisplayName);
                                         }
                             }
+        }
+
+        static Type Page(string name)
+        {
+            var singular = name.TrimEnd('s');
+            return new[] { name + "." + name + "List", singular + "." + name + "Form", singular + "." + singular + "List" }
+                .Select(x => typeof(Reports).Assembly.GetType(typeof(Reports).Namespace + "." + x))
+                .FirstOrDefault(x => x != null);
         }
     }
 }
