@@ -36,7 +36,8 @@ namespace Manager.Tests
         // posts a form of the business and answers the key of the saved object
         protected Guid Post(string page, params (string, string)[] fields)
         {
-            return Guid.Parse(browser.Text(browser.Post(page + (page.Contains("?") ? "&" : "?") + "FileID=" + business, fields)));
+            var text = browser.Text(browser.Post(page + (page.Contains("?") ? "&" : "?") + "FileID=" + business, fields));
+            return Guid.TryParse(text, out var key) ? key : throw new InvalidOperationException(page + " answered: " + System.Text.RegularExpressions.Regex.Replace(text, "<[^>]*>|\\s+", " "));
         }
 
         protected decimal Balance(Guid account)

@@ -543,7 +543,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 			viewData.late_payment_fees = paidLate;
 			viewData.amount_credited = total - balanceDue - paidLate;
 			viewData.balance_due = balanceDue;
-			viewData.balance_due_in_words = balanceDue < int.MaxValue ? ((int)balanceDue).NumberToWords().EncodeJsString() : null;
+			viewData.balance_due_in_words = balanceDue < int.MaxValue ? ((int)balanceDue).NumberToWords() : null;
 			viewData.notes = notes;
 			viewData.terms_and_payment_advice = markdown.Transform(template.TermsAndPaymentAdvice ?? "");
 			viewData.summary = salesInvoice.InvoiceSummary;

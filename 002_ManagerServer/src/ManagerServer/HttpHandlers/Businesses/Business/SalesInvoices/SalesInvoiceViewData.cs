@@ -87,7 +87,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
             public decimal qty;
             public decimal unit_price;
             public decimal total;
-            public Tax tax;
+            public Tax tax = new Tax();
             public Item item = new Item();
             public string unit_name;
         }
