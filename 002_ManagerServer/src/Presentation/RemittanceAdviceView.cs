@@ -28,7 +28,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.RemittanceAdvic
 				var businessDetails = (Objects.Get(FileID.Value).OfType<BusinessDetails>().FirstOrDefault(x => x.Key == Manager.Serialization.BusinessDetails) ?? new BusinessDetails());
 				var envelope = (Objects.Get(FileID.Value).OfType<WindowFacedEnvelope>().FirstOrDefault(x => x.Key == Manager.Serialization.WindowFacedEnvelope) ?? new WindowFacedEnvelope());
 
-				var transactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Cash).Where(x => x.Date <= Date);
+				var transactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual).Where(x => x.Date <= Date);
 
 				var balances = transactions.Where(x => x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice.HasValue && x.Type == TransactionType.PurchaseInvoice).GroupBy(x => x.PurchaseInvoice.Value).ToDictionary(x => x.Key, x => x.Sum(y => y.AccountAmount) * -1);
 				var amounts = transactions.Where(x => x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice.HasValue).GroupBy(x => x.PurchaseInvoice.Value).ToDictionary(x => x.Key, x => x.Sum(y => y.AccountAmount) * -1);

@@ -33,6 +33,9 @@ namespace ManagerServer.Extensions
             if (transaction.Type == TransactionType.LatePaymentFees && transaction.SalesInvoice != null)
                 return GetHandler("SalesInvoiceView", file, transaction.SalesInvoice.Value, null);
 
+            if (transaction.Type == TransactionType.AutomaticSupplierCreditAllocation && transaction.Supplier != null)
+                return new HttpHandlers.Businesses.Business.Reports.AutomaticCreditAllocations.AutomaticSupplierCreditAllocation { FileID = file, Supplier = transaction.Supplier.Value, Date = transaction.Date };
+
             if (transaction.IsOpeningBalance && transaction.Type != TransactionType.AccountsReceivableOpeningBalance && transaction.Type != TransactionType.AccountsPayableOpeningBalance)
                 return null;
 

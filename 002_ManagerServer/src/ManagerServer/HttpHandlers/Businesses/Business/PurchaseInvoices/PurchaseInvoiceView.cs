@@ -63,6 +63,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices
                         using (A(href: new BankAccounts.PaymentForm { FileID = FileID, PurchaseInvoice = Key, Amount = balanceDue, Payee = supplier?.Name, Referrer = ToReferrer() }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px")) Write(Strings.SpendMoney);
                         Write("&nbsp;");
                         using (A(href: new PurchaseInvoiceTransactions { FileID = FileID, PurchaseInvoice = Key, AccountCurrency = true }.ToUrl(), @class: "btn btn-default btn-sm")) Write(Strings.Transactions);
+                        // an invoice dated before the start date is an opening balance, adjusted on its own form
+                        if (invoice.IssueDate < (Manager.Query.StartDate.GetStartDate(Objects, FileID.Value) ?? DateTime.MinValue))
+                            using (A(href: new PurchaseInvoiceOpeningBalanceForm { FileID = FileID, Key = Key, Referrer = ToReferrer() }.ToUrl(), @class: "btn btn-default btn-sm", style: "margin-left: 5px")) Write(Strings.Opening_balance);
                     }
 
                     using (Div(@class: "panel-body well"))

@@ -29,7 +29,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.RemittanceAdvic
             var suppliers = Objects.Get (FileID.Value).OfType<Supplier>().ToDictionary (x => x.Key);
 
             var transactions = Manager.Query.GeneralLedgerTransactions
-                .GetAllGeneralLedgerTransactions (Objects, FileID.Value, AccountingBasis.Cash)
+                .GetAllGeneralLedgerTransactions (Objects, FileID.Value, AccountingBasis.Accrual)
                 .Where (x => x.Type == TransactionType.Payment && x.AccountAmount != 0)
                 .ToArray()
                 .Where (x => x.Account == ChartOfAccounts.AccountsPayable || x.Account == ChartOfAccounts.SupplierCredits)
