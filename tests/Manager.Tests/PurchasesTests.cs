@@ -153,6 +153,8 @@ namespace Manager.Tests
             var invoice = Invoice(Line(0, 64));
             Pay(40, ChartOfAccounts.AccountsPayable, ("Lines[0].PurchaseInvoice", invoice.ToString()));
 
+            Assert.Contains("supplier-statements-form", Page("reports"));
+            Assert.Contains("value=\"Transactions\"", Page("supplier-statements-form"));
             var transactions = browser.Post("supplier-statements-form?FileID=" + business, ("StatementType", "Transactions"), ("From", "2026-01-01"), ("To", "2026-12-31")).RedirectLocation;
             Assert.Contains("Stationers Ltd", browser.Text(browser.Get(transactions)));
             var unpaid = browser.Post("supplier-statements-form?FileID=" + business, ("StatementType", "UnpaidInvoices"), ("To", "2026-12-31")).RedirectLocation;

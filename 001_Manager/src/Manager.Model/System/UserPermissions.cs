@@ -281,5 +281,8 @@ namespace Manager.Model
 
         [ProtoMember(92)]
         public bool RecurringPayslips;
+
+        [ProtoMember(93)]
+        public bool SupplierStatements;
     }
 }

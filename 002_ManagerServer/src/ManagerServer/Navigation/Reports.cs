@@ -26,6 +26,7 @@ namespace ManagerServer.Navigation
                 CustomerStatements,
 
                 AgedPayables,
+                SupplierStatements,
                 RemittanceAdvices,
 
                 InventoryValueMovement,
@@ -191,6 +192,14 @@ namespace ManagerServer.Navigation
             Category = Manager.Globalization.Strings.Accounts_payable,
             Namespace = "AgedPayables",
             DisplayName = Manager.Globalization.Strings.Aged_payables
+        };
+
+        public static Item SupplierStatements = new Item
+        {
+            Column = 2,
+            Category = Manager.Globalization.Strings.Accounts_payable,
+            Namespace = "SupplierStatements",
+            DisplayName = Manager.Globalization.Strings.SupplierStatements
         };
 
         public static Item RemittanceAdvices = new Item

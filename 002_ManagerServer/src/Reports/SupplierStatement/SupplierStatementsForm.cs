@@ -34,8 +34,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                 using (Div(@class: "controls"))
                 using (var s = Select(@class: null, style: "width: 200px", dataBindValue: "select2value: StatementType"))
                 {
-                    Option(StatementType.UnpaidInvoices.ToString(), Strings.UnpaidInvoices);
-                    Option(StatementType.Transactions.ToString(), Strings.Transactions);
+                    Option(value: StatementType.UnpaidInvoices.ToString(), name: Strings.UnpaidInvoices);
+                    Option(value: StatementType.Transactions.ToString(), name: Strings.Transactions);
                 }
             }
 
