@@ -23,20 +23,20 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.InventoryProfit
 
 		protected override void InnerGet()
 		{
-			using (Div(className: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label()) Write(Strings.From);
-				using (Div(className: "controls")) { InputDate("From"); }
+				using (Div(@class: "controls")) { InputDate("From"); }
 			}
-			using (Div(className: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label()) Write(Strings.To);
-				using (Div(className: "controls")) { InputDate("To"); }
+				using (Div(@class: "controls")) { InputDate("To"); }
 			}
-			using (Div(className: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label()) Write(Strings.Description);
-				InputText("Description", className: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, data: "value: Description");
+				InputText("Description", @class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, dataBindValue: "value: Description");
 			}
 		}
 	}

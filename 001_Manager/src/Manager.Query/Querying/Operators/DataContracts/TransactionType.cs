@@ -50,6 +50,7 @@ namespace Manager.Query
         AutomaticPurchaseInvoiceOverpaymentAllocation,
         AutomaticSalesInvoiceCreditAllocation,
         AutomaticPurchaseInvoiceCreditAllocation,
-        LatePaymentFees
+        LatePaymentFees,
+        Void
     }
 }

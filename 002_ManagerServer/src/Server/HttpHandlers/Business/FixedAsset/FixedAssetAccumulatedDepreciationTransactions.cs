@@ -40,7 +40,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
 
         protected override Row[] GetRows()
         {
-            var currency = BaseCurrency.GetBaseCurrency(Objects, FileID.Value);
+            var currency = Manager.Query.BaseCurrency.GetBaseCurrency(Objects, FileID.Value);
             var trackingCodes = Objects.Get(FileID.Value).OfType<TrackingCode>().ToDictionary(x => x.Key);
             var rows = new System.Collections.Generic.List<Row>();
 
@@ -59,7 +59,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
                 });
             }
 
-            var startDate = StartDate.GetStartDate(Objects, FileID.Value);
+            var startDate = Manager.Query.StartDate.GetStartDate(Objects, FileID.Value);
             if (startDate.HasValue)
             {
                 var i = Objects.Get(FileID.Value).OfType<FixedAsset>().SingleOrDefault(x => x.Key == FixedAsset && x.HasStartingBalance);

@@ -67,7 +67,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
                         Option();
 
                         foreach (var i in Objects.Get(FileID.Value).OfType<TrackingCode>().OrderBy(x => x.Name))
-                            Option(value: i.Key.ToString(), text: i.Name);
+                            Option(value: i.Key.ToString(), name: i.Name);
                     }
                 }
             }

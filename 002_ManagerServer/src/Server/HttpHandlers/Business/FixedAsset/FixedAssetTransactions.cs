@@ -13,7 +13,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
 
         protected override Transaction[] GetTransactions()
         {
-            return GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value).Where(x => x.Account == ChartOfAccounts.FixedAssets && x.FixedAsset == FixedAsset && x.Type != TransactionType.FixedAssetDepreciation).ToArray();
+            return Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, Manager.Model.Enums.AccountingBasis.Accrual).Where(x => x.Account == ChartOfAccounts.FixedAssets && x.FixedAsset == FixedAsset && x.Type != TransactionType.FixedAssetDepreciation).ToArray();
         }
     }
 }

@@ -72,11 +72,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.InventoryItems
             {
                 using (Label())
                     Write(Strings.Description);
-                Textarea(null, "form-control input-sm", "width: 400px; height: 80px", null, null, null, null, "value: Description", null, true);
+                Textarea(@class: "form-control input-sm", style: "width: 400px; height: 80px", dataBindValue: "value: Description", spellcheck: true);
             }
 
             // Part n: Tax code
-            if (TaxCodes.HasTaxCodes(Objects, FileID.Value))
+            if (Manager.Query.TaxCodes.HasTaxCodes(Objects, FileID.Value))
             {
                 using (Div(null, "form-group"))
                 {
@@ -88,26 +88,26 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.InventoryItems
                     {
                         Option();
 
-                        foreach (var i in TaxCodes.GetTaxCodes(Objects, FileID.Value).OrderByDescending(x => x.GetEffectiveRate()))
-                            Option(value: i.Key.ToString(), text: i.Name);
+                        foreach (var i in Manager.Query.TaxCodes.GetTaxCodes(Objects, FileID.Value).OrderByDescending(x => x.GetEffectiveRate()))
+                            Option(value: i.Key.ToString(), name: i.Name);
                     }
                 }
             }
 
             // Part n: Starting balance
-            var startDate = StartDate.GetStartDate(Objects, FileID.Value);
+            var startDate = Manager.Query.StartDate.GetStartDate(Objects, FileID.Value);
             using (Div(null, "form-group"))
             {
                 using (Label(null, "checkbox", "margin-bottom: 5px"))
                 {
-                    InputCheckbox(style: "margin-top: 3px", bind: "checked: HasStartingBalance");
+                    InputCheckbox(style: "margin-top: 3px", dataBindValue: "checked: HasStartingBalance");
                     if (startDate.HasValue)
                         Write(string.Format(Strings.StartingBalanceAsAt, startDate.Value.ToLocalShortDisplayString()));
                     else
                         Write(Strings.StartingBalance);
                 }
 
-                using (Div(bind: "visible: HasStartingBalance"))
+                using (Div(dataBindValue: "visible: HasStartingBalance"))
                 {
                     if (!startDate.HasValue)
                     {
@@ -155,7 +155,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.InventoryItems
                 using (Div(null, "checkbox"))
                 using (Label())
                 {
-                    InputCheckbox(bind: "checked: Inactive", value: "true");
+                    InputCheckbox(dataBindValue: "checked: Inactive", value: "true");
                     Write(Strings.Inactive);
                 }
             }

@@ -25,20 +25,20 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
 					{
 						using (Td())
 						{
-							using (Div(cl: "form-group"))
+							using (Div(@class: "form-group"))
 							{
 								using (Label())
 									Write(Strings.ItemCode);
-								InputText(cl: "form-control input-sm", style: "width: 100px", dataBind: "value: Code", placeholder: Strings.Optional);
+								InputText(@class: "form-control input-sm", style: "width: 100px", dataBindValue: "value: Code", placeholder: Strings.Optional);
 							}
 						}
 						using (Td())
 						{
-							using (Div(cl: "form-group"))
+							using (Div(@class: "form-group"))
 							{
 								using (Label())
 									Write(Strings.ItemName);
-								InputText(cl: "form-control input-sm", style: "width: 200px", dataBind: "value: Name");
+								InputText(@class: "form-control input-sm", style: "width: 200px", dataBindValue: "value: Name");
 							}
 						}
 					}
@@ -46,28 +46,28 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
 			}
 
 			{
-				using (Div(cl: "form-group"))
+				using (Div(@class: "form-group"))
 				{
 					using (Label())
 						Write(Strings.Description);
-					Textarea(cl: "form-control input-sm", style: "width: 400px; height: 80px", dataBind: "value: Description", spellcheck: true);
+					Textarea(@class: "form-control input-sm", style: "width: 400px; height: 80px", dataBindValue: "value: Description", spellcheck: true);
 				}
 			}
 
-			var StartDate = Query.StartDate.GetStartDate(Objects, FileID.Value);
+			var StartDate = Manager.Query.StartDate.GetStartDate(Objects, FileID.Value);
 
 			{
-				using (Div(cl: "form-group"))
+				using (Div(@class: "form-group"))
 				{
-					using (var label = Label(cl: "checkbox", style: "margin-bottom: 5px"))
+					using (var label = Label(@class: "checkbox", style: "margin-bottom: 5px"))
 					{
-						InputCheckbox(style: "margin-top: 3px", dataBind: "checked: HasStartingBalance");
+						InputCheckbox(style: "margin-top: 3px", dataBindValue: "checked: HasStartingBalance");
 						if (StartDate == null)
 							Write(Strings.StartingBalance);
 						else
 							Write(string.Format(Strings.StartingBalanceAsAt, StartDate.Value.ToLocalShortDisplayString()));
 					}
-					using (Div(dataBind: "visible: HasStartingBalance"))
+					using (Div(dataBindValue: "visible: HasStartingBalance"))
 					{
 						if (StartDate == null)
 							using (Span(style: "padding: 5px; border: 1px solid #ccc; background-color: #ffffdb; font-size: 12px; color: #555; line-height: 150%; border-radius: 3px"))
@@ -81,7 +81,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
 										using (Span(style: "background-color: #f9f9f9; padding-right: 5px"))
 											Write(global::Manager.Globalization.Strings.PurchaseCost);
 									using (Td(style: "padding-left: 5px"))
-										InputText(cl: "form-control input-sm", style: "width: 100px; text-align: right", dataBind: "value: StartingBalanceCost, valueUpdate:'afterkeydown'", placeholder: "0");
+										InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", dataBindValue: "value: StartingBalanceCost, valueUpdate:'afterkeydown'", placeholder: "0");
 								}
 								using (Tr())
 								{
@@ -89,7 +89,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
 										using (Span(style: "background-color: #f9f9f9; padding-right: 5px"))
 											Write(global::Manager.Globalization.Strings.AccumulatedDepreciation);
 									using (Td(style: "padding-left: 5px"))
-										InputText(cl: "form-control input-sm", style: "width: 100px; text-align: right", dataBind: "value: StartingBalanceAccumulatedDepreciation, valueUpdate:'afterkeydown'", placeholder: "0");
+										InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", dataBindValue: "value: StartingBalanceAccumulatedDepreciation, valueUpdate:'afterkeydown'", placeholder: "0");
 								}
 								using (Tr())
 								{
@@ -97,7 +97,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
 										using (Span(style: "background-color: #f9f9f9; padding-right: 5px"))
 											Write(global::Manager.Globalization.Strings.BookValue);
 									using (Td(style: "padding-left: 5px"))
-										InputText(cl: "form-control input-sm", style: "width: 100px; text-align: right; font-weight: bold", dataBind: "value: StartingBalanceBookValue()", disabled: true);
+										InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right; font-weight: bold", dataBindValue: "value: StartingBalanceBookValue()", disabled: true);
 								}
 							}
 					}
@@ -106,23 +106,23 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
 
 			if (Key != null)
 			{
-				using (Div(cl: "form-group"))
+				using (Div(@class: "form-group"))
 				{
-					using (Div(cl: "checkbox"))
+					using (Div(@class: "checkbox"))
 					using (var label = Label())
 					{
-						InputCheckbox(dataBind: "checked: IsDisposed", value: "true");
+						InputCheckbox(dataBindValue: "checked: IsDisposed", value: "true");
 						Write(Strings.DisposedFixedAsset);
 					}
 				}
-				using (Div(dataBind: "visible: IsDisposed"))
+				using (Div(dataBindValue: "visible: IsDisposed"))
 				{
-					using (Div(cl: "form-group"))
+					using (Div(@class: "form-group"))
 					{
 						using (Label())
 							Write(Strings.DateOfDisposal);
 
-						using (Div(cl: "controls"))
+						using (Div(@class: "controls"))
 							InputDate("DisposalDate");
 					}
 				}

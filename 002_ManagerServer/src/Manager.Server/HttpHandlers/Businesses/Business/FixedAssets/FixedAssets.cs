@@ -104,7 +104,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
 				.ThenBy(x => x.Name)
 				.ToArray();
 
-			var transactions = Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual)
+			var transactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual)
 				.Where(x => x.Account == ChartOfAccounts.FixedAssets || x.Account == ChartOfAccounts.FixedAssetsAccumulatedDepreciation);
 
 			var rows = new Table2.Row[assets.Length];
@@ -114,10 +114,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.FixedAssets
 
 				var assetTransactions = transactions
 					.Where(x =>
-						x.Account == ChartOfAccounts.FixedAssets && x.FixedAsset == asset.Key && x.Type != Query.TransactionType.Void);
+						x.Account == ChartOfAccounts.FixedAssets && x.FixedAsset == asset.Key && x.Type != Manager.Query.TransactionType.Void);
 
 				var firstColumnAmount = assetTransactions.Sum(x => x.BaseAmount);
-				var secondColumnAmount = transactions.Where(x => x.Account == ChartOfAccounts.FixedAssetsAccumulatedDepreciation && x.FixedAsset == asset.Key && x.Type != Query.TransactionType.Void).Sum(x => x.BaseAmount) * -1;
+				var secondColumnAmount = transactions.Where(x => x.Account == ChartOfAccounts.FixedAssetsAccumulatedDepreciation && x.FixedAsset == asset.Key && x.Type != Manager.Query.TransactionType.Void).Sum(x => x.BaseAmount) * -1;
 
 				var bookValue = firstColumnAmount - secondColumnAmount;
 

@@ -14,21 +14,21 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.InventoryItems
 
         protected override string GetTitle()
         {
-            return Globalization.Strings.Transactions;
+            return Manager.Globalization.Strings.Transactions;
         }
 
         protected override Column[] GetColumns()
         {
-            return new Column[] { new Column { Name = Globalization.Strings.Date, Type = typeof(DateTime) }, new Column { Name = Globalization.Strings.Transaction, Type = typeof(int) }, new Column { Name = "#", Type = typeof(int), IsOptional = true }, new Column { Name = Globalization.Strings.Description }, new Column { Name = Globalization.Strings.Contact, IsOptional = true }, new Column { Name = Globalization.Strings.Qty, Type = typeof(int), IsBold = true }, new Column { Name = Globalization.Strings.Balance, Type = typeof(int) } };
+            return new Column[] { new Column { Name = Manager.Globalization.Strings.Date, Type = typeof(DateTime) }, new Column { Name = Manager.Globalization.Strings.Transaction, Type = typeof(int) }, new Column { Name = "#", Type = typeof(int), IsOptional = true }, new Column { Name = Manager.Globalization.Strings.Description }, new Column { Name = Manager.Globalization.Strings.Contact, IsOptional = true }, new Column { Name = Manager.Globalization.Strings.Qty, Type = typeof(int), IsBold = true }, new Column { Name = Manager.Globalization.Strings.Balance, Type = typeof(int) } };
         }
 
         protected override Row[] GetRows()
         {
             var referrer = ToReferrer();
-            var transactions = GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.None).Where(x => x.Account == ChartOfAccounts.InventoryOnHand && x.InventoryItem == InventoryItem).OrderByDescending(x => x.Date).ThenByDescending(x => x.Qty < 0).ToArray();
+            var transactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.None).Where(x => x.Account == ChartOfAccounts.InventoryOnHand && x.InventoryItem == InventoryItem).OrderByDescending(x => x.Date).ThenByDescending(x => x.Qty < 0).ToArray();
             var balance = transactions.Sum(x => x.Qty ?? 0);
             var rows = new Row[transactions.Length];
-            var currency = BaseCurrency.GetBaseCurrency(Objects, FileID.Value);
+            var currency = Manager.Query.BaseCurrency.GetBaseCurrency(Objects, FileID.Value);
             for (int i = 0; i < rows.Length; i++)
             {
                 var transaction = transactions[i];

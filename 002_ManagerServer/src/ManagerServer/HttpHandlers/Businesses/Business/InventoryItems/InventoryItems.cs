@@ -13,27 +13,27 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.InventoryItems
     {
         protected override string GetTitle()
         {
-            return Globalization.Strings.InventoryItems;
+            return Manager.Globalization.Strings.InventoryItems;
         }
 
         protected override TitleButton[] GetPrimaryButtons()
         {
-            return new TitleButton[] { new TitleButton { Name = Globalization.Strings.NewInventoryItem, HttpHandler = new InventoryItemForm { FileID = FileID, Referrer = ToReferrer() } } };
+            return new TitleButton[] { new TitleButton { Name = Manager.Globalization.Strings.NewInventoryItem, HttpHandler = new InventoryItemForm { FileID = FileID, Referrer = ToReferrer() } } };
         }
 
         protected override Column[] GetColumns()
         {
             var columns = new List<Column>();
-            columns.Add(new Column { Name = Globalization.Strings.Code, Type = typeof(int) });
-            columns.Add(new Column { Name = Globalization.Strings.Name });
-            columns.Add(new Column { Name = Globalization.Strings.Description, IsOptional = true });
-            columns.Add(new Column { Name = Globalization.Strings.PurchasePrice, Type = typeof(decimal), IsOptional = true });
-            columns.Add(new Column { Name = Globalization.Strings.SalePrice, Type = typeof(decimal), IsOptional = true });
+            columns.Add(new Column { Name = Manager.Globalization.Strings.Code, Type = typeof(int) });
+            columns.Add(new Column { Name = Manager.Globalization.Strings.Name });
+            columns.Add(new Column { Name = Manager.Globalization.Strings.Description, IsOptional = true });
+            columns.Add(new Column { Name = Manager.Globalization.Strings.PurchasePrice, Type = typeof(decimal), IsOptional = true });
+            columns.Add(new Column { Name = Manager.Globalization.Strings.SalePrice, Type = typeof(decimal), IsOptional = true });
             var customFields = Objects.Get(FileID.Value).OfType<CustomField>().Where(x => x.Type == Serialization.InventoryItem && x.DisplayOnList).OrderBy(x => x.Position).ThenBy(x => x.Name);
             foreach (var cf in customFields)
                 columns.Add(new Column { Name = cf.Name });
-            columns.Add(new Column { Name = Globalization.Strings.Qty, Type = typeof(decimal) });
-            columns.Add(new Column { Name = Globalization.Strings.Total_cost, Type = typeof(decimal) });
+            columns.Add(new Column { Name = Manager.Globalization.Strings.Qty, Type = typeof(decimal) });
+            columns.Add(new Column { Name = Manager.Globalization.Strings.Total_cost, Type = typeof(decimal) });
             return columns.ToArray();
         }
 
@@ -43,7 +43,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.InventoryItems
             var id = this.GetBaseCurrencyGuid();
             var referrer = ToReferrer();
             var inventoryItems = Objects.Get(FileID.Value).OfType<InventoryItem>().OrderBy(x => x.Code).ToArray();
-            var transactions = GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.None).Where(x => x.Account == ChartOfAccounts.InventoryOnHand && x.InventoryItem != null).ToArray();
+            var transactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.None).Where(x => x.Account == ChartOfAccounts.InventoryOnHand && x.InventoryItem != null).ToArray();
             var qty = transactions.GroupBy(x => x.InventoryItem.Value).ToDictionary(x => x.Key, x => x.Sum(y => y.Qty ?? 1));
             var netAmount = transactions.GroupBy(x => x.InventoryItem.Value).ToDictionary(x => x.Key, x => x.Sum(y => y.BaseAmount));
             var rows = new Row[inventoryItems.Length];

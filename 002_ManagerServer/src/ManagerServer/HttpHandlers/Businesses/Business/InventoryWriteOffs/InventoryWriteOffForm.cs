@@ -34,23 +34,23 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.InventoryWriteOffs
 
         protected override void InnerGet()
         {
-            using (Div(className: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.Date);
-                using (Div(className: "controls"))
+                using (Div(@class: "controls"))
                     InputDate("Date");
             }
 
-            using (Div(className: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.Description);
-                using (Div(className: "controls"))
-                    InputText(className: "form-control input-sm", style: "width: 400px", bind: "value: Description");
+                using (Div(@class: "controls"))
+                    InputText(@class: "form-control input-sm", style: "width: 400px", dataBindValue: "value: Description");
             }
 
-            using (Div(className: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Table(style: "margin-left: -20px"))
                 {
@@ -67,43 +67,43 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.InventoryWriteOffs
                         using (Th()) { }
                     }
 
-                    using (TBody(bind: "sortable: { data: Items, options: { handle: '.sortableHandle', cursor: 'move' } }"))
+                    using (TBody(dataBindValue: "sortable: { data: Items, options: { handle: '.sortableHandle', cursor: 'move' } }"))
                     {
                         using (Tr())
                         {
-                            using (Td(className: "sortableHandle", style: "cursor: move"))
-                                Img(src: "resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", bind: "style: { opacity: ($root.Items().length > 1) ? '0.25' : '0' }");
+                            using (Td(@class: "sortableHandle", style: "cursor: move"))
+                                Img(src: "resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", dataBindValue: "style: { opacity: ($root.Items().length > 1) ? '0.25' : '0' }");
                             using (Td(style: "vertical-align: top"))
-                                InputHidden(bind: "select2data: InventoryItem", properties: new[]
+                                InputHidden(dataBindValue: "select2data: InventoryItem", attributes: new[]
                                 {
                                     Tuple.Create("placeholder", Strings.InventoryItem), Tuple.Create("width", "300px"), Tuple.Create("autocomplete", new InventoryOnHandItemAutocomplete { FileID = FileID }.ToUrl())
                                 });
                             using (Td(style: "vertical-align: top"))
-                                InputText(className: "regular form-control input-sm", style: "width: 80px; text-align: center; margin-bottom: 0px; line-height: 14px", placeholder: "1", bind: "value: Qty");
+                                InputText(@class: "regular form-control input-sm", style: "width: 80px; text-align: center; margin-bottom: 0px; line-height: 14px", placeholder: "1", dataBindValue: "value: Qty");
                             using (Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px"))
-                                using (A("#", className: "close", style: "font-size: 24px; float: none", bind: "click: $root.RemoveItems, visible: $root.Items().length > 1"))
+                                using (A("#", @class: "close", style: "font-size: 24px; float: none", dataBindValue: "click: $root.RemoveItems, visible: $root.Items().length > 1"))
                                     Write("&times;");
                         }
                     }
                 }
 
                 using (Div(style: "margin-top: 5px"))
-                    using (Button(className: "btn btn-default btn-xs", bind: "click: AddItems"))
+                    using (Button(@class: "btn btn-default btn-xs", dataBindValue: "click: AddItems"))
                         Write("New line");
             }
 
-            using (Div(className: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.Allocation);
-                using (Div(className: "controls"))
-                using (var select = Select(bind: "select2data: Account", properties: new[]
+                using (Div(@class: "controls"))
+                using (var select = Select(dataBindValue: "select2data: Account", attributes: new[]
                 {
                     Tuple.Create("placeholder", Strings.Suspense), Tuple.Create("width", "300px")
                 }))
                 {
                     Option();
-                    var accounts = Objects.Get(FileID.Value).OfType<GeneralLedgerAccount>().GroupBy(x => x.Category).ToArray().OrderByDescending(x => x.Key == ChartOfAccountsCategory.DirectCost).ThenBy(x => (int)x.Key).ToArray();
+                    var accounts = Objects.Get(FileID.Value).OfType<GeneralLedgerAccount>().GroupBy(x => x.Category).ToArray().OrderByDescending(x => x.Key == ChartOfAccountsCategory.Expense).ThenBy(x => (int)x.Key).ToArray();
                     foreach (var group in accounts)
                     {
                         var items = group.OrderBy(x => x.Code ?? Int32.MaxValue).ThenBy(x => x.Name).ToArray();
@@ -111,42 +111,42 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.InventoryWriteOffs
                         {
                             using (OptGroup(group.Key.ToDisplayString()))
                             {
-                                foreach (var account in items) Option(account.Key.ToString(), account.Name);
+                                foreach (var account in items) Option(value: account.Key.ToString(), name: account.Name);
                             }
                         }
                     }
                 }
             }
 
-            if (TaxCodes.HasTaxCodes(Objects, FileID.Value))
+            if (Manager.Query.TaxCodes.HasTaxCodes(Objects, FileID.Value))
             {
-                using (Div(className: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                         Write(Strings.Tax);
-                    using (Div(className: "controls"))
-                    using (var select = Select(bind: "select2data: TaxCode", properties: new[]
+                    using (Div(@class: "controls"))
+                    using (var select = Select(dataBindValue: "select2data: TaxCode", attributes: new[]
                     {
                         Tuple.Create("placeholder", Strings.NoTax)
                     }, style: "width: 200px"))
                     {
                         Option();
-                        foreach (var item in TaxCodes.GetTaxCodes(Objects, FileID.Value).OrderByDescending(x => x.GetEffectiveRate()))
-                            Option(item.Key.ToString(), item.Name);
+                        foreach (var item in Manager.Query.TaxCodes.GetTaxCodes(Objects, FileID.Value).OrderByDescending(x => x.GetEffectiveRate()))
+                            Option(value: item.Key.ToString(), name: item.Name);
                     }
                 }
             }
 
             if (Objects.Get(FileID.Value).OfType<TrackingCode>().Any())
             {
-                using (Div(className: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                         Write(Strings.TrackingCode);
-                    using (Div(className: "controls"))
+                    using (Div(@class: "controls"))
                     {
                         var url = new TrackingCodesAutocomplete { FileID = FileID }.ToUrl();
-                        InputItemAutocomplete("TrackingCode", style: "width: 300px", url: url);
+                        InputItemAutocomplete("TrackingCode", style: "width: 300px", autocomplete: url);
                     }
                 }
             }

@@ -2,6 +2,7 @@ using HttpFramework;
 using Manager.Globalization;
 using Manager.Model;
 using Manager.Query;
+using ManagerServer.Extensions;
 using System;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.IntangibleAssets
@@ -36,7 +37,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.IntangibleAssets
                 this.Textarea(null, "form-control input-sm", "width: 400px; height: 80px", null, null, null, null, "value: Description");
             }
 
-            var startDate = StartDate.GetStartDate(this.Objects, this.FileID.Value);
+            var startDate = Manager.Query.StartDate.GetStartDate(this.Objects, this.FileID.Value);
 
             // Starting balance
             using (var div = this.Div(null, "form-group"))

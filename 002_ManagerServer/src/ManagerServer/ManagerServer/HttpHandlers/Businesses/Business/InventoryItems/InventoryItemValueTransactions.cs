@@ -18,7 +18,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.InventoryItems
 
         protected override Manager.Query.Transaction[] GetTransactions()
         {
-            return GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual)
+            return Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual)
                 .Where(x => x.Account == ChartOfAccounts.InventoryOnHand && x.InventoryItem == InventoryItem).OrderByDescending(x => x.Date).ThenByDescending(x => x.BaseAmount > 0).ToArray();
         }
     }

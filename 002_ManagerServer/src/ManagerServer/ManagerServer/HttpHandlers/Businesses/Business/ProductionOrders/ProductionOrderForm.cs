@@ -4,8 +4,6 @@ using HttpFramework;
 using Manager;
 using Manager.Model;
 using Manager.Globalization;
-using ManagerServer.FormHttpHandlers;
-using ManagerServer.HttpHandlers.Businesses.Business.Products;
 using ManagerServer.HttpHandlers.Special;
 using Model = Manager.Model;
 
@@ -108,7 +106,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.ProductionOrders
                         {
                             using (var td = Td(null, "sortableHandle", "cursor: move"))
                             {
-                                Img("resources/webalys/_16px/interface-30.png", "margin-right: 4px", bindingExpressionValuePattern: "style: { opacity: ($root.InputItems().length > 1) ? '0.25' : '0' }");
+                                Img("resources/webalys/_16px/interface-30.png", "margin-right: 4px", dataBindValue: "style: { opacity: ($root.InputItems().length > 1) ? '0.25' : '0' }");
                             }
                             using (var td = Td(null, null, "vertical-align: top"))
                             {

@@ -37,7 +37,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.ProductionOrders
                     windowFacedEnvelope = new Model.WindowFacedEnvelope();
 
                 var inventoryItems = Objects.Get(FileID.Value).OfType<Model.InventoryItem>().ToDictionary(x => x.Key);
-                BaseCurrency.GetBaseCurrency(Objects, FileID.Value);
+                Manager.Query.BaseCurrency.GetBaseCurrency(Objects, FileID.Value);
 
                 if (string.IsNullOrWhiteSpace(businessDetails.BusinessName))
                     businessDetails.BusinessName = this.GetBusinessName();
@@ -74,7 +74,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.ProductionOrders
                                 if (content != null && content.Length > 0)
                                 {
                                     using (Div(null, null, "float: right"))
-                                        Img(new Businesses.Business.Settings.Logo.BusinessLogo { FileID = FileID, Key = logo.Key }.ToUrl(), "max-width: 300px; max-height: 150px");
+                                        Img(new ManagerServer.HttpHandlers.Businesses.Business.Settings.Logo.BusinessLogo { FileID = FileID, Key = logo.Key }.ToUrl(), "max-width: 300px; max-height: 150px");
                                 }
                             }
                             using (H1(null, null, "float: left; margin-bottom: 20px; margin-top: 0px"))

@@ -1,7 +1,6 @@
 namespace ManagerServer.HttpHandlers.Businesses.Business.IntangibleAssets
 {
     using Manager;
-    using Manager.MoneyMath;
     using Manager.Globalization;
     using System.Collections.Generic;
     using System.Linq;

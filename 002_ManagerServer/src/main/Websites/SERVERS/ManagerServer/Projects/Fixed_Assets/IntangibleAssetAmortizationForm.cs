@@ -1,11 +1,8 @@
 namespace ManagerServer.HttpHandlers.Businesses.Business.IntangibleAssets
 {
     using Manager;
-    using Manager.MoneyMath;
     using Manager.Globalization;
     using HttpFramework.Html;
-    using Manager.Types;
-    using Manager.Types.Forms;
     using System.Linq;
     using System;
     using Manager.Model;
