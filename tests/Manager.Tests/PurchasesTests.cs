@@ -136,6 +136,7 @@ namespace Manager.Tests
             Assert.Equal(70, Payable());
 
             Assert.Contains("purchase-invoice-opening-balance-form", Page("purchase-invoice-view?Key=" + invoice));
+            Assert.Contains("value: ConversionBalance", Page("purchase-invoice-opening-balance-form?Key=" + invoice));
             Post("purchase-invoice-opening-balance-form?Key=" + invoice, new[] { ("Key", invoice.ToString()), ("IssueDate", "2025-12-01"), ("From", supplier.ToString()), ("ConversionBalance", "30") }.Concat(Line(0, 70)).ToArray());
             Assert.Equal(40, Payable());
         }

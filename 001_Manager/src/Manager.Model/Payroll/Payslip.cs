@@ -3,6 +3,7 @@ namespace Manager.Model
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Manager.Model.Attributes;
     using Manager.Query;
     using ProtoBuf;
 
@@ -30,6 +31,8 @@ namespace Manager.Model
         [ProtoMember(7)]
         public Dictionary<Guid, string> CustomFields;
 
+        [ComputedObservable("LineTotal", "var u = Globalize.parseFloat(String(self.Units() || '')), r = Globalize.parseFloat(String(self.Rate() || '')); return (isNaN(r) ? 0 : r) * (isNaN(u) ? 1 : u);")]
+        [ComputedObservable("FormattedLineTotal", "var t = self.LineTotal(); return Globalize.format(t, 'n' + t.getDecimals());", 1)]
         [ProtoContract]
         public sealed class Earned
         {
@@ -49,6 +52,7 @@ namespace Manager.Model
             public Guid? TrackingCode;
         }
 
+        [ComputedObservable("AmountAsNumber", "var v = Globalize.parseFloat(String(self.Amount() || '')); return isNaN(v) ? 0 : v;")]
         [ProtoContract]
         public sealed class Deduction
         {
@@ -62,6 +66,7 @@ namespace Manager.Model
             public decimal Amount;
         }
 
+        [ComputedObservable("AmountAsNumber", "var v = Globalize.parseFloat(String(self.Amount() || '')); return isNaN(v) ? 0 : v;")]
         [ProtoContract]
         public sealed class Contribution
         {

@@ -31,6 +31,7 @@ namespace ManagerServer.Extensions
             public Item WindowFacedEnvelope;
             public Item BusinessLogo;
             public Item TaxCodes;
+            public Item CapitalSubaccounts;
             public Item StartDate;
             public Item TrackingCodes;
             public Item CustomFields;
@@ -41,6 +42,7 @@ namespace ManagerServer.Extensions
             public Item HtmlThemes;
             public Item ExpenseClaimPayers;
             public Item MultiStepIncomeStatement;
+            public Item PayslipItems;
             public Item EmailTemplates;
             public Item RecurringSalesInvoices;
             public Item LockDate;
@@ -48,6 +50,7 @@ namespace ManagerServer.Extensions
             public Item AutomaticCreditAllocations;
             public Item InventoryKits;
             public Item BankRules;
+            public Item RecurringPayslips;
 
             public Item[] GetAll()
             {
@@ -66,6 +69,7 @@ namespace ManagerServer.Extensions
                     WindowFacedEnvelope,
                     BusinessLogo,
                     TaxCodes,
+                    CapitalSubaccounts,
                     StartDate,
                     TrackingCodes,
                     PaymentAdviceCutaway,
@@ -74,6 +78,7 @@ namespace ManagerServer.Extensions
                     HtmlThemes,
                     ExpenseClaimPayers,
                     MultiStepIncomeStatement,
+                    PayslipItems,
                     EmailTemplates,
                     RecurringSalesInvoices,
                     LockDate,
@@ -81,6 +86,7 @@ namespace ManagerServer.Extensions
                     AutomaticCreditAllocations,
                     InventoryKits,
                     BankRules,
+                    RecurringPayslips,
                 };
             }
         }
@@ -115,6 +121,7 @@ namespace ManagerServer.Extensions
                 PurchaseInvoiceItems = new Item { Name = "PurchaseInvoiceItems", DisplayName = Strings.PurchaseInvoiceItems, Icon = "content-41", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.PurchaseInvoiceItems.PurchaseInvoiceItems { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.PurchaseInvoices.Visible || tabs.PurchaseOrders.Visible },
                 BusinessLogo = new Item { Name = "BusinessLogo", DisplayName = Strings.BusinessLogo, Icon = "multimedia-14", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.Logo.BusinessLogoForm { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
                 TaxCodes = new Item { Name = "TaxCodes", DisplayName = Strings.TaxCodes, Icon = "business-23", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.TaxCodes.TaxCodes { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
+                CapitalSubaccounts = new Item { Name = "CapitalSubaccounts", DisplayName = Strings.CapitalSubaccounts, Icon = "content-32", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.CapitalSubaccounts.CapitalSubaccounts { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.CapitalAccounts.Visible },
                 StartDate = new Item { Name = "StartDate", DisplayName = Strings.StartDate, Icon = "time-2", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.StartDate.StartDateForm { FileID = httpHandler.FileID, Key = Manager.Serialization.StartDate, Referrer = referrer }.ToUrl(), Visible = true },
                 TrackingCodes = new Item { Name = "TrackingCodes", DisplayName = Strings.TrackingCodes, Icon = "business-77", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.TrackingCodes.TrackingCodes { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
                 ClassifiedBalanceSheet = new Item { Name = "ClassifiedBalanceSheet", DisplayName = Strings.ClassifiedBalanceSheet, Icon = "content-37", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.ClassifiedBalanceSheet.ClassifiedBalanceSheet { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
@@ -122,12 +129,14 @@ namespace ManagerServer.Extensions
                 BaseCurrency = new Item { Name = "BaseCurrency", DisplayName = Strings.BaseCurrency, Icon = "business-64", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.BaseCurrency.BaseCurrencyForm { FileID = httpHandler.FileID, Key = Serialization.BaseCurrency, Referrer = referrer }.ToUrl(), Visible = true },
                 ExpenseClaimPayers = new Item { Name = "ExpenseClaimPayers", DisplayName = Strings.ExpenseClaimPayers, Icon = "users-23", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.ExpenseClaimPayers.ExpenseClaimsPayers { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.ExpenseClaims.Visible },
                 MultiStepIncomeStatement = new Item { Name = "MultiStepIncomeStatement", DisplayName = Strings.MultiStepIncomeStatement, Icon = "text-39", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncomeStatement.MultiStepIncomeStatement { FileID = httpHandler.FileID }.ToUrl(), Visible = true },
+                PayslipItems = new Item { Name = "PayslipItems", DisplayName = Strings.PayslipItems, Icon = "content-41", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems.PayslipItems { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.Payslips.Visible },
                 EmailTemplates = new Item { Name = "EmailTemplates", DisplayName = Strings.EmailTemplates, Icon = "communication-66", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.EmailTemplates.EmailTemplates { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.SalesInvoices.Visible || tabs.SalesQuotes.Visible || tabs.DeliveryNotes.Visible || tabs.PurchaseInvoices.Visible || tabs.PurchaseOrders.Visible || tabs.Payslips.Visible },
                 RecurringSalesInvoices = new Item { Name = "RecurringSalesInvoices", DisplayName = Strings.RecurringSalesInvoices, Icon = "transfers-75", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.RecurringSalesInvoices.RecurringSalesInvoices { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.SalesInvoices.Visible },
                 LockDate = new Item { Name = "LockDate", DisplayName = Strings.LockDate, Icon = "edition-55", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.LockDate.LockDateForm { FileID = httpHandler.FileID, Key = Serialization.LockDate, Referrer = referrer }.ToUrl(), Visible = true },
                 ViewTemplates = new Item { Name = "ViewTemplates", DisplayName = Strings.ViewTemplates, Icon = "programing-3", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.ViewTemplates.ViewTemplates { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.SalesInvoices.Visible },
                 InventoryKits = new Item { Name = "InventoryKits", DisplayName = Strings.InventoryKits, Icon = "programing-2", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.InventoryKits.InventoryKits { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.InventoryItems.Visible },
                 BankRules = new Item { Name = "BankRules", DisplayName = Strings.BankRules, Icon = "design-24", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.BankRules.BankRules { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.BankAccounts.Visible },
+                RecurringPayslips = new Item { Name = "RecurringPayslips", DisplayName = Strings.RecurringPayslips, Icon = "transfers-75", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.RecurringPayslips.RecurringPayslips { FileID = httpHandler.FileID }.ToUrl(), Visible = tabs.Payslips.Visible },
                 SalesQuoteTemplate = new Item { Name = "SalesQuoteTemplate", DisplayName = "Sales Quote Template", Icon = "design-14", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.SalesQuoteTemplate.SalesQuoteTemplateForm { FileID = httpHandler.FileID, Key = Serialization.SalesQuoteTemplate, Referrer = referrer }.ToUrl(), Visible = all.Any(x => x.Key == Serialization.SalesQuoteTemplate) },
 
                 SalesInvoiceTemplate = new Item { Name = "SalesInvoiceTemplate", DisplayName = "Sales Invoice Template", Icon = "design-14", Url = new ManagerServer.HttpHandlers.Businesses.Business.Settings.SalesInvoiceTemplate.SalesInvoiceTemplateForm { FileID = httpHandler.FileID, Key = Serialization.SalesInvoiceTemplate, Referrer = referrer }.ToUrl(), Visible = all.Any(x => x.Key == Serialization.SalesInvoiceTemplate) },
@@ -170,6 +179,8 @@ namespace ManagerServer.Extensions
                         settings.BusinessLogo.Visible = true;
                     if (currentUserPermissions.TaxCodes)
                         settings.TaxCodes.Visible = true;
+                    if (currentUserPermissions.CapitalSubaccounts)
+                        settings.CapitalSubaccounts.Visible = true;
                     if (currentUserPermissions.TrackingCodes)
                         settings.TrackingCodes.Visible = true;
                     if (currentUserPermissions.CustomFields)
@@ -190,6 +201,8 @@ namespace ManagerServer.Extensions
                         settings.ExpenseClaimPayers.Visible = true;
                     if (currentUserPermissions.MultiStepIncomeStatement)
                         settings.MultiStepIncomeStatement.Visible = true;
+                    if (currentUserPermissions.PayslipItems)
+                        settings.PayslipItems.Visible = true;
                     if (currentUserPermissions.EmailTemplates)
                         settings.EmailTemplates.Visible = true;
                     if (currentUserPermissions.RecurringSalesInvoices)
@@ -204,6 +217,8 @@ namespace ManagerServer.Extensions
                         settings.InventoryKits.Visible = true;
                     if (currentUserPermissions.BankRules)
                         settings.BankRules.Visible = true;
+                    if (currentUserPermissions.RecurringPayslips)
+                        settings.RecurringPayslips.Visible = true;
                 }
             }
             return settings;

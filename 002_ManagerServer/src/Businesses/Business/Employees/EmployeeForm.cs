@@ -14,69 +14,69 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Employees
 
 		protected override void InnerGet()
 		{
-			using (Div(classes: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label())
 				{
 					Write(Strings.Name);
 				}
 
-				InputText(classes: "form-control input-sm", style: "width: 300px", data_bind: "value: Name");
+				InputText(@class: "form-control input-sm", style: "width: 300px", dataBindValue: "value: Name");
 			}
 
-			using (Div(classes: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label())
 				{
 					Write(Strings.Address);
 				}
 
-				Textarea(classes: "form-control input-sm", style: "width: 300px; height: 100px", data_bind: "value: Address");
+				Textarea(@class: "form-control input-sm", style: "width: 300px; height: 100px", dataBindValue: "value: Address");
 			}
 
-			using (Div(classes: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label())
 				{
 					Write(Strings.EmailAddress);
 				}
 
-				InputText(classes: "form-control input-sm", style: "width: 300px", data_bind: "value: Email");
+				InputText(@class: "form-control input-sm", style: "width: 300px", dataBindValue: "value: Email");
 			}
 
-			using (Div(classes: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label())
 				{
 					Write(Strings.Telephone);
 				}
 
-				InputText(classes: "form-control input-sm", style: "width: 200px", data_bind: "value: Telephone");
+				InputText(@class: "form-control input-sm", style: "width: 200px", dataBindValue: "value: Telephone");
 			}
 
-			using (Div(classes: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label())
 				{
 					Write(Strings.Mobile_number);
 				}
 
-				InputText(classes: "form-control input-sm", style: "width: 200px", data_bind: "value: Mobile");
+				InputText(@class: "form-control input-sm", style: "width: 200px", dataBindValue: "value: Mobile");
 			}
 
 			InBuiltCurrency currency = BaseCurrencyExtensions.GetBaseCurrency(this);
 
 			if (currency != null)
 			{
-				using (Div(classes: "form-group"))
+				using (Div(@class: "form-group"))
 				{
 					using (Label())
 					{
 						Write(Strings.Currency);
 					}
 
-					using (Div(classes: "controls"))
-					using (Select(style: "width: 300px", data_bind: "select2data: Currency", tuples: new Tuple<string, string>("placeholder", $"{currency.Code} - {currency.Name}")))
+					using (Div(@class: "controls"))
+					using (Select(style: "width: 300px", dataBindValue: "select2data: Currency", attributes: new Tuple<string, string>("placeholder", $"{currency.Code} - {currency.Name}")))
 					{
 						Option();
 
@@ -85,30 +85,30 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Employees
 							if (item.Key == currency.Key)
 								continue;
 
-							Option(value: item.Key.ToString(), text: $"{item.Code} - {item.Name}", tuples: new Tuple<string, string>("currency", item.Code));
+							Option(value: item.Key.ToString(), name: $"{item.Code} - {item.Name}", attributes: new Tuple<string, string>("currency", item.Code));
 						}
 					}
 				}
 			}
 
-			using (Div(classes: "form-group"))
+			using (Div(@class: "form-group"))
 			{
 				using (Label())
 				{
 					Write(Strings.Additional_information);
 				}
 
-				Textarea(auto_focus: true, classes: "form-control input-sm", style: "width: 500px; height: 100px", data_bind: "value: Notes");
+				Textarea(autofocus: true, @class: "form-control input-sm", style: "width: 500px; height: 100px", dataBindValue: "value: Notes");
 			}
 
-			DateTime? startingBalanceAsAt = StartDate.GetStartDate(Objects!, FileID.Value);
+			DateTime? startingBalanceAsAt = Manager.Query.StartDate.GetStartDate(Objects!, FileID.Value);
 
 			// Starting Balance
-			using (Div(classes: "form-group"))
+			using (Div(@class: "form-group"))
 			{
-				using (Label(classes: "checkbox", style: "margin-bottom: 5px"))
+				using (Label(@class: "checkbox", style: "margin-bottom: 5px"))
 				{
-					InputCheckbox(style: "margin-top: 3px", data_bind: "checked: HasStartingBalance");
+					InputCheckbox(style: "margin-top: 3px", dataBindValue: "checked: HasStartingBalance");
 
 					if (startingBalanceAsAt == null)
 					{
@@ -120,7 +120,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Employees
 					}
 				}
 
-				using (Div(data_bind: "visible: HasStartingBalance"))
+				using (Div(dataBindValue: "visible: HasStartingBalance"))
 				{
 					if (startingBalanceAsAt == null)
 					{
@@ -136,24 +136,24 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Employees
 						{
 							using (Td())
 							{
-								InputText(placeholder: startingBalanceAsAt.Value.ToLocalShortDisplayString(), enabled: false, classes: "form-control input-sm", style: "width: 100px; margin-bottom: 0px; text-align: center");
+								InputText(placeholder: startingBalanceAsAt.Value.ToLocalShortDisplayString(), disabled: true, @class: "form-control input-sm", style: "width: 100px; margin-bottom: 0px; text-align: center");
 							}
 
 							using (Td())
-							using (Select(style: null, data_bind: "select2value: StartingBalanceType"))
+							using (Select(style: null, dataBindValue: "select2value: StartingBalanceType"))
 							{
-								Option(value: StartingBalanceType.PaidInAdvance.ToString(), text: Strings.PaidInAdvance);
-								Option(value: StartingBalanceType.AmountToPay.ToString(), text: Strings.AmountToPay);
+								Option(value: StartingBalanceType.Debit.ToString(), name: Strings.PaidInAdvance);
+								Option(value: StartingBalanceType.Credit.ToString(), name: Strings.AmountToPay);
 							}
 
 							using (Td())
-							using (Div(classes: "input-group", style: "margin-bottom: 0px"))
+							using (Div(@class: "input-group", style: "margin-bottom: 0px"))
 							{
-								InputText(classes: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", data_bind: "value: StartingBalance");
+								InputText(@class: "form-control input-sm", style: "width: 100px; text-align: right", placeholder: "0", dataBindValue: "value: StartingBalance");
 
 								if (currency != null)
 								{
-									using (Span(classes: "input-group-addon input-sm", style: null, data_bind: $"text: (Currency() != null ? Currency().currency : '{currency.Code}')"))
+									using (Span(@class: "input-group-addon input-sm", style: null, dataBindValue: $"text: (Currency() != null ? Currency().currency : '{currency.Code}')"))
 									{
 									}
 								}
@@ -165,11 +165,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Employees
 
 			if (Key != null)
 			{
-				using (Div(classes: "form-group"))
-				using (Div(classes: "checkbox"))
+				using (Div(@class: "form-group"))
+				using (Div(@class: "checkbox"))
 				using (Label())
 				{
-					InputCheckbox(value: "true", data_bind: "checked: Inactive");
+					InputCheckbox(value: "true", dataBindValue: "checked: Inactive");
 					Write(Strings.Inactive);
 				}
 			}

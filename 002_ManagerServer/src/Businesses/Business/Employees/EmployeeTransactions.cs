@@ -14,7 +14,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Employees
 		protected override Manager.Query.Transaction[] GetTransactions()
 		{
 			Manager.Query.Transaction[] transactions =
-				GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, FileID.Value, AccountingBasis.Cash)
+				Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, FileID.Value, AccountingBasis.Cash)
 					.Where(x => x.Account == ChartOfAccounts.EmployeeClearingAccount && x.Employee == Employee)
 					.OrderByDescending(x => x.Date)
 					.ToArray();

@@ -72,7 +72,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Employees
 				.ThenBy(x => x.Name)
 				.ToArray();
 
-			Dictionary<Guid, decimal> balances = GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, FileID.Value, AccountingBasis.Cash)
+			Dictionary<Guid, decimal> balances = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, FileID.Value, AccountingBasis.Cash)
 				.Where(x => x.Account == ChartOfAccounts.EmployeeClearingAccount)
 				.GroupBy(x => x.Employee!.Value)
 				.Select(x => new { x.Key, Balance = x.Sum(y => y.AccountAmount) })

@@ -4,7 +4,6 @@ using HttpFramework;
 using HttpFramework.Html;
 using Manager.Model;
 using ManagerServer.Extensions;
-using ManagerServer.Model;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Payslips
 {

@@ -13,26 +13,26 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
 
         protected override void InnerGet()
         {
-            using ( var div1 = Div( Class: "form-group" ) )
+            using ( var div1 = Div( @class: "form-group" ) )
             {
                 using ( var label1 = Label() )
                 {
                     Write( Strings.Name );
                 }
 
-                InputText( Class: "form-control input-sm" , Style: "width: 200px" , Data: "value: Name" );
+                InputText( @class: "form-control input-sm" , style: "width: 200px" , dataBindValue: "value: Name" );
             }
 
-            using ( var div2 = Div( Class: "form-group" ) )
+            using ( var div2 = Div( @class: "form-group" ) )
             {
                 using ( var label1 = Label() )
                 {
                     Write( Strings.Account );
                 }
 
-                using ( var div3 = Div( Class: "controls" ) )
+                using ( var div3 = Div( @class: "controls" ) )
                 {
-                    using ( var select1 = Select( Style: "width: 300px" , Data: "select2data: Account" , Attributes: new Tuple< string , string >( "placeholder" , Strings.PayrollLiabilities ) ) )
+                    using ( var select1 = Select( style: "width: 300px" , dataBindValue: "select2data: Account" , attributes: new Tuple< string , string >( "placeholder" , Strings.PayrollLiabilities ) ) )
                     {
                         Option();
                         var generalLedgerAccounts = Enumerable.ToArray( Objects.Get( FileID . Value ) . OfType< GeneralLedgerAccount >()
@@ -42,9 +42,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
 
                         foreach ( var group in generalLedgerAccounts )
                         {
-                            using ( var optgroup1 = OptGroup( Label: group . Key . ToString() ) )
+                            using ( var optgroup1 = OptGroup( label: group . Key . ToString() ) )
                                 foreach ( var generalLedgerAccount in group.OrderBy(x=>x.NameWithCode) )
-                                    Option( Value: generalLedgerAccount . Key . ToString() , Content: generalLedgerAccount . NameWithCode );
+                                    Option( value: generalLedgerAccount . Key . ToString() , name: generalLedgerAccount . NameWithCode );
                         }
                     }
                 }

@@ -26,7 +26,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices
 				using (Label()) Write(Strings.Opening_balance);
 
 				using (Div(@class: "controls", style: "white-space: nowrap"))
-					InputText(@class: "form-control input-sm", style: "width: 100px; margin-bottom: 0px; text-align: right; display: inline", name: "ConversionBalance");
+					InputText(@class: "form-control input-sm", style: "width: 100px; margin-bottom: 0px; text-align: right; display: inline", dataBindValue: "value: ConversionBalance");
 			}
 		}
 	}

@@ -13,17 +13,17 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
     // each due date, moves each template's next issue date past today and returns to the sales invoices.
     sealed class PendingRecurringInvoices : HtmlResource
     {
-        // The issue dates of a recurring sales invoice due by the given day: its next issue date and each interval after
-        // it, up to that day (none when no next issue date is set).
-        internal static DateTime[] GetDueIssueDates(RecurringSalesInvoice recurringSalesInvoice, DateTime today)
+        // The issue dates of a recurring document due by the given day: its next issue date and each interval after it,
+        // up to that day (none when no next issue date is set); recurring payslips are issued the same way.
+        internal static DateTime[] GetDueIssueDates(DateTime next, int? periodNumber, Period periodType, DateTime today)
         {
             var dates = new List<DateTime>();
 
-            if (recurringSalesInvoice.NextInvoice != default(DateTime))
+            if (next != default(DateTime))
             {
-                for (var i = 0; GetIssueDate(recurringSalesInvoice, i) <= today; i++)
+                for (var i = 0; GetIssueDate(next, periodNumber, periodType, i) <= today; i++)
                 {
-                    dates.Add(GetIssueDate(recurringSalesInvoice, i));
+                    dates.Add(GetIssueDate(next, periodNumber, periodType, i));
                 }
             }
 
@@ -31,16 +31,21 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
         }
 
         // The i-th issue date counted from the next issue date (every PeriodNumber months or weeks, at least one).
-        static DateTime GetIssueDate(RecurringSalesInvoice recurringSalesInvoice, int i)
+        internal static DateTime GetIssueDate(DateTime next, int? periodNumber, Period periodType, int i)
         {
-            var every = Math.Max(recurringSalesInvoice.PeriodNumber ?? 1, 1);
+            var every = Math.Max(periodNumber ?? 1, 1);
 
-            if (recurringSalesInvoice.PeriodType == Period.Weeks)
+            if (periodType == Period.Weeks)
             {
-                return recurringSalesInvoice.NextInvoice.AddDays(7 * every * i);
+                return next.AddDays(7 * every * i);
             }
 
-            return recurringSalesInvoice.NextInvoice.AddMonths(every * i);
+            return next.AddMonths(every * i);
+        }
+
+        static DateTime[] GetDueIssueDates(RecurringSalesInvoice recurring, DateTime today)
+        {
+            return GetDueIssueDates(recurring.NextInvoice, recurring.PeriodNumber, recurring.PeriodType, today);
         }
 
         public override void Get()
@@ -192,7 +197,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
                     Objects.Put(FileID.Value, invoice);
                 }
 
-                recurring.NextInvoice = GetIssueDate(recurring, dates.Length);
+                recurring.NextInvoice = GetIssueDate(recurring.NextInvoice, recurring.PeriodNumber, recurring.PeriodType, dates.Length);
                 Objects.Put(FileID.Value, recurring);
             }
 

@@ -59,7 +59,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Payslips
 				if (currency.HasValue && item.Employee.HasValue && employees.ContainsKey(item.Employee.Value)) {
 					currency = employees [item.Employee.Value].Currency ?? currency;
 				}
-				var decimalDigits = Master.Currencies.GetDecimalDigits (currency);
+				var decimalDigits = Manager.Model.Master.Currencies.GetDecimalDigits (currency);
 
 				// start outputting html
 				using (this.Div (null, "panel panel-default")) {

@@ -17,25 +17,25 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
 
         protected override void InnerGet()
         {
-            using (new Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Name);
                 }
 
-                InputText("form-control input-sm", style: "width: 200px", databind: "value: Name");
+                InputText("form-control input-sm", style: "width: 200px", dataBindValue: "value: Name");
             }
             
-            using (new Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.ExpenseAccount);
                 }
-                using (new Div("controls"))
+                using (Div(@class: "controls"))
                 {
-                    using (Select(style: "width: 300px", databind: "select2data: ExpenseAccount", placeholder: Strings.WagesAndSalaries))
+                    using (Select(style: "width: 300px", dataBindValue: "select2data: ExpenseAccount", placeholder: Strings.WagesAndSalaries))
                     {
                         Option();
                         foreach (var category in Objects
@@ -50,7 +50,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                             {
                                 foreach (var gla in category.OrderBy(x => x.NameWithCode))
                                 {
-                                    Option(value: gla.Key.ToString(), text: gla.NameWithCode);
+                                    Option(value: gla.Key.ToString(), name: gla.NameWithCode);
                                 }
                             }
                         }
@@ -58,15 +58,15 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                 }
             }
 
-            using (new Div("form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.LiabilityAccount);
                 }
-                using (new Div("controls"))
+                using (Div(@class: "controls"))
                 {
-                    using (Select(style: "width: 300px", databind: "select2data: LiabilityAccount", placeholder: Strings.PayrollLiabilities))
+                    using (Select(style: "width: 300px", dataBindValue: "select2data: LiabilityAccount", placeholder: Strings.PayrollLiabilities))
                     {
                         Option();
                         foreach (var category in Objects
@@ -81,7 +81,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                             {
                                 foreach (var gla in category.OrderBy(x => x.NameWithCode))
                                 {
-                                    Option(value: gla.Key.ToString(), text: gla.NameWithCode);
+                                    Option(value: gla.Key.ToString(), name: gla.NameWithCode);
                                 }
                             }
                         }

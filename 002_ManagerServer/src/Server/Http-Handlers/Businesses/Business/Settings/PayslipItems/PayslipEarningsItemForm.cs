@@ -52,7 +52,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                                                                                       orderby x.NameWithCode
                                                                                       select x)
                                 {
-                                    Option(value: generalLedgerAccount.Key.ToString(), text: generalLedgerAccount.NameWithCode);
+                                    Option(value: generalLedgerAccount.Key.ToString(), name: generalLedgerAccount.NameWithCode);
                                 }
                             }
                         }

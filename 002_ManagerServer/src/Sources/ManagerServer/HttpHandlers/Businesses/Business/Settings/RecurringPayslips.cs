@@ -68,7 +68,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.RecurringPaysl
 
                 var periodTypeText = Strings.Months;
 
-                if (rp.PeriodType == Manager.Model.Enums.Period.Week)
+                if (rp.PeriodType == Manager.Model.Enums.Period.Weeks)
                 {
                     periodTypeText = Strings.Weeks;
                 }

@@ -7,6 +7,7 @@ using Manager.Model.Enums;
 using Manager.Model.Master;
 using Manager.Query;
 using Manager.Globalization;
+using ManagerServer.HttpHandlers.Businesses.Business.Reports.Report;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CapitalAccountsSummary
 {
@@ -31,7 +32,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CapitalAccounts
         {
             var viewModel = new ViewModel();
             viewModel.Title = report.Title;
-            if (report.Rounding == Rounding.WholeNumbers)
+            if (report.Rounding == Rounding.On)
                 viewModel.WholeNumbers = true;
             viewModel.Subtitle = string.Format(Strings.For_the_period_from_XXX_to_XXX, report.From.ToLocalShortDisplayString(), (report.To ?? DateTimeWithTimeZone.Today).ToLocalShortDisplayString());
             viewModel.Footer = report.Footer;
@@ -40,24 +41,24 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CapitalAccounts
             var capitalAccounts = this.Objects.Get(this.FileID.Value).OfType<ControlAccount>().SingleOrDefault(x => x.Key == ChartOfAccounts.CapitalAccounts);
             if (capitalAccounts != null)
             {
-                if (capitalAccounts.Category == ChartOfAccountsCategory.OtherExpense)
-                    capitalAccountsCategory = ChartOfAccountsCategory.OtherExpense;
-                if (capitalAccounts.Category == ChartOfAccountsCategory.OtherIncome)
-                    capitalAccountsCategory = ChartOfAccountsCategory.OtherIncome;
+                if (capitalAccounts.Category == ChartOfAccountsCategory.Expense)
+                    capitalAccountsCategory = ChartOfAccountsCategory.Expense;
+                if (capitalAccounts.Category == ChartOfAccountsCategory.Revenue)
+                    capitalAccountsCategory = ChartOfAccountsCategory.Revenue;
             }
 
             var rat = 1;
             if (capitalAccountsCategory == ChartOfAccountsCategory.Equity)
                 rat = -1;
-            if (capitalAccountsCategory == ChartOfAccountsCategory.OtherExpense)
+            if (capitalAccountsCategory == ChartOfAccountsCategory.Expense)
                 rat = -1;
 
-            var generalLedgerTransactions = GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, this.FileID.Value, AccountingBasis.Cash).Where(x => x.Account == ChartOfAccounts.CapitalAccounts && x.Date <= (report.To ?? DateTimeWithTimeZone.Today));
+            var generalLedgerTransactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, this.FileID.Value, AccountingBasis.Cash).Where(x => x.Account == ChartOfAccounts.CapitalAccounts && x.Date <= (report.To ?? DateTimeWithTimeZone.Today));
             var activeMemberAccounts = new HashSet<System.Guid>(generalLedgerTransactions.Where(x => x.Date >= report.From && x.MemberAccount.HasValue).Select(x => x.MemberAccount.Value).Distinct().ToArray());
             var members = this.Objects.Get(this.FileID.Value).OfType<CapitalAccount>().OrderBy(x => x.Name).ToArray();
             var accounts = this.Objects.Get(this.FileID.Value).OfType<CapitalSubaccount>().Where(x => activeMemberAccounts.Contains(x.Key)).ToList();
-            if (activeMemberAccounts.Contains(CapitalAccounts.ExpenseClaims))
-                accounts.Add(new CapitalSubaccount() { Key = CapitalAccounts.ExpenseClaims, Name = Strings.ExpenseClaims });
+            if (activeMemberAccounts.Contains(Manager.Model.CapitalAccounts.ExpenseClaims))
+                accounts.Add(new CapitalSubaccount() { Key = Manager.Model.CapitalAccounts.ExpenseClaims, Name = Strings.ExpenseClaims });
             accounts = accounts.OrderBy(x => x.Name).ToList();
 
             viewModel.Columns.Add(new Report.Column()
@@ -88,11 +89,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CapitalAccounts
                 var closingBalance = default(decimal);
 
                 var openingBalance = generalLedgerTransactions.Where(x => x.Date < report.From && x.Member == member.Key).Sum(x => x.BaseAmount) * rat;
-                openingBalance += generalLedgerTransactions.Where(x => x.Type == TransactionType.OpeningBalance && x.Date >= report.From && x.Member == member.Key).Sum(x => x.BaseAmount) * rat;
+                openingBalance += generalLedgerTransactions.Where(x => x.IsOpeningBalance && x.Date >= report.From && x.Member == member.Key).Sum(x => x.BaseAmount) * rat;
 
                 closingBalance += openingBalance;
 
-                var hasMovement = generalLedgerTransactions.Any(x => x.Type != TransactionType.OpeningBalance && x.Date >= report.From && x.Member == member.Key);
+                var hasMovement = generalLedgerTransactions.Any(x => !x.IsOpeningBalance && x.Date >= report.From && x.Member == member.Key);
                 if (openingBalance == decimal.Zero && !hasMovement)
                     continue;
 
@@ -107,7 +108,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CapitalAccounts
 
                 foreach (var account in accounts)
                 {
-                    var amount = generalLedgerTransactions.Where(x => x.Type != TransactionType.OpeningBalance && x.Date >= report.From && x.Member == member.Key && x.MemberAccount == account.Key).Sum(x => x.BaseAmount) * rat;
+                    var amount = generalLedgerTransactions.Where(x => !x.IsOpeningBalance && x.Date >= report.From && x.Member == member.Key && x.MemberAccount == account.Key).Sum(x => x.BaseAmount) * rat;
                     closingBalance += amount;
 
                     row.Cells.Add(new Report.Cell()

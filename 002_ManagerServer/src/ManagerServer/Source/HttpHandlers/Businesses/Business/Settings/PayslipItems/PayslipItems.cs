@@ -30,7 +30,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                                 FileID = this.FileID,
                             }.ToUrl();
 
-                            using (this.A(url, css: "btn btn-default btn-xs", style: "margin-left: 5px"))
+                            using (this.A(url, @class: "btn btn-default btn-xs", style: "margin-left: 5px"))
                                 this.Write(Manager.Globalization.Strings.FindAndMerge);
                         }
                     }
@@ -46,11 +46,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                         {
                             var payslipEarningsItems = this.Objects.Get(this.FileID.Value).OfType<PayslipEarningsItem>().OrderBy(x => x.Name).ToArray();
 
-                            using (var div = this.Div(css: "panel panel-default"))
+                            using (var div = this.Div(@class: "panel panel-default"))
                             {
-                                using (this.Div(css: "panel-heading"))
+                                using (this.Div(@class: "panel-heading"))
                                 {
-                                    using (this.Span(css: "header"))
+                                    using (this.Span(@class: "header"))
                                         this.Write(Manager.Globalization.Strings.PayslipEarningsItems);
 
                                     var url = new PayslipEarningsItemForm
@@ -59,19 +59,19 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                                         Referrer = this.ToReferrer(),
                                     }.ToUrl();
 
-                                    using (this.A(url, css: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
+                                    using (this.A(url, @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
                                         this.Write(Manager.Globalization.Strings.NewPayslipItem);
                                 }
 
                                 if (!payslipEarningsItems.Any())
                                 {
-                                    using (this.Div(css: "well", style: "text-align: center; height: 274px"))
+                                    using (this.Div(@class: "well", style: "text-align: center; height: 274px"))
                                     {
                                     }
                                 }
                                 else
                                 {
-                                    using (var tablePayslipEarningsItems = this.Table(css: "table table-striped"))
+                                    using (var tablePayslipEarningsItems = this.Table(@class: "table table-striped"))
                                     {
                                         using (var thead = this.THead())
                                         {
@@ -98,7 +98,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                                                         Referrer = this.ToReferrer(),
                                                     }.ToUrl();
 
-                                                    using (this.A(url, css: "btn-xs btn-default btn"))
+                                                    using (this.A(url, @class: "btn-xs btn-default btn"))
                                                         this.Write(Manager.Globalization.Strings.Edit);
                                                 }
 
@@ -123,11 +123,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                         {
                             var payslipDeductionItems = this.Objects.Get(this.FileID.Value).OfType<PayslipDeductionItem>().OrderBy(x => x.Name).ToArray();
 
-                            using (var div = this.Div(css: "panel panel-default"))
+                            using (var div = this.Div(@class: "panel panel-default"))
                             {
-                                using (this.Div(css: "panel-heading"))
+                                using (this.Div(@class: "panel-heading"))
                                 {
-                                    using (this.Span(css: "header"))
+                                    using (this.Span(@class: "header"))
                                         this.Write(Manager.Globalization.Strings.PayslipDeductionItems);
 
                                     var url = new PayslipDeductionItemForm
@@ -136,19 +136,19 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                                         Referrer = this.ToReferrer(),
                                     }.ToUrl();
 
-                                    using (this.A(url, css: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
+                                    using (this.A(url, @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
                                         this.Write(Manager.Globalization.Strings.NewPayslipItem);
                                 }
 
                                 if (!payslipDeductionItems.Any())
                                 {
-                                    using (this.Div(css: "well", style: "text-align: center; height: 100px"))
+                                    using (this.Div(@class: "well", style: "text-align: center; height: 100px"))
                                     {
                                     }
                                 }
                                 else
                                 {
-                                    using (var tablePayslipDeductionItems = this.Table(css: "table table-striped"))
+                                    using (var tablePayslipDeductionItems = this.Table(@class: "table table-striped"))
                                     {
                                         using (var thead = this.THead())
                                         {
@@ -175,7 +175,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                                                         Referrer = this.ToReferrer(),
                                                     }.ToUrl();
 
-                                                    using (this.A(url, css: "btn-xs btn-default btn"))
+                                                    using (this.A(url, @class: "btn-xs btn-default btn"))
                                                         this.Write(Manager.Globalization.Strings.Edit);
                                                 }
 
@@ -197,11 +197,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
 
                             var payslipContributionItems = this.Objects.Get(this.FileID.Value).OfType<PayslipContributionItem>().OrderBy(x => x.Name).ToArray();
 
-                            using (var div = this.Div(css: "panel panel-default", style: "margin-top: 20px"))
+                            using (var div = this.Div(@class: "panel panel-default", style: "margin-top: 20px"))
                             {
-                                using (this.Div(css: "panel-heading"))
+                                using (this.Div(@class: "panel-heading"))
                                 {
-                                    using (this.Span(css: "header"))
+                                    using (this.Span(@class: "header"))
                                         this.Write(Manager.Globalization.Strings.PayslipContributionItems);
 
                                     var url = new PayslipEmployerContributionItemForm
@@ -210,19 +210,19 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                                         Referrer = this.ToReferrer(),
                                     }.ToUrl();
 
-                                    using (this.A(url, css: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
+                                    using (this.A(url, @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
                                         this.Write(Manager.Globalization.Strings.NewPayslipItem);
                                 }
 
                                 if (!payslipContributionItems.Any())
                                 {
-                                    using (this.Div(css: "well", style: "text-align: center; height: 100px"))
+                                    using (this.Div(@class: "well", style: "text-align: center; height: 100px"))
                                     {
                                     }
                                 }
                                 else
                                 {
-                                    using (var tablePayslipContributionItems = this.Table(css: "table table-striped"))
+                                    using (var tablePayslipContributionItems = this.Table(@class: "table table-striped"))
                                     {
                                         using (var thead = this.THead())
                                         {
@@ -252,7 +252,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.PayslipItems
                                                         Referrer = this.ToReferrer(),
                                                     }.ToUrl();
 
-                                                    using (this.A(url, css: "btn-xs btn-default btn"))
+                                                    using (this.A(url, @class: "btn-xs btn-default btn"))
                                                         this.Write(Manager.Globalization.Strings.Edit);
                                                 }
 
