@@ -33,6 +33,9 @@ namespace ManagerServer.Extensions
             if (transaction.Type == TransactionType.LatePaymentFees && transaction.SalesInvoice != null)
                 return GetHandler("SalesInvoiceView", file, transaction.SalesInvoice.Value, null);
 
+            if (transaction.Type == TransactionType.ExchangeGainLoss || transaction.Type == TransactionType.ExchangeGainLossAccountAdjustment)
+                return new HttpHandlers.Businesses.Business.Reports.ChangesInForeignExchangeRates.ChangesInForeignExchangeRates { FileID = file, Date = transaction.Date };
+
             if (transaction.Type == TransactionType.AutomaticSupplierCreditAllocation && transaction.Supplier != null)
                 return new HttpHandlers.Businesses.Business.Reports.AutomaticCreditAllocations.AutomaticSupplierCreditAllocation { FileID = file, Supplier = transaction.Supplier.Value, Date = transaction.Date };
 

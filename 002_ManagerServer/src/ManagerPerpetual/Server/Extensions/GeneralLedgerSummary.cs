@@ -10,7 +10,7 @@ namespace ManagerServer.Extensions
 
         public decimal CalculateNetProfit()
         {
-            return this.Accounts.Where(x => x.Category == ChartOfAccountsCategory.Income || x.Category == ChartOfAccountsCategory.Expense).Sum(x => x.NetMovement) * -1;
+            return this.Accounts.Where(x => x.Category == ChartOfAccountsCategory.Revenue || x.Category == ChartOfAccountsCategory.Expense).Sum(x => x.NetMovement) * -1;
         }
 
     }

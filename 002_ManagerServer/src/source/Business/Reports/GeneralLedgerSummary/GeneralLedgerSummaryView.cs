@@ -4,6 +4,7 @@ using Manager.Model;
 using Manager.Model.Enums;
 using ManagerServer.Extensions;
 using System.Linq;
+using ManagerServer.HttpHandlers.Businesses.Business.Reports.Report;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.GeneralLedgerSummary
 {
@@ -61,7 +62,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.GeneralLedgerSu
 
             var generalLedgerSummary = this.GetGeneralLedgerSummary(AccountingBasis.Accrual, report.From, report.To ?? DateTimeWithTimeZone.Today);
 
-            foreach (var category in new[] { ChartOfAccountsCategory.Assets, ChartOfAccountsCategory.Liabilities, ChartOfAccountsCategory.Income, ChartOfAccountsCategory.Expenses, ChartOfAccountsCategory.Equity })
+            foreach (var category in new[] { ChartOfAccountsCategory.Assets, ChartOfAccountsCategory.Liability, ChartOfAccountsCategory.Revenue, ChartOfAccountsCategory.Expense, ChartOfAccountsCategory.Equity })
             {
                 var accounts = generalLedgerSummary.Accounts.Where(x => x.Category == category).OrderBy(x => x.Code ?? int.MaxValue).ThenBy(x => x.Name);
 
@@ -91,7 +92,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.GeneralLedgerSu
                     viewModel.Rows.Add(groupRow);
                 }
 
-                if (category == ChartOfAccountsCategory.Liabilities)
+                if (category == ChartOfAccountsCategory.Liability)
                 {
                     var netProfit = generalLedgerSummary.CalculateNetProfit();
 

@@ -20,33 +20,38 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports
                 .ToArray();
 
             using (new Template(this, Strings.Reports))
-            using (Table(style: "width: 100%"))
-            using (Tr())
-                foreach (var column in items.GroupBy(x => x.Column).OrderBy(x => x.Key))
-                    using (Td(style: "vertical-align: top; width: 50%; padding: 0px 10px"))
-                        foreach (var category in column.GroupBy(x => x.Category))
-                            using (Div(@class: "panel panel-default"))
-                            {
-                                using (Div(@class: "panel-heading"))
-                                using (Span(@class: "header"))
-                                    Write(category.Key);
-                                using (Ul(@class: "list-group"))
-                                    foreach (var item in category)
-                                        using (Li(@class: "list-group-item"))
-                                        {
-                                            var page = Page(item.Namespace);
-                                            if (page == null)
+            {
+                using (Div(style: "margin-bottom: 10px"))
+                using (A(new CustomReports.CustomReports2 { FileID = FileID }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold"))
+                    Write(Strings.CustomReports);
+                using (Table(style: "width: 100%"))
+                using (Tr())
+                    foreach (var column in items.GroupBy(x => x.Column).OrderBy(x => x.Key))
+                        using (Td(style: "vertical-align: top; width: 50%; padding: 0px 10px"))
+                            foreach (var category in column.GroupBy(x => x.Category))
+                                using (Div(@class: "panel panel-default"))
+                                {
+                                    using (Div(@class: "panel-heading"))
+                                    using (Span(@class: "header"))
+                                        Write(category.Key);
+                                    using (Ul(@class: "list-group"))
+                                        foreach (var item in category)
+                                            using (Li(@class: "list-group-item"))
                                             {
-                                                using (Span(style: "color: #999"))
+                                                var page = Page(item.Namespace);
+                                                if (page == null)
+                                                {
+                                                    using (Span(style: "color: #999"))
+                                                        Write(item.DisplayName);
+                                                    continue;
+                                                }
+                                                var handler = (HttpHandler)Activator.CreateInstance(page);
+                                                handler.FileID = FileID;
+                                                using (A(handler.ToUrl(), style: "font-weight: bold"))
                                                     Write(item.DisplayName);
-                                                continue;
                                             }
-                                            var handler = (HttpHandler)Activator.CreateInstance(page);
-                                            handler.FileID = FileID;
-                                            using (A(handler.ToUrl(), style: "font-weight: bold"))
-                                                Write(item.DisplayName);
-                                        }
-                            }
+                                }
+            }
         }
 
         static Type Page(string name)

@@ -114,7 +114,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.StatementOfChan
 			using (Div(null, "form-group"))
 			{
 				using (Label()) Write(Strings.Footer);
-				Textarea(null, "form-control input-sm", "width: 500px; height: 100px", null, null, null, null, "value: Footer", null, true);
+				Textarea(@class: "form-control input-sm", style: "width: 500px; height: 100px", dataBindValue: "value: Footer", spellcheck: true);
 			}
 		}
 	}

@@ -3,7 +3,7 @@ using ManagerServer.Extensions;
 using System.Linq;
 using ManagerServer.HttpHandlers.Businesses.Business.Reports.Report;
 using Manager.Query;
-using MTransaction = Manager.Model.Transaction;
+using MTransaction = Manager.Query.Transaction;
 using ManagerServer.HttpHandlers.Businesses.Business.Settings.ExchangeRates;
 using Manager.Model.Master;
 

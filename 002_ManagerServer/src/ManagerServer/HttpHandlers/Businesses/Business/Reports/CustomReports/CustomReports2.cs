@@ -7,7 +7,7 @@ using ManagerServer.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Net;
 using System.Reflection;
 

@@ -31,7 +31,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet
             {
                 value.AddRange(from x in generalLedgerSummaryAccount.Transactions
                     select x);
-                if (generalLedgerSummaryAccount.Category == ChartOfAccountsCategory.LongTermLiabilities || generalLedgerSummaryAccount.Category == ChartOfAccountsCategory.Equity)
+                if (generalLedgerSummaryAccount.Category == ChartOfAccountsCategory.Liability || generalLedgerSummaryAccount.Category == ChartOfAccountsCategory.Equity)
                 {
                     foreach (Transaction current in
                         from x in value

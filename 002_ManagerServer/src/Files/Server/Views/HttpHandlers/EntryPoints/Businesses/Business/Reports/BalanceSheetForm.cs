@@ -22,84 +22,84 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet {
         }
 
         protected override void InnerGet() {
-            using (Div(css_class: "pull-right"))
+            using (Div(@class: "pull-right"))
             {
                 if (Objects.Get(FileID.Value).OfType<SalesInvoice>().Any() || Objects.Get(FileID.Value).OfType<PurchaseInvoice>().Any())
                 {
-                    using (Div(css_class: "form-group"))
+                    using (Div(@class: "form-group"))
                     {
                         using (Label())
                         {
                             Write(Strings.Accounting_Method);
                         }
 
-                        using (Div(css_class: "controls"))
+                        using (Div(@class: "controls"))
                         {
-                            using (Select(data_bind: "select2value: AccountingBasis"))
+                            using (Select(dataBindValue: "select2value: AccountingBasis"))
                             {
-                                Option(value: Manager.Model.Enums.AccountingBasis.AccrualBasis.ToString(), text: Strings.Accrual_basis);
-                                Option(value: Manager.Model.Enums.AccountingBasis.CashBasis.ToString(), text: Strings.Cash_basis);
+                                Option(value: Manager.Model.Enums.AccountingBasis.Accrual.ToString(), name: Strings.Accrual_basis);
+                                Option(value: Manager.Model.Enums.AccountingBasis.Cash.ToString(), name: Strings.Cash_basis);
                             }
                         }
                     }
                 }
 
-                using (Div(css_class: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                     {
                         Write(Strings.Type);
                     }
 
-                    using (Div(css_class: "controls"))
+                    using (Div(@class: "controls"))
                     {
-                        using (Select(data_bind: "select2value: Type"))
+                        using (Select(dataBindValue: "select2value: Type"))
                         {
-                            Option(value: Manager.Model.Enums.BalanceSheetType.Unclassified.ToString(), text: "Unclassified");
-                            Option(value: Manager.Model.Enums.BalanceSheetType.Classified.ToString(), text: "Classified");
+                            Option(value: Manager.Model.Enums.BalanceSheetType.Unclassified.ToString(), name: "Unclassified");
+                            Option(value: Manager.Model.Enums.BalanceSheetType.Classified.ToString(), name: "Classified");
                         }
                     }
                 }
 
-                using (Div(css_class: "form-group"))
+                using (Div(@class: "form-group"))
                 {
                     using (Label())
                     {
                         Write(Strings.Rounding);
                     }
 
-                    using (Div(css_class: "controls"))
+                    using (Div(@class: "controls"))
                     {
-                        using (Select(data_bind: "select2value: Rounding"))
+                        using (Select(dataBindValue: "select2value: Rounding"))
                         {
-                            Option(value: Manager.Model.Enums.Rounding.Off.ToString(), text: Strings.Off);
-                            Option(value: Manager.Model.Enums.Rounding.On.ToString(), text: Strings.On);
+                            Option(value: Manager.Model.Enums.Rounding.Off.ToString(), name: Strings.Off);
+                            Option(value: Manager.Model.Enums.Rounding.On.ToString(), name: Strings.On);
                         }
                     }
                 }
             }
 
-            using (Div(css_class: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Title);
                 }
 
-                InputText(css_class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Balance_sheet, data_bind: "value: Title");
+                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Balance_sheet, dataBindValue: "value: Title");
             }
 
-            using (Div(css_class: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Description);
                 }
 
-                InputText(css_class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, data_bind: "value: Description");
+                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, dataBindValue: "value: Description");
             }
 
-            using (Div(css_class: "form-group", style: "margin-left: -20px"))
+            using (Div(@class: "form-group", style: "margin-left: -20px"))
             {
                 using (Table())
                 {
@@ -125,13 +125,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet {
                         }
                     }
 
-                    using (TBody(data_bind: "sortable: { data: Periods, options: { handle: '.sortableHandle', cursor: 'move' } }"))
+                    using (TBody(dataBindValue: "sortable: { data: Periods, options: { handle: '.sortableHandle', cursor: 'move' } }"))
                     {
                         using (Tr())
                         {
-                            using (Td(css_class: "sortableHandle", style: "cursor: move"))
+                            using (Td(@class: "sortableHandle", style: "cursor: move"))
                             {
-                                this.Img("resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", data_bind: "style: { opacity: ($root.Periods().length > 1) ? '0.25' : '0' }");
+                                this.Img("resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", dataBindValue: "style: { opacity: ($root.Periods().length > 1) ? '0.25' : '0' }");
                             }
 
                             using (Td())
@@ -141,7 +141,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet {
 
                             using (Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px"))
                             {
-                                using (A("#", css_class: "close", style: "font-size: 24px; float: none", data_bind: "click: $root.RemovePeriods, visible: $root.Periods().length > 1"))
+                                using (A("#", @class: "close", style: "font-size: 24px; float: none", dataBindValue: "click: $root.RemovePeriods, visible: $root.Periods().length > 1"))
                                 {
                                     Write("&times;");
                                 }
@@ -150,29 +150,29 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet {
                     }
                 }
 
-                using (Button(css_class: "btn btn-default btn-sm", style: "margin-top: 10px; margin-left: 20px", data_bind: "click: AddPeriods"))
+                using (Button(@class: "btn btn-default btn-sm", style: "margin-top: 10px; margin-left: 20px", dataBindValue: "click: AddPeriods"))
                 {
                     Write(Strings.AddComparativeColumn);
                 }
             }
 
-            using (Div(css_class: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Footer);
                 }
 
-                Textarea(css_class: "form-control input-sm", style: "width: 500px; height: 100px", data_bind: "value: Footer", indent: true);
+                Textarea(@class: "form-control input-sm", style: "width: 500px; height: 100px", dataBindValue: "value: Footer", spellcheck: true);
             }
 
             if (AccountCodes.AccountCodesInUse(this))
             {
-                using (Div(css_class: "checkbox"))
+                using (Div(@class: "checkbox"))
                 {
                     using (Label())
                     {
-                        InputCheckbox(data_bind: "checked: AccountCodes");
+                        InputCheckbox(dataBindValue: "checked: AccountCodes");
                         Write(Strings.ShowAccountCodes);
                     }
                 }

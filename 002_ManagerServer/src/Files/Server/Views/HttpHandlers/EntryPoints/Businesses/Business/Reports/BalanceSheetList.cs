@@ -20,17 +20,17 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet {
 
                 var accountingMethods = Objects.Get(FileID.Value).OfType<SalesInvoice>().Any() || Objects.Get(FileID.Value).OfType<PurchaseInvoice>().Any();
 
-                using (Div(css_class: "panel panel-default"))
+                using (Div(@class: "panel panel-default"))
                 {
-                    using (Div(css_class: "panel-heading"))
+                    using (Div(@class: "panel-heading"))
                     {
-                        using (Span(css_class: "header"))
+                        using (Span(@class: "header"))
                         {
                             Write(Strings.Balance_sheet);
                         }
 
                         var href = new BalanceSheetForm() { FileID = FileID, Referrer = new BalanceSheetView() { FileID = FileID }.ToReferrer(), AppendKeyToReferrer = true }.ToUrl();
-                        using (A(href, css_class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
+                        using (A(href, @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
                         {
                             Write(Strings.NewReport);
                         }
@@ -38,10 +38,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet {
 
                     if (!balanceSheets.Any() )
                     {
-                        using (Div(style: "text-align: center; padding: 50px", css_class: "well"))
+                        using (Div(style: "text-align: center; padding: 50px", @class: "well"))
                         {
                             var href = new BalanceSheetForm() { FileID = FileID, Referrer = new BalanceSheetView() { FileID = FileID }.ToReferrer(), AppendKeyToReferrer = true }.ToUrl();
-                            using (A(href, css_class: "btn btn-primary btn-lg", style: "font-weight: bold"))
+                            using (A(href, @class: "btn btn-primary btn-lg", style: "font-weight: bold"))
                             {
                                 Write(Strings.NewReport);
                             }
@@ -50,7 +50,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet {
                         return;
                     }
 
-                    using (Table(css_class: "table table-striped"))
+                    using (Table(@class: "table table-striped"))
                     {
                         using (THead())
                         {
@@ -93,7 +93,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet {
                                 using (Td(style: "width: 1px"))
                                 {
                                     var href = new BalanceSheetForm() { FileID = FileID, Key = i.Key, Referrer = ToReferrer() }.ToUrl();
-                                    using (A(href, css_class: "btn-xs btn-default btn"))
+                                    using (A(href, @class: "btn-xs btn-default btn"))
                                     {
                                         Write(Strings.Edit);
                                     }
@@ -102,7 +102,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet {
                                 using (Td(style: "width: 1px"))
                                 {
                                     var href = new BalanceSheetView() { FileID = FileID, Key = i.Key }.ToUrl();
-                                    using (A(href, css_class: "btn-xs btn-default btn"))
+                                    using (A(href, @class: "btn-xs btn-default btn"))
                                     {
                                         Write(Strings.View);
                                     }
@@ -117,12 +117,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet {
                                 {
                                     using (Td(style: "text-align: center; width: 1px; white-space: nowrap"))
                                     {
-                                        if (i.AccountingBasis == AccountingBasis.AccrualBasis)
+                                        if (i.AccountingBasis == AccountingBasis.Accrual)
                                         {
                                             Write(Strings.Accrual_basis);
                                         }
 
-                                        if (i.AccountingBasis == AccountingBasis.CashBasis)
+                                        if (i.AccountingBasis == AccountingBasis.Cash)
                                         {
                                             Write(Strings.Cash_basis);
                                         }

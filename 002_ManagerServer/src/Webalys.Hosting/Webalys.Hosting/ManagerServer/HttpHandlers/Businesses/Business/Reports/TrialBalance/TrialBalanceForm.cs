@@ -38,31 +38,31 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TrialBalance
                         using (Tr())
                         {
                             using (Td(@class: "sortableHandle", style: "cursor: move"))
-                                Img(src: "resources/webalys/_16px/interface-30.png", @style: "margin-right: 4px", @data_bind: "style: { opacity: ($root.Periods().length > 1) ? '0.25' : '0' }");
+                                Img(src: "resources/webalys/_16px/interface-30.png", @style: "margin-right: 4px", dataBindValue: "style: { opacity: ($root.Periods().length > 1) ? '0.25' : '0' }");
                             using (Td())
                                 InputDate("From");
                             using (Td())
                                 InputDate("To");
                             using (Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px"))
-                                using (A(href: "#", @class: "close", style: "font-size: 24px; float: none", data_bind: "click: $root.RemovePeriods, visible: $root.Periods().length > 1"))
+                                using (A(href: "#", @class: "close", style: "font-size: 24px; float: none", dataBindValue: "click: $root.RemovePeriods, visible: $root.Periods().length > 1"))
                                     Write("&times;");
                         }
                 }
-                using (Button(@class: "btn btn-default btn-sm", style: "margin-top: 10px", data_bind: "click: AddPeriods, visible: $root.Periods().length < 2"))
+                using (Button(@class: "btn btn-default btn-sm", style: "margin-top: 10px", dataBindValue: "click: AddPeriods, visible: $root.Periods().length < 2"))
                     Write(Strings.AddComparativeColumn);
             }
             if (AccountCodes.AccountCodesInUse(this))
                 using (Div(@class: "checkbox"))
                     using (Label())
                     {
-                        InputCheckbox(data_bind: "checked: AccountCodes");
+                        InputCheckbox(dataBindValue: "checked: AccountCodes");
                         Write(Strings.ShowAccountCodes);
                     }
             using (Div(@class: "form-group"))
             {
                 using (Label())
                     Write(Strings.Description);
-                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, data_bind: "value: Description");
+                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, dataBindValue: "value: Description");
             }
         }
     }
