@@ -151,6 +151,7 @@ namespace Manager.Tests
             var result = browser.Text(browser.Post("custom-reports2?FileID=" + business, ("Query", "SELECT Name, Code FROM Customers WHERE Code == \"B1\"")));
             Assert.Contains("Beta Ltd", result);
             Assert.DoesNotContain("Alpha Ltd", result);
+            Assert.DoesNotContain("Indexer", result);
             Assert.Equal("Query cannot be empty", browser.Text(browser.Post("custom-reports2?FileID=" + business, ("Query", " "))));
             Assert.Equal("Query must start with SELECT keyword", browser.Text(browser.Post("custom-reports2?FileID=" + business, ("Query", "DELETE FROM Customers"))));
         }

@@ -198,7 +198,7 @@ $('#btnSubmit').click(function() {
                     query = query.Select("new(" + select + ")");
                 }
 
-                var properties = query.ElementType.GetProperties();
+                var properties = query.ElementType.GetProperties().Where(x => x.GetIndexParameters().Length == 0).ToArray();
                 #endregion
                 if (formData.Export == true)
                 {
