@@ -17,46 +17,46 @@ namespace ManagerServer.Extensions
             
 			#region VAT due in this period on sales and other outputs
 
-				ret.G1 += items.Where(x => x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_20).Sum(x => x.TaxCollected);
-				ret.G1 += items.Where(x => x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_05).Sum(x => x.TaxCollected);
+				ret.G1 += items.Where(x => x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_20).Sum(x => x.TaxCollected);
+				ret.G1 += items.Where(x => x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_05).Sum(x => x.TaxCollected);
             
 			#endregion
 
 
 			#region VAT reclaimed in this period on purchases and other inputs
 
-				ret.G4 += items.Where(x => x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_20).Sum(x => x.TaxPaid);
-				ret.G4 += items.Where(x => x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_05).Sum(x => x.TaxPaid);
-				ret.G4 += items.Where(x => x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_05_ON_IMPORTS).Sum(x => x.TaxAmount);
-				ret.G4 += items.Where(x => x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_20_ON_IMPORTS).Sum(x => x.TaxAmount);
+				ret.G4 += items.Where(x => x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_20).Sum(x => x.TaxPaid);
+				ret.G4 += items.Where(x => x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_05).Sum(x => x.TaxPaid);
+				ret.G4 += items.Where(x => x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_05_ON_IMPORTS).Sum(x => x.TaxAmount);
+				ret.G4 += items.Where(x => x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_20_ON_IMPORTS).Sum(x => x.TaxAmount);
             
 			#endregion
 
 
 			#region Total value of certain sales and all other outputs excluding any VAT.
 
-			    ret.G6 = items.Where(x => x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_20 ||
-			                              x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_05 ||
-			                              x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_00 ||
-			                              x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_Exempt)
+			    ret.G6 = items.Where(x => x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_20 ||
+			                              x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_05 ||
+			                              x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_00 ||
+			                              x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_Exempt)
 			                        .Sum(x => x.NetSales);
 
 			#endregion
 
 			#region Total value of certain purchases and all other inputs excluding any VAT.
 
-		        ret.G7 = items.Where(x => x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_20 ||
-		                                  x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_05 ||
-		                                  x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_00 ||
-		                                  x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_Exempt)
+		        ret.G7 = items.Where(x => x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_20 ||
+		                                  x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_05 ||
+		                                  x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_00 ||
+		                                  x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_Exempt)
 		                            .Sum(x => x.NetPurchases);
 
 		        ret.G7 +=
-		            items.Where(x => x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_20_ON_IMPORTS).Sum(x => x.TaxAmount)*
+		            items.Where(x => x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_20_ON_IMPORTS).Sum(x => x.TaxAmount)*
 		            5;
 
 		        ret.G7 +=
-		            items.Where(x => x.TaxCodeID == TaxCodes.UnitedKingdom_VAT_05_ON_IMPORTS).Sum(x => x.TaxAmount)*
+		            items.Where(x => x.TaxCodeID == Manager.Model.TaxCodes.UnitedKingdom_VAT_05_ON_IMPORTS).Sum(x => x.TaxAmount)*
 		            20;
 
             #endregion

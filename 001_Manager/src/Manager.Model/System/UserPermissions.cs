@@ -284,5 +284,8 @@ namespace Manager.Model
 
         [ProtoMember(93)]
         public bool SupplierStatements;
+
+        [ProtoMember(94)]
+        public bool Netherlands_VatReturn;
     }
 }

@@ -21,6 +21,7 @@ namespace ManagerServer.Navigation
                 TaxTransactions,
                 Australia_GstCalculationWorksheet,
                 UnitedKingdom_VatReturn,
+                Netherlands_VatReturn,
 
                 AgedReceivables,
                 CustomerStatements,
@@ -159,7 +160,8 @@ namespace ManagerServer.Navigation
             Category = Manager.Globalization.Strings.TaxCodes,
             Column = 1,
             DisplayName = "GST Calculation Worksheet",
-            Namespace = "AustraliaGstCalculationWorksheet"
+            Namespace = "Australia_GstCalculationWorksheet",
+            HttpHandler = new HttpHandlers.Businesses.Business.Reports.CountryAustraliaGoodsAndServicesTax.GstCalculationWorksheetList()
         };
 
         public static Item UnitedKingdom_VatReturn = new Item
@@ -167,7 +169,17 @@ namespace ManagerServer.Navigation
             Category = Manager.Globalization.Strings.TaxCodes,
             Column = 1,
             DisplayName = "VAT Return",
-            Namespace = "UnitedKingdomVatReturn"
+            Namespace = "UnitedKingdom_VatReturn",
+            HttpHandler = new HttpHandlers.Businesses.Business.Reports.CountryUnitedKingdomValueAddedTax.VatReturnList()
+        };
+
+        public static Item Netherlands_VatReturn = new Item
+        {
+            Category = Manager.Globalization.Strings.TaxCodes,
+            Column = 1,
+            DisplayName = "VAT Return (Netherlands)",
+            Namespace = "Netherlands_VatReturn",
+            HttpHandler = new HttpHandlers.Businesses.Business.Reports.CountryNetherlandsValueAddedTax.NetherlandsVatReturnList()
         };
 
         public static Item AgedReceivables = new Item

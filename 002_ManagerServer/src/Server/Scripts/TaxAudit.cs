@@ -38,12 +38,12 @@ namespace ManagerServer.Extensions
 					Item item = new Item { AccountID = a.Key, AccountName = account.Name, AccountCategory = account.Category, TaxCodeID = b.Key, TaxCodeName = taxCodeName, TaxCodeRate = rate };
 					foreach (var c in b.GroupBy(x => x.Type))
 					{
-						if (c.Key == TransactionType.SalesInvoice || c.Key == TransactionType.CreditNote || c.Key == TransactionType.SalesReceipt)
+						if (c.Key == TransactionType.SalesInvoice || c.Key == TransactionType.CreditNote || c.Key == TransactionType.Receipt)
 							item.Sales.AddRange(c);
-						else if (c.Key == TransactionType.PurchaseInvoice || c.Key == TransactionType.DebitNote || c.Key == TransactionType.PurchasePayment)
+						else if (c.Key == TransactionType.PurchaseInvoice || c.Key == TransactionType.DebitNote || c.Key == TransactionType.Payment)
 							item.Purchases.AddRange(c);
-						else if (account.Category == ChartOfAccountsCategory.Sales) item.Sales.AddRange(c);
-						else if (account.Category == ChartOfAccountsCategory.Purchases) item.Purchases.AddRange(c);
+						else if (account.Category == ChartOfAccountsCategory.Revenue) item.Sales.AddRange(c);
+						else if (account.Category == ChartOfAccountsCategory.Expense) item.Purchases.AddRange(c);
 						else
 						{
 							item.Sales.AddRange(c.Where(x => x.BaseAmount < Decimal.Zero));

@@ -21,29 +21,29 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryNetherla
           .OrderBy(x => x.From)
           .ToArray();
 
-        using (Div(style: "panel panel-default"))
+        using (Div(@class: "panel panel-default"))
         {
-          using (Div(style: "panel-heading"))
+          using (Div(@class: "panel-heading"))
           {
-            using (Span("header"))
+            using (Span(@class: "header"))
               Write("VAT Returns");
 
-            using (A(new NetherlandsVatReturnForm { FileID = FileID, Referrer = ToReferrer() }.ToUrl(), style: "btn btn-default btn-sm", css: "font-weight: bold; margin-left: 10px"))
+            using (A(new NetherlandsVatReturnForm { FileID = FileID, Referrer = ToReferrer() }.ToUrl(), @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
               Write("New VAT Return");
           }
 
           if (!list.Any())
           {
-            using (Div(style: "well", css: "text-align: center; padding: 50px"))
+            using (Div(@class: "well", style: "text-align: center; padding: 50px"))
             {
-              using (A(new NetherlandsVatReturnForm { FileID = FileID, Referrer = ToReferrer() }.ToUrl(), style: "btn btn-primary btn-lg", css: "font-weight: bold"))
+              using (A(new NetherlandsVatReturnForm { FileID = FileID, Referrer = ToReferrer() }.ToUrl(), @class: "btn btn-primary btn-lg", style: "font-weight: bold"))
                 Write("New VAT Return");
             }
 
             return;
           }
 
-          using (Table(style: "table table-striped"))
+          using (Table(@class: "table table-striped"))
           {
             using (THead())
             {
@@ -74,11 +74,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryNetherla
               using (Tr())
               {
                 using (Td(style: "width: 1px"))
-                  using (A(new NetherlandsVatReturnForm { FileID = FileID, Key = item.Key, Referrer = ToReferrer() }.ToUrl(), style: "btn-xs btn-default btn"))
+                  using (A(new NetherlandsVatReturnForm { FileID = FileID, Key = item.Key, Referrer = ToReferrer() }.ToUrl(), @class: "btn-xs btn-default btn"))
                     Write(Strings.Edit);
 
                 using (Td(style: "width: 1px"))
-                  using (A(new NetherlandsVatReturnView { FileID = FileID, Key = item.Key }.ToUrl(), style: "btn-xs btn-default btn"))
+                  using (A(new NetherlandsVatReturnView { FileID = FileID, Key = item.Key }.ToUrl(), @class: "btn-xs btn-default btn"))
                     Write(Strings.View);
 
                 using (Td(style: "text-align: center; white-space: nowrap; width: 100px"))

@@ -27,57 +27,57 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryUnitedKi
 
         protected override void InnerGet()
         {
-            using (Div(CssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.From);
                 }
 
-                using (Div(CssClass: "controls"))
+                using (Div(@class: "controls"))
                 {
                     InputDate("From");
                 }
             }
 
-            using (Div(CssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.To);
                 }
 
-                using (Div(CssClass: "controls"))
+                using (Div(@class: "controls"))
                 {
                     InputDate("To");
                 }
             }
 
-            using (Div(CssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Accounting_Method);
                 }
 
-                using (Div(CssClass: "controls"))
+                using (Div(@class: "controls"))
                 {
-                    using (Select(Data: "select2value: AccountingBasis"))
+                    using (Select(dataBindValue: "select2value: AccountingBasis"))
                     {
-                        Option(value: AccountingBasis.Accrual.ToString(), Contents: Strings.Accrual_basis);
-                        Option(value: AccountingBasis.Cash.ToString(), Contents: Strings.Cash_basis);
+                        Option(value: AccountingBasis.Accrual.ToString(), name: Strings.Accrual_basis);
+                        Option(value: AccountingBasis.Cash.ToString(), name: Strings.Cash_basis);
                     }
                 }
             }
 
-            using (Div(CssClass: "form-group"))
+            using (Div(@class: "form-group"))
             {
                 using (Label())
                 {
                     Write(Strings.Description);
                 }
 
-                InputText(CssClass: "form-control input-sm", Style: "width: 300px", Placeholder: Strings.Optional, Data: "value: Description");
+                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, dataBindValue: "value: Description");
             }
         }
     }

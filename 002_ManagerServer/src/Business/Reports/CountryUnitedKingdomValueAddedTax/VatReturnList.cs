@@ -18,18 +18,18 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryUnitedKi
                                      .OrderBy(x => x.From)
                                      .ToArray();
 
-                using (Div(CssClass: "panel panel-default"))
+                using (Div(@class: "panel panel-default"))
                 {
-                    using (Div(CssClass: "panel-heading"))
+                    using (Div(@class: "panel-heading"))
                     {
-                        using (Span(CssClass: "header"))
+                        using (Span(@class: "header"))
                         {
                             Write("VAT Returns");
                         }
 
                         var newUrl = new VatReturnForm { FileID = FileID, Referrer = ToReferrer() }.ToUrl();
 
-                        using (A(href: newUrl, CssClass: "btn btn-default btn-sm", Style: "font-weight: bold; margin-left: 10px"))
+                        using (A(href: newUrl, @class: "btn btn-default btn-sm", style: "font-weight: bold; margin-left: 10px"))
                         {
                             Write("New VAT Return");
                         }
@@ -37,11 +37,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryUnitedKi
 
                     if (!vatReturns.Any())
                     {
-                        using (Div(CssClass: "well", Style: "text-align: center; padding: 50px"))
+                        using (Div(@class: "well", style: "text-align: center; padding: 50px"))
                         {
                             var url = new VatReturnForm { FileID = FileID, Referrer = ToReferrer() }.ToUrl();
 
-                            using (A(href: url, CssClass: "btn btn-primary btn-lg", Style: "font-weight: bold"))
+                            using (A(href: url, @class: "btn btn-primary btn-lg", style: "font-weight: bold"))
                             {
                                 Write("New VAT Return");
                             }
@@ -50,32 +50,32 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryUnitedKi
                         return;
                     }
 
-                    using (Table(CssClass: "table table-striped"))
+                    using (Table(@class: "table table-striped"))
                     {
                         using (THead())
                         using (Tr())
                         {
-                            using (Th(Style: "text-align: center"))
+                            using (Th(style: "text-align: center"))
                             {
                                 Img("resources/webalys/_16px/edition-35.png");
                             }
 
-                            using (Th(Style: "text-align: center"))
+                            using (Th(style: "text-align: center"))
                             {
                                 Img("resources/webalys/_16px/edition-29.png");
                             }
 
-                            using (Th(Style: "width: 1px; text-align: center; white-space: nowrap"))
+                            using (Th(style: "width: 1px; text-align: center; white-space: nowrap"))
                             {
                                 Write(Strings.From);
                             }
 
-                            using (Th(Style: "width: 1px; text-align: center; white-space: nowrap"))
+                            using (Th(style: "width: 1px; text-align: center; white-space: nowrap"))
                             {
                                 Write(Strings.To);
                             }
 
-                            using (Th(Style: "width: 1px; text-align: center; white-space: nowrap"))
+                            using (Th(style: "width: 1px; text-align: center; white-space: nowrap"))
                             {
                                 Write(Strings.Accounting_Method);
                             }
@@ -90,37 +90,37 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryUnitedKi
                         {
                             using (Tr())
                             {
-                                using (Td(Style: "width: 1px"))
+                                using (Td(style: "width: 1px"))
                                 {
                                     var editUrl = new VatReturnForm { Key = vatReturn.Key, FileID = FileID, Referrer = ToReferrer() }.ToUrl();
 
-                                    using (A(href: editUrl, CssClass: "btn-xs btn-default btn"))
+                                    using (A(href: editUrl, @class: "btn-xs btn-default btn"))
                                     {
                                         Write(Strings.Edit);
                                     }
                                 }
 
-                                using (Td(Style: "width: 1px"))
+                                using (Td(style: "width: 1px"))
                                 {
                                     var viewUrl = new VatReturnView { Key = vatReturn.Key, FileID = FileID }.ToUrl();
 
-                                    using (A(href: viewUrl, CssClass: "btn-xs btn-default btn"))
+                                    using (A(href: viewUrl, @class: "btn-xs btn-default btn"))
                                     {
                                         Write(Strings.View);
                                     }
                                 }
 
-                                using (Td(Style: "text-align: center; white-space: nowrap; width: 100px"))
+                                using (Td(style: "text-align: center; white-space: nowrap; width: 100px"))
                                 {
                                     Write(vatReturn.From.ToLocalShortDisplayString());
                                 }
 
-                                using (Td(Style: "text-align: center; white-space: nowrap; width: 100px"))
+                                using (Td(style: "text-align: center; white-space: nowrap; width: 100px"))
                                 {
                                     if (vatReturn.To != null) Write(vatReturn.To.Value.ToLocalShortDisplayString());
                                 }
 
-                                using (Td(Style: "text-align: center; width: 1px; white-space: nowrap"))
+                                using (Td(style: "text-align: center; width: 1px; white-space: nowrap"))
                                 {
                                     if (vatReturn.AccountingBasis == Manager.Model.Enums.AccountingBasis.Accrual) Write(Strings.Accrual_basis);
                                     if (vatReturn.AccountingBasis == Manager.Model.Enums.AccountingBasis.Cash) Write(Strings.Cash_basis);

@@ -9,7 +9,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports
     // The Reports tab: the reports of Navigation.Reports by category, each linking to its list of report definitions
     // (the handler <Namespace>List in ...Business.Reports.<Namespace>), or to the form of a statement (namespace and
     // list named in the singular: Reports.CustomerStatement.CustomerStatementsForm, Reports.RemittanceAdvice.RemittanceAdviceList),
-    // where that page exists.
+    // where that page exists, or to the page the item names itself (the country reports).
     internal sealed class Reports : HtmlResource
     {
         public override void Get()
@@ -38,7 +38,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports
                                         foreach (var item in category)
                                             using (Li(@class: "list-group-item"))
                                             {
-                                                var page = Page(item.Namespace);
+                                                var page = item.HttpHandler != null ? item.HttpHandler.GetType() : Page(item.Namespace);
                                                 if (page == null)
                                                 {
                                                     using (Span(style: "color: #999"))

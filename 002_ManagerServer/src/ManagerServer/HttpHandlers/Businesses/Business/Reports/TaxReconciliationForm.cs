@@ -1,6 +1,5 @@
 using System.Linq;
 using HttpFramework.Html;
-using HttpFramework.Validation;
 using Manager;
 using Manager.Globalization;
 using Manager.Model;
@@ -35,10 +34,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TaxReconciliati
                     using (Label())
                         Write(Strings.Accounting_Method);
                     using (Div(@class: "controls"))
-                    using (var select = Select(data_bind: "select2value: AccountingBasis"))
+                    using (var select = Select(dataBindValue: "select2value: AccountingBasis"))
                     {
-                        Option(value: AccountingBasis.AccrualBasis.ToString(), content: Strings.Accrual_basis);
-                        Option(value: AccountingBasis.CashBasis.ToString(), content: Strings.Cash_basis);
+                        Option(value: AccountingBasis.Accrual.ToString(), name: Strings.Accrual_basis);
+                        Option(value: AccountingBasis.Cash.ToString(), name: Strings.Cash_basis);
                     }
                 }
             }
@@ -46,7 +45,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TaxReconciliati
             {
                 using (Label())
                     Write(Strings.Description);
-                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, data_bind: "value: Description");
+                InputText(@class: "form-control input-sm", style: "width: 300px", placeholder: Strings.Optional, dataBindValue: "value: Description");
             }
             using (Div(@class: "form-group"))
             {
@@ -72,17 +71,17 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TaxReconciliati
                     using (var tr = Tr())
                     {
                         using (Td(@class: "sortableHandle", style: "cursor: move"))
-                            Img("resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", data_bind: "style: { opacity: ($root.Periods().length > 1) ? '0.25' : '0' }");
+                            Img("resources/webalys/_16px/interface-30.png", style: "margin-right: 4px", dataBindValue: "style: { opacity: ($root.Periods().length > 1) ? '0.25' : '0' }");
                         using (Td())
                             InputDate("From");
                         using (Td())
                             InputDate("To");
                         using (Td(style: "vertical-align: top; padding-left: 5px; padding-top: 5px"))
-                        using (A("#", @class: "close", style: "font-size: 24px; float: none", data_bind: "click: $root.RemovePeriods, visible: $root.Periods().length > 1"))
+                        using (A("#", @class: "close", style: "font-size: 24px; float: none", dataBindValue: "click: $root.RemovePeriods, visible: $root.Periods().length > 1"))
                             Write("&times;");
                     }
                 }
-                using (Button(@class: "btn btn-default btn-sm", style: "margin-top: 10px", data_bind: "click: AddPeriods"))
+                using (Button(@class: "btn btn-default btn-sm", style: "margin-top: 10px", dataBindValue: "click: AddPeriods"))
                     Write(Strings.AddComparativeColumn);
             }
         }

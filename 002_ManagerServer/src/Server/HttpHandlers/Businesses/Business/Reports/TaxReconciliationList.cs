@@ -95,9 +95,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TaxReconciliati
                                     Write(report.Periods[0].To.ToLocalShortDisplayString());
                                 using (Td(style: "text-align: center; width: 1px; white-space: nowrap"))
                                 {
-                                    if (report.AccountingBasis == AccountingBasis.AccrualBasis)
+                                    if (report.AccountingBasis == AccountingBasis.Accrual)
                                         Write(Strings.Accrual_basis);
-                                    if (report.AccountingBasis == AccountingBasis.CashBasis)
+                                    if (report.AccountingBasis == AccountingBasis.Cash)
                                         Write(Strings.Cash_basis);
                                 }
                                 using (Td())

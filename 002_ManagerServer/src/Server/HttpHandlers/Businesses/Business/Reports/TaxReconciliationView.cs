@@ -5,6 +5,7 @@ using Manager.Model;
 using Manager.Model.Enums;
 using Manager.Query;
 using ManagerServer.Extensions;
+using ManagerServer.HttpHandlers.Businesses.Business.Reports.Report;
 
 namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TaxReconciliation
 {
@@ -70,7 +71,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TaxReconciliati
             };
             for (int i = 0; i < report.Periods.Length; i++)
             {
-                var amount = transactions.Where(x => x.Date >= report.Periods[i].From && x.Date <= report.Periods[i].To && !x.IsTaxTransaction && x.Type == TransactionType.PaymentVoucher).Sum(x => x.BaseAmount);
+                var amount = transactions.Where(x => x.Date >= report.Periods[i].From && x.Date <= report.Periods[i].To && !x.IsTaxTransaction && x.Type == TransactionType.Payment).Sum(x => x.BaseAmount);
                 row3.Cells.Add(new Report.Cell
                 {
                     Value = amount,
@@ -93,7 +94,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TaxReconciliati
             };
             for (int i = 0; i < report.Periods.Length; i++)
             {
-                var amount = transactions.Where(x => x.Date >= report.Periods[i].From && x.Date <= report.Periods[i].To && !x.IsTaxTransaction && x.Type == TransactionType.ReceiptVoucher).Sum(x => x.BaseAmount);
+                var amount = transactions.Where(x => x.Date >= report.Periods[i].From && x.Date <= report.Periods[i].To && !x.IsTaxTransaction && x.Type == TransactionType.Receipt).Sum(x => x.BaseAmount);
                 row4.Cells.Add(new Report.Cell
                 {
                     Value = amount,
@@ -117,7 +118,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TaxReconciliati
 
             for (int i = 0; i < report.Periods.Length; i++)
             {
-                var amount = transactions.Where(x => x.Date >= report.Periods[i].From && x.Date <= report.Periods[i].To && !x.IsTaxTransaction && (x.Type != TransactionType.PaymentVoucher && x.Type != TransactionType.ReceiptVoucher)).Sum(x => x.BaseAmount);
+                var amount = transactions.Where(x => x.Date >= report.Periods[i].From && x.Date <= report.Periods[i].To && !x.IsTaxTransaction && (x.Type != TransactionType.Payment && x.Type != TransactionType.Receipt)).Sum(x => x.BaseAmount);
                 row5.Cells.Add(new Report.Cell
                 {
                     Value = amount,

@@ -46,22 +46,22 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 
 			using (var template = new Template(this, "GST Calculation Worksheet"))
 			{
-				using (this.Div(css: "panel panel-default"))
+				using (this.Div(@class: "panel panel-default"))
 				{
-					using (this.Div(css: "panel-heading"))
+					using (this.Div(@class: "panel-heading"))
 					{
-						using (this.Span(css: "header")) Write("GST Calculations for BAS");
+						using (this.Span(@class: "header")) Write("GST Calculations for BAS");
 						Write("&nbsp;&nbsp;");
 						{
 							var url = new GstCalculationWorksheetForm { FileID = FileID, Key = Key, Referrer = ToReferrer() }.ToUrl();
-							using (var a = this.A(url, css: "btn btn-sm btn-default", style: "font-weight: bold")) Write(Manager.Globalization.Strings.Edit);
+							using (var a = this.A(url, @class: "btn btn-sm btn-default", style: "font-weight: bold")) Write(Manager.Globalization.Strings.Edit);
 						}
 						Write("&nbsp;");
 						this.WritePrintEmailButtons("GST Calculations for BAS");
 					}
 					
-					using (this.Div(css: "panel-body well"))
-					using (var container = this.Div("printable-content", css: "panel float-left", style: "font-size: 12px; padding: 30px"))
+					using (this.Div(@class: "panel-body well"))
+					using (var container = this.Div("printable-content", @class: "panel float-left", style: "font-size: 12px; padding: 30px"))
 					{
 						var worksheet = ManagerServer.Extensions.GstCalculationWorksheetAustralia.GetGstCalculationWorksheetForAustralia(this, from.Value, to.Value, basis);
 						using (this.Style())
@@ -73,10 +73,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 							Write("table.report td.dollar-sign { text-align: right }");
 						}
 
-						using (this.Table(css: "report"))
+						using (this.Table(@class: "report"))
 						{
 							using (this.Tr())
-							using (this.Th(css: "header", colspan: 8))
+							using (this.Th(@class: "header", colspan: 8))
 							{
 								using (this.H3(style: "font-weight: bold")) Write(this.GetBusinessName());
 								using (this.H1(style: "font-weight: bold")) Write("GST calculation worksheet for BAS");
@@ -90,8 +90,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 								}
 							}
 
-							using (this.Tr(css: "line"))
-							using (this.Th(colspan: 7, css: "section"))
+							using (this.Tr(@class: "line"))
+							using (this.Th(colspan: 7, @class: "section"))
 							{
 								Write("<b>GST amounts you owe the Tax Office from sales</b>");
 							}
@@ -103,8 +103,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G1.ToCurrencyString(baseCurrency));
 							}
 
@@ -112,8 +112,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 							{
 								using (this.Td()) Write("G2");
 								using (this.Td()) Write("Export sales");
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G2.ToCurrencyString(baseCurrency));
 								using (this.Td()) { }
 								using (this.Td()) { }
@@ -124,8 +124,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 							{
 								using (this.Td()) Write("G3");
 								using (this.Td()) Write("Other GST-free sales");
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G3.ToCurrencyString(baseCurrency));
 								using (this.Td()) { }
 								using (this.Td()) { }
@@ -136,23 +136,23 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 							{
 								using (this.Td()) Write("G4");
 								using (this.Td()) Write("Input taxed sales");
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G4.ToCurrencyString(baseCurrency));
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
 							}
 
-							using (this.Tr(css: "line"))
+							using (this.Tr(@class: "line"))
 							{
 								using (this.Td()) Write("G5");
 								using (this.Td()) Write("G2 + G3 + G4");
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G5.ToCurrencyString(baseCurrency));
 							}
 
@@ -163,20 +163,20 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G6.ToCurrencyString(baseCurrency));
 							}
 
-							using (this.Tr(css: "line"))
+							using (this.Tr(@class: "line"))
 							{
 								using (this.Td()) Write("G7");
 								using (this.Td()) Write("Adjustments");
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G7.ToCurrencyString(baseCurrency));
 							}
 
@@ -187,8 +187,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G8.ToCurrencyString(baseCurrency));
 							}
 
@@ -199,13 +199,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G9.ToCurrencyString(baseCurrency));
 							}
 
-							using (this.Tr(css: "line"))
-							using (this.Th(colspan: 8, css: "section"))
+							using (this.Tr(@class: "line"))
+							using (this.Th(colspan: 8, @class: "section"))
 							{
 								Write("<b>GST amounts the Tax Office owes you from purchases</b>");
 							}
@@ -214,8 +214,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 							{
 								using (this.Td()) Write("G10");
 								using (this.Td()) Write("Capital purchases (including any GST)");
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G10.ToCurrencyString(baseCurrency));
 								using (this.Td()) { }
 								using (this.Td()) { }
@@ -226,23 +226,23 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 							{
 								using (this.Td()) Write("G11");
 								using (this.Td()) Write("Non-capital purchases (including any GST)");
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G11.ToCurrencyString(baseCurrency));
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
 							}
 
-							using (this.Tr(css: "line"))
+							using (this.Tr(@class: "line"))
 							{
 								using (this.Td()) Write("G12");
 								using (this.Td()) Write("G10 + G11");
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G12.ToCurrencyString(baseCurrency));
 							}
 
@@ -250,8 +250,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 							{
 								using (this.Td()) Write("G13");
 								using (this.Td()) Write("Purchases for making input taxed sales");
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G13.ToCurrencyString(baseCurrency));
 								using (this.Td()) { }
 								using (this.Td()) { }
@@ -262,8 +262,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 							{
 								using (this.Td()) Write("G14");
 								using (this.Td()) Write("Purchases without GST in the price");
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G14.ToCurrencyString(baseCurrency));
 								using (this.Td()) { }
 								using (this.Td()) { }
@@ -274,23 +274,23 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 							{
 								using (this.Td()) Write("G15");
 								using (this.Td()) Write("Purchases for private use or not income tax deductible");
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G15.ToCurrencyString(baseCurrency));
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
 							}
 
-							using (this.Tr(css: "line"))
+							using (this.Tr(@class: "line"))
 							{
 								using (this.Td()) Write("G16");
 								using (this.Td()) Write("G13 + G14 + G15");
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G16.ToCurrencyString(baseCurrency));
 							}
 
@@ -301,20 +301,20 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G17.ToCurrencyString(baseCurrency));
 							}
 
-							using (this.Tr(css: "line"))
+							using (this.Tr(@class: "line"))
 							{
 								using (this.Td()) Write("G18");
 								using (this.Td()) Write("Adjustments");
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G18.ToCurrencyString(baseCurrency));
 							}
 
@@ -325,8 +325,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G19.ToCurrencyString(baseCurrency));
 							}
 
@@ -337,13 +337,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet.G20.ToCurrencyString(baseCurrency));
 							}
 
-							using (this.Tr(css: "line"))
-							using (this.Th(colspan: 7, css: "section"))
+							using (this.Tr(@class: "line"))
+							using (this.Th(colspan: 7, @class: "section"))
 							{
 								Write("<b>Summary</b>");
 							}
@@ -355,8 +355,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet._1A.ToCurrencyString(baseCurrency));
 							}
 							if (Objects.Get(FileID.Value).OfType<InBuiltTaxCode>().SingleOrDefault(x => x.Key == Manager.Model.TaxCodes.Australia_Deferred_GST_10) != null)
@@ -368,8 +368,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 									using (this.Td()) { }
 									using (this.Td()) { }
 									using (this.Td()) { }
-									using (this.Td(css: "dollar-sign")) Write("$");
-									using (this.Td(css: "amount"))
+									using (this.Td(@class: "dollar-sign")) Write("$");
+									using (this.Td(@class: "amount"))
 									using (this.Div()) Write(worksheet._7A.ToCurrencyString(baseCurrency));
 								}
 								using (this.Tr())
@@ -379,8 +379,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 									using (this.Td()) { }
 									using (this.Td()) { }
 									using (this.Td()) { }
-									using (this.Td(css: "dollar-sign")) Write("$");
-									using (this.Td(css: "amount"))
+									using (this.Td(@class: "dollar-sign")) Write("$");
+									using (this.Td(@class: "amount"))
 									using (this.Div()) Write(worksheet._8A.ToCurrencyString(baseCurrency));
 								}
 							}
@@ -392,8 +392,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(worksheet._1B.ToCurrencyString(baseCurrency));
 							}
 
@@ -406,8 +406,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
 								using (this.Td()) { }
 								using (this.Td()) { }
 								using (this.Td()) { }
-								using (this.Td(css: "dollar-sign")) Write("$");
-								using (this.Td(css: "amount"))
+								using (this.Td(@class: "dollar-sign")) Write("$");
+								using (this.Td(@class: "amount"))
 								using (this.Div()) Write(_9 < 0 ? (_9 * -1).ToCurrencyString(baseCurrency) : _9.ToCurrencyString(baseCurrency));
 							}
 						}

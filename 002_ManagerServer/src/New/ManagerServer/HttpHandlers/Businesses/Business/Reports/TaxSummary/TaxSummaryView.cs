@@ -6,9 +6,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TaxSummary
     {
         public override string Name => Manager.Globalization.Strings.Tax_summary;
 
-        public override ManagerServer.HttpHandler ParentHandler => new TaxSummaryList { FileID = FileID };
+        public override HttpHandler ParentHandler => new TaxSummaryList { FileID = FileID };
 
-        public override ManagerServer.HttpHandler EditHandler => new TaxSummaryForm { FileID = FileID, Key = this.Key, Referrer = this.ToReferrer() };
+        public override HttpHandler EditHandler => new TaxSummaryForm { FileID = FileID, Key = this.Key, Referrer = this.ToReferrer() };
 
         public override Report.ViewModel GetViewModel(Manager.Model.TaxSummary report)
         {
