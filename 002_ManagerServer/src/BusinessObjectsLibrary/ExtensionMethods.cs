@@ -49,7 +49,7 @@ namespace ManagerServer.Extensions
 			if (string.IsNullOrWhiteSpace(cookie.Value))
 				return null;
 
-			if (cookie.Value.Length != (22 + 22))
+			if (cookie.Value.Length != (22 + 22) && cookie.Value.Length != (22 + 22) * 2)
 				return null;
 
 			var userKey = cookie.Value.Substring(0, 22).FromShortString();

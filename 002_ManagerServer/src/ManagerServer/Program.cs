@@ -40,6 +40,7 @@ namespace ManagerServer
             Console.WriteLine();
             Console.WriteLine("    -port [number]     Set port on which HTTP server should listen on.");
             Console.WriteLine("    -path [directory]  Set directory where Manager should look for data.");
+            Console.WriteLine("    -forum [address]   Set address of the forum whose latest topics the Forum page lists.");
             Console.WriteLine();
             Console.WriteLine("Examples:");
             Console.WriteLine();
@@ -56,6 +57,7 @@ namespace ManagerServer
             int portIndex = Array.IndexOf<string>(args, "-port");
             int pathIndex = Array.IndexOf<string>(args, "-path");
             int prefixIndex = Array.IndexOf<string>(args, "-prefix");
+            int forumIndex = Array.IndexOf<string>(args, "-forum");
             var overload = Array.IndexOf<string>(args, "-overload") != -1;
             var whitelabel = Array.IndexOf<string>(args, "-whitelabel") != -1;
 
@@ -142,6 +144,8 @@ namespace ManagerServer
                 try
                 {
                     httpApplication = new HttpApplication(Edition.Cloud, path, false, false, expired);
+                    if (forumIndex != -1)
+                        httpApplication.Forum = args[forumIndex + 1];
                 }
                 catch (Exception e)
                 {
@@ -184,8 +188,12 @@ namespace ManagerServer
 
             try
             {
+                var application = new HttpApplication(Edition.Server, path, overload, whitelabel, false);
+                if (forumIndex != -1)
+                    application.Forum = args[forumIndex + 1];
+
                 var server = HttpServer.Start(
-                    httpApplication: new HttpApplication(Edition.Server, path, overload, whitelabel, false),
+                    httpApplication: application,
                     ports: ports.ToArray(),
                     https: outsider,
                     prefix: prefix);

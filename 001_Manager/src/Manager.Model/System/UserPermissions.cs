@@ -172,7 +172,7 @@ namespace Manager.Model
         public bool CapitalAccountsSummary;
 
         [ProtoMember(56)]
-        public bool WorkInProgress;
+        public bool WorkInProgressReport;
 
         [ProtoMember(57)]
         public bool PayslipSummary;

@@ -1,4 +1,3 @@
-using HttpFramework.Resources;
 using System.Linq;
 
 namespace ManagerServer.HttpHandlers.Businesses

@@ -30,6 +30,8 @@ namespace ManagerServer {
 		public bool Overload { get; private set; }
 		public bool Whitelabel { get; private set; }
 		public bool NoSubscription { get; set; }
+		// the forum whose latest topics the Forum page lists (-forum)
+		public string Forum { get; set; } = "http://forum.example";
 
 		string GetShortString(Guid guid) {
 			return Convert.ToBase64String(guid.ToByteArray()).Substring(0, 22).Replace("/", "_").Replace("+", "-");

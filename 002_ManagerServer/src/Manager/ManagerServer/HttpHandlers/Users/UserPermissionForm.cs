@@ -19,7 +19,7 @@ namespace ManagerServer.HttpHandlers.Users
         {
             var user = this.GetCurrentUser();
 
-            if (user == null || user.Type != UserType.BusinessAdmin)
+            if (user == null || user.Type != UserType.Administrator)
             {
                 this.Response.RedirectLocation = new Users().ToUrl();
 
@@ -103,7 +103,7 @@ namespace ManagerServer.HttpHandlers.Users
                             }
                         }
 
-                        var tabs = Tabs.GetTabs(this, false, this.BusinessID);
+                        var tabs = ManagerServer.Extensions.Tabs.GetTabs(this, false, this.BusinessID);
                         var reports = Reports.GetReports(this, this.BusinessID);
                         var settings = Settings.GetSettings(this, false, this.BusinessID);
 
@@ -142,7 +142,7 @@ namespace ManagerServer.HttpHandlers.Users
                                                 {
                                                     using (this.Label(null, "checkbox", null, null, null, null))
                                                     {
-                                                        this.InputCheckbox(null, null, null, tab.Name, "true", null, (bool)permissions.GetType().GetField(tab.Name).GetValue(permissions), null, null, null);
+                                                        this.InputCheckbox(name: tab.Name, value: "true", @checked: (bool)permissions.GetType().GetField(tab.Name).GetValue(permissions));
                                                         this.Write(tab.DisplayName);
                                                     }
                                                 }
@@ -162,7 +162,7 @@ namespace ManagerServer.HttpHandlers.Users
                                                     {
                                                         using (this.Label(null, "checkbox", null, null, null, null))
                                                         {
-                                                            this.InputCheckbox(null, null, null, report.Name, "true", null, (bool)permissions.GetType().GetField(report.Name).GetValue(permissions), null, null, null);
+                                                            this.InputCheckbox(name: report.Name, value: "true", @checked: (bool)permissions.GetType().GetField(report.Name).GetValue(permissions));
                                                             this.Write(report.DisplayName);
                                                         }
                                                     }
@@ -188,7 +188,7 @@ namespace ManagerServer.HttpHandlers.Users
                                                     {
                                                         using (this.Label(null, "checkbox", null, null, null, null))
                                                         {
-                                                            this.InputCheckbox(null, null, null, setting.Name, "true", null, (bool)permissions.GetType().GetField(setting.Name).GetValue(permissions), null, null, null);
+                                                            this.InputCheckbox(name: setting.Name, value: "true", @checked: (bool)permissions.GetType().GetField(setting.Name).GetValue(permissions));
                                                             this.Write(setting.DisplayName);
                                                         }
                                                     }

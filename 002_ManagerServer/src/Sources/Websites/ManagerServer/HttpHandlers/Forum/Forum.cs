@@ -76,7 +76,7 @@ namespace ManagerServer.HttpHandlers.Forum
                         Write("#topic-list tbody tr:nth-child(2n) { background-color: #FAFAFA; }");
                     }
 
-                    using (Div(@class: "content"))
+                    using (Div(id: "content"))
                     using (Div(style: "text-align: center"))
                         Img("resources/ajax-loader.gif");
 
@@ -93,7 +93,9 @@ namespace ManagerServer.HttpHandlers.Forum
                 {
                     var wc = new WebClientWithTimeout();
 
-                    var content = fastJSON.JSON.ToObject<Content>(wc.DownloadString("http://forum.example/latest.json"));
+                    var forum = ((ManagerServer.HttpApplication)Application).Forum;
+
+                    var content = fastJSON.JSON.ToObject<Content>(wc.DownloadString(forum + "/latest.json"));
 
                     var users = content.users.ToDictionary(x => x.id);
 
@@ -124,7 +126,7 @@ namespace ManagerServer.HttpHandlers.Forum
                                 using (Tr())
                                 {
                                     using (Td(style: "padding-left: 10px"))
-                                    using (A("http://forum.example/t/" + topic.slug + "/" + topic.id, target: "_blank"))
+                                    using (A(forum + "/t/" + topic.slug + "/" + topic.id, target: "_blank"))
                                         Write(topic.title);
 
                                     using (Td(style: "padding-left: 10px"))
@@ -135,9 +137,9 @@ namespace ManagerServer.HttpHandlers.Forum
                                             var url = user.avatar_template.Replace("{size}", "25");
 
                                             if (!url.StartsWith("https://"))
-                                                url = "http://forum.example" + url;
+                                                url = forum + url;
 
-                                            using (A("http://forum.example/users/" + user.username, target: "_blank", title: user.username + " - " + poster.description))
+                                            using (A(forum + "/users/" + user.username, target: "_blank", title: user.username + " - " + poster.description))
                                                 Img(url, style: "margin-left: 2px; width: 25px; height: 25px");
                                         }
 
