@@ -1,3 +1,6 @@
+// The server keeps some state in statics (the language of Strings, the time zone): tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Manager.Tests
 {
     using System;
