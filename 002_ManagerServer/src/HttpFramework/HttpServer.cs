@@ -14,6 +14,8 @@ namespace HttpFramework
     {
         readonly HttpListener listener = new HttpListener();
 
+        Microsoft.AspNetCore.Builder.WebApplication tls;
+
         HttpApplication application;
 
         string prefix;
@@ -37,6 +39,11 @@ namespace HttpFramework
             var server = new HttpServer { application = httpApplication, Port = port, prefix = "/" + (prefix ?? "").Trim('/') };
             if (server.prefix != "/")
                 server.prefix += "/";
+            if (https && !OperatingSystem.IsWindows())
+            {
+                server.tls = TlsServer.Start(httpApplication, port, server.prefix, certificate, domain, () => server.lastRequest = DateTime.UtcNow);
+                return server;
+            }
             server.listener.Prefixes.Add((https ? "https://" : "http://") + (domain ?? "*") + ":" + port + server.prefix);
             server.listener.Start();
             new Thread(server.Listen) { IsBackground = false }.Start();
@@ -45,7 +52,10 @@ namespace HttpFramework
 
         public void Stop()
         {
-            listener.Stop();
+            if (tls != null)
+                tls.StopAsync().GetAwaiter().GetResult();
+            else
+                listener.Stop();
         }
 
         void Listen()
