@@ -41,7 +41,7 @@ namespace HttpFramework
                 server.prefix += "/";
             if (https && !OperatingSystem.IsWindows())
             {
-                server.tls = TlsServer.Start(httpApplication, port, server.prefix, certificate, domain, () => server.lastRequest = DateTime.UtcNow);
+                server.tls = TlsServer.Start(httpApplication, port, server.prefix, domain, () => server.lastRequest = DateTime.UtcNow);
                 return server;
             }
             server.listener.Prefixes.Add((https ? "https://" : "http://") + (domain ?? "*") + ":" + port + server.prefix);

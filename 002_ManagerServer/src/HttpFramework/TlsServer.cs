@@ -12,15 +12,14 @@ namespace HttpFramework
     using Microsoft.Extensions.Logging;
 
     // HTTPS for an HttpApplication where HttpListener serves no TLS (it takes its certificate from the system's
-    // bindings only on Windows): Kestrel on the port, with the certificate file given (PKCS #12) or else a self-signed
-    // certificate for the domain made at the start.
+    // bindings only on Windows): Kestrel on the port, with a self-signed certificate for the domain made at the start.
     static class TlsServer
     {
-        public static WebApplication Start(HttpApplication application, int port, string prefix, string certificate, string domain, Action onRequest)
+        public static WebApplication Start(HttpApplication application, int port, string prefix, string domain, Action onRequest)
         {
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
-            var tls = certificate != null ? X509CertificateLoader.LoadPkcs12FromFile(certificate, null) : SelfSigned(domain ?? "localhost");
+            var tls = SelfSigned(domain ?? "localhost");
             builder.WebHost.ConfigureKestrel(options => options.ListenAnyIP(port, listen => listen.UseHttps(tls)));
             var web = builder.Build();
             web.Run(async context =>
