@@ -107,6 +107,9 @@ namespace Manager.Tests
             Assert.Contains("not a date,Broken,12", result);
             Assert.Equal(3, browser.Application.Objects.Get<Payment>(business).Length + browser.Application.Objects.Get<Receipt>(business).Length);
             Assert.Contains("Customer deposit", Page("uncategorized-bank-transactions?BankAccount=" + bank));
+            var statement = Page("bank-statement-transactions?BankAccount=" + bank);
+            Assert.StartsWith("<!DOCTYPE html>", statement);
+            Assert.Contains("<b>3</b> uncategorized", statement);
 
             Post("bank-rule-form", ("BankAccount", bank.ToString()), ("Description", "Coffee"), ("GeneralLedgerAccount", Account("Accounting fees").ToString()));
             var coffee = browser.Application.Objects.Get<Payment>(business).Select(x => x.Key).ToArray();

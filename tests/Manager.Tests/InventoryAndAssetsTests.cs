@@ -166,5 +166,13 @@ namespace Manager.Tests
             Assert.Contains("March", Page("intangible-asset-accumulated-amortization-transactions?IntangibleAsset=" + patent));
             Assert.Equal(-50, Balance(ChartOfAccounts.IntangibleAssetsAccumulatedAmortization));
         }
+
+        [Fact]
+        public void ReopenedDocumentNamesItsIntangibleAsset()
+        {
+            var patent = Post("intangible-asset-form", ("Code", "P1"), ("Name", "Patent"));
+            var invoice = Post("purchase-invoice-form", ("IssueDate", "2026-03-01"), ("Lines[0].Account", ChartOfAccounts.IntangibleAssets.ToString()), ("Lines[0].IntangibleAsset", patent.ToString()), ("Lines[0].Amount", "600"));
+            Assert.Contains("IntangibleAsset({ id: \"" + patent + "\", text: \"Patent\"", Page("purchase-invoice-form?Key=" + invoice));
+        }
     }
 }

@@ -42,6 +42,7 @@ namespace Manager.Tests
             Assert.Contains("Beta AG", list);
             Assert.Contains("USD 60.00", list);
             Assert.Contains("EUR 20.00", list);
+            Assert.Contains("USD 60.00<br />EUR 20.00", list);
             Assert.Contains("75.00", Page("accounts-receivable-transactions?Customer=" + alpha));
             Assert.Contains("15.00", Page("customer-advance-payments?Customer=" + alpha));
             Assert.Contains("Transactions", Page("withholding-tax-receivable?Customer=" + alpha));

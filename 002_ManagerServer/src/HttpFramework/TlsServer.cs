@@ -5,10 +5,12 @@ namespace HttpFramework
     using System.Net;
     using System.Security.Cryptography;
     using System.Security.Cryptography.X509Certificates;
+    using System.Threading;
     using Microsoft.AspNetCore.Builder;
     using Microsoft.AspNetCore.Hosting;
     using Microsoft.AspNetCore.Http;
     using Microsoft.AspNetCore.Http.Extensions;
+    using Microsoft.Extensions.Hosting;
     using Microsoft.Extensions.Logging;
 
     // HTTPS for an HttpApplication where HttpListener serves no TLS (it takes its certificate from the system's
@@ -56,6 +58,10 @@ namespace HttpFramework
                 await output.Body.WriteAsync(response.Body.ToArray());
             });
             web.StartAsync().GetAwaiter().GetResult();
+            // the host's console lifetime takes SIGINT and SIGTERM over: give them back, so that they end the process as
+            // they end the HTTP server's; a foreground thread keeps the process running until Stop, as its listener does
+            ((IDisposable)web.Services.GetService(typeof(IHostLifetime))).Dispose();
+            new Thread(() => web.Lifetime.ApplicationStopped.WaitHandle.WaitOne()) { IsBackground = false }.Start();
             return web;
         }
 

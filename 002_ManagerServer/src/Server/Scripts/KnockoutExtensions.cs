@@ -113,6 +113,10 @@ namespace ManagerServer.Extensions
 			{
 				dict.Add(account.Key, account.Name);
 			}
+			foreach (IntangibleAsset account in objects.OfType<IntangibleAsset>())
+			{
+				dict.Add(account.Key, account.Name);
+			}
 			foreach (CapitalSubaccount account in objects.OfType<CapitalSubaccount>())
 			{
 				dict.Add(account.Key, account.Name);

@@ -60,12 +60,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
 
         public override void Get()
         {
-            PreGet();
-            if (Response.RedirectLocation != null)
-                return;
-
             using (new Template(this, GetTitle()))
             {
+                PreGet();
                 var columns = GetColumns();
                 var rows = GetRows();
                 var all = rows.Length;
@@ -222,6 +219,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
                 return (bool)value ? "&#10003;" : "";
             if (value is CurrencyAmount)
                 return ((CurrencyAmount)value).Amount.ToCurrencyString(((CurrencyAmount)value).Currency);
+            if (value is CurrencyAmount[])
+                return string.Join("<br />", ((CurrencyAmount[])value).Select(Text));
             if (value is SpanLabel)
                 return ((SpanLabel)value).Text;
             if (value is SmallButton)
@@ -242,9 +241,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
 
         static object Sum(IEnumerable<object> values)
         {
-            var amounts = values.OfType<CurrencyAmount>().ToArray();
+            // one total a currency: amounts of different currencies are never added
+            var amounts = values.OfType<CurrencyAmount>().GroupBy(x => x.Currency).Select(x => new CurrencyAmount(x.Sum(y => y.Amount), x.Key)).ToArray();
             if (amounts.Length > 0)
-                return new CurrencyAmount(amounts.Sum(x => x.Amount), amounts[0].Currency);
+                return amounts.Length == 1 ? (object)amounts[0] : amounts;
             return values.Select(x => x is int ? (int)x : x is decimal ? (decimal)x : 0m).Sum();
         }
 
