@@ -80,7 +80,7 @@ namespace Manager.Tests
         {
             var entry = Post("billable-time-entry-form", ("Date", "2026-03-01"), ("Customer", customer.ToString()), ("Description", "Design"), ("Hours", "2"), ("Minutes", "30"), ("HourlyRate", "40"));
 
-            Assert.Contains("Uninvoiced", Page("billable-time-entries"));
+            Assert.Contains(">Uninvoiced<", Page("billable-time-entries"));
             Assert.Contains("100.00", Page("customers"));
             Assert.Equal(100, Balance(ChartOfAccounts.BillableTimeUnbilled));
             Assert.Equal(BillableTime.ItemStatus.Uninvoiced, BillableTime.GetBillableTime(browser.Application.Objects, business).Single().Status);
@@ -89,7 +89,7 @@ namespace Manager.Tests
             Assert.Contains(invoice.ToString(), browser.Text(browser.Get("billable-time-sales-invoice-autocomplete?FileID=" + business + "&Customer=" + customer)));
             Post("billable-time-entry-form?Key=" + entry, ("Key", entry.ToString()), ("Date", "2026-03-01"), ("Customer", customer.ToString()), ("Description", "Design"), ("Hours", "2"), ("Minutes", "30"), ("HourlyRate", "40"), ("SalesInvoice", invoice.ToString()));
 
-            Assert.Contains("Invoiced", Page("billable-time-entries"));
+            Assert.Contains(">Invoiced<", Page("billable-time-entries"));
             Assert.Equal(BillableTime.ItemStatus.Invoiced, BillableTime.GetBillableTime(browser.Application.Objects, business).Single().Status);
             Assert.Equal(0, Balance(ChartOfAccounts.BillableTimeUnbilled));
         }
@@ -102,13 +102,25 @@ namespace Manager.Tests
                 ("Lines[0].Account", ChartOfAccounts.BillableExpensesAssetAccount.ToString()), ("Lines[0].Customer", customer.ToString()), ("Lines[0].Amount", "35"));
             var expense = browser.Application.Objects.Get<Payment>(business).Single().Lines[0].Disbursement.Value;
 
-            Assert.Contains("Uninvoiced", Page("billable-expenses"));
+            Assert.Contains(">Uninvoiced<", Page("billable-expenses"));
             Assert.Equal(Disbursements.ItemStatus.Uninvoiced, Disbursements.GetDisbursements(browser.Application.Objects, business).Single().Status);
 
-            var invoice = Invoice();
+            var invoice = Post("sales-invoice-form", ("IssueDate", "2026-03-10"), ("To", customer.ToString()), ("Lines[0].Account", ChartOfAccounts.BillableExpensesAssetAccount.ToString()), ("Lines[0].Amount", "42"));
             Post("billable-expense-form?Key=" + expense, ("Key", expense.ToString()), ("Status", "Invoiced"), ("SalesInvoice", invoice.ToString()));
-            Assert.Contains("Invoiced", Page("billable-expenses"));
+            Assert.Contains(">Invoiced<", Page("billable-expenses"));
             Assert.Equal(Disbursements.ItemStatus.Invoiced, Disbursements.GetDisbursements(browser.Application.Objects, business).Single().Status);
+            Assert.Equal(0, Balance(ChartOfAccounts.Suspense));
+            Assert.Equal(-7, Balance(ChartOfAccounts.BillableExpensesIncomeAccount));
+        }
+
+        [Fact]
+        public void RoundedTaxedQuoteIsListedWithTheTotalOfItsView()
+        {
+            var gst = Put(new TaxCode { Name = "GST", Rate = 10 });
+            var quote = Post("sales-quote-form", ("IssueDate", "2026-03-01"), ("To", customer.ToString()), ("RoundingMethod", "Nearest"), ("Lines[0].Account", Account("Sales").ToString()), ("Lines[0].Amount", "10.30"), ("Lines[0].TaxCode", gst.ToString()));
+
+            Assert.Contains("11.00", Page("sales-quote-view?Key=" + quote));
+            Assert.Contains("11.00", Page("sales-quotes"));
         }
     }
 }

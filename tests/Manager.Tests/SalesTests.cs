@@ -76,6 +76,20 @@ namespace Manager.Tests
         }
 
         [Fact]
+        public void PickedItemFillsTheLineWithItsDiscountAndTrackingCode()
+        {
+            var code = Put(new TrackingCode { Name = "North" });
+            Post("sales-invoice-item-form", ("Name", "Travel day"), ("UnitPrice", "200"), ("Discount", "10"), ("TrackingCode", code.ToString()));
+
+            var item = Page("sales-invoice-item-autocomplete?Term=Travel");
+            Assert.Contains("\"Discount\": \"10\"", item);
+            Assert.Contains("\"TrackingCode\": \"" + code + "\"", item);
+            var form = Page("sales-invoice-form");
+            Assert.Contains("self.Discount(data.Discount)", form);
+            Assert.Contains("self.TrackingCode({ id: data.TrackingCode", form);
+        }
+
+        [Fact]
         public void InvoiceTotalsAddOrIncludeTaxAfterTheDiscount()
         {
             var gst = Put(new TaxCode { Name = "GST", Rate = 10 });

@@ -11,7 +11,7 @@ namespace Manager.Model
     [ComputedObservable("LineTotal", "var q = Globalize.parseFloat(String(self.Qty() || '')), d = Globalize.parseFloat(String(self.Discount() || '')); return self.AmountAsNumber() * (isNaN(q) ? 1 : q) * (100 - (isNaN(d) ? 0 : d)) / 100;", 1)]
     [ComputedObservable("FormattedLineTotal", "var t = self.LineTotal(); return Globalize.format(t, 'n' + t.getDecimals());", 2)]
     // Picking an invoice item fills the line from it (the item autocompletes give these fields).
-    [Subscription("Item", "var d = data.Description != null ? data.Description : data.description; if (d) self.Description(d); var p = data.UnitPrice || data.unitPrice; if (p) self.Amount(p); var a = data.Account || data.accountId; if (a) self.Account({ id: a }); var t = data.TaxCode || data.taxCode; if (t) self.TaxCode({ id: t }); var i = data.InventoryItem || data.inventoryItemKey; if (i) self.InventoryItem({ id: i, text: data.InventoryItemName || data.inventoryItemText });")]
+    [Subscription("Item", "var d = data.Description != null ? data.Description : data.description; if (d) self.Description(d); var p = data.UnitPrice || data.unitPrice; if (p) self.Amount(p); var a = data.Account || data.accountId; if (a) self.Account({ id: a }); var t = data.TaxCode || data.taxCode; if (t) self.TaxCode({ id: t }); var i = data.InventoryItem || data.inventoryItemKey; if (i) self.InventoryItem({ id: i, text: data.InventoryItemName || data.inventoryItemText }); if (data.Discount && data.Discount != '0') self.Discount(data.Discount); if (data.TrackingCode) self.TrackingCode({ id: data.TrackingCode, text: data.TrackingCodeName });")]
     [ProtoContract]
     public sealed class TransactionLine
     {

@@ -81,6 +81,9 @@ namespace Manager.Model
             var currency = customer == null ? null : customer.Currency;
             decimal total;
             var transactions = DocumentLines.GetTransactions(context, Lines, AmountsIncludeTax, currency, -1, out total);
+            // a line on billable expenses bills them to the invoice's customer
+            foreach (var transaction in transactions.Where(x => x.Account == ChartOfAccounts.BillableExpensesAssetAccount))
+                transaction.Customer = To;
 
             var rounded = RoundingMethod == RoundingMethod.Nearest ? Math.Round(total, MidpointRounding.AwayFromZero) : RoundingMethod == RoundingMethod.RoundDown ? Math.Floor(total) : total;
             if (rounded != total)

@@ -86,7 +86,7 @@ namespace ManagerServer.Extensions
 
                         }
 
-                        roundingTotal += amount; 
+                        roundingTotal += x.TransactionAmount * -1;
                         ret.Add(x);
                     }
                 }
