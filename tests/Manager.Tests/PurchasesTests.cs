@@ -57,6 +57,11 @@ namespace Manager.Tests
         [Fact]
         public void PurchaseOrderIsListedViewedAndCopiedToAnInvoice()
         {
+            Put(new PurchaseInvoiceItem { Name = "Paper" });
+            Put(new TaxCode { Name = "GST", Rate = 10 });
+            var form = Page("purchase-order-form");
+            foreach (var column in new[] { "purchase-invoice-item-autocomplete", "autosize: Description", "select2data: Account", "value: Qty, ", "value: Amount, ", "value: Discount, ", "select2data: TaxCode" })
+                Assert.Contains(column, form);
             var order = Post("purchase-order-form", new[] { ("Date", "2026-03-01"), ("Supplier", supplier.ToString()), ("Description", "Reams") }.Concat(Line(0, 30)).Concat(Line(1, 12)).ToArray());
 
             Assert.Contains("Reams", Page("purchase-orders"));
@@ -66,6 +71,17 @@ namespace Manager.Tests
             var invoice = Page("purchase-invoice-form?Source=" + order);
             Assert.Contains("Stationers Ltd", invoice);
             Assert.Contains("Amount(\"12\")", invoice);
+        }
+
+        [Fact]
+        public void OrderOfASupplierInAnotherCurrencyIsRoundedInItsCurrency()
+        {
+            var currencies = Manager.Model.Master.Currencies.Values;
+            Put(new BaseCurrency { Key = Serialization.BaseCurrency, Currency = currencies.Single(x => x.Code == "EUR").Key });
+            var yen = Post("supplier-form", ("Name", "Tokyo Parts"), ("Currency", currencies.Single(x => x.Code == "JPY").Key.ToString()));
+            Post("purchase-order-form", new[] { ("Date", "2026-03-01"), ("Supplier", yen.ToString()) }.Concat(Line(0, 0.4m)).Concat(Line(1, 0.4m)).ToArray());
+
+            Assert.Contains("JPY 0<", Page("purchase-orders"));
         }
 
         [Fact]
@@ -121,7 +137,9 @@ namespace Manager.Tests
             Assert.Equal(30, Payable());
             var allocation = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(browser.Application.Objects, business, Manager.Model.Enums.AccountingBasis.Accrual).First(x => x.Type == Manager.Query.TransactionType.AutomaticSupplierCreditAllocation);
             Assert.Contains("automatic-supplier-credit-allocation", Page("accounts-payable-transactions?Supplier=" + supplier));
-            Assert.Contains("20.00", Page("automatic-supplier-credit-allocation?Supplier=" + supplier + "&Date=" + allocation.Date.ToString("yyyy-MM-dd")));
+            var statement = Page("automatic-supplier-credit-allocation?Supplier=" + supplier + "&Date=" + allocation.Date.ToString("yyyy-MM-dd"));
+            Assert.Matches("Available credit</td><td[^>]*>20.00<", statement);
+            Assert.Matches("Invoice #[^<]*</td><td[^>]*>20.00<", statement);
 
             Put(new AutomaticCreditAllocations { Key = Serialization.AutomaticCreditAllocations, Enabled = false });
             Assert.Equal(50, Payable());

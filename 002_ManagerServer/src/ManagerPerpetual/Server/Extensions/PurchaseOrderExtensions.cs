@@ -18,8 +18,8 @@ namespace ManagerServer.Extensions
             if (currency != null)
             {
                 if (o.Supplier != null)
-                    if (context.Customers.ContainsKey(o.Supplier.Value))
-                        currency = context.Customers[o.Supplier.Value].Currency ?? currency;
+                    if (context.Suppliers.ContainsKey(o.Supplier.Value))
+                        currency = context.Suppliers[o.Supplier.Value].Currency ?? currency;
             }
             int decimalPlaces = Manager.Model.Master.Currencies.GetDecimalDigits(currency);
 

@@ -42,7 +42,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.AutomaticCredit
                 report.Rows.Add(row);
                 runningTotal += openingBalance;
             }                
-            foreach (var t in transactions.Where(x => x.Account == ChartOfAccounts.SupplierCredits && x.Date == Date && x.Type != Manager.Query.TransactionType.DebitNote && x.Type != Manager.Query.TransactionType.Receipt && x.Type != Manager.Query.TransactionType.ExpenseClaim))
+            foreach (var t in transactions.Where(x => x.Account == ChartOfAccounts.SupplierCredits && x.Date == Date && x.Type != Manager.Query.TransactionType.DebitNote && x.Type != Manager.Query.TransactionType.AutomaticSupplierCreditAllocation && x.Type != Manager.Query.TransactionType.ExpenseClaim))
             {
                 var amount = t.AccountAmount;
                 var cells = new List<Cell>();
@@ -73,11 +73,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.AutomaticCredit
             availableCredit.Cells.Add(new Cell() { Value = runningTotal });
             report.Rows.Add(availableCredit);
             var allocations = new GroupRow() { Name = Manager.Globalization.Strings.Allocations, Total = true, TotalLabel = Manager.Globalization.Strings.Total, IsLess = true };
-            foreach (var t in transactions.Where(x => x.Date == Date && x.Account == ChartOfAccounts.AccountsPayable && x.Type == Manager.Query.TransactionType.Receipt))
+            foreach (var t in transactions.Where(x => x.Date == Date && x.Account == ChartOfAccounts.AccountsPayable && x.Type == Manager.Query.TransactionType.AutomaticSupplierCreditAllocation))
             {
                 var invoice = invoices[t.PurchaseInvoice.Value];
                 var cells = new List<Cell>();
-                cells.Add(new Cell() { Value = t.AccountAmount * -1m });
+                cells.Add(new Cell() { Value = t.AccountAmount });
                 runningTotal += (t.AccountAmount * -1m);
                 allocations.Rows.Add(new Row()
                 {

@@ -271,7 +271,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
             }
 
             // Lines
-            this.DisplayLines("Lines", FileID, currencyExpression: "Supplier().currency");
+            this.DisplayLines("Lines", FileID, descriptionColumn: true, unitPriceColumn: true, expenseCategoryFirst: true, amountColumn: true, purchaseInvoiceItemsColumn: true, discountColumn: true, inventoryOnHandAccount: true, accountColumn: true, qtyColumn: true, fixedAssets: true, multiline: true, descriptionPlaceholder: "Description", employeeClearingAccount: true, billableExpenses: true, currencyExpression: "Supplier().currency", intangibleAssets: true);
 
             // DeliveryAddress
             using (Div(@class: "form-group"))
