@@ -97,6 +97,19 @@ namespace Manager.Tests
         }
 
         [Fact]
+        public void FirstReconciliationOpensWithTheStartingBalanceItCounts()
+        {
+            Put(new Manager.Model.StartDate { Key = Manager.Serialization.StartDate, Date = new DateTime(2026, 1, 1) });
+            var bank = Post("bank-account-form", ("Name", "Cheque account"), ("HasStartingBalance", "true"), ("StartingBalance", "1000"));
+            Receive(bank, 95);
+            var closing = Post("bank-reconciliation-closing-balance-form", ("Account", bank.ToString()), ("Date", "2026-03-31"), ("ClosingBalance", "1095"));
+
+            var page = Page("bank-reconciliation-transactions?BankAccount=" + bank + "&AccountReconciliationBalance=" + closing);
+            Assert.Matches("Opening balance</td><td[^>]*>1,000.00<", page);
+            Assert.Contains("Balanced", page);
+        }
+
+        [Fact]
         public void ImportedStatementLinesWaitUncategorizedForARuleOrAHand()
         {
             var bank = Bank();
@@ -116,6 +129,7 @@ namespace Manager.Tests
             browser.Post("uncategorized-bank-transactions?FileID=" + business + "&BankAccount=" + bank, ("Items[0].Key", coffee[0].ToString()), ("Items[0].Line", "0"), ("Items[0].Account", Account("Accounting fees").ToString()),
                 ("Items[1].Key", coffee[1].ToString()), ("Items[1].Line", "0"), ("Items[1].Account", Account("Accounting fees").ToString()));
             var deposit = browser.Application.Objects.Get<Receipt>(business).Single().Key;
+            Assert.Matches("receipt-form\\?[^\"]*Key=" + deposit, Page("find-and-recode-bank-transactions"));
             browser.Post("find-and-recode-bank-transactions?FileID=" + business, ("Account", Account("Sales").ToString()), ("Items[0].Key", deposit.ToString()), ("Items[0].Index", "0"));
 
             Assert.Equal(7.70m, Balance(Account("Accounting fees")));

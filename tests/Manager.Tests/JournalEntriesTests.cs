@@ -30,16 +30,19 @@ namespace Manager.Tests
         public void JournalEntryIsCreatedViewedEditedClonedAndDeleted()
         {
             var north = Put(new TrackingCode { Name = "North" });
-            var key = PostEntry("", 100, ("Lines[0].TrackingCode", north.ToString()));
+            var euro = Manager.Model.Master.Currencies.Values.Single(x => x.Code == "EUR").Key;
+            var key = PostEntry("", 100, ("Lines[0].TrackingCode", north.ToString()), ("Currency", euro.ToString()));
             var entry = browser.Application.Objects.Get<JournalEntry>(business).Single();
             Assert.Equal(key, entry.Key.ToString());
             Assert.Equal(north, entry.Lines[0].TrackingCode);
             Assert.Contains("Office costs", Page("journal-entries"));
             Assert.Contains("100.00", Page("journal-entry-view?Key=" + key));
 
+            var clone = Page("journal-entry-form?Source=" + key);
+            Assert.Contains("Office costs", clone);
+            Assert.Contains("Currency({ id: \"" + euro + "\"", clone);
             PostEntry("&Key=" + key, 150, ("Key", key));
             Assert.Contains("150.00", Page("account-transactions?Account=" + Account("Accounting fees")));
-            Assert.Contains("Office costs", Page("journal-entry-form?Source=" + key));
 
             browser.Post("form-delete?FileID=" + business + "&Key=" + key);
             Assert.Empty(browser.Application.Objects.Get<JournalEntry>(business));

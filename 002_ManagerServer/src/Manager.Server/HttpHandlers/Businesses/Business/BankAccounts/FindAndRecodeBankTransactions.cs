@@ -224,7 +224,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
 									}
 									using (Td(style: "width: 1px"))
 									{
-										var url = new PaymentForm { FileID = this.FileID, Key = transaction.Key, Referrer = this.ToReferrer()}.ToUrl();
+										var url = transaction.Type == typeof(Receipt) ? new ReceiptForm { FileID = this.FileID, Key = transaction.Key, Referrer = this.ToReferrer()}.ToUrl() : new PaymentForm { FileID = this.FileID, Key = transaction.Key, Referrer = this.ToReferrer()}.ToUrl();
 										using (A(href: url, @class: "btn btn-default btn-xs")) Write(Strings.Edit);
 									}
 									using (Td(style: "text-align: center; width: 1px; white-space: nowrap; color: #666")) Write(transaction.Date.ToLocalShortDisplayString());

@@ -32,6 +32,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.JournalEntries
                     JournalEntry journalEntry = (JournalEntry)source;
                     o.Narration = journalEntry.Narration;
                     o.Notes = journalEntry.Notes;
+                    o.Currency = journalEntry.Currency;
                     o.Lines = journalEntry.Lines;
                 }
             }

@@ -30,7 +30,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts.BankReconc
         BankTransactions.Item[] GetTransactions(BankReconciliations.Item period)
         {
             return BankTransactions.GetCashBankTransactions(Objects, FileID.Value)
-                .Where(x => x.Account == BankAccount && x.Type != BankTransactions.ItemType.StartingBalance && x.Date <= period.ClosingBalanceDate)
+                .Where(x => x.Account == BankAccount && x.Date <= period.ClosingBalanceDate)
                 .Where(x => x.Status == BankClearStatus.Uncleared || (x.ClearDate >= (period.OpeningBalanceDate ?? DateTime.MinValue) && x.ClearDate <= period.ClosingBalanceDate))
                 .OrderBy(x => x.Date)
                 .ToArray();
@@ -41,6 +41,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts.BankReconc
             var period = this.GetBankReconciliationItems().Single(x => x.ClosingBalanceKey == AccountReconciliationBalance);
             var bankAccount = Objects.Get(FileID.Value).OfType<BankAccount>().Single(x => x.Key == BankAccount);
             var transactions = GetTransactions(period);
+            // a starting balance cleared in the period counts in its opening balance, as in the reconciliation's balance
+            var openingBalance = period.OpeningBalance + transactions.Where(x => x.Type == BankTransactions.ItemType.StartingBalance).Sum(x => x.Amount);
+            transactions = transactions.Where(x => x.Type != BankTransactions.ItemType.StartingBalance).ToArray();
 
             using (new Template(this, Strings.BankReconciliation))
             using (Form(ToUrl(), method: "POST"))
@@ -80,7 +83,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts.BankReconc
                     InputHidden(name: "Items", value: transactions.Length.ToString());
                     using (Table(style: "margin-bottom: 10px"))
                     {
-                        Line(Strings.Opening_balance, period.OpeningBalance.ToCurrencyString(bankAccount.Currency));
+                        Line(Strings.Opening_balance, openingBalance.ToCurrencyString(bankAccount.Currency));
                         Line(string.Format(Strings.ClosingBalanceAsPerBankStatement, WebUtility.HtmlEncode(bankAccount.Name), period.ClosingBalanceDate.ToLocalShortDisplayString()), period.ClosingBalance.ToCurrencyString(bankAccount.Currency));
                         Line(period.IsReconciled ? Strings.Balanced : Strings.Unbalanced, (period.OpeningBalance + period.NetMovementAsPerTransactions - period.ClosingBalance).ToCurrencyString(bankAccount.Currency));
                     }
