@@ -126,6 +126,8 @@ namespace Manager.Tests
             var chair = Item("CH1", "Chair");
             Buy(chair, 10, 5);
             Sell(chair, 4, 12);
+            var pair = Post("inventory-kit-form", ("Name", "Pair of chairs"), ("BillOfMaterials[0].InventoryItem", chair.ToString()), ("BillOfMaterials[0].Qty", "2"));
+            Sell(pair, 1, 30);
             var report = Post("inventory-profit-margin-form", ("From", "2026-03-01"), ("To", "2026-03-31"), ("Description", "March"));
 
             Assert.Contains("March", Page("inventory-profit-margin-list"));
@@ -135,6 +137,8 @@ namespace Manager.Tests
             Assert.Contains("20.00", view);
             Assert.Contains("28.00", view);
             Assert.Contains("58.33", view);
+            Assert.Matches("Pair of chairs</td><td[^>]*>30.00</td><td[^>]*>10.00</td><td[^>]*>20.00<", view);
+            Assert.Matches(">78.00</td><td[^>]*>30.00</td><td[^>]*>48.00<", view);
         }
 
         [Fact]

@@ -94,7 +94,8 @@ namespace Manager.Tests
         public void ExpenseClaimPostsToItsAccountsAndThePayersAccount()
         {
             var payer = Post("expense-claims-payer-form", ("Name", "Jane"));
-            Post("expense-claim-form", ("Date", "2026-03-05"), ("Lines[0].ExpenseClaimPayer", payer.ToString()), ("Lines[0].Account", Account("Telephone").ToString()), ("Lines[0].Description", "Phone"), ("Lines[0].Amount", "40"),
+            var trip = Put(new CustomField { Type = Serialization.ExpenseClaim, Name = "Trip", DisplayOnList = true });
+            Post("expense-claim-form", ("Date", "2026-03-05"), ("CustomFields." + trip, "Oslo fair"), ("Lines[0].ExpenseClaimPayer", payer.ToString()), ("Lines[0].Account", Account("Telephone").ToString()), ("Lines[0].Description", "Phone"), ("Lines[0].Amount", "40"),
                 ("Lines[1].ExpenseClaimPayer", payer.ToString()), ("Lines[1].Account", Account("Rent").ToString()), ("Lines[1].Amount", "60"));
 
             Assert.Equal(40, Balance(Account("Telephone")));
@@ -103,6 +104,8 @@ namespace Manager.Tests
             var list = Page("expense-claims");
             Assert.Contains("Jane", list);
             Assert.Contains("100.00", list);
+            Assert.Contains(">Trip<", list);
+            Assert.Contains("Oslo fair", list);
 
             var bank = Post("bank-account-form", ("Name", "Cheque account"));
             Post("payment-form", ("Date", "2026-03-06"), ("CreditAccount", bank.ToString()), ("Lines[0].Account", ChartOfAccounts.ExpenseClaims.ToString()), ("Lines[0].ExpenseClaimPayer", payer.ToString()), ("Lines[0].Amount", "100"));
@@ -125,7 +128,9 @@ namespace Manager.Tests
             var view = Page("capital-accounts-summary-view?Key=" + report);
             Assert.Contains("Partner A", view);
             Assert.Contains("5,000.00", view);
-            Assert.Contains("5,000.00", Page("capital-accounts-summary-transactions?From=2026-01-01&To=2026-12-31&Member=" + member + "&MemberAccount=" + drawings));
+            var transactions = Page("capital-accounts-summary-transactions?From=2026-01-01&To=2026-12-31&Member=" + member + "&MemberAccount=" + drawings);
+            Assert.Contains("5,000.00", transactions);
+            Assert.DoesNotContain("-5,000.00", transactions);
         }
 
         [Fact]

@@ -40,6 +40,8 @@ namespace Manager.Query
         public Guid? FixedAsset;
         public Guid? IntangibleAsset;
         public Guid? InventoryItem;
+        // on the cost of a kit's part: the kit that was sold
+        public Guid? InventoryKit;
         public Guid? Item;
         public Guid? TrackingCode;
         public Guid? Member;

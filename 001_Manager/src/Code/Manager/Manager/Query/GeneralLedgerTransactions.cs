@@ -1162,7 +1162,7 @@ namespace Manager.Query
 								var description = context.InventoryItems[id].Description;
 								if (costPrice != decimal.Zero || inventoryQty != decimal.Zero) // Do not post CGS of zero and a quantity of zero.
 								{
-									transactions.Add(new Transaction { Account = ChartOfAccounts.InventoryPurchases, Contact = x.Contact, Qty = inventoryQty, BaseAmount = costPrice, TransactionAmount = costPrice, AccountAmount = costPrice, InventoryItem = id, Date = x.Date, Type = x.Type, Key = x.Key, Description = description, TrackingCode = x.TrackingCode, Reference = x.Reference, IsCashTransaction = x.IsCashTransaction, TransactionCurrency = context.BaseCurrency });
+									transactions.Add(new Transaction { Account = ChartOfAccounts.InventoryPurchases, Contact = x.Contact, Qty = inventoryQty, BaseAmount = costPrice, TransactionAmount = costPrice, AccountAmount = costPrice, InventoryItem = id, InventoryKit = x.InventoryItem, Date = x.Date, Type = x.Type, Key = x.Key, Description = description, TrackingCode = x.TrackingCode, Reference = x.Reference, IsCashTransaction = x.IsCashTransaction, TransactionCurrency = context.BaseCurrency });
 									transactions.Add(new Transaction { Account = ChartOfAccounts.InventoryOnHand, Contact = x.Contact, Qty = inventoryQty * -1, BaseAmount = costPrice * -1, TransactionAmount = costPrice * -1, AccountAmount = costPrice * -1, InventoryItem = id, Date = x.Date, Type = x.Type, Key = x.Key, Description = description, Reference = x.Reference, TrackingCode = x.TrackingCode, IsCashTransaction = x.IsCashTransaction, TransactionCurrency = context.BaseCurrency });
 								}
 

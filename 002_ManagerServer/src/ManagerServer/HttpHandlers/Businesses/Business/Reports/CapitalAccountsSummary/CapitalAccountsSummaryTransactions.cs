@@ -16,10 +16,21 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CapitalAccounts
 
         protected override Transaction[] GetTransactions()
         {
-            return Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Cash)
+            var transactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Cash)
                 .Where(x => x.Account == ChartOfAccounts.CapitalAccounts && !x.IsOpeningBalance && x.Member == Member && x.MemberAccount == MemberAccount && x.Date >= From && x.Date <= To)
                 .OrderByDescending(x => x.Date)
                 .ToArray();
+
+            // the sign the summary gives its figures: turned unless the capital accounts are a revenue account
+            var capitalAccounts = Objects.Get(FileID.Value).OfType<ControlAccount>().SingleOrDefault(x => x.Key == ChartOfAccounts.CapitalAccounts);
+            if (capitalAccounts == null || capitalAccounts.Category != ChartOfAccountsCategory.Revenue)
+                foreach (var transaction in transactions)
+                {
+                    transaction.BaseAmount *= -1;
+                    transaction.TransactionAmount *= -1;
+                }
+
+            return transactions;
         }
     }
 }

@@ -6,7 +6,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.InventoryProfit
     using Manager.Model;
     using Manager.Model.Enums;
 
-    // Per inventory item sold in the period: its sales, the cost of those sales (the cost the ledger takes off hand for
+    // Per inventory item or kit sold in the period: its sales, the cost of those sales (the cost the ledger takes off hand for
     // them), the profit and the margin on sales.
     sealed class InventoryProfitMarginView : Report<Manager.Model.InventoryProfitMargin>
     {
@@ -22,19 +22,21 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.InventoryProfit
             viewModel.Columns.Add(new Report.Column { Name = Strings.Profit, NumberStyle = Report.NumberStyle.Currency, IsBold = true, Total = true });
             viewModel.Columns.Add(new Report.Column { Name = Strings.Margin + " %", NumberStyle = Report.NumberStyle.Quantity });
 
-            var items = Objects.Get(FileID.Value).OfType<InventoryItem>().ToDictionary(x => x.Key);
+            var items = Objects.Get(FileID.Value).OfType<InventoryItem>().ToDictionary(x => x.Key, x => string.IsNullOrWhiteSpace(x.Code) ? x.Name : x.Code + " - " + x.Name);
+            // a kit sold is a row of its own, with the cost of its parts
+            foreach (var kit in Objects.Get(FileID.Value).OfType<InventoryKit>())
+                items.Add(kit.Key, kit.Name);
             var sold = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(Objects, FileID.Value, AccountingBasis.Accrual)
-                .Where(x => (x.Account == ChartOfAccounts.InventorySales || x.Account == ChartOfAccounts.InventoryPurchases) && x.InventoryItem.HasValue && items.ContainsKey(x.InventoryItem.Value))
+                .Where(x => (x.Account == ChartOfAccounts.InventorySales || x.Account == ChartOfAccounts.InventoryPurchases) && x.InventoryItem.HasValue && items.ContainsKey(x.InventoryKit ?? x.InventoryItem.Value))
                 .Where(x => x.Date >= report.From && x.Date <= report.To)
-                .GroupBy(x => items[x.InventoryItem.Value])
-                .OrderBy(x => x.Key.Code)
-                .ThenBy(x => x.Key.Name);
+                .GroupBy(x => x.InventoryKit ?? x.InventoryItem.Value)
+                .OrderBy(x => items[x.Key]);
 
             foreach (var item in sold)
             {
                 var sales = -item.Where(x => x.Account == ChartOfAccounts.InventorySales).Sum(x => x.BaseAmount);
                 var cost = item.Where(x => x.Account == ChartOfAccounts.InventoryPurchases).Sum(x => x.BaseAmount);
-                var row = new Report.Row { Name = string.IsNullOrWhiteSpace(item.Key.Code) ? item.Key.Name : item.Key.Code + " - " + item.Key.Name };
+                var row = new Report.Row { Name = items[item.Key] };
                 row.Cells.Add(new Report.Cell { Value = sales });
                 row.Cells.Add(new Report.Cell { Value = cost });
                 row.Cells.Add(new Report.Cell { Value = sales - cost });
