@@ -52,6 +52,7 @@ namespace Manager.Tests
             Assert.Equal("Retained earnings 370.00 300.00", Row(view, "Retained earnings"));
             Assert.Equal("Total equity 1,370.00 1,300.00", Row(view, "Total equity"));
             Assert.Contains("300.00", Page("balance-sheet-transactions?Date=2025-12-31&AccountingBasis=Accrual&AccountID=" + equipment));
+            Assert.Contains("370.00", Page("balance-sheet-transactions?Date=2026-12-31&AccountingBasis=Accrual&AccountID=" + ChartOfAccounts.RetainedEarnings));
         }
 
         [Fact]
@@ -101,7 +102,9 @@ namespace Manager.Tests
         [Fact]
         public void StatementOfChangesInEquityMovesFromOpeningToClosingBalance()
         {
-            var report = Post("statement-of-changes-in-equity-form", ("Periods[0].From", "2026-01-01"), ("Periods[0].To", "2026-12-31"));
+            // an unpaid invoice makes no profit on cash basis
+            Post("sales-invoice-form", ("IssueDate", "2026-05-01"), ("To", Post("customer-form", ("Name", "Alpha Ltd")).ToString()), ("Lines[0].Account", Account("Sales").ToString()), ("Lines[0].Amount", "40"));
+            var report = Post("statement-of-changes-in-equity-form", ("Periods[0].From", "2026-01-01"), ("Periods[0].To", "2026-12-31"), ("AccountingBasis", "Cash"));
             Assert.Contains(report.ToString(), Page("statement-of-changes-in-equity-list"));
 
             var view = Page("statement-of-changes-in-equity-view?Key=" + report);

@@ -78,6 +78,7 @@ namespace Manager.Tests
             Assert.Contains("G9 GST on sales $ 20.00", view);
             Assert.Contains("G11 Non-capital purchases (including any GST) $ 55.00", view);
             Assert.Contains("G20 GST on purchases $ 5.00", view);
+            Assert.Contains("9 Your payment $ 15.00", view);
         }
 
         [Fact]

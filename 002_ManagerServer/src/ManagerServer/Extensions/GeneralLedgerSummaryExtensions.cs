@@ -8,7 +8,8 @@ namespace ManagerServer.Extensions
     // Each account of the chart with its opening balance at a period's start and its transactions in the period, as the
     // general ledger summary, balance sheet and profit and loss statement read them. Income and expense accounts open
     // at nil: what they made before the period stands in retained earnings' opening balance, while the period's own
-    // profit stays out of retained earnings (the reports show it as net profit).
+    // profit stays out of retained earnings (the reports show it as net profit). A summary from the beginning (the
+    // balance sheet's, as at a date) has no such period: there retained earnings hold all of the profit.
     public static class GeneralLedgerSummaryExtensions
     {
         public static GeneralLedgerSummary GetGeneralLedgerSummary(this HttpHandler httpHandler, AccountingBasis accountingBasis, DateTime from, DateTime to)
@@ -20,7 +21,7 @@ namespace ManagerServer.Extensions
                 var profitAndLoss = account.Category == ChartOfAccountsCategory.Revenue || account.Category == ChartOfAccountsCategory.Expense;
                 var transactions = account.Transactions.Where(x => x.Date <= to && (!profitAndLoss || x.Date >= from)).ToArray();
                 var opening = transactions.Where(x => !profitAndLoss && (x.Date < from || x.IsOpeningBalance)).ToArray();
-                var period = transactions.Except(opening).Where(x => x.Account == account.Key || account.Key == ChartOfAccounts.Suspense).ToArray();
+                var period = transactions.Except(opening).Where(x => x.Account == account.Key || account.Key == ChartOfAccounts.Suspense || from == DateTime.MinValue).ToArray();
                 if (opening.Length == 0 && period.Length == 0)
                 {
                     continue;

@@ -44,7 +44,7 @@ namespace ManagerServer.Extensions
             public decimal _1A { get { return G9; } }
             public decimal _1B { get { return G20 + _7A; } }
             public decimal _8A { get { return _1A + _7A; } }
-            public decimal _9 { get { return _8A - _1B; } }
+            public decimal _9 { get { return _1B - _8A; } }
         }
     }
 }

@@ -46,8 +46,6 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet
                     for (var p = 0; p < periods.Length; p++)
                     {
                         var balance = summaries[p].Accounts.Where(x => x.Key == account.Key).Sum(x => x.ClosingBalance) * sign;
-                        if (account.Key == ChartOfAccounts.RetainedEarnings)
-                            balance += summaries[p].CalculateNetProfit();
                         row.Cells.Add(new Cell { Value = balance, HttpHandler = new BalanceSheetTransactions { FileID = FileID, Date = periods[p].Date, AccountID = account.Key, AccountingBasis = report.AccountingBasis } });
                     }
 

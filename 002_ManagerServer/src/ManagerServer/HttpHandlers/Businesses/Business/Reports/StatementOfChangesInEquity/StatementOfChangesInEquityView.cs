@@ -24,7 +24,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.StatementOfChan
             for (var p = 0; p < periods.Length; p++)
                 viewModel.Columns.Add(new Column { Name = periods[p].To.ToLocalShortDisplayString(), NumberStyle = NumberStyle.CurrencyParentheses, IsBold = p == 0 });
 
-            var equity = this.GetAccountsWithTransactions(AccountingBasis.Accrual).Where(x => x.Category == ChartOfAccountsCategory.Equity && x.Transactions.Length > 0).OrderBy(x => x.Code ?? int.MaxValue).ThenBy(x => x.Name);
+            var equity = this.GetAccountsWithTransactions(report.AccountingBasis).Where(x => x.Category == ChartOfAccountsCategory.Equity && x.Transactions.Length > 0).OrderBy(x => x.Code ?? int.MaxValue).ThenBy(x => x.Name);
             foreach (var account in equity)
             {
                 var group = new GroupRow { Name = account.Name };
