@@ -1,7 +1,6 @@
 namespace ManagerServer.HttpHandlers.Businesses.Business.DeliveryNotes
 {
     using System;
-    using System.Collections.Generic;
     using System.Linq;
     using Manager;
     using Manager.Globalization;
@@ -34,7 +33,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.DeliveryNotes
                 var customers = objects.OfType<Customer>().ToDictionary(x => x.Key);
 
                 o.DeliveryDate = DateTimeWithTimeZone.Today;
-                o.DeliveryNoteNumber = GetNextReference(objects.OfType<DeliveryNote>().Select(x => x.DeliveryNoteNumber));
+                o.DeliveryNoteNumber = References.GetNextReference(objects.OfType<DeliveryNote>().Select(x => x.DeliveryNoteNumber));
                 o.Lines = new TransactionLine[1];
 
                 var source = Source.HasValue ? objects.SingleOrDefault(x => x.Key == Source.Value) : null;
@@ -94,20 +93,6 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.DeliveryNotes
                 .Where(x => x != null)
                 .Select(x => new TransactionLine { Account = x.Account, InventoryItem = x.InventoryItem, Description = x.Description, Qty = x.Qty })
                 .ToArray();
-        }
-
-        // one more than the greatest number among the references (their digits), 1 for the first
-        static string GetNextReference(IEnumerable<string> references)
-        {
-            long next = 1;
-            foreach (var reference in references.Where(x => !string.IsNullOrWhiteSpace(x)))
-            {
-                long number;
-                var digits = new string(reference.Where(char.IsDigit).ToArray());
-                if (digits.Length > 0 && long.TryParse(digits, out number) && number >= next)
-                    next = number + 1;
-            }
-            return next.ToString();
         }
 
         protected override void InnerGet()

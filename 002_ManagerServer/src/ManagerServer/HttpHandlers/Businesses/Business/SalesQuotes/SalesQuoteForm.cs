@@ -1,7 +1,6 @@
 namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 {
     using System;
-    using System.Collections.Generic;
     using System.Linq;
     using Manager;
     using Manager.Globalization;
@@ -33,7 +32,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
                 var objects = Objects.Get(FileID.Value);
 
                 o.IssueDate = DateTimeWithTimeZone.Today;
-                o.Reference = GetNextReference(objects.OfType<SalesQuote>().Select(x => x.Reference));
+                o.Reference = References.GetNextReference(objects.OfType<SalesQuote>().Select(x => x.Reference));
                 o.AmountsIncludeTax = (objects.OfType<SalesInvoiceAmountsTaxInclusiveDefault>().SingleOrDefault(x => x.Key == Serialization.SalesInvoiceAmountsTaxInclusiveDefault) ?? new SalesInvoiceAmountsTaxInclusiveDefault()).Value;
                 o.Notes = (objects.OfType<SalesQuoteDefaultNotes>().SingleOrDefault(x => x.Key == Serialization.SalesQuoteDefaultNotes) ?? new SalesQuoteDefaultNotes()).Value;
                 o.Lines = new TransactionLine[1];
@@ -56,20 +55,6 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 
             if (o.Lines == null || o.Lines.Length == 0)
                 o.Lines = new TransactionLine[1];
-        }
-
-        // one more than the greatest number among the references (their digits), 1 for the first
-        static string GetNextReference(IEnumerable<string> references)
-        {
-            long next = 1;
-            foreach (var reference in references.Where(x => !string.IsNullOrWhiteSpace(x)))
-            {
-                long number;
-                var digits = new string(reference.Where(char.IsDigit).ToArray());
-                if (digits.Length > 0 && long.TryParse(digits, out number) && number >= next)
-                    next = number + 1;
-            }
-            return next.ToString();
         }
 
         protected override void InnerGet()
