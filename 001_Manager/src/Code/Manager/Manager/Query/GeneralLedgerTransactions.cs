@@ -54,6 +54,7 @@ namespace Manager.Query
 					continue;
 				}
 
+				var skippedLatePaymentFees = new HashSet<Transaction>();
 				foreach (var transaction in day)
 				{
 					if (transaction.Type == TransactionType.LatePaymentFees)
@@ -62,7 +63,7 @@ namespace Manager.Query
 						var balanceDue = salesInvoiceCreditBalances[salesInvoice.Key];
 						if (balanceDue == decimal.Zero)
 						{
-							transactions.Remove(transaction);
+							skippedLatePaymentFees.Add(transaction);
 							continue;
 						}
 
@@ -87,6 +88,10 @@ namespace Manager.Query
 
 				foreach (var transaction in day)
 				{
+					if (skippedLatePaymentFees.Contains(transaction))
+					{
+						continue;
+					}
 					if (accountingBasis == AccountingBasis.Cash)
 					{
 						if (transaction.Type is TransactionType.BillableTimeEntry)
