@@ -27,7 +27,9 @@ namespace Manager
 		
 		public Manager.Model.Object[] Get(Guid entityId)
 		{
-			if (!entityObjects.ContainsKey(entityId))
+			bool loaded;
+			lock (persistentDictionaries) loaded = entityObjects.ContainsKey(entityId);
+			if (!loaded)
 			{
 				lock (persistentDictionaries)
 				{
@@ -65,7 +67,7 @@ namespace Manager
 
 				new Upgrade(){FileID = entityId, Objects = this}.Process();
 			}
-			return entityObjects[entityId].Values.ToArray();
+			lock (persistentDictionaries) return entityObjects[entityId].Values.ToArray();
 		}
 		
 		public T[] Get<T>(Guid entityId) where T : Manager.Model.Object
@@ -87,13 +89,16 @@ namespace Manager
 				bw.Flush();
 				persistentDictionary.Put(o.Key, ms.ToArray());
 			}
-			if (entityObjects[entityId].ContainsKey(o.Key))
+			lock (persistentDictionaries)
 			{
-				entityObjects[entityId][o.Key] = o;
-			}
-			else
-			{
-				entityObjects[entityId].Add(o.Key, o);
+				if (entityObjects[entityId].ContainsKey(o.Key))
+				{
+					entityObjects[entityId][o.Key] = o;
+				}
+				else
+				{
+					entityObjects[entityId].Add(o.Key, o);
+				}
 			}
 			return o.Key;
 		}
@@ -101,11 +106,14 @@ namespace Manager
 		public void Remove(Guid entityId, Guid objectId)
 		{
 			Get(entityId);
-			if (BaseDirectory != null)
+			lock (persistentDictionaries)
 			{
-				persistentDictionaries[entityId].Remove(objectId);
+				if (BaseDirectory != null)
+				{
+					persistentDictionaries[entityId].Remove(objectId);
+				}
+				entityObjects[entityId].Remove(objectId);
 			}
-			entityObjects[entityId].Remove(objectId);
 		}
 		
 		public string GetBusinessName(Guid entityId)
@@ -117,7 +125,7 @@ namespace Manager
 		{
 			get
 			{
-				if (File.Exists(Path.Combine(BaseDirectory, "token"))) return File.ReadAllText(Path.Combine(BaseDirectory, "token"));
+				if (BaseDirectory != null && File.Exists(Path.Combine(BaseDirectory, "token"))) return File.ReadAllText(Path.Combine(BaseDirectory, "token"));
 				return null;
 			}
 		}
