@@ -98,8 +98,8 @@ namespace Manager.Model
             // a fee on the balance due for each month past the due date; the ledger query works out the amount
             var dueDate = GetDueDate();
             if (LatePaymentFees == LatePaymentFees.ChargePercentageMonthly && LatePaymentFeesPercentage > 0 && dueDate.HasValue)
-                for (var date = dueDate.Value.AddMonths(1); date <= DateTimeWithTimeZone.Today; date = date.AddMonths(1))
-                    transactions.Add(new Transaction { Key = Key, Date = date, Type = TransactionType.LatePaymentFees, Account = ChartOfAccounts.AccountsReceivable, SalesInvoice = Key, Customer = To, TransactionCurrency = currency, Reference = Reference });
+                for (var months = 1; dueDate.Value.AddMonths(months) <= DateTimeWithTimeZone.Today; months++)
+                    transactions.Add(new Transaction { Key = Key, Date = dueDate.Value.AddMonths(months), Type = TransactionType.LatePaymentFees, Account = ChartOfAccounts.AccountsReceivable, SalesInvoice = Key, Customer = To, TransactionCurrency = currency, Reference = Reference });
 
             return transactions.ToArray();
         }
