@@ -33,7 +33,11 @@ namespace Manager.Persistence
             {
                 stream.Position = position;
                 if (Read(header) < 16)
+                {
+                    // a key cut short: nothing of the record can be read, so later records go in its place
+                    stream.SetLength(position);
                     break;
+                }
                 var key = new Guid(header.AsSpan(0, 16));
                 var length = position + HeaderSize <= stream.Length ? BitConverter.ToInt32(header, 16) : int.MinValue;
                 if (length == -1)
