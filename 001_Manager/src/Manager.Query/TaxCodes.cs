@@ -80,7 +80,7 @@ namespace Manager.Query
                 }
 
                 return this.Components
-                    .Where(x => x.Rate > 0)
+                    .Where(x => x.Rate != 0)
                     .Select(x => Tuple.Create(x.Name, Math.Round(amount * x.Rate / divisor, decimalDigits, MidpointRounding.AwayFromZero)))
                     .ToArray();
             }

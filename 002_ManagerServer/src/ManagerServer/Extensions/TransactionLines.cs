@@ -83,7 +83,7 @@ namespace ManagerServer.Extensions
 			int decimalDigits = Manager.Model.Master.Currencies.GetDecimalDigits(code);
 			
 			var taxCodeList    = Manager.Query.TaxCodes.GetTaxCodes(this.Objects, this.FileID.Value).ToDictionary(x => x.Key);
-			var taxTotalAmount = taxCodeList.Values.SelectMany(x => x.Components).Where(x => x.Rate > 0).Select(x => x.Name).Distinct().ToDictionary(x => x, x => 0m);
+			var taxTotalAmount = taxCodeList.Values.SelectMany(x => x.Components).Where(x => x.Rate != 0).Select(x => x.Name).Distinct().ToDictionary(x => x, x => 0m);
 			
 			int decimalDigitsC = Manager.Model.Master.Currencies.GetDecimalDigits(code);
 			

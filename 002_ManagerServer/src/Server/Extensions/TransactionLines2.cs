@@ -92,7 +92,7 @@ namespace ManagerServer.Extensions
             int cdd = Manager.Model.Master.Currencies.GetDecimalDigits(this.Currency);
 
             Dictionary<Guid, Manager.Query.TaxCodes.Item> taxCodes = Manager.Query.TaxCodes.GetTaxCodes(this.Objects, this.FileID.Value).ToDictionary(x => x.Key);
-            Dictionary<string, decimal> eigs = taxCodes.Values.SelectMany(x => x.Components).Where(x => x.Rate > 0).Select(x => x.Name).Distinct().ToDictionary(x => x, x => 0M);
+            Dictionary<string, decimal> eigs = taxCodes.Values.SelectMany(x => x.Components).Where(x => x.Rate != 0).Select(x => x.Name).Distinct().ToDictionary(x => x, x => 0M);
 
             int ddd = Manager.Model.Master.Currencies.GetDecimalDigits(this.Currency);
 

@@ -384,7 +384,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 			if (baseCurrency != null) prefix = null;
 			var taxCodes = Manager.Query.TaxCodes.GetTaxCodes(Objects, FileID.Value).ToDictionary(x => x.Key);
 
-			var taxValues = taxCodes.Values.SelectMany(x => x.Components).Where(x => x.Rate > 0m).Select(x => x.Name).Distinct().ToDictionary(x => x, x => 0m);
+			var taxValues = taxCodes.Values.SelectMany(x => x.Components).Where(x => x.Rate != 0m).Select(x => x.Name).Distinct().ToDictionary(x => x, x => 0m);
 			var inventoryItemsDictionary = Objects.Get(FileID.Value).OfType<InventoryItem>().ToDictionary(x => x.Key);
 			var inventoryKitsDictionary = Objects.Get(FileID.Value).OfType<InventoryKit>().ToDictionary(x => x.Key);
 			var salesInvoiceItemsDictionary = Objects.Get(FileID.Value).OfType<SalesInvoiceItem>().ToDictionary(x => x.Key);
