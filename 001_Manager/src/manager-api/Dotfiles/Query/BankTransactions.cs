@@ -116,23 +116,25 @@ public static Item[] GetCashBankTransactions (this ApplicationData objects, Guid
 	}
 
 	// Transfers
-	foreach (var transfer in objects.Get (entityId).OfType<Transfer> ().Where (x => x.CreditAccount.HasValue && bankCashAccounts.ContainsKey (x.CreditAccount.Value)).ToArray ()) {
-		var creditAccount = bankCashAccounts[transfer.CreditAccount.Value];
+	foreach (var transfer in objects.Get (entityId).OfType<Transfer> ().Where (x => (x.CreditAccount.HasValue && bankCashAccounts.ContainsKey (x.CreditAccount.Value)) || (x.DebitAccount.HasValue && bankCashAccounts.ContainsKey (x.DebitAccount.Value))).ToArray ()) {
+		var creditAccount = transfer.CreditAccount.HasValue && bankCashAccounts.ContainsKey (transfer.CreditAccount.Value) ? bankCashAccounts[transfer.CreditAccount.Value] : null;
 		var creditItem = new Item {
 			Amount = transfer.CreditAmount * Decimal.MinusOne,
-			Account = transfer.CreditAccount.Value,
-			AccountName = creditAccount.Name,
+			Account = transfer.CreditAccount ?? Guid.Empty,
+			AccountName = creditAccount != null ? creditAccount.Name : null,
 			Description = transfer.Description,
 			Reference = transfer.Reference,
 			Date = transfer.Date,
 			Transaction = transfer.Key,
 			Type = ItemType.Transfer,
 			Category = transfer.DebitAccount.HasValue && bankCashAccounts.ContainsKey (transfer.DebitAccount.Value) ? bankCashAccounts[transfer.DebitAccount.Value].Name : Strings.Suspense,
-			Currency = creditAccount.Currency,
+			Currency = creditAccount != null ? creditAccount.Currency : null,
 			Status = transfer.CreditClearStatus,
 			ClearDate = transfer.CreditClearDate ?? transfer.Date
 		};
-		transactions.Add (creditItem);
+		if (creditAccount != null) {
+			transactions.Add (creditItem);
+		}
 
 		if (transfer.DebitAccount.HasValue && bankCashAccounts.ContainsKey (transfer.DebitAccount.Value)) {
 			var debitAccount = bankCashAccounts[transfer.DebitAccount.Value];
@@ -150,7 +152,7 @@ public static Item[] GetCashBankTransactions (this ApplicationData objects, Guid
 				Status = transfer.DebitClearStatus,
 				ClearDate = transfer.DebitClearDate ?? transfer.Date
 			};
-			if (debitItem.Currency != creditItem.Currency) {
+			if (creditAccount != null && debitItem.Currency != creditItem.Currency) {
 				debitItem.Amount = transfer.DebitAmount;
 			}
 			transactions.Add (debitItem);
