@@ -205,7 +205,7 @@ namespace ManagerServer.HttpHandlers
                                     {
                                         using (Label())
                                         {
-                                            Write(customField.Name);
+                                            Write(System.Net.WebUtility.HtmlEncode(customField.Name));
                                         }
 
                                         var inputML = "CustomFields." + customField.Key;
