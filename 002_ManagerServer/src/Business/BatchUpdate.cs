@@ -99,6 +99,14 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
 
         public override void Post()
         {
+            var u = this.GetCurrentUser();
+
+            if (u != null && u.Type == UserType.Restricted)
+            {
+                Response.RedirectLocation = ToUrl();
+                return;
+            }
+
             var formData = Serialization.Parse<FormData>(Request.Form);
 
             if (string.IsNullOrWhiteSpace(formData.Content))
@@ -201,7 +209,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
                                         if (fi.FieldType == typeof (decimal) || fi.FieldType == typeof(decimal?))
                                         {
                                             decimal b;
-                                            if (Decimal.TryParse(string.Join("", v.Where(x => Char.IsDigit(x) || x == '.' || x == ',').Select(x => x)), NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands, Thread.CurrentThread.CurrentCulture, out b))
+                                            if (Decimal.TryParse(string.Join("", v.Where(x => Char.IsDigit(x) || x == '.' || x == ',' || x == '-').Select(x => x)), NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowLeadingSign, Thread.CurrentThread.CurrentCulture, out b))
                                                 value = b;
                                         }
 
