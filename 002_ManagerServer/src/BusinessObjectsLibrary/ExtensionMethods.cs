@@ -12,7 +12,9 @@ namespace ManagerServer.Extensions
 			if (httpHandler.Application.Edition == Edition.Demo)
 				return true;
 
-			return httpHandler.GetCurrentUser().Type == UserType.Administrator;
+			var user = httpHandler.GetCurrentUser();
+
+			return user != null && user.Type == UserType.Administrator;
 		}
 
 		internal static UserPermissions GetCurrentUserPermissions(this HttpHandler httpHandler)
