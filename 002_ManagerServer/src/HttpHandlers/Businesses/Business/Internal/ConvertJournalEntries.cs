@@ -51,8 +51,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Internal
 						}
 					} else {
 						accounts = grouped [true].GroupBy (x => x.Account.Value).Select (x => new { Account = x.Key, Amount = x.Sum (y => y.Amount) }).OrderBy (x => x.Amount).ToArray ();
-						var tr = new Transfer { Date = je.Date.Value, Key = je.Key, Description = je.Narration, Reference = je.Reference, CreditAmount = accounts[0].Amount * -1, CreditAccount = accounts [0].Account, DebitAccount = accounts [1].Account , Obsolete_JournalEntry = je};
-						Objects.Put (FileID.Value, tr);
+						var key = je.Key;
+						foreach (var ta in accounts.Skip (1)) {
+							var tr = new Transfer { Date = je.Date.Value, Key = key, Description = je.Narration, Reference = je.Reference, CreditAmount = ta.Amount >= 0 ? ta.Amount : ta.Amount * -1, CreditAccount = ta.Amount >= 0 ? accounts [0].Account : ta.Account, DebitAccount = ta.Amount >= 0 ? ta.Account : accounts [0].Account , Obsolete_JournalEntry = je};
+							Objects.Put (FileID.Value, tr);
+							key = Guid.NewGuid ();
+						}
 					}
 				}
 			}
