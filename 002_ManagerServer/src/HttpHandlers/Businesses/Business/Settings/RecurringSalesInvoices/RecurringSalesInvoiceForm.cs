@@ -237,7 +237,6 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.RecurringSales
                 Textarea(
                     @class: "form-control input-sm",
                     style: "width: 500px; height: 100px",
-                    readOnly: true,
                     dataBindValue: "value: Notes"
                     );
             }
