@@ -91,7 +91,7 @@ namespace ManagerServer.HttpHandlers.Businesses
 
                                 using (var td = Td(style: "padding: 10px"))
                                 using (var a = A(new Business.Start() { FileID = Value.Key }.ToUrl(), style: "font-weight: bold; font-size: 14px; display: block; padding: 5px"))
-                                    this.Write(Name);
+                                    this.Write(System.Net.WebUtility.HtmlEncode(Name));
 
                                 using (var td = Td(style: "text-align: right; color: #999; text-shadow: 1px 1px 0px #fff; font-size: 12px")) ;
                             }
