@@ -80,7 +80,12 @@ namespace ManagerServer.HttpHandlers
                 return;
             }
 
-            var userPass = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(auth[1])).Split(':');
+            var userPass = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(auth[1])).Split(new[] { ':' }, 2);
+            if (userPass.Length != 2)
+            {
+                Response.StatusCode = 401;
+                return;
+            }
             var username = userPass[0];
             var password = userPass[1];
 
