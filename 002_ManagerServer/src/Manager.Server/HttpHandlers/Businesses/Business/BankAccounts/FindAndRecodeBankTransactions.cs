@@ -48,7 +48,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 			var allTransactions = new List<Row>();
 			foreach (var payment in Objects.Get(this.FileID.Value).OfType<Payment>())
 			{
-				if (payment.CreditAccount.HasValue && bankAccounts.ContainsKey(payment.CreditAccount.Value) && payment.Lines != null)
+				if (payment.CreditAccount.HasValue && bankAccounts.ContainsKey(payment.CreditAccount.Value) && (!BankAccount.HasValue || payment.CreditAccount.Value == BankAccount.Value) && payment.Lines != null)
 				{
 					for (var i = 0; i < payment.Lines.Length; i++)
 					{
@@ -84,7 +84,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
 
 			foreach (var receipt in Objects.Get(this.FileID.Value).OfType<Receipt>())
 			{
-				if (receipt.DebitAccount.HasValue && bankAccounts.ContainsKey(receipt.DebitAccount.Value) && receipt.Lines != null)
+				if (receipt.DebitAccount.HasValue && bankAccounts.ContainsKey(receipt.DebitAccount.Value) && (!BankAccount.HasValue || receipt.DebitAccount.Value == BankAccount.Value) && receipt.Lines != null)
 				{
 					for (var i = 0; i < receipt.Lines.Length; i++)
 					{
@@ -301,7 +301,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
 								}
 							}
 						}
-						Pagination(Skip.Value, Take.Value, allTransactions.Count, new FindAndRecodeBankTransactions { FileID = this.FileID, BankAccount = BankAccount }.ToUrl(), true);
+						Pagination(Skip.Value, Take.Value, allTransactions.Count, new FindAndRecodeBankTransactions { FileID = this.FileID, BankAccount = BankAccount, Term = Term }.ToUrl(), true);
 					}
 				}
 			}
