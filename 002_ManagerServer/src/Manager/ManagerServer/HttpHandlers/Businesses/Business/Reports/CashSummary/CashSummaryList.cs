@@ -79,7 +79,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CashSummary
                                 using (Td(style: "width: 1px")) using (A(href: cashSummaryView.ToUrl(), @class: "btn-xs btn-default btn")) Write(Strings.View);
                                 using (Td(style: "text-align: center; white-space: nowrap; width: 100px")) Write(cashSummary.Periods[0].From.ToLocalShortDisplayString());
                                 using (Td(style: "text-align: center; white-space: nowrap; width: 100px")) Write(cashSummary.Periods[0].To.ToLocalShortDisplayString());
-                                using (Td()) Write(cashSummary.Description);
+                                using (Td()) Write(System.Net.WebUtility.HtmlEncode(cashSummary.Description));
                             }
                         }
                     }
