@@ -223,6 +223,15 @@ namespace ManagerServer.HttpHandlers.Users
 
         public override void Post()
         {
+            var user = this.GetCurrentUser();
+
+            if (user == null || user.Type != UserType.Administrator)
+            {
+                this.Response.RedirectLocation = new Users().ToUrl();
+
+                return;
+            }
+
             foreach (var permissions in this.Objects.Get(Guid.Empty).OfType<UserPermissions>().Where(x => x.User == this.UserID && x.Business == this.BusinessID).ToArray())
             {
                 this.Objects.Remove(Guid.Empty, permissions.Key);
