@@ -290,7 +290,7 @@ $('#checkAll').click(function(){ $('input.bulk').not(this).prop('checked', this.
                             Img("resources/webalys/_32px/interface-1.png", style: "opacity: 0.1");
                             InputSubmit(@class: "btn btn-success", value: Strings.BulkUpdate, style: "font-weight: bold; margin-left: 10px");
                         }
-                        Pagination(Skip.Value, Take.Value, items.Count, new UncategorizedBankTransactions { FileID = FileID, BankAccount = BankAccount }.ToUrl(), true);
+                        Pagination(Skip.Value, Take.Value, items.Count, new UncategorizedBankTransactions { FileID = FileID, BankAccount = BankAccount, Term = Term }.ToUrl(), true);
                     }
                 }
             }
