@@ -150,11 +150,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 										using(Div(null, null, "float: left; padding-right: " + PaddingRight + "px; line-height: 175%; font-size: 13px")) Write("<b>" + Manager.Globalization.Strings.To + "</b>");
 										using(Div(null, null, "float: left; max-width: 250px; line-height: 175%; font-size: 13px"))
 										{
-											if (!string.IsNullOrWhiteSpace(HeaderTo)) Write(HeaderTo);
+											if (!string.IsNullOrWhiteSpace(HeaderTo)) Write(System.Net.WebUtility.HtmlEncode(HeaderTo));
 											if (!string.IsNullOrWhiteSpace(Address))
 											{
 												Br();
-												Write(Address.Replace("\n", "<br />"));
+												Write(System.Net.WebUtility.HtmlEncode(Address).Replace("\n", "<br />"));
 											}
 											if (Entity != null && !string.IsNullOrWhiteSpace(Entity.BusinessIdentifier))
 											{
@@ -229,8 +229,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesQuotes
 									{
 										using(Div(null, null, "margin-top: 20px"))
 										{
-											using(Div(null, null, "font-weight: bold")) Write(Field.Name);
-											using(Div()) Write(Markdown.Transform(Value));
+											using(Div(null, null, "font-weight: bold")) Write(System.Net.WebUtility.HtmlEncode(Field.Name));
+											using(Div()) Write(Markdown.Transform(System.Net.WebUtility.HtmlEncode(Value)));
 										}
 									}
 								}
