@@ -50,7 +50,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CapitalAccounts
             var rat = 1;
             if (capitalAccountsCategory == ChartOfAccountsCategory.Equity)
                 rat = -1;
-            if (capitalAccountsCategory == ChartOfAccountsCategory.Expense)
+            if (capitalAccountsCategory == ChartOfAccountsCategory.Revenue)
                 rat = -1;
 
             var generalLedgerTransactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, this.FileID.Value, AccountingBasis.Cash).Where(x => x.Account == ChartOfAccounts.CapitalAccounts && x.Date <= (report.To ?? DateTimeWithTimeZone.Today));
