@@ -76,6 +76,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 
 		protected override void Post(CustomerStatementsForm.FormData form)
 		{
+			if (form.To == null)
+			{
+				this.Get();
+				return;
+			}
 			if (form.StatementType == CustomerStatementsForm.StatementType.UnpaidInvoices)
 			{
 				base.Response.RedirectLocation = new CustomerStatementsUnpaidInvoices
