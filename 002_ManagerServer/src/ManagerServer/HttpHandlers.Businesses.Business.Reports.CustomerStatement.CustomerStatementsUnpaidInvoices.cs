@@ -84,7 +84,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 				if (dictionary2.ContainsKey(anon.Key))
 				{
 					Guid? customer = dictionary2[anon.Key].To;
-					if (customer != null)
+					if (customer != null && dictionary.ContainsKey(customer.Value))
 					{
 						Item item = dictionary[customer.Value];
 						item.Count++;
