@@ -73,7 +73,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.BankAccounts
             var malformed = new List<string>();
             var imported = 0;
 
-            using (var reader = new StringReader(file == null ? "" : Encoding.UTF8.GetString(file.Content)))
+            using (var reader = new StringReader(file == null ? "" : Encoding.UTF8.GetString(file.Content).TrimStart('\uFEFF')))
             {
                 string text;
                 while ((text = reader.ReadLine()) != null)
