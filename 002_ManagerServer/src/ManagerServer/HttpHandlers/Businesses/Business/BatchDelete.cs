@@ -71,6 +71,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business
 
         public override void Post()
         {
+            if (this.GetCurrentUser()?.Type == UserType.Restricted)
+            {
+                Write("This section is available to administrators only.");
+                return;
+            }
+
             foreach (var o in this.GetBatchDeleteObjects())
                 this.Objects.Remove(base.FileID.Value, o.Key);
 
