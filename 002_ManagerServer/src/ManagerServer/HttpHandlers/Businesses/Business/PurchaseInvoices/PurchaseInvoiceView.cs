@@ -150,7 +150,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices
                             using (Div(style: "margin-top: 20px"))
                             {
                                 using (Div(style: "font-weight: bold")) Write(WebUtility.HtmlEncode(field.Name));
-                                using (Div()) Write(markdown.Transform(invoice.CustomFields[field.Key]));
+                                using (Div()) Write(markdown.Transform(WebUtility.HtmlEncode(invoice.CustomFields[field.Key])));
                             }
                         }
                     }
