@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using ManagerServer.Extensions;
 using ManagerServer.HttpHandlers.Businesses.Business.PurchaseInvoices;
 using HttpFramework.Html;
@@ -124,12 +125,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 										using (Div(style: "float: left; max-width: 250px; line-height: 175%; font-size: 13px"))
 										{
 											if (!string.IsNullOrWhiteSpace(to))
-												Write(to);
+												Write(WebUtility.HtmlEncode(to));
 
 											if (!string.IsNullOrWhiteSpace(address))
 											{
 												Br();
-												Write(address.Replace("\n", "<br />"));
+												Write(WebUtility.HtmlEncode(address).Replace("\n", "<br />"));
 											}
 										}
 									}
@@ -160,7 +161,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 								{
 									using (Div(style: "font-weight: bold; margin-top: 20px; font-size: 14px"))
 									{
-										Write(po.Description);
+										Write(WebUtility.HtmlEncode(po.Description));
 									}
 								}
 
@@ -176,8 +177,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 										if (!string.IsNullOrWhiteSpace(value))
 											using (Div(style: "margin-top: 20px"))
 											{
-												using (Div(style: "font-weight: bold")) Write(field.Name);
-												using (Div()) Write(markdown.Transform(value));
+												using (Div(style: "font-weight: bold")) Write(WebUtility.HtmlEncode(field.Name));
+												using (Div()) Write(markdown.Transform(WebUtility.HtmlEncode(value)));
 											}
 									}
 								}
@@ -191,7 +192,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 										{
 											using (Span(style: "font-weight: bold")) Write(Strings.DeliveryAddress);
 											Br();
-											Write(po.DeliveryAddress.Replace("\n", "<br />"));
+											Write(WebUtility.HtmlEncode(po.DeliveryAddress).Replace("\n", "<br />"));
 										}
 
 									if (!string.IsNullOrWhiteSpace(po.DeliveryInstructions))
@@ -200,7 +201,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 										{
 											using (Span(style: "font-weight: bold")) Write(Strings.DeliveryInstructions);
 											Br();
-											Write(po.DeliveryInstructions.Replace("\n", "<br />"));
+											Write(WebUtility.HtmlEncode(po.DeliveryInstructions).Replace("\n", "<br />"));
 										}
 
 									if (!string.IsNullOrWhiteSpace(po.AuthorizedBy))
@@ -209,7 +210,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.PurchaseOrders
 										using (Tr())
 										{
 											using (Td(style: "text-align: right; padding: 10px; font-weight: bold")) Write(Strings.AuthorizedBy);
-											using (Td(style: "border: 1px solid #000; padding: 10px; text-align: center")) Write(po.AuthorizedBy);
+											using (Td(style: "border: 1px solid #000; padding: 10px; text-align: center")) Write(WebUtility.HtmlEncode(po.AuthorizedBy));
 										}
 								}
 							}
