@@ -59,7 +59,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.AutomaticCredit
                 var invoiceGroup = new GroupRow() { Name = Manager.Globalization.Strings.Invoice + " #" + invoice.Reference, Total = true, TotalLabel = Manager.Globalization.Strings.Overpayment };
                 var op = transactions.Where(x => x.Date < Date && (x.Account == ChartOfAccounts.AccountsPayable && x.PurchaseInvoice == creditNote)).Sum(x => x.AccountAmount);
                 runningTotal += op;
-                invoiceGroup.Rows.Add(new Row() { Name = Manager.Globalization.Strings.Opening_balance, Cells = new List<Cell>(new[] { new Cell() { Value = -1m * op } }) });
+                invoiceGroup.Rows.Add(new Row() { Name = Manager.Globalization.Strings.Opening_balance, Cells = new List<Cell>(new[] { new Cell() { Value = op } }) });
                 foreach (var ts in transactions.Where(x => x.Date == Date && (x.Account == ChartOfAccounts.AccountsPayable && (x.PurchaseInvoice == creditNote)) && (x.Type != Manager.Query.TransactionType.DebitNote)))
                 {
                     var cells = new List<Cell>();
