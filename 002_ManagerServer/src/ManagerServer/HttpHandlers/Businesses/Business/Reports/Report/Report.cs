@@ -73,7 +73,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.Report
                             for (var i = 0; i < viewModel.Columns.Count; i++)
                                 using (Td(style: "text-align: right; font-weight: bold; border-top: 2px solid #333"))
                                     if (viewModel.Columns[i].Total)
-                                        Write(Format(viewModel, viewModel.Columns[i], viewModel.Rows.Sum(x => Total(x, i))));
+                                        Write(Format(viewModel, viewModel.Columns[i], viewModel.Rows.Sum(x => Total(x, i) * (x is GroupRow && ((GroupRow)x).IsLess ? -1 : 1))));
                         }
                 }
 
