@@ -182,7 +182,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesOrders
                                         using (Div(style: "font-weight: bold"))
                                             Write(WebUtility.HtmlEncode(field.Name));
                                         using (Div())
-                                            Write(markdown.Transform(order.CustomFields[field.Key]));
+                                            Write(markdown.Transform(WebUtility.HtmlEncode(order.CustomFields[field.Key])));
                                     }
                             }
                         }
