@@ -62,7 +62,7 @@ namespace ManagerServer.HttpHandlers
             {
                 using (Div(style: "background-color: #ffffee; padding: 5px 10px; font-size: 11px; border-bottom: 1px solid #ddd"))
                 {
-                    Write(string.Format(Strings.HiddenRowsCount, "<b>" + hidden + "</b>", "<b>" + term + "</b>"));
+                    Write(string.Format(Strings.HiddenRowsCount, "<b>" + hidden + "</b>", "<b>" + System.Net.WebUtility.HtmlEncode(term) + "</b>"));
                     Write(".&nbsp;");
 
                     using (A(href: undoUrl, style: "font-weight: bold"))
