@@ -40,7 +40,7 @@ namespace ManagerServer.HttpHandlers
                 using (Script())
                 {
                     var pattern = "";
-                    switch (culture.NumberFormat.CurrencyNegativePattern)
+                    switch (culture.NumberFormat.NumberNegativePattern)
                     {
                         case 0: pattern = "(n)"; break;
                         case 1: pattern = "-n"; break;
