@@ -372,7 +372,12 @@ namespace ManagerServer {
 				if (Edition != Edition.Local) {
 					var timezone = Objects.Get(Guid.Empty).OfType<Timezone>().SingleOrDefault(x => x.Key == Serialization.Timezone);
 					if (timezone != null) {
-						var tz = TimeZoneInfo.FindSystemTimeZoneById(timezone.Value);
+						TimeZoneInfo tz = null;
+						try {
+							tz = TimeZoneInfo.FindSystemTimeZoneById(timezone.Value);
+						} catch (TimeZoneNotFoundException) {
+						} catch (InvalidTimeZoneException) {
+						}
 						if (tz != null) {
 							DateTimeWithTimeZone.TimeZone = tz;
 						}
