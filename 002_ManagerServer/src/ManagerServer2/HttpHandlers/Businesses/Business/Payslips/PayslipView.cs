@@ -128,10 +128,10 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Payslips
 
 									using (this.Div (null, null, "float: left; max-width: 250px; line-height: 175%; font-size: 13px")) {
 										if (!string.IsNullOrWhiteSpace (employeeName))
-											Write (employeeName);
+											Write (System.Net.WebUtility.HtmlEncode (employeeName));
 										if (!string.IsNullOrWhiteSpace (employeeAddress)) {
 											Br ();
-											Write (employeeAddress.Replace ("\n", "<br />"));
+											Write (System.Net.WebUtility.HtmlEncode (employeeAddress).Replace ("\n", "<br />"));
 										}
 									}
 								}
@@ -194,7 +194,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Payslips
 										using (Tr ()) {
 											using (Td (null, "description", "border-left: 1px solid #000")) {
 												if (!string.IsNullOrWhiteSpace (saleItem.Description)) {
-													Write (saleItem.Description);
+													Write (System.Net.WebUtility.HtmlEncode (saleItem.Description));
 												} else if (saleItem.Item.HasValue && earningsLookup.ContainsKey (saleItem.Item.Value)) {
 													Write (earningsLookup [saleItem.Item.Value].Name);
 												} else {
@@ -258,7 +258,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Payslips
 										using (Tr ()) {
 											using (Td (null, "description", "text-align: right; padding-right: 10px", null, showUnits ? 3 : (int?)null)) {
 												if (!string.IsNullOrWhiteSpace(deduction.Description))
-													Write ("Less: " + deduction.Description);
+													Write ("Less: " + System.Net.WebUtility.HtmlEncode (deduction.Description));
 												else if (deduction.Item.HasValue && deductionLookup.ContainsKey (deduction.Item.Value))
 													Write ("Less: " + deductionLookup [deduction.Item.Value].Name);
 												else
@@ -286,7 +286,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Payslips
 										using (Tr ()) {
 											using (Td (null, "description", "text-align: right; padding-right: 10px", null, showUnits ? 3 : (int?)null)) {
 												if (!string.IsNullOrWhiteSpace(contribution.Description))
-													Write (contribution.Description);
+													Write (System.Net.WebUtility.HtmlEncode (contribution.Description));
 												else if (contribution.Item.HasValue && contributionLookup.ContainsKey (contribution.Item.Value))
 													Write (contributionLookup [contribution.Item.Value].Name);
 												else
@@ -305,7 +305,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Payslips
 									using (this.Span (null, null, "font-weight: bold"))
 										Write (Strings.Notes);
 									Br ();
-									Write (item.Notes.Replace ("\n", "<br />"));
+									Write (System.Net.WebUtility.HtmlEncode (item.Notes).Replace ("\n", "<br />"));
 								}
 							}
 
