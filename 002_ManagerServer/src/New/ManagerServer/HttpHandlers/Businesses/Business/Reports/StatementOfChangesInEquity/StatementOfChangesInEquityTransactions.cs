@@ -24,7 +24,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.StatementOfChan
 
                 if (string.IsNullOrWhiteSpace(this.Description))
                 {
-                    transactions = transactions.Where(x => !string.IsNullOrWhiteSpace(x.EquityDescription) && !string.IsNullOrWhiteSpace(x.Description)).ToArray();
+                    transactions = transactions.Where(x => string.IsNullOrWhiteSpace(x.EquityDescription) && string.IsNullOrWhiteSpace(x.Description)).ToArray();
                 }
                 else
                 {
