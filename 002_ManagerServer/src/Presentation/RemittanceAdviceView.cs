@@ -112,13 +112,13 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.RemittanceAdvic
 									{
 										if (!String.IsNullOrWhiteSpace(name))
 										{
-											Write(name);
+											Write(System.Net.WebUtility.HtmlEncode(name));
 										}
 
 										if (!String.IsNullOrWhiteSpace(address))
 										{
 											Br();
-											Write(address.Replace("\n", "<br />"));
+											Write(System.Net.WebUtility.HtmlEncode(address).Replace("\n", "<br />"));
 										}
 									}
 								}
@@ -171,7 +171,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.RemittanceAdvic
 									{
 										if (t.Account == ChartOfAccounts.SupplierCredits)
 										{
-											creditTotal += t.BaseAmount;
+											creditTotal += t.AccountAmount;
 											continue;
 										}
 
