@@ -60,6 +60,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
 
         protected override void Post(FormData form)
         {
+            if (!form.To.HasValue)
+            {
+                Get();
+                return;
+            }
+
             if (form.StatementType == StatementType.UnpaidInvoices)
                 Response.RedirectLocation = new SupplierStatementsUnpaidInvoices() { FileID = this.FileID, To = form.To.Value }.ToUrl();
 
