@@ -57,7 +57,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.SupplierStateme
                     continue;
 
                 var pi = purchaseInvoices[bt.PurchaseInvoice];
-                if (!pi.From.HasValue)
+                if (!pi.From.HasValue || !items.ContainsKey(pi.From.Value))
                     continue;
 
                 var i = items[pi.From.Value];
