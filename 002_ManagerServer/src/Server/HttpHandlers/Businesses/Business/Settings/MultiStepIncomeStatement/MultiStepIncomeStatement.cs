@@ -75,7 +75,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
                                             }
 
                                             using(Td(null, null, "width: 1px; text-align: center; white-space: nowrap")) Write((total.Position ?? 0).ToString());
-                                            using(Td()) Write(total.Name);
+                                            using(Td()) Write(System.Net.WebUtility.HtmlEncode(total.Name));
                                         }
                                     }
                                 }
@@ -128,8 +128,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
                                                 }
 
                                                 using(Td(null, null, "width: 1px; text-align: center; white-space: nowrap")) Write((group.Position ?? 0).ToString());
-                                                using(Td()) { if (group.IsExpense == true) Write("Less: "); Write(group.Name); }
-                                                using(Td()) Write(total.Name);
+                                                using(Td()) { if (group.IsExpense == true) Write("Less: "); Write(System.Net.WebUtility.HtmlEncode(group.Name)); }
+                                                using(Td()) Write(System.Net.WebUtility.HtmlEncode(total.Name));
                                             }
                                         }
                                     }
@@ -147,7 +147,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
                                             }
 
                                             using(Td(null, null, "width: 1px; text-align: center; white-space: nowrap")) Write((group.Position ?? 0).ToString());
-                                            using(Td()) Write(group.Name);
+                                            using(Td()) Write(System.Net.WebUtility.HtmlEncode(group.Name));
                                             using(Td());
                                         }
                                     }
@@ -219,8 +219,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
                                                         using(Td(null, null, "width: 1px; text-align: center; white-space: nowrap")) Write((account.Position ?? 0).ToString());
                                                     }
 
-                                                    using(Td()) Write(account.Name);
-                                                    using(Td()) Write(group.Name);
+                                                    using(Td()) Write(System.Net.WebUtility.HtmlEncode(account.Name));
+                                                    using(Td()) Write(System.Net.WebUtility.HtmlEncode(group.Name));
                                                 }
                                             }
                                         }
@@ -253,7 +253,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
                                                 using(Td(null, null, "width: 1px; text-align: center; white-space: nowrap")) Write((account.Position ?? 0).ToString());
                                             }
 
-                                            using(Td()) Write(account.Name);
+                                            using(Td()) Write(System.Net.WebUtility.HtmlEncode(account.Name));
                                             using(Td());
                                         }
                                     }
@@ -310,7 +310,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
                                                             using(Td(null, null, "font-weight: bold"))
                                                             {
                                                                 if (group.IsExpense == true) Write("Less: ");
-                                                                Write(group.Name);
+                                                                Write(System.Net.WebUtility.HtmlEncode(group.Name));
                                                             }
                                                         }
 
@@ -322,7 +322,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
                                                             {
                                                                 using(Td(null, null, "padding-left: 20px"))
                                                                 {
-                                                                    Write(account.Name);
+                                                                    Write(System.Net.WebUtility.HtmlEncode(account.Name));
                                                                 }
                                                             }
                                                         }
@@ -337,7 +337,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
                                                     {
                                                         using(Td(null, null, "font-weight: bold"))
                                                         {
-                                                            Write(total.Name);
+                                                            Write(System.Net.WebUtility.HtmlEncode(total.Name));
                                                         }
                                                     }
 
@@ -363,7 +363,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Settings.MultiStepIncom
                                                         {
                                                             using(Td(null, null, "padding-left: 20px"))
                                                             {
-                                                                Write(account.Name);
+                                                                Write(System.Net.WebUtility.HtmlEncode(account.Name));
                                                             }
                                                         }
                                                     }
