@@ -186,7 +186,7 @@ namespace ManagerServer.HttpHandlers
 
 							if (currentUser != null) {
 
-								using (Td(@class: isProfile ? "active" : null)) using (A(new Profile.ChangePasswordForm().ToUrl())) { Img("resources/webalys/_16px/users-4.png", style: "margin-top: -2px"); Write(currentUser.Name); }
+								using (Td(@class: isProfile ? "active" : null)) using (A(new Profile.ChangePasswordForm().ToUrl())) { Img("resources/webalys/_16px/users-4.png", style: "margin-top: -2px"); Write(System.Net.WebUtility.HtmlEncode(currentUser.Name)); }
 								using (Td()) using (A(new Logout().ToUrl())) { Img("resources/webalys/_16px/interface-13.png", style: "margin-top: -2px"); Write(Manager.Globalization.Strings.Logout); }
 							}
 
@@ -224,7 +224,7 @@ namespace ManagerServer.HttpHandlers
 
 								using (Td(style: "vertical-align: middle"))
 								{
-									using (Span(style: "text-shadow: 1px 1px 0 #FFFFFF; color: #555555; font-size: 18px; font-weight: bold")) Write(subtitle);
+									using (Span(style: "text-shadow: 1px 1px 0 #FFFFFF; color: #555555; font-size: 18px; font-weight: bold")) Write(System.Net.WebUtility.HtmlEncode(subtitle));
 
 									if (isAdministrator)
 									{
