@@ -134,7 +134,12 @@ namespace ManagerServer.HttpHandlers
                 return false;
             }
 
-            var userPass = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(auth[1])).Split(':');
+            var userPass = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(auth[1])).Split(new[] { ':' }, 2);
+            if (userPass.Length != 2)
+            {
+                Response.StatusCode = 401;
+                return false;
+            }
             var username = userPass[0];
             var password = userPass[1];
 
