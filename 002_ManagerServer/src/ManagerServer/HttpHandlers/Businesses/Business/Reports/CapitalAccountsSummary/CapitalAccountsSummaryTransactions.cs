@@ -21,9 +21,9 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CapitalAccounts
                 .OrderByDescending(x => x.Date)
                 .ToArray();
 
-            // the sign the summary gives its figures: turned unless the capital accounts are a revenue account
+            // the sign the summary gives its figures: turned unless the capital accounts are an expense account
             var capitalAccounts = Objects.Get(FileID.Value).OfType<ControlAccount>().SingleOrDefault(x => x.Key == ChartOfAccounts.CapitalAccounts);
-            if (capitalAccounts == null || capitalAccounts.Category != ChartOfAccountsCategory.Revenue)
+            if (capitalAccounts == null || capitalAccounts.Category != ChartOfAccountsCategory.Expense)
                 foreach (var transaction in transactions)
                 {
                     transaction.BaseAmount *= -1;
