@@ -69,7 +69,7 @@ namespace ManagerServer.Extensions
                             {
                                 using (Th())
                                 {
-                                    Write(customField.Name);
+                                    Write(System.Net.WebUtility.HtmlEncode(customField.Name));
                                 }
                             }
                         }

@@ -220,8 +220,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 									using (Td(style: "vertical-align: top; font-weight: bold; width: 1px; white-space: nowrap; padding-right: 10px; padding-top: " + viewData.window_faced_envelope.vertical_padding + "px")) Write(viewData.strings.to);
 									using (Td(style: "vertical-align: top; padding-top: " + viewData.window_faced_envelope.vertical_padding + "px; padding-left: " + viewData.window_faced_envelope.horizontal_padding + "px"))
 									{
-										using (Div()) Write(viewData.customer.name);
-										using (Div()) Write((viewData.billing_address ?? "").Replace("\n", "<br />"));
+										using (Div()) Write(System.Net.WebUtility.HtmlEncode(viewData.customer.name));
+										using (Div()) Write(System.Net.WebUtility.HtmlEncode(viewData.billing_address ?? "").Replace("\n", "<br />"));
 										using (Div()) Write(viewData.customer.identifier);
 									}
 									if (viewData.customer.custom_fields != null && viewData.customer.custom_fields.Any(x => x.Value != null && !string.IsNullOrWhiteSpace(x.Value.ToString())))
@@ -296,8 +296,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.SalesInvoices
 								{
 									using (Div(style: "margin-top: 20px"))
 									{
-										using (Div(style: "font-weight: bold")) Write(customField.Name);
-										using (Div()) Write(markdown.Transform(content));
+										using (Div(style: "font-weight: bold")) Write(System.Net.WebUtility.HtmlEncode(customField.Name));
+										using (Div()) Write(markdown.Transform(System.Net.WebUtility.HtmlEncode(content)));
 									}
 								}
 							}

@@ -118,12 +118,12 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CustomerStateme
 								using (Div(null, null, "float: left; max-width: 250px"))
 								{
 									if (!string.IsNullOrWhiteSpace(customerName))
-										Write(customerName);
+										Write(System.Net.WebUtility.HtmlEncode(customerName));
 
 									if (!string.IsNullOrWhiteSpace(address))
 									{
 										Br();
-										Write(address.Replace("\n", "<br />"));
+										Write(System.Net.WebUtility.HtmlEncode(address).Replace("\n", "<br />"));
 									}
 
 									if (customer != null && !string.IsNullOrWhiteSpace(customer.BusinessIdentifier))
