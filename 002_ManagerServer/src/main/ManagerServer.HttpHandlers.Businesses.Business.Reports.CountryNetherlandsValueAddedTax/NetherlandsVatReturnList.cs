@@ -95,7 +95,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryNetherla
                 }
 
                 using (Td())
-                  Write(item.Description);
+                  Write(System.Net.WebUtility.HtmlEncode(item.Description));
               }
             }
           }

@@ -128,7 +128,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryUnitedKi
 
                                 using (Td())
                                 {
-                                    Write(vatReturn.Description);
+                                    Write(System.Net.WebUtility.HtmlEncode(vatReturn.Description));
                                 }
                             }
                         }

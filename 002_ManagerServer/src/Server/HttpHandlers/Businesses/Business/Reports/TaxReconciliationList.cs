@@ -101,7 +101,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TaxReconciliati
                                         Write(Strings.Cash_basis);
                                 }
                                 using (Td())
-                                    Write(report.Description);
+                                    Write(System.Net.WebUtility.HtmlEncode(report.Description));
                             }
                         }
                     }

@@ -125,7 +125,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.StatementOfChan
 								}
 
 								using (Td())
-									Write(sociae.Description);
+									Write(System.Net.WebUtility.HtmlEncode(sociae.Description));
 							}
 						}
 					}

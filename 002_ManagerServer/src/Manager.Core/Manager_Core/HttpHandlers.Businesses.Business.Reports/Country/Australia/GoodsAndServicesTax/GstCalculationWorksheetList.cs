@@ -86,7 +86,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CountryAustrali
                                 }
 
                                 using (this.Td())
-                                    this.Write(csgc.Description);
+                                    this.Write(System.Net.WebUtility.HtmlEncode(csgc.Description));
                             }
                     }
                 }

@@ -131,7 +131,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.BalanceSheet {
 
                                 using (Td())
                                 {
-                                    Write(i.Description);
+                                    Write(System.Net.WebUtility.HtmlEncode(i.Description));
                                 }
                             }
                         }

@@ -69,7 +69,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.TrialBalance
                                 using (Td(style: "text-align: center; white-space: nowrap; width: 100px"))
                                     Write(r.Periods[0].To.ToLocalShortDisplayString());
                                 using (Td())
-                                    Write(r.Description);
+                                    Write(System.Net.WebUtility.HtmlEncode(r.Description));
                             }
                     }
                 }
