@@ -67,8 +67,9 @@ namespace Manager.Tests
         {
             var cash = Post("cash-account-form", ("Name", "Petty cash"));
             Receive(cash, 12);
+            Post("transfer-form", ("Date", "2026-03-02"), ("CreditAmount", "8"), ("DebitAccount", cash.ToString()));
 
-            Assert.Contains("12.00", Page("cash-accounts"));
+            Assert.Contains("20.00", Page("cash-accounts"));
             Assert.Contains("Petty cash", Page("cash-account-view?Key=" + cash));
             Assert.Contains("12.00", Page("cash-account-transactions?CashAccount=" + cash));
         }

@@ -100,6 +100,23 @@ namespace Manager.Tests
             Invoice(alpha, "2026-04-01", new[] { ("AmountsIncludeTax", "true") }.Concat(Line(0, 110, ("TaxCode", gst.ToString()))).ToArray());
             Assert.Equal(99 + 110, Balance(ChartOfAccounts.AccountsReceivable));
             Assert.Equal(-9 - 10, Balance(ChartOfAccounts.TaxLiability));
+
+            // a withholding component takes its negative rate off the line
+            var withheld = Put(new TaxCode { Name = "GST less withholding", Components = new[] { new TaxCode.Component { Name = "GST", Rate = 10 }, new TaxCode.Component { Name = "Withholding", Rate = -2 } } });
+            var invoice = Invoice(alpha, "2026-04-01", Line(0, 100, ("TaxCode", withheld.ToString())));
+            Assert.Equal(99 + 110 + 108, Balance(ChartOfAccounts.AccountsReceivable));
+            Assert.Contains("108.00", Page("sales-invoice-view?Key=" + invoice));
+        }
+
+        [Fact]
+        public void LatePaymentFeesFallEachMonthFromTheDueDate()
+        {
+            var alpha = Customer();
+            Invoice(alpha, "2026-03-31", new[] { ("LatePaymentFees", "ChargePercentageMonthly"), ("LatePaymentFeesPercentage", "1") }.Concat(Line(0, 100)).ToArray());
+
+            var fees = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(browser.Application.Objects, business, AccountingBasis.Accrual).Where(x => x.Account == ChartOfAccounts.LatePaymentFees).ToArray();
+            Assert.Equal(new[] { new DateTime(2026, 4, 30), new DateTime(2026, 5, 31) }, fees.Take(2).Select(x => x.Date));
+            Assert.Equal(-1m, fees[0].BaseAmount);
         }
 
         [Fact]

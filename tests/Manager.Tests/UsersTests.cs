@@ -71,6 +71,12 @@ namespace Manager.Tests
             Assert.Contains("balance-sheet-list", reports);
             Assert.DoesNotContain("trial-balance-list", reports);
             Assert.Equal("login", session.Get("summary?FileID=" + other).RedirectLocation);
+
+            // an administrator's pages refuse the restricted user's own posts
+            session.Post("user-permission-form?BusinessID=" + business + "&UserID=" + clerk, ("User", clerk.ToString()), ("Business", business.ToString()), ("AccessType", "FullAccess"));
+            Assert.Equal(AccessType.CustomAccess, browser.Application.Objects.Get<UserPermissions>(Guid.Empty).Single(x => x.User == clerk).AccessType);
+            session.Post("batch-delete?FileID=" + business + "&Type=" + Manager.Serialization.GetGuidByType(typeof(Customer)));
+            Assert.Single(browser.Application.Objects.Get<Customer>(business));
         }
 
         [Fact]
