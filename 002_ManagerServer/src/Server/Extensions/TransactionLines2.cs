@@ -81,28 +81,28 @@ namespace ManagerServer.Extensions
                 }
             }
 
-            CurrencyPrefixSuffix gsl = this.Objects.Get(this.FileID.Value).OfType<CurrencyPrefixSuffix>().FirstOrDefault(x => x.Key == Manager.Serialization.CurrencyPrefixSuffix) ?? new CurrencyPrefixSuffix();
-            string cps = gsl.Prefix;
-            string cpx = gsl.Suffix;
-            if (string.IsNullOrWhiteSpace(cps) == false) { cps += "&nbsp;"; }
-            if (string.IsNullOrWhiteSpace(cpx) == false) { cpx = "&nbsp;" + cpx; }
-            if (this.Currency.HasValue == true) { cps = null; cpx = null; }
+            CurrencyPrefixSuffix prefixSuffix = this.Objects.Get(this.FileID.Value).OfType<CurrencyPrefixSuffix>().FirstOrDefault(x => x.Key == Manager.Serialization.CurrencyPrefixSuffix) ?? new CurrencyPrefixSuffix();
+            string prefix = prefixSuffix.Prefix;
+            string suffix = prefixSuffix.Suffix;
+            if (string.IsNullOrWhiteSpace(prefix) == false) { prefix += "&nbsp;"; }
+            if (string.IsNullOrWhiteSpace(suffix) == false) { suffix = "&nbsp;" + suffix; }
+            if (this.Currency.HasValue == true) { prefix = null; suffix = null; }
 
             // Currency decimal digits.
-            int cdd = Manager.Model.Master.Currencies.GetDecimalDigits(this.Currency);
+            int decimalDigits = Manager.Model.Master.Currencies.GetDecimalDigits(this.Currency);
 
             Dictionary<Guid, Manager.Query.TaxCodes.Item> taxCodes = Manager.Query.TaxCodes.GetTaxCodes(this.Objects, this.FileID.Value).ToDictionary(x => x.Key);
-            Dictionary<string, decimal> eigs = taxCodes.Values.SelectMany(x => x.Components).Where(x => x.Rate != 0).Select(x => x.Name).Distinct().ToDictionary(x => x, x => 0M);
+            Dictionary<string, decimal> taxTotalAmounts = taxCodes.Values.SelectMany(x => x.Components).Where(x => x.Rate != 0).Select(x => x.Name).Distinct().ToDictionary(x => x, x => 0M);
 
-            int ddd = Manager.Model.Master.Currencies.GetDecimalDigits(this.Currency);
+            int taxDecimalDigits = Manager.Model.Master.Currencies.GetDecimalDigits(this.Currency);
 
             var salesInvoiceItems = this.Objects.Get(this.FileID.Value).OfType<SalesInvoiceItem>().ToDictionary(x => x.Key);
             var purchaseInvoiceItems = this.Objects.Get(this.FileID.Value).OfType<PurchaseInvoiceItem>().ToDictionary(x => x.Key);
             var inventoryItems = this.Objects.Get(this.FileID.Value).OfType<InventoryItem>().ToDictionary(x => x.Key);
             var inventoryKits = this.Objects.Get(this.FileID.Value).OfType<InventoryKit>().ToDictionary(x => x.Key);
 
-            bool ignr1 = this.Lines.Any(x => x.Qty.HasValue == true);
-            bool ignr2 = this.Lines.Any(x => x.Item.HasValue == true || x.Account == ChartOfAccounts.InventorySales || x.Account == ChartOfAccounts.InventoryOnHand);
+            bool showQty = this.Lines.Any(x => x.Qty.HasValue == true);
+            bool showItem = this.Lines.Any(x => x.Item.HasValue == true || x.Account == ChartOfAccounts.InventorySales || x.Account == ChartOfAccounts.InventoryOnHand);
             Guid?[] taxes = this.Lines.Where(x => this.GetAmount(x) != 0).Select(x => x.TaxCode).Distinct().ToArray();
             bool showTax = taxes.Length > 1; if ((taxes.Length == 1) && (taxes[0] != null) && (taxCodes.ContainsKey(taxes[0].Value)) && (taxCodes[taxes[0].Value].GetEffectiveRate() == 0)) { showTax = true; }
             bool showDiscount = this.Lines.Any(x => x.Discount.HasValue == true && x.Discount.Value != 0);
@@ -138,10 +138,10 @@ namespace ManagerServer.Extensions
 
             using (var tr = this.Tr())
             {
-                if (ignr2) { using (var th = this.Th(style: "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; padding-left: 10px; border-top: 1px solid #000; padding-right: 20px; text-align: left; width: 1px; white-space: nowrap")) { th.Write("<b>" + Strings.Item + "</b>"); } }
+                if (showItem) { using (var th = this.Th(style: "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; padding-left: 10px; border-top: 1px solid #000; padding-right: 20px; text-align: left; width: 1px; white-space: nowrap")) { th.Write("<b>" + Strings.Item + "</b>"); } }
                 using (var th = this.Th(style: "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; padding-left: 10px; text-align: left; border-top: 1px solid #000")) { th.Write("<b>" + Strings.Description + "</b>"); }
-                if (ignr1) { using (var th = this.Th(style: "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 40px; text-align: center; border-top: 1px solid #000")) { if (showUnits == true) { string x = bu; if (char.IsLower(bu[0])) { x = char.ToUpper(bu[0]) + bu.Substring(1); } th.Write("<b>" + System.Net.WebUtility.HtmlEncode(x) + "</b>"); } else { th.Write("<b>" + Strings.Qty + "</b>"); } } }
-                if (ignr1 && this.Payment == false && this.Receipt == false) { using (var th = this.Th(style: "border-left: 1px solid #000; border-top: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 80px; text-align: center")) { th.Write("<b>" + Strings.Unit_price + "</b>"); } }
+                if (showQty) { using (var th = this.Th(style: "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 40px; text-align: center; border-top: 1px solid #000")) { if (showUnits == true) { string x = bu; if (char.IsLower(bu[0])) { x = char.ToUpper(bu[0]) + bu.Substring(1); } th.Write("<b>" + System.Net.WebUtility.HtmlEncode(x) + "</b>"); } else { th.Write("<b>" + Strings.Qty + "</b>"); } } }
+                if (showQty && this.Payment == false && this.Receipt == false) { using (var th = this.Th(style: "border-left: 1px solid #000; border-top: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 80px; text-align: center")) { th.Write("<b>" + Strings.Unit_price + "</b>"); } }
                 if (showDiscount == true) { using (var th = this.Th(style: "border-left: 1px solid #000; border-bottom: 1px solid #000; border-top: 1px solid #000; padding: 5px; width: 60px; text-align: center")) { th.Write("<b>" + Strings.Discount + "</b>"); } }
                 if (showTax == true) { using (var th = this.Th(style: "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; border-top: 1px solid #000; width: 80px; text-align: center")) { th.Write("<b>" + Strings.Tax + "</b>"); } }
                 using (var th = this.Th(style: "border-left: 1px solid #000; border-bottom: 1px solid #000; padding: 5px; width: 80px; border-top: 1px solid #000; text-align: center; border-right: 1px solid #000")) { th.Write("<b>" + Strings.Amount + "</b>"); }
@@ -154,21 +154,21 @@ namespace ManagerServer.Extensions
                     foreach (var line in this.Lines)
                     {
                         decimal amt = this.GetAmount(line);
-                        amt = Math.Round(amt, this.RoundingMethod == RoundingMethod.None ? cdd : cdd, MidpointRounding.AwayFromZero);
+                        amt = Math.Round(amt, this.RoundingMethod == RoundingMethod.None ? decimalDigits : decimalDigits, MidpointRounding.AwayFromZero);
                         subTotal += amt;
 
                         if (line.TaxCode != null && taxCodes.ContainsKey(line.TaxCode.Value))
                         {
-                            foreach (var x in taxCodes[line.TaxCode.Value].CalculateTaxAmounts(amt, ddd, this.AmountsIncludeTax))
+                            foreach (var x in taxCodes[line.TaxCode.Value].CalculateTaxAmounts(amt, taxDecimalDigits, this.AmountsIncludeTax))
                             {
-                                eigs[x.Item1] += x.Item2;
+                                taxTotalAmounts[x.Item1] += x.Item2;
                             }
                         }
 
                         using (var tr = this.Tr())
                         {
                             string description = string.IsNullOrWhiteSpace(line.Description) == false ? line.Description : this.Description;
-                            if (ignr2)
+                            if (showItem)
                             {
                                 using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-left: 10px; padding-right: 20px; width: 1px; white-space: nowrap; vertical-align: top"))
                                 {
@@ -179,7 +179,7 @@ namespace ManagerServer.Extensions
                                 }
                             }
                             using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-left: 10px")) { td.Write(System.Net.WebUtility.HtmlEncode(description).IfEmptyReplaceWith("&nbsp;").Replace("\n", "<br />")); }
-                            if (ignr1)
+                            if (showQty)
                             {
                                 using (var td = this.Td(style: "border-left: 1px solid #000; vertical-align: top; padding: 5px; text-align: center"))
                                 {
@@ -194,7 +194,7 @@ namespace ManagerServer.Extensions
                                     }
                                 }
                             }
-                            if (ignr1 && this.Payment == false && this.Receipt == false)
+                            if (showQty && this.Payment == false && this.Receipt == false)
                             {
                                 using (var td = this.Td(style: "border-left: 1px solid #000; vertical-align: top; padding: 5px; padding-right: 10px; text-align: right; white-space: nowrap"))
                                 {
@@ -230,10 +230,10 @@ namespace ManagerServer.Extensions
 
                     using (var tr = Tr())
                     {
-                        if (ignr2) { using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-left: 10px")) { td.Write(("&nbsp;")); } }
+                        if (showItem) { using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-left: 10px")) { td.Write(("&nbsp;")); } }
                         using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-left: 10px")) { td.Write(("&nbsp;")); }
-                        if (ignr1) { using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-right: 10px")) { td.Write(("&nbsp;")); } }
-                        if (ignr1 && this.Payment == false && this.Receipt == false) { using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-right: 10px")) { td.Write(("&nbsp;")); } }
+                        if (showQty) { using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-right: 10px")) { td.Write(("&nbsp;")); } }
+                        if (showQty && this.Payment == false && this.Receipt == false) { using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-right: 10px")) { td.Write(("&nbsp;")); } }
                         if (showDiscount == true) { using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-right: 10px")) { td.Write(("&nbsp;")); } }
                         if (showTax == true) { using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-right: 10px")) { td.Write(("&nbsp;")); } }
                         using (var td = this.Td(style: "border-left: 1px solid #000; padding: 5px; padding-right: 10px; border-right: 1px solid #000")) { td.Write(("&nbsp;")); }
@@ -243,15 +243,15 @@ namespace ManagerServer.Extensions
                     if (this.DueDate.HasValue == true && this.AmountDue > 0) { d = string.Format(Manager.Globalization.Strings.Balance_due_on_XXX, this.DueDate.Value.ToLocalShortDisplayString()); }
 
                     decimal total = subTotal;
-                    if (this.AmountsIncludeTax == false) { total += eigs.Sum(x => x.Value); }
+                    if (this.AmountsIncludeTax == false) { total += taxTotalAmounts.Sum(x => x.Value); }
                     decimal rounding = 0;
                     if (this.RoundingMethod == Manager.Model.Enums.RoundingMethod.RoundDown) { rounding = Math.Floor(total) - total; total += rounding; }
                     if (this.RoundingMethod == Manager.Model.Enums.RoundingMethod.Nearest) { rounding = Math.Round(total, 0, MidpointRounding.AwayFromZero) - total; total += rounding; }
 
                     int span = 1;
-                    if (ignr2) { span++; }
-                    if (ignr1) { span++; }
-                    if (ignr1 && this.Payment == false && this.Receipt == false) { span++; }
+                    if (showItem) { span++; }
+                    if (showQty) { span++; }
+                    if (showQty && this.Payment == false && this.Receipt == false) { span++; }
                     if (showDiscount == true) { span++; }
                     if (showTax == true) { span++; }
 
@@ -265,10 +265,10 @@ namespace ManagerServer.Extensions
                         using (var td = this.Td(style: "padding: 5px 10px; text-align: right; border-left: 1px solid #000; border-right: 1px solid #000; border-bottom: 1px solid #000; width: 100px; border-top: 1px solid #000; white-space: nowrap"))
                         {
                             if (total != subTotal) { td.Write(subTotal.ToCurrencyString(this.Currency).Trim()); }
-                            else { td.Write("<b>" + cps + total.ToCurrencyString(this.Currency) + cpx + "</b>"); }
+                            else { td.Write("<b>" + prefix + total.ToCurrencyString(this.Currency) + suffix + "</b>"); }
                         }
                     }
-                    foreach (var x in eigs)
+                    foreach (var x in taxTotalAmounts)
                     {
                         if (x.Value == 0) { continue; }
                         using (var tr = this.Tr())
@@ -298,7 +298,7 @@ namespace ManagerServer.Extensions
                                 }
                                 using (var td = this.Td(style: "padding: 5px 10px; text-align: right; border-left: 1px solid #000; border-right: 1px solid #000; border-bottom: 1px solid #000; width: 100px; white-space: nowrap"))
                                 {
-                                    td.Write(cps + rounding.ToCurrencyString(this.Currency) + cpx);
+                                    td.Write(prefix + rounding.ToCurrencyString(this.Currency) + suffix);
                                 }
                             }
                         }
@@ -310,7 +310,7 @@ namespace ManagerServer.Extensions
                             }
                             using (var td = this.Td(style: "padding: 5px 10px; text-align: right; border-left: 1px solid #000; border-right: 1px solid #000; border-bottom: 1px solid #000; width: 100px; width: 100px; white-space: nowrap; font-weight: bold"))
                             {
-                                td.Write(cps + total.ToCurrencyString(this.Currency) + cpx);
+                                td.Write(prefix + total.ToCurrencyString(this.Currency) + suffix);
                             }
                         }
                     }
@@ -319,7 +319,7 @@ namespace ManagerServer.Extensions
                     if ((this.TaxDeductionAtSource.HasValue) && (this.TaxDeductionAtSource.Value > 0) && (this.TaxDeductionAtSource.Value <= 100))
                     {
                         taxDed = (total / 100) * this.TaxDeductionAtSource.Value;
-                        taxDed = Math.Round(taxDed, cdd, MidpointRounding.AwayFromZero);
+                        taxDed = Math.Round(taxDed, decimalDigits, MidpointRounding.AwayFromZero);
 
                         if (taxDed != 0)
                         {
@@ -331,7 +331,7 @@ namespace ManagerServer.Extensions
                                 }
                                 using (var td = this.Td(style: "padding: 5px 10px; text-align: right; border-left: 1px solid #000; border-right: 1px solid #000; border-bottom: 1px solid #000; width: 100px; width: 100px; white-space: nowrap"))
                                 {
-                                    td.Write(cps + taxDed.ToCurrencyString(this.Currency) + cpx);
+                                    td.Write(prefix + taxDed.ToCurrencyString(this.Currency) + suffix);
                                 }
                             }
                         }
@@ -347,7 +347,7 @@ namespace ManagerServer.Extensions
                             }
                             using (var td = this.Td(style: "padding: 5px 10px; text-align: right; border-left: 1px solid #000; border-right: 1px solid #000; border-bottom: 1px solid #000; width: 100px; width: 100px; white-space: nowrap"))
                             {
-                                td.Write(cps + this.WithholdingTaxAmount.Value.ToCurrencyString(this.Currency) + cpx);
+                                td.Write(prefix + this.WithholdingTaxAmount.Value.ToCurrencyString(this.Currency) + suffix);
                             }
                         }
                     }
@@ -362,7 +362,7 @@ namespace ManagerServer.Extensions
                             }
                             using (var td = this.Td(style: "padding: 5px 10px; text-align: right; border-left: 1px solid #000; border-right: 1px solid #000; border-bottom: 1px solid #000; width: 100px; white-space: nowrap"))
                             {
-                                td.Write(cps + this.LateFeeCharges.ToCurrencyString(this.Currency) + cpx);
+                                td.Write(prefix + this.LateFeeCharges.ToCurrencyString(this.Currency) + suffix);
                             }
                         }
                     }
@@ -386,7 +386,7 @@ namespace ManagerServer.Extensions
                                 }
                                 using (var td = this.Td(style: "padding: 5px 10px; text-align: right; border-left: 1px solid #000; border-right: 1px solid #000; border-bottom: 1px solid #000; width: 100px; white-space: nowrap"))
                                 {
-                                    string pp = cps + amountCred.ToCurrencyString(this.Currency) + cpx;
+                                    string pp = prefix + amountCred.ToCurrencyString(this.Currency) + suffix;
                                     td.Write(pp);
                                 }
                             }
@@ -399,7 +399,7 @@ namespace ManagerServer.Extensions
                             }
                             using (var td = this.Td(style: "padding: 5px 10px; text-align: right; border-left: 1px solid #000; border-right: 1px solid #000; border-bottom: 1px solid #000; width: 100px; white-space: nowrap"))
                             {
-                                td.Write("<b>" + cps + this.AmountDue.Value.ToCurrencyString(this.Currency) + cpx + "</b>");
+                                td.Write("<b>" + prefix + this.AmountDue.Value.ToCurrencyString(this.Currency) + suffix + "</b>");
                             }
                         }
                     }
