@@ -47,11 +47,11 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CapitalAccounts
                     capitalAccountsCategory = ChartOfAccountsCategory.Revenue;
             }
 
-            var rat = 1;
+            var sign = 1;
             if (capitalAccountsCategory == ChartOfAccountsCategory.Equity)
-                rat = -1;
+                sign = -1;
             if (capitalAccountsCategory == ChartOfAccountsCategory.Revenue)
-                rat = -1;
+                sign = -1;
 
             var generalLedgerTransactions = Manager.Query.GeneralLedgerTransactions.GetAllGeneralLedgerTransactions(this.Objects, this.FileID.Value, AccountingBasis.Cash).Where(x => x.Account == ChartOfAccounts.CapitalAccounts && x.Date <= (report.To ?? DateTimeWithTimeZone.Today));
             var activeMemberAccounts = new HashSet<System.Guid>(generalLedgerTransactions.Where(x => x.Date >= report.From && x.MemberAccount.HasValue).Select(x => x.MemberAccount.Value).Distinct().ToArray());
@@ -88,8 +88,8 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CapitalAccounts
             {
                 var closingBalance = default(decimal);
 
-                var openingBalance = generalLedgerTransactions.Where(x => x.Date < report.From && x.Member == member.Key).Sum(x => x.BaseAmount) * rat;
-                openingBalance += generalLedgerTransactions.Where(x => x.IsOpeningBalance && x.Date >= report.From && x.Member == member.Key).Sum(x => x.BaseAmount) * rat;
+                var openingBalance = generalLedgerTransactions.Where(x => x.Date < report.From && x.Member == member.Key).Sum(x => x.BaseAmount) * sign;
+                openingBalance += generalLedgerTransactions.Where(x => x.IsOpeningBalance && x.Date >= report.From && x.Member == member.Key).Sum(x => x.BaseAmount) * sign;
 
                 closingBalance += openingBalance;
 
@@ -108,7 +108,7 @@ namespace ManagerServer.HttpHandlers.Businesses.Business.Reports.CapitalAccounts
 
                 foreach (var account in accounts)
                 {
-                    var amount = generalLedgerTransactions.Where(x => !x.IsOpeningBalance && x.Date >= report.From && x.Member == member.Key && x.MemberAccount == account.Key).Sum(x => x.BaseAmount) * rat;
+                    var amount = generalLedgerTransactions.Where(x => !x.IsOpeningBalance && x.Date >= report.From && x.Member == member.Key && x.MemberAccount == account.Key).Sum(x => x.BaseAmount) * sign;
                     closingBalance += amount;
 
                     row.Cells.Add(new Report.Cell()
