@@ -77,6 +77,9 @@ namespace Manager.Tests
             Assert.Equal(AccessType.CustomAccess, browser.Application.Objects.Get<UserPermissions>(Guid.Empty).Single(x => x.User == clerk).AccessType);
             session.Post("batch-delete?FileID=" + business + "&Type=" + Manager.Serialization.GetGuidByType(typeof(Customer)));
             Assert.Single(browser.Application.Objects.Get<Customer>(business));
+            session.Get("remove-businesses");
+            session.Post("remove-business", ("Business", other.ToString()));
+            Assert.Equal(2, browser.Application.Objects.Get(Guid.Empty).OfType<Business>().Count());
         }
 
         [Fact]

@@ -3,6 +3,7 @@ namespace ManagerServer.HttpHandlers.Businesses
     using System;
     using System.Linq;
     using Manager.Globalization;
+    using ManagerServer.Extensions;
 
     // Removes one business from the list (its file stays in the data folder).
     sealed class RemoveBusiness : HtmlResource
@@ -32,6 +33,7 @@ namespace ManagerServer.HttpHandlers.Businesses
 
         public override void Post()
         {
+            this.EnsureCurrentUserNotRestricted();
             var data = HttpFramework.Serialization.Parse<FormData>(Request.Form);
             Objects.Remove(Guid.Empty, data.Business);
             Response.RedirectLocation = new Businesses().ToUrl();

@@ -1,4 +1,5 @@
 using System.Linq;
+using ManagerServer.Extensions;
 
 namespace ManagerServer.HttpHandlers.Businesses
 {
@@ -6,6 +7,8 @@ namespace ManagerServer.HttpHandlers.Businesses
     {
         public override void Get()
         {
+            this.EnsureCurrentUserNotRestricted();
+
             foreach (var value in this.Objects.Get(System.Guid.Empty).OfType<Manager.Model.Business>().ToArray())
             {
                 this.Objects.Remove(System.Guid.Empty, value.Key);

@@ -20,8 +20,8 @@ namespace ManagerServer.Extensions
 			lock (cache)
 			{
 				if (!cache.ContainsKey(t)) cache.Add(t, t.GetFields(BindingFlags.Instance | BindingFlags.Public).ToArray());
+				return cache[t];
 			}
-			return cache[t];
 		}
 
 		public static void WriteKnockoutViewModelWithData(this HttpHandler httpHandler, object o)
